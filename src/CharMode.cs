@@ -1,0 +1,9 @@
+/// <summary>
+/// Classic is value 0, so an unset CharMode reads as Classic.
+/// </summary>
+public enum CharMode
+{
+    Classic,
+    Remix,
+    Ralradex
+}

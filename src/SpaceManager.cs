@@ -1,0 +1,142 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SpaceManager : MonoBehaviour
+{
+	[SerializeField]
+	private LevelManagerBase level;
+
+	[SerializeField]
+	private ParaMove planetMove;
+
+	[SerializeField]
+	private List<ParaMove> paramoves;
+
+	[SerializeField]
+	private List<StarCloud> starclouds;
+
+	public float speed;
+
+	public float direction;
+
+	private float directionDelay = 3f;
+
+	public bool spin = true;
+
+	public bool isKicked;
+
+	private float planetHideDelay = 5f;
+
+	[HideInInspector]
+	public bool EnteredAsteroidField;
+
+	[HideInInspector]
+	public float asteroidfieldspeed = 1f;
+
+	public float spacespeed;
+
+	private void Start()
+	{
+	}
+
+	private void Update()
+	{
+		if (this.isKicked && this.spin)
+		{
+			// The spin starts only after a 3 second delay once kicked.
+			this.directionDelay -= this.level.manager.deltatime;
+			if (this.directionDelay <= 0f)
+			{
+				this.direction -= 0.1f * this.level.manager.tStep;
+				if (this.direction < 0f)
+				{
+					// Keeps the direction in the range 0 to 360.
+					this.direction += 360f;
+				}
+			}
+		}
+		if (this.speed.Abs() > 0f)
+		{
+			// Scenery drifts at 1/25 of the star cloud speed computed on the next line.
+			Vector2 vector = Geom.ToVectorDeg(this.speed * this.level.manager.tStep / 25f, this.direction);
+			Vector2 vector2 = Geom.ToVectorDeg(this.speed * this.level.manager.tStep, this.direction);
+			// The planet drifts five times faster for 5 seconds and is then deactivated for good.
+			if (this.planetHideDelay > 0f)
+			{
+				this.planetHideDelay -= this.level.manager.deltatime;
+				float x = vector.x * 5f * (1f + this.planetMove.scrollX);
+				float y = vector.y * 5f * (1f + this.planetMove.scrollY);
+				this.planetMove.AddOffset(new Vector2(x, y));
+				if (this.planetHideDelay <= 0f)
+				{
+					this.planetMove.gameObject.SetActive(false);
+				}
+			}
+			using (List<ParaMove>.Enumerator enumerator = this.paramoves.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					ParaMove item = enumerator.Current;
+					float x2 = vector.x * (1f + item.scrollX);
+					float y2 = vector.y * (1f + item.scrollY);
+					item.AddOffset(new Vector2(x2, y2));
+					Vector3 position = item.transform.position;
+					// Wraps layers that leave a 50 by 40 field to the opposite side and scatters
+					// the cross axis randomly.
+					if (position.x > 25f)
+					{
+						item.offsetX -= 50f;
+						item.offsetY = 15f.Slingr();
+					}
+					else if (position.x < -25f)
+					{
+						item.offsetX += 50f;
+						item.offsetY = 15f.Slingr();
+					}
+					if (position.y > 20f)
+					{
+						item.offsetX = 15f.Slingr();
+						item.offsetY -= 40f;
+					}
+					else if (position.y < -20f)
+					{
+						item.offsetX = 15f.Slingr();
+						item.offsetY += 40f;
+					}
+				}
+			}
+			using (List<StarCloud>.Enumerator enumerator2 = this.starclouds.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					StarCloud item2 = enumerator2.Current;
+					float x3 = vector2.x * (1f + item2.scroll.x);
+					float y3 = vector2.y * (1f + item2.scroll.y);
+					item2.spaceOffset += new Vector2(x3, y3);
+					Vector3 position2 = item2.transform.position;
+					// Star clouds wrap within a 50 by 50 field.
+					if (position2.x > 25f)
+					{
+						item2.spaceOffset.x -= 50f;
+						item2.spaceOffset.y = 6f.Slingr();
+					}
+					else if (position2.x < -25f)
+					{
+						item2.spaceOffset.x += 50f;
+						item2.spaceOffset.y = 6f.Slingr();
+					}
+					if (position2.y > 25f)
+					{
+						item2.spaceOffset.y -= 50f;
+						item2.spaceOffset.x = 10f.Slingr();
+					}
+					else if (position2.y < -25f)
+					{
+						item2.spaceOffset.y += 50f;
+						item2.spaceOffset.x = 10f.Slingr();
+					}
+				}
+			}
+		}
+	}
+}
