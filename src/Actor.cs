@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using TMPro;
-using static StringExtensions;
 
 /// <summary>
 /// Keeps position in its own pos field so SetPos never moves the transform; the object moves only

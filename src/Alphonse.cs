@@ -78,7 +78,7 @@ public class Alphonse : PlayerRalradex
         }
         else if (flashAmount > 0f)
         {
-            flashAmount.Step(0.02f);
+            flashAmount.Step(0.02f, 0f);
             render.material.SetFloat("_FlashAmount", flashAmount);
             renderArm.material.SetFloat("_FlashAmount", flashAmount);
         }
@@ -351,7 +351,7 @@ public class Alphonse : PlayerRalradex
                     //roll motion
                     dodgeFactor += rollSpeed * step;
                     // Roll speed is added on top of jumpStep and steps by 0.005 per frame.
-                    rollSpeed.Step(0.005f);
+                    rollSpeed.Step(0.005f, 0f);
 
                     Vector2 from = jumpPos;
                     Vector2 dest = DodgeSpotCurrent.transform.position.XY();
@@ -603,7 +603,7 @@ public class Alphonse : PlayerRalradex
         {
             var angle = Geom.DegAngle(transform.position, aimTarget);
 
-            manager.UpdateAim(aimTarget.ToV2(), angle);
+            manager.UpdateAim(aimTarget.XY(), angle);
         }
     }
 

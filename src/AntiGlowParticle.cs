@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using TMPro;
-using static StringExtensions;
 
 public class AntiGlowParticle : MonoBehaviour
 {

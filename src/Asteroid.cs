@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using TMPro;
-using static StringExtensions;
 
 /// <summary>
 /// Drifting target asteroid. It loses stages of scale as hp crosses 75%, 50% and 25% of its

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using TMPro;
-using static StringExtensions;
 
 /// <summary>
 /// Parallax background rock. scroll.x sets both drift speed and how far the rock follows the

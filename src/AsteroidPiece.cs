@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using TMPro;
-using static StringExtensions;
 
 /// <summary>
 /// Both methods are empty, so this component has no runtime behaviour.

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using TMPro;
-using static StringExtensions;
 
 /// <summary>
 /// Cycles through three sky sprites and three aurora sprites with cross-fades. Both indices wrap

@@ -287,7 +287,7 @@ public class Bolt : MonoBehaviour
 
         if (angleFactor < 1)
         { // interp to target angle
-            angleFactor.Step(angleFactorPerStep * t);
+            angleFactor.Step(angleFactorPerStep * t, 1f);
             angle = origAngle + ((targetAngle - origAngle) * angleFactor);
         }
         else

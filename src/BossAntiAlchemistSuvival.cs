@@ -323,7 +323,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 	/// A final-mode boss skips the intro here; SetFinal must be called afterwards to start the
 	/// fight.
 	/// </summary>
-	public override void InitBoss(GameManager manager, LevelManager_Survival level, BossHUD hud, bool isFinal)
+	public override void InitBoss(GameManager manager, LevelManager_Survival level, BossHUD hud, bool isFinal = false)
 	{
 		base.InitBoss(manager, level, hud, isFinal);
 		this.darkshine.Init(manager);

@@ -435,7 +435,7 @@ public class BossLaserShark : Aimable {
 
         if (action == 1) {
             // move
-            battlefactor.Step(0.05f * manager.deltastepUnscaled);
+            battlefactor.Step(0.05f * manager.deltastepUnscaled, 1f);
             // Eases the player and the chain from the grab point toward the boss. Example: at
             // battlefactor 0.5, p is playerGrabPos plus EaseIn(0.5) of the distance to pos.
             var p = playerGrabPos + (pos - playerGrabPos) * Tween.EaseIn(battlefactor);
@@ -486,7 +486,7 @@ public class BossLaserShark : Aimable {
                 isPhasing = true;
 
                 // phase in
-                battlefactor.Step(0.05f * t);
+                battlefactor.Step(0.05f * t, 1f);
                 anim.Play("teleport", 0, battlefactor);
 
                 render.color = new Color(1, 1, 1, 1);
@@ -532,7 +532,7 @@ public class BossLaserShark : Aimable {
                 // phase out
                 isPhasing = true;
 
-                battlefactor.Step(0.05f * t);
+                battlefactor.Step(0.05f * t, 1f);
                 anim.Play("teleportOut", 0, battlefactor);
 
                 bubble.SetAlpha(1 - battlefactor);
@@ -659,7 +659,7 @@ public class BossLaserShark : Aimable {
                 isPhasing = true;
 
                 // phase in
-                battlefactor.Step(0.05f * t);
+                battlefactor.Step(0.05f * t, 1f);
                 anim.Play("teleport", 0, battlefactor);
 
                 
@@ -704,7 +704,7 @@ public class BossLaserShark : Aimable {
                 // phase out
                 isPhasing = true;
 
-                battlefactor.Step(0.05f * t);
+                battlefactor.Step(0.05f * t, 1f);
                 anim.Play("teleportOut", 0, battlefactor);
 
                 bubble.SetAlpha(1 - battlefactor);
@@ -809,7 +809,7 @@ public class BossLaserShark : Aimable {
                 isPhasing = true;
 
                 // phase in
-                battlefactor.Step(0.05f * t);
+                battlefactor.Step(0.05f * t, 1f);
                 anim.Play("teleport", 0, battlefactor);
                 render.color = new Color(1, 1, 1, 1);
 
@@ -854,7 +854,7 @@ public class BossLaserShark : Aimable {
                 // phase out
                 isPhasing = true;
 
-                battlefactor.Step(0.05f * t);
+                battlefactor.Step(0.05f * t, 1f);
                 anim.Play("teleportOut", 0, battlefactor);
 
                 bubble.SetAlpha(1 - battlefactor);
@@ -953,7 +953,7 @@ public class BossLaserShark : Aimable {
 
         if(action == 0) {
             // phase in
-            battlefactor.Step(0.05f * t);
+            battlefactor.Step(0.05f * t, 1f);
             anim.Play("teleport", 0, battlefactor);
             render.color = new Color(1, 1, 1, 1);
 
@@ -989,7 +989,7 @@ public class BossLaserShark : Aimable {
 
         if (action == 2) {
             // phase out
-            battlefactor.Step(0.05f * t);
+            battlefactor.Step(0.05f * t, 1f);
             anim.Play("teleportOut", 0, battlefactor);
 
             bubble.SetAlpha(1 - battlefactor);
@@ -1026,7 +1026,7 @@ public class BossLaserShark : Aimable {
     /// </summary>
     void UpdateRetreat() {
         // phase out
-        battlefactor.Step(0.05f * t);
+        battlefactor.Step(0.05f * t, 1f);
         anim.Play("teleportOut", 0, battlefactor);
 
         bubble.SetAlpha(1 - battlefactor);
@@ -1052,7 +1052,7 @@ public class BossLaserShark : Aimable {
         if(action == 0) {
             // stun
             
-            battlefactor.Step(0.035f * manager.tStep);
+            battlefactor.Step(0.035f * manager.tStep, 1f);
 
             stunSpeed = 0.15f - 0.15f * Tween.EaseOut(battlefactor);
             pos += Geom.ToVectorDeg(stunSpeed * manager.tStep, stunDirection);
@@ -1070,7 +1070,7 @@ public class BossLaserShark : Aimable {
         }
         if(action == 1) {
             // stun
-            battlefactor.Step(0.05f * t);
+            battlefactor.Step(0.05f * t, 1f);
 
             var range = 0.01f + 0.50f * Tween.EaseIn(battlefactor);
             pos.x += reverse ? -range : range;

@@ -539,7 +539,7 @@ public class BossSamuraiEndless : BossBase {
         // a radius of 8.5.
         NumExtensions.Step(ref omniSpeed, 0.001f * tstep, 3);
         omniLength = NumExtensions.EaseTowards(omniLength, 0.02f * tstep, 8.5f);
-        omniPos = NumExtensions.EaseTowards(omniPos, 0.01f * tstep, level.P1.transform.position);
+        omniPos = NumExtensions.EaseTowards(omniPos, 0.01f * tstep, (Vector2)level.P1.transform.position);
         int defeatedOmni = 0;
         float angleStep = 360f / omnibodies.Count;
         for (int i = 0; i < omnibodies.Count; i++)
@@ -2953,7 +2953,7 @@ public class BossSamuraiEndless : BossBase {
                 NumExtensions.Random(360));
 
             manager.CreateDebris(
-                (Vector2)transform.position + NumExtensions.XYZ(p, 0),
+                (Vector2)transform.position + (Vector2)NumExtensions.XYZ(p, 0),
                 debris.RandomItem(), true, true, 10);
         }
     }

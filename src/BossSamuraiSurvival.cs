@@ -316,7 +316,7 @@ public class BossSamuraiSurvival : BossBaseSurvival
         }
     }
 
-    public override void InitBoss(GameManager manager, LevelManager_Survival level, BossHUD hud, bool isFinal)
+    public override void InitBoss(GameManager manager, LevelManager_Survival level, BossHUD hud, bool isFinal = false)
     {
         base.InitBoss(manager, level, hud, isFinal);
         manager.AddAimable(this);

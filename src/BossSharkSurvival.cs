@@ -186,7 +186,7 @@ public class BossSharkSurvival : BossBaseSurvival
         // Defeat runs.
         manager.SetFlash(Color.white, 0.75f,0.05f, 0);
         manager.ShakeCam(0.2f, 0.2f, true, 0.03f, 0.03f);
-        manager.CreateRipple(sharkSelected.transform.position, true, true);
+        manager.CreateRipple(sharkSelected.transform.position, true, true, false);
         level.manager.P1.StartWarning();
         level.SetWarningDelay(1.5f);
         manager.FocusPoint.SetFocusTarget(sharkSelected.transform.position);

@@ -744,12 +744,12 @@ public class BossStone : Aimable
         {
             if(volleyID < bolt.volleyID)
             {
-                Hurt(bolt.GetDamage());
+                Hurt(bolt.GetDamage(10));
             }
         }
         else
         {
-            Hurt(bolt.GetDamage());
+            Hurt(bolt.GetDamage(10));
         }
 
         // This is recorded even when no damage was dealt, so the volley check above compares

@@ -88,12 +88,11 @@ public class Bounce
 
     /// <summary>
     /// Each preset ends at scale (1,1) on its last step. Steps past the last one leave the scale
-    /// unchanged, for example steps 4 to 9 of Basic.
+    /// unchanged, for example steps 4 to 9 of Mini.
     /// </summary>
     private void UpdateBounce()
     {
-        // The Bounce helper methods never select Basic; only SetBounce can.
-        if (bounceType == BounceType.Basic)
+        if (bounceType == BounceType.Mini)
         {
             if (bouncestep == 0)
             {

@@ -74,7 +74,7 @@ public class Chain : MonoBehaviour
             }
             else
             {
-                hpFactor.Step(0.02f * t);
+                hpFactor.Step(0.02f * t, 1f);
                 if (hpFactor >= 1)
                     render.material.SetFloat("_FlashAmount", 0);
             }

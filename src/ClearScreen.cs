@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class ClearScreen : MonoBehaviour
 {
-	public void Show(string animID, Action actionOnClear)
+	public void Show(string animID, Action actionOnClear = null)
 	{
 		this.actionOnClear = actionOnClear;
 		this.anim.Play(animID, 0, 0f);

@@ -60,8 +60,8 @@ public class ClusterGoatBox : EnemyCluster {
       attackDelay -= manager.deltatime;
       if (attackDelay <= 0) {
         if (enemyAttackList.Count > 0) {
-          if (attackType == GoatAttackType.Single) {
-            // Single mode always removes the picked goat, even a grabbed one, so the list keeps
+          if (attackType == GoatAttackType.Randomize) {
+            // Randomize mode always removes the picked goat, even a grabbed one, so the list keeps
             // shrinking. Each attack's pitch rises by 3%.
             EnemyBase randEnemy = enemyAttackList.RandomItem<EnemyBase>();
             if (!randEnemy.isGrabbed) {

@@ -50,8 +50,8 @@ public class CrystalBat : EnemyBase
         pos = transform.localPosition;
         posTarget = pos;
         // A random start phase keeps bats in the same flock from flapping in sync.
-        anim.Play("loop", 0, Random(1f));
-        bobFactor = Random(2f);
+        anim.Play("loop", 0, NumExtensions.Random(1f));
+        bobFactor = NumExtensions.Random(2f);
         bounce.bounceTick = 5;
         canHurtDelay = 3f;
         updatestate = UpdateNormal;
@@ -73,7 +73,7 @@ public class CrystalBat : EnemyBase
         if (IsDarkBat)
         {
             anim.runtimeAnimatorController = animDarkBat;
-            anim.Play("loop", 0, Random(1f));
+            anim.Play("loop", 0, NumExtensions.Random(1f));
             renderDarkAura.flipX = render.flipX;
             renderEyes.flipX = render.flipX;
             renderDarkAura.gameObject.SetActive(true);
@@ -101,7 +101,7 @@ public class CrystalBat : EnemyBase
         if (IsDarkBat)
         {
             anim.runtimeAnimatorController = animDarkBat;
-            anim.Play("loop", 0, Random(1f));
+            anim.Play("loop", 0, NumExtensions.Random(1f));
             renderDarkAura.flipX = render.flipX;
             renderEyes.flipX = render.flipX;
             renderDarkAura.gameObject.SetActive(true);
@@ -153,7 +153,7 @@ public class CrystalBat : EnemyBase
 
         UpdateShake();
 
-        bobFactor += (0.015f + Random(0.01f)) * tStep;
+        bobFactor += (0.015f + NumExtensions.Random(0.01f)) * tStep;
         // The X bob runs at twice the phase rate of the Y bob and is offset by 0.5, which traces a
         // looping figure.
         bobOffset.x = 0.05f - 0.1f * Tween.EaseInOut(bobFactor * 2f + 0.5f);
@@ -280,7 +280,7 @@ public class CrystalBat : EnemyBase
                 {
                     // The pan maps an X of plus or minus 10 to full left or right, so x = 5 gives
                     // a pan of 0.5.
-                    float pan = Clamp(pos.x / 10f, -1f, 1f);
+                    float pan = NumExtensions.Clamp(pos.x / 10f, -1f, 1f);
                     Manager.sfx.PlayStrong(Manager.sfx.sfxBatAttack, 0.65f, 1f, pan);
                 }
                 AnimAttack();
@@ -359,12 +359,12 @@ public class CrystalBat : EnemyBase
 
     public void AnimAttack()
     {
-        anim.Play("attack", 0, Random(1f));
+        anim.Play("attack", 0, NumExtensions.Random(1f));
     }
 
     public void AnimIdle()
     {
-        anim.Play("loop", 0, Random(1f));
+        anim.Play("loop", 0, NumExtensions.Random(1f));
     }
 
     /// <summary>
@@ -374,7 +374,7 @@ public class CrystalBat : EnemyBase
     {
         if (IsLeader)
         {
-            float pan = Clamp(pos.x / 10f, -1f, 1f);
+            float pan = NumExtensions.Clamp(pos.x / 10f, -1f, 1f);
             Manager.sfx.PlayEnemyC(Manager.sfx.sfxBatFlap.RandomItem(), 0.6f, 1f, pan);
         }
     }
@@ -400,7 +400,7 @@ public class CrystalBat : EnemyBase
             // sound distinct.
             if (prevShootDelay > 1 && shootDelay <= 1)
             {
-                float pan = Clamp(pos.x / 10f, -1f, 1f);
+                float pan = NumExtensions.Clamp(pos.x / 10f, -1f, 1f);
                 Manager.sfx.PlayEnemyAttackC(sfxCharge, 1f, 1f + 0.1f * batIndex, pan);
                 animspeed = 2f;
                 SetShake(0.03f, 0.03f, 0.01f);
@@ -451,7 +451,7 @@ public class CrystalBat : EnemyBase
                 // With a shootInterval of zero or less, shootDelay stays at or below zero, so the
                 // bat stops firing.
                 shootDelay = shootInterval;
-                float pan = Clamp(pos.x / 10f, -1f, 1f);
+                float pan = NumExtensions.Clamp(pos.x / 10f, -1f, 1f);
                 Manager.sfx.PlayEnemyAttackB(sfxShoot, 1f, 1f + 0.1f * batIndex, pan);
             }
         }
@@ -459,12 +459,12 @@ public class CrystalBat : EnemyBase
         {
             if (kickbackFactor < 0.5f)
             {
-                kickbackFactor.Step(0.05f * Manager.tStep);
+                kickbackFactor.Step(0.05f * Manager.tStep, 1f);
                 kickback.x = 0.5f * Tween.EaseOut(kickbackFactor * 2f);
             }
             else
             {
-                kickbackFactor.Step(0.02f * Manager.tStep);
+                kickbackFactor.Step(0.02f * Manager.tStep, 1f);
                 kickback.x = 0.5f - 0.5f * Tween.EaseInOut((kickbackFactor * 2f) - 1f);
                 if (kickbackFactor >= 1f)
                 {

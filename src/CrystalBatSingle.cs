@@ -32,7 +32,7 @@ public class CrystalBatSingle : EnemyBase
     {
         base.Awake();
         pos = transform.localPosition;
-        bobFactor = Random(2f);
+        bobFactor = NumExtensions.Random(2f);
         bounce.bounceTick = 5;
         bounce.SetBounce(BounceType.HardSoft);
     }
@@ -134,7 +134,7 @@ public class CrystalBatSingle : EnemyBase
                 attackDir = Geom.DegAngle((Vector2)transform.position, (Vector2)level.P1.transform.position);
                 AttackFX();
                 AnimAttack();
-                float pan = Clamp(pos.x / 10f, -1f, 1f);
+                float pan = NumExtensions.Clamp(pos.x / 10f, -1f, 1f);
                 level.manager.sfx.PlayEnemyC(sfxAttack, 1f, 1f, pan);
             }
         }
@@ -162,7 +162,7 @@ public class CrystalBatSingle : EnemyBase
 
         UpdateShake();
 
-        bobFactor += (0.015f + Random(0.01f)) * tStep;
+        bobFactor += (0.015f + NumExtensions.Random(0.01f)) * tStep;
         bobOffset.x = 0.03f - 0.06f * Tween.EaseInOut(bobFactor * 2f + 0.5f);
         bobOffset.y = 0.03f - 0.06f * Tween.EaseInOut(bobFactor);
         transform.position = pos + shakeOffset + flyOffset + bobOffset;
@@ -188,7 +188,7 @@ public class CrystalBatSingle : EnemyBase
         if (spawnFactor >= 1f)
         {
             // The bounds are absolute world coordinates, not relative to the camera.
-            if (Absf(pos.x) > 15f || Absf(pos.y) > 12f)
+            if (NumExtensions.Abs(pos.x) > 15f || NumExtensions.Abs(pos.y) > 12f)
             {
                 Destroy(gameObject);
             }
@@ -202,7 +202,7 @@ public class CrystalBatSingle : EnemyBase
         {
             if (spawnFactor < 1f)
             {
-                spawnFactor.Step(0.025f * tStep);
+                spawnFactor.Step(0.025f * tStep, 1f);
                 // Eases from the spawn point to the target over about 40 steps at 0.025 per step.
                 pos = posOrig + (posTarget - posOrig) * Tween.EaseOut(spawnFactor);
             }
@@ -211,7 +211,7 @@ public class CrystalBatSingle : EnemyBase
         {
             if (spawnFactor < 1f)
             {
-                spawnFactor.Step(0.05f * tStep);
+                spawnFactor.Step(0.05f * tStep, 1f);
                 // A normal spawn fades in from a white flash over about 20 steps.
                 render.material.SetFloat("_FlashAmount", 1f - spawnFactor);
                 render.material.SetColor("_FlashColor", Color.white);
@@ -247,12 +247,12 @@ public class CrystalBatSingle : EnemyBase
 
     public void AnimAttack()
     {
-        anim.Play("attack", 0, Random(1f));
+        anim.Play("attack", 0, NumExtensions.Random(1f));
     }
 
     public void AnimIdle()
     {
-        anim.Play("loop", 0, Random(1f));
+        anim.Play("loop", 0, NumExtensions.Random(1f));
     }
 
     public void PlayFlapSFX()
@@ -275,7 +275,7 @@ public class CrystalBatSingle : EnemyBase
         Manager.P1.AddSuperBar(transform.position, 0.1f);
 
         float ang = Geom.DegAngle(pos, bullet.transform.position);
-        Manager.HitFX(pos + Geom.ToVectorDeg(0.24f, ang) + Geom.ToVectorDeg(0.06f, Random(360f)));
+        Manager.HitFX(pos + Geom.ToVectorDeg(0.24f, ang) + Geom.ToVectorDeg(0.06f, NumExtensions.Random(360f)));
 
         if (DebrisSprites.Length > 0)
         {
@@ -283,8 +283,8 @@ public class CrystalBatSingle : EnemyBase
             if (debris != null && noGravity)
             {
                 debris.SetGravity(0f);
-                debris.SetFade(0.005f + Random(0.005f));
-                debris.SetVelocity(Geom.ToVectorDeg(0.03f + Random(0.02f), Random(360f)));
+                debris.SetFade(0.005f + NumExtensions.Random(0.005f));
+                debris.SetVelocity(Geom.ToVectorDeg(0.03f + NumExtensions.Random(0.02f), NumExtensions.Random(360f)));
             }
         }
     }
@@ -296,7 +296,7 @@ public class CrystalBatSingle : EnemyBase
 
         // Uses sample 12 of the bolt tail to pick the side where the hit effect appears.
         float ang = Geom.DegAngle(pos, hitBolt.TailPos[12]);
-        Manager.HitFX(pos + Geom.ToVectorDeg(0.24f, ang) + Geom.ToVectorDeg(0.06f, Random(360f)));
+        Manager.HitFX(pos + Geom.ToVectorDeg(0.24f, ang) + Geom.ToVectorDeg(0.06f, NumExtensions.Random(360f)));
 
         if (DebrisSprites.Length > 0)
         {
@@ -304,8 +304,8 @@ public class CrystalBatSingle : EnemyBase
             if (debris != null && noGravity)
             {
                 debris.SetGravity(0f);
-                debris.SetFade(0.005f + Random(0.005f));
-                debris.SetVelocity(Geom.ToVectorDeg(0.03f + Random(0.02f), Random(360f)));
+                debris.SetFade(0.005f + NumExtensions.Random(0.005f));
+                debris.SetVelocity(Geom.ToVectorDeg(0.03f + NumExtensions.Random(0.02f), NumExtensions.Random(360f)));
             }
         }
     }

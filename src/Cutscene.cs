@@ -467,15 +467,15 @@ public class Cutscene : MonoBehaviour
 	{
 		manager.sfx.PlayOneShot(sfxElevatorBustA, 1f);
 		focus.SetFocusTarget(new Vector2(0f, 0f), 0.1f);
-		cogChainA.shake.SetShake(0.05f, 0.05f, canFade: true, 0.01f, 0.01f);
-		cogChainB.shake.SetShake(0.05f, 0.05f, canFade: true, 0.01f, 0.01f);
+		cogChainA.shake.SetShake(0.05f, 0.05f, randomize: true, 0.01f, 0.01f);
+		cogChainB.shake.SetShake(0.05f, 0.05f, randomize: true, 0.01f, 0.01f);
 		cogA.angleSpeed = 8f;
 		cogB.angleSpeed = 8f;
 		cogA.anglePerStep = 0f;
 		cogB.anglePerStep = 0f;
-		cogA.shake.SetShake(0.03f, 0.03f, canFade: true, 0.01f, 0.01f);
-		cogB.shake.SetShake(0.03f, 0.03f, canFade: true, 0.01f, 0.01f);
-		focus.SetShake(0.05f, 0f, canFade: true, 0.01f, 0.01f);
+		cogA.shake.SetShake(0.03f, 0.03f, randomize: true, 0.01f, 0.01f);
+		cogB.shake.SetShake(0.03f, 0.03f, randomize: true, 0.01f, 0.01f);
+		focus.SetShake(0.05f, 0f, randomize: true, 0.01f, 0.01f);
 	}
 
 	public void NudgeClockB()
@@ -509,7 +509,7 @@ public class Cutscene : MonoBehaviour
 		focus.SetEnable(false);
 		FocusOnCutsceneCam = true;
 		savant.PlaceAtDodgeSpot();
-		savant.SetCutscene(cutscene: true, false);
+		savant.SetCutscene(iscutscene: true, false);
 		savant.SetAnim("land");
 		savant.HideOrb();
 		// Parenting to the dodge spot makes the savant move with it while the elevator breaks.
@@ -530,7 +530,7 @@ public class Cutscene : MonoBehaviour
 
 	private void StartLevelTwoMusic()
 	{
-		GameInfo.gamemaster.music.StopMusic(canFadeOut: true);
+		GameInfo.gamemaster.music.StopMusic(stopPlaylist: true);
 		GameInfo.gamemaster.music.PlayMusicA(ostLevel2, ostLevel2Intro.length, true);
 		GameInfo.gamemaster.music.PlayMusicB(ostLevel2Intro, 0f, false);
 		// Lets the level 2 music keep playing across the scene change.

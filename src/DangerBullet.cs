@@ -770,7 +770,7 @@ public class DangerBullet : Hurtable
     /// <summary>
     /// The rotation faces the velocity with a 180 degree offset, so the sprite art must point left.
     /// </summary>
-    public void LaunchRegular(Vector2 pos, Vector2 velocity, float gravity)
+    public void LaunchRegular(Vector2 pos, Vector2 velocity, float gravity = 0f)
     {
 		bulletType = DangerBulletType.Regular;
 		this.pos = pos;

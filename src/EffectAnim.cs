@@ -77,7 +77,7 @@ public class EffectAnim : MonoBehaviour
         }
     }
 
-    public void SetSpeed(float s)
+    public void SetSpeed(float s = 1f)
     {
         animSpeed = s;
         anim.speed = animSpeed;

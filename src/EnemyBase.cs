@@ -756,7 +756,7 @@ public class EnemyBase : Aimable
         Defeat();
     }
 
-    public virtual void HitBySplode(Vector2 hitPos, bool AwardPoints)
+    public virtual void HitBySplode(Vector2 hitPos, bool AwardPoints = true)
     {
         if (isdead || HP <= 0 || isGrabbed)
         {

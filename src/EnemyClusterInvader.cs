@@ -1,16 +1,5 @@
 using UnityEngine;
 
-public enum InvaderMovePattern {
-    Right,
-    Line,
-    LineRotation,
-    Spiral,
-    Cyclone,
-    Left,
-    Top,
-    Bottom,
-}
-
 public class EnemyClusterInvader : EnemyCluster {
     float moveDelay = 0.75f;
 

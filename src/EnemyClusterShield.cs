@@ -115,7 +115,7 @@ public class EnemyClusterShield : EnemyCluster
                         enemyInfos[i].attackSpeedFactor = 8;
 
                         enemyList[i].Flash(7);
-                        enemyList[i].SetShake();
+                        enemyList[i].SetShake(0.06f, 0.06f);
 
                         if (isFodderShield)
                         {

@@ -82,8 +82,8 @@ public class EnemyClusterWheel : EnemyCluster
                 }
                 // On each beat the speeds jump to a peak and then ease back, so guarding orbits
                 // surge in time with the music.
-                rotSpeed.Ease(0.1f * manager.tStep);
-                movespeed.Ease(0.1f * manager.tStep);
+                rotSpeed.Ease(0.1f * manager.tStep, 0f);
+                movespeed.Ease(0.1f * manager.tStep, 0f);
             } else { //always move
                 movespeed = 3;
             }
@@ -122,8 +122,8 @@ public class EnemyClusterWheel : EnemyCluster
                     }
 
                     rotation += rotSpeed * manager.tStep;
-                    rotSpeed.Ease(0.1f * manager.tStep);
-                    movespeed.Ease(0.05f * manager.tStep);
+                    rotSpeed.Ease(0.1f * manager.tStep, 0f);
+                    movespeed.Ease(0.05f * manager.tStep, 0f);
                 }
                 else
                 {

@@ -91,7 +91,7 @@ public class EnemyFlailer : EnemyBase
 
         if (loopVol < 1)
         {
-            loopVol.Step(0.0025f * t);
+            loopVol.Step(0.0025f * t, 1f);
             src.volume = loopVol;
         }
         
@@ -102,7 +102,7 @@ public class EnemyFlailer : EnemyBase
             UpdateMovement(tg, t);
             if (shootFXFactor < 1)
             {
-                shootFXFactor.Step(0.035f * t);
+                shootFXFactor.Step(0.035f * t, 1f);
                 float mid = shootFXFactor.FindMidFactor(0.0f, 0.35f);
                 float shootSclFactor = 0.25f + 0.65f * Tween.EaseOut(mid);
                 // Two phases: up to 0.35 the circle grows from 0.25 to 0.9 scale, then to 1.05 by
@@ -118,7 +118,7 @@ public class EnemyFlailer : EnemyBase
             {
                 // Advances only every fifth frame, so a full turn of the ring takes about fifty
                 // frames; 0.099999994 needs ten steps rather than nine to reach 1.
-                turnFactor.Step(0.099999994f);
+                turnFactor.Step(0.099999994f, 1f);
                 float ringOffset = 0.2f - 0.4f * Tween.EaseInOut(turnFactor);
                 if (render.flipX) renderRing.transform.localPosition = new Vector3(-ringOffset, 0);
                 else renderRing.transform.localPosition = new Vector3(ringOffset, 0);
@@ -161,7 +161,7 @@ public class EnemyFlailer : EnemyBase
         }
         if (action == 1)
         {   // thrust forward
-            moveFactor.Step(0.05f * Manager.deltastepUnscaled);
+            moveFactor.Step(0.05f * Manager.deltastepUnscaled, 1f);
             // Pulls the player from the spot where the grab began toward this enemy, easing in so
             // the thrust speeds up at the end.
             Vector2 playerTargetPos = playerGrabPos + (pos - playerGrabPos) * Tween.EaseIn(moveFactor);
@@ -237,7 +237,7 @@ public class EnemyFlailer : EnemyBase
             }
         }
         speedFactor = NumExtensions.EaseTowards(speedFactor, 0.05f, speedFactorTarget);
-        speedFactorTarget.Step(0.01f);
+        speedFactorTarget.Step(0.01f, 1f);
 
         // voices
         if (idleVoxDelay > 0)
@@ -252,7 +252,7 @@ public class EnemyFlailer : EnemyBase
 
         if (moveFactor < 1)
         {
-            moveFactor.Step(0.0025f * t * speedFactor);
+            moveFactor.Step(0.0025f * t * speedFactor, 1f);
             if (isFirstMove)
             {
                 pos = posOrig + (posTarget - posOrig) * Tween.EaseOut(moveFactor);
@@ -428,7 +428,7 @@ public class EnemyFlailer : EnemyBase
         if(isPrince)
         {
             Manager.SetFlash(Color.white, 0.5f, 0.05f, 0f);
-            Manager.CreateRipple(transform.position, true, true);
+            Manager.CreateRipple(transform.position, true, true, true);
             if (cdIndex != -1) Instantiate(PrePlatePiece, transform.position, Quaternion.identity).Init(Manager, cdIndex, pieceIndex);
             
             Manager.UnlockAchievement("flailerPrince");

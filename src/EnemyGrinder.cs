@@ -119,7 +119,7 @@ public class EnemyGrinder : EnemyBase {
 			if (!isdead && db.deflect && db.HurtEnemies) {
 				powerdeath = true;
 				Defeat();
-				Manager.WildShake();
+				Manager.WildShake(0.05f, 0.01f, 3);
 			}
 			return;
 		}

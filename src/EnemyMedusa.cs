@@ -476,18 +476,18 @@ public class EnemyMedusa : EnemyBase
 					var anga = render.flipX ? -speed : speed;
 					var counterGrav = 0.0025f;
 					var angb = 0.14f;
-					bullet.LaunchChopper(transform.XY() + new Vector2(offsetx, -0.06f), new Vector2(anga, angb), -counterGrav);
+					bullet.LaunchChopper(transform.position.XY() + new Vector2(offsetx, -0.06f), new Vector2(anga, angb), -counterGrav);
 					bullet.SetLayer("FrontLayer", 10);
 				}
 				else
 				{
 					var speed = 0.08f;
 					var anga = render.flipX ? -speed : speed;
-					bullet.LaunchChopper(transform.XY() + new Vector2(offsetx, -0.06f), new Vector2(anga, 0), 0);
+					bullet.LaunchChopper(transform.position.XY() + new Vector2(offsetx, -0.06f), new Vector2(anga, 0), 0);
 					bullet.SetLayer("FrontLayer", 10);
 				}
 
-				Manager.HitSplodeFX(transform.XY() + new Vector2(offsetx, -0.06f), "hitsplodePink");
+				Manager.HitSplodeFX(transform.position.XY() + new Vector2(offsetx, -0.06f), "hitsplodePink");
 			}
 
 			bounce.SetBounce(BounceType.HardSoft);

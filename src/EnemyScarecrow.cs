@@ -451,7 +451,7 @@ public class EnemyScarecrow : EnemyBase
 			float num2 = 360f / num * i;
 			float num3 = num2 + NumExtensions.Slingr(15f);
 			float num4 = 1f;
-			Debris debris = Manager.CreateDebris(vector + Geom.ToVectorDeg(num4, num3), DebrisSprites.RandomItem(), noTakeover: true, fgd: true, 100);
+			Debris debris = Manager.CreateDebris(vector + Geom.ToVectorDeg(num4, num3), DebrisSprites.RandomItem(), showstone: true, smoketrail: true, 100);
 			if (debris != null)
 			{
 				debris.SetVelocity(Geom.ToVectorDeg(0.1f + NumExtensions.Random(0.05f), num3));

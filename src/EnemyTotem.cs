@@ -1,6 +1,5 @@
 using UnityEngine;
 using Shapes;
-using Bounce_Library;
 
 /// <summary>
 /// Large enemy that hops between the two dodge spots, weighing down the lift it lands on and
@@ -437,7 +436,7 @@ public class EnemyTotem : EnemyBase {
             {
                 // Untagged so it is no longer found by checks that look for tagged enemies.
                 gameObject.tag = "Untagged";
-                Manager.Level.PlayerSavant.Stab(!render.flipX);
+                Manager.Level.PlayerSavant.Stab(!render.flipX, 0.75f);
                 Manager.Level.PlayerSavant.SetDeadVelocity(new Vector2((render.flipX) ? 0.09f : -0.09f, 0.09f));
                 Manager.SetFlash(Color.red, 0.25f, 0.01f, 0.1f);
                 Manager.WildShake(0.24f, 0.03f, 3);

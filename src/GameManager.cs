@@ -1,5 +1,3 @@
-using AeLa.Utilities;
-using Platforms.Level01;
 using Shapes;
 using System.Collections.Generic;
 using TMPro;
@@ -1644,9 +1642,9 @@ public class GameManager : MonoBehaviour
     }
     public void GainLife()
     {
-        // Lives cap at 5 in Default and TimeAttack and at 7 in Easy. In other modes lives are
+        // Lives cap at 5 in Normal and TimeAttack and at 7 in Easy. In other modes lives are
         // never gained.
-        if (GameInfo.gameplaymode == GamePlayMode.Default || GameInfo.gameplaymode == GamePlayMode.TimeAttack)
+        if (GameInfo.gameplaymode == GamePlayMode.Normal || GameInfo.gameplaymode == GamePlayMode.TimeAttack)
         {
             if (CurrentLives < 5)
             {
@@ -1709,7 +1707,7 @@ public class GameManager : MonoBehaviour
         }
         hud.SetActive(true);
     }
-    public void SetFlash(Color color, float amount, float fadePerStep, float fadeDelay, string sortID = "FlashLayer", int sortOrder = 0)
+    public void SetFlash(Color color, float amount, float fadePerStep = 0.01f, float fadeDelay = 0f, string sortID = "FlashLayer", int sortOrder = 0)
     {
         flash.Flash(color, amount, fadePerStep, fadeDelay);
         flash.SetLayer(sortID, sortOrder);
@@ -1963,7 +1961,7 @@ public class GameManager : MonoBehaviour
         return anim;
     }
 
-    public EffectAnim HitSplodeFX(Vector2 pos, string animID)
+    public EffectAnim HitSplodeFX(Vector2 pos, string animID = "hitsplode")
     {
         EffectAnim anim = GetHitSplode(false);
         if (anim != null)
@@ -2193,7 +2191,7 @@ public class GameManager : MonoBehaviour
         return NumExtensions.Clamp(x / 10, -1, 1);
     }
 
-    public void ClearScreen(System.Action actionOnCleared, bool isBoss)
+    public void ClearScreen(System.Action actionOnCleared = null, bool isBoss = false)
     {
         // The 10000 s delay holds the near-freeze for the rest of the clear screen, since
         // TimeFactor only steps after the delay runs out.
@@ -2336,7 +2334,7 @@ public class GameManager : MonoBehaviour
         }
         switch (GameInfo.gameplaymode)
         {
-            case GamePlayMode.Default:
+            case GamePlayMode.Normal:
             case GamePlayMode.Easy:
                 if (GameInfo.checkpointID != checkpointID)
                 {
@@ -2630,7 +2628,7 @@ public class GameManager : MonoBehaviour
         SceneManager.LoadScene("Level01");
     }
     /// <summary>
-    /// Lives and power are refilled only in Easy and Default. Other modes keep their current values
+    /// Lives and power are refilled only in Easy and Normal. Other modes keep their current values
     /// across a retry.
     /// </summary>
     public void RetryStage()
@@ -2641,7 +2639,7 @@ public class GameManager : MonoBehaviour
             GameInfo.CurrentLives = 5;
             GameInfo.CurrentPower = 1f;
         }
-        if (GameInfo.gameplaymode == GamePlayMode.Default)
+        if (GameInfo.gameplaymode == GamePlayMode.Normal)
         {
             GameInfo.CurrentLives = 3;
             GameInfo.CurrentPower = 1f;

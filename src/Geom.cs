@@ -10,7 +10,7 @@ public static class Geom
 		return 57.29578f * Geom.Direction(x1, y1, x2, y2);
 	}
 
-	public static float DegAngle(Vector2 a, Vector2 b)
+	public static float DegAngle(this Vector2 a, Vector2 b)
 	{
 		return 57.29578f * Geom.Direction(a, b);
 	}
@@ -50,12 +50,12 @@ public static class Geom
 		return Vector2.Distance(new Vector2(ax, ay), new Vector2(bx, by));
 	}
 
-	public static Vector2 ToVector(float length, float angle)
+	public static Vector2 ToVector(this float length, float angle)
 	{
 		return new Vector2(Mathf.Cos(angle) * length, Mathf.Sin(angle) * length);
 	}
 
-	public static Vector3 ToVector3(float length, float angle, float z)
+	public static Vector3 ToVector3(float length, float angle, float z = 0f)
 	{
 		Vector2 direction = Geom.ToVector(length, angle);
 		return new Vector3(direction.x, direction.y, z);
@@ -67,7 +67,7 @@ public static class Geom
 		return new Vector3(direction.x, direction.y, z);
 	}
 
-	public static Vector2 ToVectorDeg(float length, float angleDeg)
+	public static Vector2 ToVectorDeg(this float length, float angleDeg)
 	{
 		float radians = angleDeg * 0.017453292f;
 		return new Vector2(Mathf.Cos(radians) * length, Mathf.Sin(radians) * length);

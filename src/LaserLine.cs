@@ -52,8 +52,8 @@ public class LaserLine : MonoBehaviour
         line.Start = new Vector3(-0.25f * this.scaleFactor * scaleFactor, 0f);
         line.End = new Vector3(0.25f * this.scaleFactor * scaleFactor, 0f);
 
-        velocity.x = velocity.x.StepTowards(friction.x * timeFactor);
-        velocity.y = velocity.y.StepTowards(friction.y * timeFactor);
+        velocity.x = velocity.x.StepTowards(friction.x * timeFactor, 0f);
+        velocity.y = velocity.y.StepTowards(friction.y * timeFactor, 0f);
         // Speed is scaled by the growth curve, so a line barely moves at first and speeds up as it
         // grows.
         pos += velocity * scaleFactor * timeFactor;

@@ -832,7 +832,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 		AddWave (wave, fastforwardTime);
 	}
 
-    protected void WaveCheckpoint(float startTime, CheckPointID checkpoint, bool showMarker)
+    protected void WaveCheckpoint(float startTime, CheckPointID checkpoint, bool showMarker = true)
 	{
 		EnemyWave wave = new EnemyWave(startTime);
 		System.Action ac1 = () =>

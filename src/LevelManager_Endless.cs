@@ -139,7 +139,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         // both begin at Assembly.
         GameInfo.gotostage = GotoStage.Assembly;
 
-        if (GameInfo.checkpointID != CheckPointID.Start)
+        if (GameInfo.checkpointID != CheckPointID.None)
         {
             switch (GameInfo.checkpointID)
             {
@@ -1965,7 +1965,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
             {
                 float percent = i / 5f;
                 EnemyNinja newNinja = Instantiate(PreNinja, new Vector2(0, -100), Quaternion.identity);
-                newNinja.Init(this, spawnCluster, newAsteroid, percent);
+                newNinja.Init(this, spawnCluster, newAsteroid, percent, null, 0f);
                 newNinja.InitEnemy(manager, spawnCluster);
             }
 
@@ -2833,14 +2833,14 @@ public class LevelManager_Endless : LevelManager_Elevator {
         }
         if (transitionToClockwork)
         {
-            SetCheckpoint(CheckPointID.AssemblySectionB);
+            SetCheckpoint(CheckPointID.AssemblySectionB, true);
             BGLevel3.SetActive(false);
             BGClockwork.SetActive(true);
             transitionToClockwork = false;
         }
         if (transitionToUpperCatacombs)
         {
-            SetCheckpoint(CheckPointID.CatacombsSectionB);
+            SetCheckpoint(CheckPointID.CatacombsSectionB, true);
             BGCatacombsUpper.SetActive(true);
             BGDarkness.SetActive(false);
             BGLevel3.SetActive(false);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine.UI;
 using UnityEngine;
-using Method;
 using TMPro;
 public partial class LevelManager_Survival : LevelManager_Elevator
 {
@@ -138,7 +137,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 				}
 				// This fires on exactly one frame, the one that crosses 29.5 s. Comparing against
 				// the value before subtraction prevents a repeat. The first crossing is skipped so
-				// the opening biome stays. Nightmare, or the biome already targeted, never starts
+				// the opening biome stays. No biome (None), or the biome already targeted, never starts
 				// a transition.
 				if(challengeDelay<=29.5f && preChallengeDelay>29.5f)
 				{
@@ -149,7 +148,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 					else
 					{
 						BiomeType nextBiome = currentChallengePattern.GetNextBiome();
-						if((nextBiome!=BiomeType.Nightmare)&&(nextBiome != biomoToGoto))
+						if((nextBiome!=BiomeType.None)&&(nextBiome != biomoToGoto))
 						{
 							StartBiomeTransition(nextBiome);
 						}

@@ -108,8 +108,8 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 
         EnemyFlailer flailer = Instantiate<EnemyFlailer>(PreFlailer, pos, Quaternion.identity);
         flailer.InitEnemy(manager, cluster);
-        flailer.Init(this);
-        flailer.InitPrince(challengeWave, currentChallenge.specialParameter);
+        flailer.Init(this, false);
+        flailer.InitPrince(challengeWave, currentChallenge.specialParameter, true);
 
         bossGlow.Appear(flailer.gameObject);
 
@@ -261,7 +261,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
     void ChallengeInstaDeath()
     {
         BossSamuraiSurvival boss = Instantiate<BossSamuraiSurvival>(PreSamurai, new Vector3(0f, 6f), Quaternion.identity);
-        boss.InitBoss(manager, this, bosshud, continueMusic: false);
+        boss.InitBoss(manager, this, bosshud, isFinal: false);
         boss.InitSamurai(dodgespots);
         boss.SetSurvivalType(BossSamuraiSurvival.SurvivalType.InstaDeath);
         boss.InitFinal();
@@ -279,7 +279,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
     void ChallengeBatsEverywhere()
     {
         ChallengeEnemyWave challengeWave = Instantiate<ChallengeEnemyWave>(PreChallengeWave, new Vector3(0f, 0f), Quaternion.identity);
-        challengeWave.InitBoss(manager, this, bosshud, continueMusic: false);
+        challengeWave.InitBoss(manager, this, bosshud, isFinal: false);
         StartChallengeFX(2.5f);
         flashlightDelay = 0.5f;
         float cx = NumExtensions.Chance(100f) ? -7.0f : 7.0f;
@@ -295,7 +295,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
     void ChallengeGoatPhallanx()
     {
         ChallengeEnemyWave challengeWave = Instantiate<ChallengeEnemyWave>(PreChallengeWave, new Vector3(0f, 0f), Quaternion.identity);
-        challengeWave.InitBoss(manager, this, bosshud, continueMusic: false);
+        challengeWave.InitBoss(manager, this, bosshud, isFinal: false);
         StartChallengeFX(2.5f);
         EnemyClusterSpecial cluster = Instantiate<EnemyClusterSpecial>(PreClusterSpecial, new Vector3(0f, 0f), Quaternion.identity);
         cluster.InitCluster("ClusterGoatPhallanx", manager, this, cluster.PrepGoatPhallanx);
@@ -311,7 +311,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
     void ChallengeBatWall()
     {
         ChallengeEnemyWave challengeWave = Instantiate<ChallengeEnemyWave>(PreChallengeWave, new Vector3(0f, 0f), Quaternion.identity);
-        challengeWave.InitBoss(manager, this, bosshud, continueMusic: false);
+        challengeWave.InitBoss(manager, this, bosshud, isFinal: false);
         StartChallengeFX(2.5f);
         flashlightDelay = 0.5f;
         // The bat wall spawns further out, at x = ±12, than the other challenges at ±7.
@@ -331,7 +331,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
     void ChallengeSaturnNight()
     {
         ChallengeEnemyWave challengeWave = Instantiate<ChallengeEnemyWave>(PreChallengeWave, new Vector3(0f, 0f), Quaternion.identity);
-        challengeWave.InitBoss(manager, this, bosshud, continueMusic: false);
+        challengeWave.InitBoss(manager, this, bosshud, isFinal: false);
         StartChallengeFX(2.5f);
         flashlightDelay = 0.5f;
         float cx = NumExtensions.Chance(100f) ? -7.0f : 7.0f;
@@ -345,7 +345,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
     void ChallengeBubbleTrouble()
     {
         ChallengeEnemyWave challengeWave = Instantiate<ChallengeEnemyWave>(PreChallengeWave, new Vector3(0f, 0f), Quaternion.identity);
-        challengeWave.InitBoss(manager, this, bosshud, continueMusic: false);
+        challengeWave.InitBoss(manager, this, bosshud, isFinal: false);
         StartChallengeFX(2.5f);
         EnemyClusterSpecial cluster = Instantiate<EnemyClusterSpecial>(PreClusterSpecial, new Vector3(0f, 0f), Quaternion.identity);
         cluster.InitCluster("ClusterBubbleTrouble", manager, this, cluster.PrepBubbleTrouble);
@@ -357,7 +357,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
     void ChallengeUpDownLeftRight()
     {
         ChallengeEnemyWave challengeWave = Instantiate<ChallengeEnemyWave>(PreChallengeWave, new Vector3(0f, 0f), Quaternion.identity);
-        challengeWave.InitBoss(manager, this, bosshud, continueMusic: false);
+        challengeWave.InitBoss(manager, this, bosshud, isFinal: false);
         StartChallengeFX(2.5f);
         EnemyClusterSpecial cluster = Instantiate<EnemyClusterSpecial>(PreClusterSpecial, new Vector3(0f, 0f), Quaternion.identity);
         // This reuses the "ClusterBubbleTrouble" name, but the setup action is

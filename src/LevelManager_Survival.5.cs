@@ -43,7 +43,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 			}
 			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, vector, Quaternion.identity);
 			crystalBat.InitEnemy(manager, enemyClusterBat);
-			crystalBat.Init(this, shootable: true, 0.1f);
+			crystalBat.Init(this, isDarkBat: true, 0.1f);
 			crystalBat.NoPoints = noPoints;
 			enemyClusterBat.AddBat(crystalBat);
 		}
@@ -233,7 +233,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		{
 			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, vector, Quaternion.identity);
 			crystalBat.InitEnemy(manager, enemyClusterBat);
-			crystalBat.Init(this, shootable: true, 0f);
+			crystalBat.Init(this, isDarkBat: true, 0f);
 			enemyClusterBat.AddBat(crystalBat);
 		}
 		enemyClusterBat.Init(this, 3);
@@ -253,7 +253,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		enemyCluster.Init("FlailCluster", manager, currentClusterID);
 		EnemyFlailer enemyFlailer = UnityEngine.Object.Instantiate(PreFlailer, vector, Quaternion.identity);
 		enemyFlailer.InitEnemy(manager, enemyCluster);
-		enemyFlailer.Init(this, hording: false, bomby: false);
+		enemyFlailer.Init(this, isFirst: false, isStationary: false);
 		enemyCluster.FinalizeCluster();
 		congaIndex++;
 	}
@@ -416,7 +416,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		Vector2 vector = Geom.ToVectorDeg(num, num2);
 		EnemyWyrm enemyWyrm = UnityEngine.Object.Instantiate(PreWyrmXmas, Vector3.zero, Quaternion.identity);
 		enemyWyrm.SetCluster(enemyCluster);
-		enemyWyrm.Init(manager, vector, islastSnake: false, isFastWyrm: false, forceDirection);
+		enemyWyrm.Init(manager, vector, gatherInCenter: false, stoneSpawn: false, forceDirection);
 		if (warnPlayer)
 		{
 			P1.StartWarning();
@@ -492,7 +492,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 			component.PrepFreeGrinder();
 		}
 		// The bubble's own delay is attackDelay + 1, one second after the first grinder's.
-		clusterBubble.SetAttackDelay(attackDelay + 1f, log: false);
+		clusterBubble.SetAttackDelay(attackDelay + 1f, invokeEnemyAttack: false);
 		clusterBubble.SetClusterRotateSpeed(rotateSpeed);
 		clusterBubble.FinalizeCluster();
 		return clusterBubble;
@@ -506,8 +506,8 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		{
 			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, targetPos, Quaternion.identity);
 			crystalBat.InitEnemy(manager, clusterBubble);
-			crystalBat.Init(this, shootable: false, 0f);
-			crystalBat.InitFreeBat(hordeding: false);
+			crystalBat.Init(this, isDarkBat: false, 0f);
+			crystalBat.InitFreeBat(isDarkbat: false);
 			crystalBat.InitFlip(targetPos.x > 0f);
 			crystalBat.batIndex = i;
 			if (i == 0)
@@ -529,8 +529,8 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		{
 			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, targetPos, Quaternion.identity);
 			crystalBat.InitEnemy(manager, clusterBubble);
-			crystalBat.Init(this, shootable: true, 0f);
-			crystalBat.InitFreeBat(hordeding: false);
+			crystalBat.Init(this, isDarkBat: true, 0f);
+			crystalBat.InitFreeBat(isDarkbat: false);
 			crystalBat.InitShoot(attackDelay, attackInterval, false);
 			crystalBat.batIndex = i;
 			if (i == 0)
@@ -560,8 +560,8 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 			// Bats start at y = -50 below the target's x and are then brought in by PrepFirebats.
 			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, new Vector3(targetPos.x, -50f), Quaternion.identity);
 			crystalBat.InitEnemy(manager, enemyClusterBat);
-			crystalBat.Init(this, shootable: true, 0f);
-			crystalBat.InitFreeBat(hordeding: false);
+			crystalBat.Init(this, isDarkBat: true, 0f);
+			crystalBat.InitFreeBat(isDarkbat: false);
 			crystalBat.InitFlip(targetPos.x > 0f);
 			crystalBat.InitShoot(attackDelay, attackInterval, false);
 			crystalBat.batIndex = i;

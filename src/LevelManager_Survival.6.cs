@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using JalvarexTools;
 
 public partial class LevelManager_Survival : LevelManager_Elevator
 {

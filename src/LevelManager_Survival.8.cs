@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using TMPro;
-using Subtegral.TooltipPro;
 
 public partial class LevelManager_Survival : LevelManager_Elevator
 {

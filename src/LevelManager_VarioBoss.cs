@@ -46,7 +46,7 @@ public class LevelManager_VarioBoss : LevelManagerBase
         // playing wind loop is not cut off.
         if (music.srcAmbience.clip != ambienceWind || !music.srcAmbience.isPlaying)
         {
-            music.PlayAmbience(ambienceWind, true);
+            music.PlayAmbience(ambienceWind, true, ambienceVol);
         }
     }
     public override void Update()

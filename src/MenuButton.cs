@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using static AudioGod;
 
 using UnityEngine.UI;
 

@@ -1,21 +1,6 @@
 using System.Threading.Tasks;
 using System.Threading;
 using UnityEngine;
-using SimpleJSON;
-
-/// <summary>
-/// Progress states of a leaderboard load, starting from Idle.
-/// </summary>
-public enum LeaderLoadState
-{
-    Idle = 0,
-    Get,
-    Refresh,
-    Complete,
-    Failed,
-    Aborting,
-
-}
 
 public class NintendoScript : MonoBehaviour
 {

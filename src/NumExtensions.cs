@@ -77,7 +77,7 @@ public static class NumExtensions
         return new Vector2(src.y, src.z);
     }
 
-    public static Vector3 XYZ(this Vector2 src, float z)
+    public static Vector3 XYZ(this Vector2 src, float z = 0f)
     {
         return new Vector3(src.x, src.y, z);
     }

@@ -78,7 +78,7 @@ public class Otus : MonoBehaviour
 			{
 				// At 0.2 per tStep the approach finishes in about 5 steps, spinning one full turn
 				// on the way.
-				grabFactor.Step(0.2f * manager.tStep);
+				grabFactor.Step(0.2f * manager.tStep, 1f);
 				base.transform.eulerAngles = new Vector3(0f, 0f, 360f * grabFactor);
 				posTarget = playerGrabbed.grabPoint.transform.position;
 				// Eases from the position at grab time toward the live grab point, so a moving
@@ -150,7 +150,7 @@ public class Otus : MonoBehaviour
 		return bob;
 	}
 
-	public void PlayAnim(string id, float time)
+	public void PlayAnim(string id, float time = 0f)
 	{
 		anim.Play(id, 0, time);
 	}

@@ -95,7 +95,7 @@ public class Outglow : MonoBehaviour
 			if (burstFactor < 1f)
 			{
 				// At 0.025 per step the burst lasts about 40 steps before the glow hides itself.
-				burstFactor.Step(0.025f * manager.deltastep);
+				burstFactor.Step(0.025f * manager.deltastep, 1f);
 				SetBurstFactor(burstFactor);
 				if (burstFactor >= 1f)
 				{
@@ -132,7 +132,7 @@ public class Outglow : MonoBehaviour
 		}
 		if (fxFactor < 1f)
 		{
-			fxFactor.Step(0.075f * manager.tStep);
+			fxFactor.Step(0.075f * manager.tStep, 1f);
 		}
 		for (int i = 0; i < glowInfo.Length; i++)
 		{

@@ -161,7 +161,7 @@ public class PauseMenu : MonoBehaviour
 				}
 			}
 		}
-		playlistMenu.InitPlaylist(fromPause: true);
+		playlistMenu.InitPlaylist(force: true);
 	}
 
 	private void Update()
@@ -189,7 +189,7 @@ public class PauseMenu : MonoBehaviour
 		if (isSurvival && GameInfo.EnableSteam)
 		{
 			// Uses unscaled time since the game is paused while this menu is open.
-			leaderboardShowFactor.Step(0.075f * UnityEngine.Time.unscaledDeltaTime * 60f);
+			leaderboardShowFactor.Step(0.075f * UnityEngine.Time.unscaledDeltaTime * 60f, 1f);
 			leaderboard.transform.localPosition = new Vector3(5.4f - 8f * Tween.EaseOut(leaderboardShowFactor), 0f);
 			float num2 = 1.5f - 0.5f * Tween.EaseOut(leaderboardShowFactor);
 			leaderboard.transform.localScale = new Vector3(num2, num2, 1f);

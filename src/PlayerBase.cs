@@ -128,11 +128,11 @@ public class PlayerBase : MonoBehaviour
         {
             if (pstate == PlayerState.Chain)
             {
-                focusFactor = focusFactor.StepTowards(0.02f);
+                focusFactor = focusFactor.StepTowards(0.02f, 1f);
             }
             else
             {
-                focusFactor = focusFactor.StepTowards(0.01f);
+                focusFactor = focusFactor.StepTowards(0.01f, 1f);
             }
         }
         float ease = Tween.EaseInOut(focusFactor);

@@ -41,11 +41,11 @@ public class PlayerRalradex : PlayerBase
         {
             if (pstate == PlayerState.Chain)
             {
-                focusFactor = focusFactor.StepTowards(0.02f);
+                focusFactor = focusFactor.StepTowards(0.02f, 1f);
             }
             else
             {
-                focusFactor = focusFactor.StepTowards(0.01f);
+                focusFactor = focusFactor.StepTowards(0.01f, 1f);
             }
         }
         float ease = Tween.EaseInOut(focusFactor);

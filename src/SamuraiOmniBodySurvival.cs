@@ -223,7 +223,7 @@ public class SamuraiOmniBodySurvival : Aimable
             float degrees = 360f / amount * i;
             float degreesAdd = degrees + NumExtensions.Slingr(15f);
             float fDist = 0.25f;
-            Debris d = boss.manager.CreateDebris(center + Geom.ToVectorDeg(fDist, degreesAdd), boss.debris.RandomItem(), true, true, perimeter: 10);
+            Debris d = boss.manager.CreateDebris(center + Geom.ToVectorDeg(fDist, degreesAdd), boss.debris.RandomItem(), true, true, exp: 10);
             if (d != null)
             {
                 d.SetVelocity(Geom.ToVectorDeg(0.1f + NumExtensions.Random(0.05f), degreesAdd));

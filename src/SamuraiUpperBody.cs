@@ -79,7 +79,7 @@ public class SamuraiUpperBody : Aimable
                 samurai.manager.AddPower(0.075f);
                 samurai.manager.AddGlowOnEnemyDestroy();
                 for(int i = 0; i < 5; i++){
-                    samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, perimeter: 10);
+                    samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, exp: 10);
                 }
                 numPhase++;
                 // Breaks 1 and 2 split the body; break 3 spawns the pre-explosion and ends the
@@ -107,7 +107,7 @@ public class SamuraiUpperBody : Aimable
             hp = 10;
             samurai.manager.P1.AddSuperBar(transform.position);
             for(int i = 0; i < 5; i++){
-                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, perimeter: 10);
+                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, exp: 10);
             }
             numPhase++;
             if(numPhase < 3){
@@ -204,7 +204,7 @@ public class SamuraiUpperBody : Aimable
             samurai.manager.AddPower(0.075f);
             samurai.manager.AddGlowOnEnemyDestroy();
             for(int i = 0; i < 5; i++){
-                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, perimeter: 10);
+                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, exp: 10);
             }
             numPhase++;
             if(numPhase < 3){
@@ -240,7 +240,7 @@ public class SamuraiUpperBody : Aimable
             samurai.manager.AddPower(0.075f);
             samurai.manager.AddGlowOnEnemyDestroy();
             for(int i = 0; i < 5; i++){
-                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, perimeter: 10);
+                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, exp: 10);
             }
             numPhase++;
             if(numPhase < 3){

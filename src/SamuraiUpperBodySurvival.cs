@@ -112,7 +112,7 @@ public class SamuraiUpperBodySurvival : Aimable
                 samurai.manager.AddPower(0.1f);
                 samurai.manager.AddGlowOnEnemyDestroy();
                 for(int i = 0; i < 5; i++){
-                    samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, perimeter: 10);
+                    samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, exp: 10);
                 }
                 Split(true, -100000f);
                 samurai.SignalUpperDefeat();
@@ -129,7 +129,7 @@ public class SamuraiUpperBodySurvival : Aimable
             hp = 5;
             samurai.manager.P1.AddSuperBar(transform.position);
             for(int i = 0; i < 5; i++){
-                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, perimeter: 10);
+                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, exp: 10);
             }
             // Ultrashot super bolts skip the glow effect.
             if(!boltSuper.isUltrashot){
@@ -241,7 +241,7 @@ public class SamuraiUpperBodySurvival : Aimable
             samurai.manager.AddPower(0.075f);
             samurai.manager.AddGlowOnEnemyDestroy();
             for(int i = 0; i < 5; i++){
-                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, perimeter: 10);
+                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, exp: 10);
             }
             Split(true, -100000f);
             samurai.SignalUpperDefeat();
@@ -264,7 +264,7 @@ public class SamuraiUpperBodySurvival : Aimable
             samurai.manager.AddPower(0.075f);
             samurai.manager.AddGlowOnEnemyDestroy();
             for(int i = 0; i < 5; i++){
-                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, perimeter: 10);
+                samurai.manager.CreateDebris(transform.position, samurai.debris.RandomItem(), true, true, exp: 10);
             }
             Split(true, -100000f);
             samurai.SignalUpperDefeat();

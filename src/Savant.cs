@@ -3685,7 +3685,7 @@ public class Savant : PlayerBase
 		}
 	}
 
-	public void AddGlow(float value, bool fx)
+	public void AddGlow(float value, bool fx = true)
 	{
 		bool unlocked = false;
 		if (GameInfo.isClassic)

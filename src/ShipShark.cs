@@ -52,7 +52,7 @@ public class ShipShark : SpriteAnimator {
 		Bolt p = collision.GetComponent<Bolt>();
 		if (p != null) {
 			HurtAnim();
-			ship.Hurt(1);
+			ship.Hurt(1, false);
 			shake.SetShake(0.06f,0f, true,0.01f,0.01f);
 			p.Destroy(true);
 			FlashHurt(7);

@@ -14,7 +14,7 @@ public class SpaceEmerge : MonoBehaviour
 		this.dirBonus = 45f + 180f.Random();
 		// Takes the starting local position as the fully emerged target, so Init must run before
 		// UpdatePos moves the object.
-		this.length = ((Vector2)base.transform.localPosition).Distance(Vector2.zero);
+		this.length = ((Vector2)base.transform.localPosition).DistanceTo(Vector2.zero);
 		this.direction = ((Vector2)base.transform.localPosition).DegAngle(Vector2.zero);
 	}
 

@@ -190,7 +190,7 @@ public class SuperHitsFX : MonoBehaviour {
 			}
 		}
 
-		if (pos.Distance(targetPos) > 0.01f){
+		if (pos.DistanceTo(targetPos) > 0.01f){
 			pos = pos.EaseTowards(0.2f*manager.tStep, targetPos);
 		}
 
@@ -349,7 +349,7 @@ public class SuperHitsFX : MonoBehaviour {
 
 	public void Move(Vector2 pos, float vspeed){
 		// Only jumps more than 1 unit away retarget and re-pop the counter.
-		if (pos.Distance(this.pos) > 1f){
+		if (pos.DistanceTo(this.pos) > 1f){
 			targetPos = pos;
 			// These clamps are applied to copies and are overwritten by the assignments below.
 			targetPos.x.Clamp(-5f, 5f);

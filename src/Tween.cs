@@ -5,7 +5,7 @@ public static class Tween
     /// <summary>
     /// Maps 0..1 to 0..1: fast start, slow finish. Inputs are expected to be clamped to 0..1.
     /// </summary>
-    public static float EaseOut(float factor)
+    public static float EaseOut(this float factor)
     {
         return Mathf.Sin(factor * Mathf.PI / 2);
     }
@@ -13,12 +13,12 @@ public static class Tween
     /// <summary>
     /// Equals 1 - cos(factor*pi/2): 0 at 0, 1 at 1, slow start.
     /// </summary>
-    public static float EaseIn(float factor)
+    public static float EaseIn(this float factor)
     {
         return Mathf.Sin(Mathf.PI * 3 / 2 + factor * Mathf.PI / 2) + 1f;
     }
 
-    public static float EaseInOut(float factor)
+    public static float EaseInOut(this float factor)
     {
         // Half-cosine S-curve: 0 at 0, 0.5 at 0.5, 1 at 1.
         return (Mathf.Sin(Mathf.PI * 3 / 2 + factor * Mathf.PI) + 1f) / 2f;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ProtoMemory;
 
 /// <summary>
 /// Moves only between level.DodgeSpots, tracked by dodgeSpotIndex. Rolls go to a neighbouring spot
@@ -71,7 +70,7 @@ public class Twig : PlayerRalradex
 		}
 		else if (flashAmount>0) 
 		{
-			flashAmount.Step(0.02f*manager.tStep);
+			flashAmount.Step(0.02f*manager.tStep, 0f);
 			render.material.SetFloat("_FlashAmount",flashAmount);
 			renderArm.material.SetFloat("_FlashAmount",flashAmount);
 		}

@@ -326,7 +326,7 @@ public class VarioBro : MonoBehaviour
 
                 // pos gets the start-to-target point for actionFactor, so the slide ends exactly
                 // on posTarget.
-                pos = Geom.Linear(pos, posStart, posTarget, actionFactor);
+                pos = NumExtensions.Linear(pos, posStart, posTarget, actionFactor);
             }
         }
 
@@ -469,7 +469,7 @@ public class VarioBro : MonoBehaviour
                     }
                 }
 
-                pos = Geom.Linear(pos, posStart, posTarget, actionFactor);
+                pos = NumExtensions.Linear(pos, posStart, posTarget, actionFactor);
             }
         }
 

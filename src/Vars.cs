@@ -1,5 +1,4 @@
 using UnityEngine;
-using ShapesRuntime;
 using UnityEngine.SceneManagement;
 
 public static class Vars

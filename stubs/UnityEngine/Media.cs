@@ -33,7 +33,7 @@ namespace UnityEngine.Video
         [NonSerialized] bool playing;
         [NonSerialized] float started;
 
-        public VideoClip clip { get; set; }
+        public VideoClip clip { get; set; } = new VideoClip();
         public bool isPrepared { get; private set; }
         public float targetCameraAlpha { get; set; } = 1f;
         public double length => clip?.length ?? 0;

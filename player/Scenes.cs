@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+/// <summary>
+/// What each scene holds, registered with the engine stand-in by the name the game loads it by: the game's own root
+/// objects. Everything a scene or asset would also have held is left to the stand-in's blank placeholders.
+/// </summary>
+public static class Scenes
+{
+    public const string BootScene = "Boot";
+    static string DataFile(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
+
+    /// <summary>Registers every scene and loads the boot scene.</summary>
+    public static void Boot()
+    {
+        Engine.Reset();
+        Directory.CreateDirectory(Path.Combine(Application.dataPath, "..", "MP3"));
+        Register();
+        Engine.Boot(BootScene);
+    }
+
+    public static void Register()
+    {
+        Engine.RegisterScene(BootScene, BuildBoot);
+        Engine.RegisterScene("Menu", () => Level(typeof(MenuManager)));
+        Engine.RegisterScene("Trophies", () => Level(typeof(TrophyManager)));
+        Engine.RegisterScene("MovieIntro", () => Movie("Level01"));
+        Engine.RegisterScene("MovieVarioDefeat", () => Movie("LevelEndless"));
+        Engine.RegisterScene("MovingEnding", () => Movie("GameOverV2"));
+        Engine.RegisterScene("MovingEndingSecret", () => Movie("GameOverV2"));
+        Engine.RegisterScene("Level01", () => Stage());
+        Engine.RegisterScene("Level02_Elevator", () => Stage(typeof(LevelManager_Elevator)));
+        Engine.RegisterScene("LevelBossVario", () => Stage(typeof(LevelManager_VarioBoss), typeof(BossStone)));
+        Engine.RegisterScene("LevelEndless", () => Stage(typeof(LevelManager_Endless)));
+        Engine.RegisterScene("Level_Survival", () => Stage(typeof(LevelManager_Survival)));
+        Engine.RegisterScene("GameOverV2", () => Level(typeof(DeadScreen), typeof(ScoreTable), typeof(DemoGameover)));
+    }
+
+    static GameObject Obj(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        foreach (Type t in components) go.AddComponent(t);
+        return go;
+    }
+
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+    static void Camera() => Obj("Main Camera", typeof(Camera)).tag = "MainCamera";
+
+    static void Level(params Type[] roots)
+    {
+        Camera();
+        foreach (Type t in roots) Obj(t.Name, t);
+    }
+
+    static void Stage(params Type[] roots)
+    {
+        Level(roots);
+        Obj("GameManager", typeof(GameManager));
+        Obj("Savant", typeof(Savant), typeof(CircleCollider2D));
+        Obj("Cutscene", typeof(Cutscene));
+    }
+
+    static void Movie(string next)
+    {
+        Camera();
+        var player = Obj("IntroPlayer", typeof(IntroPlayer)).GetComponent<IntroPlayer>();
+        Set(player, "nextScene", next);
+        Set(player, "skippable", true);
+    }
+
+    static void BuildBoot()
+    {
+        Camera();
+        GameObject master = Obj("GameMaster", typeof(GameMaster), typeof(InputController), typeof(PlayerInput),
+            typeof(TranslationMaster), typeof(MusicManager), typeof(SteamManager), typeof(SteamScript));
+
+        InputActionAsset asset = InputActionAsset.FromJson(File.ReadAllText(DataFile("Controls.inputactions")));
+        master.GetComponent<PlayerInput>().actions = asset;
+        var input = master.GetComponent<InputController>();
+        Set(input, "inputActions", asset);
+        Wire(asset, "Move", input.SetMove);
+        Wire(asset, "Look", input.SetAim);
+        Wire(asset, "Grab", input.SetGrab);
+        Wire(asset, "Power", input.SetPower);
+        Wire(asset, "Jump", input.SetJump);
+        Wire(asset, "Start", input.SetStart);
+        Wire(asset, "Confirm", input.SetConfirm);
+        Wire(asset, "Back", input.SetBack);
+        Wire(asset, "Shoot", input.SetShoot);
+        Wire(asset, "Repeat", input.SetRepeat);
+        Wire(asset, "ResetPlaylist", input.SetResetPlaylist);
+
+        var english = ScriptableObject.CreateInstance<SO_Localization>();
+        english.localeID = "en";
+        english.localization = new TextAsset(File.ReadAllText(DataFile("English.txt")));
+        master.GetComponent<TranslationMaster>().localizations = new[] { english };
+
+        Obj("Logo", typeof(CalbeRiaLogo));
+    }
+
+    /// <summary>PlayerInput's "Invoke Unity Events" wiring, as the boot scene would hold it.</summary>
+    static void Wire(InputActionAsset asset, string action, Action<InputAction.CallbackContext> handler)
+    {
+        InputAction a = asset["Player/" + action];
+        a.started += handler;
+        a.performed += handler;
+        a.canceled += handler;
+    }
+}

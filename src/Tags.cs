@@ -1,0 +1,7 @@
+/// <summary>
+/// GameObject tag names.
+/// </summary>
+public static class Tags
+{
+    public const string DangerBullet = "DangerBullet";
+}

@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Boots the game through the start's scene registry in a fresh data folder and steps it.</summary>
+public static class Game
+{
+    public static string NewDataFolder()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static void Boot(string data = null)
+    {
+        Engine.SetDataPath(data ?? NewDataFolder());
+        Scenes.Boot();
+    }
+
+    public static void Frames(int n, params string[] keys)
+    {
+        VirtualInput.Hold(keys);
+        for (int i = 0; i < n; i++) Engine.Step();
+    }
+
+    public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+}
