@@ -61,6 +61,8 @@ public static class Scenes
     {
         Level(roots);
         Obj("GameManager", typeof(GameManager));
+        foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD) })
+            Obj(t.Name, t);
         Obj("Savant", typeof(Savant), typeof(CircleCollider2D));
         Obj("Cutscene", typeof(Cutscene));
     }

@@ -336,6 +336,9 @@ namespace UnityEngine
             while (queue.Count > 0)
             {
                 var (target, owner, depth) = queue.Dequeue();
+                if (target is Component)
+                    foreach (Type t in Fetched(target.GetType()))
+                        if (!owner.components.Any(c => t.IsInstanceOfType(c))) owner.AddInternal((Component)Activator.CreateInstance(Concrete(t), true));
                 var used = new HashSet<Component>();
                 foreach (FieldInfo f in Serialized(target.GetType()))
                 {
@@ -363,7 +366,7 @@ namespace UnityEngine
             if (t.IsArray && t.GetArrayRank() == 1)
             {
                 var a = (Array)v;
-                if (a == null || a.Length == 0) a = Array.CreateInstance(t.GetElementType(), 3);
+                if (a == null || a.Length == 0) a = Array.CreateInstance(t.GetElementType(), 10);
                 for (int i = 0; i < a.Length; i++)
                     a.SetValue(FillValue(t.GetElementType(), a.GetValue(i), name + i, owner, depth, shared, null, queue), i);
                 return a;
@@ -372,7 +375,7 @@ namespace UnityEngine
             {
                 var l = (IList)(v ?? Activator.CreateInstance(t));
                 Type e = t.GetGenericArguments()[0];
-                if (l.Count == 0) for (int i = 0; i < 3; i++) l.Add(e.IsValueType ? Activator.CreateInstance(e) : null);
+                if (l.Count == 0) for (int i = 0; i < 10; i++) l.Add(e.IsValueType ? Activator.CreateInstance(e) : null);
                 for (int i = 0; i < l.Count; i++) l[i] = FillValue(e, l[i], name + i, owner, depth, shared, null, queue);
                 return l;
             }
@@ -388,7 +391,12 @@ namespace UnityEngine
         static Object Resolve(Type t, string name, GameObject owner, int depth, Dictionary<Type, Component> shared,
             HashSet<Component> used, Queue<(object, GameObject, int)> queue)
         {
-            if (t == typeof(GameObject)) return Placeholder(name, owner);
+            if (t == typeof(GameObject))
+            {
+                GameObject blank = Placeholder(name, owner);
+                blank.AddInternal(new SpriteRenderer());
+                return blank;
+            }
             if (t == typeof(Transform))
             {
                 var p = new GameObject(name);
@@ -445,6 +453,36 @@ namespace UnityEngine
         {
             if (!t.IsAbstract) return t;
             return t.Assembly.GetTypes().FirstOrDefault(x => t.IsAssignableFrom(x) && !x.IsAbstract && x.GetConstructor(All, null, Type.EmptyTypes, null) != null);
+        }
+
+        static readonly Dictionary<Type, List<Type>> fetched = new Dictionary<Type, List<Type>>();
+
+        /// <summary>The engine components a script's own code asks its object for (GetComponent/TryGetComponent), read
+        /// from its IL: a prefab or scene object would have held them.</summary>
+        static List<Type> Fetched(Type type)
+        {
+            if (fetched.TryGetValue(type, out List<Type> list)) return list;
+            list = new List<Type>();
+            for (Type s = type; s != null && s.Assembly != stubs; s = s.BaseType)
+                foreach (Type t in new[] { s }.Concat(s.GetNestedTypes(BindingFlags.NonPublic)))
+                    foreach (MethodBase m in t.GetMethods(All | BindingFlags.DeclaredOnly))
+                    {
+                        byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                        for (int i = 0; il != null && i + 4 < il.Length; i++)
+                        {
+                            if (il[i] != 0x28 && il[i] != 0x6F) continue;
+                            MethodBase callee;
+                            try { callee = t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1)); }
+                            catch (Exception) { continue; }
+                            if (callee.IsGenericMethod && (callee.Name == "GetComponent" || callee.Name == "TryGetComponent"))
+                            {
+                                Type c = callee.GetGenericArguments()[0];
+                                if (c.Assembly == stubs && typeof(Component).IsAssignableFrom(c) && c != typeof(Transform) && !list.Contains(c)) list.Add(c);
+                            }
+                        }
+                    }
+            fetched[type] = list;
+            return list;
         }
 
         static bool HasTrigger(Type t) =>
