@@ -24,6 +24,7 @@ public static class Scenes
 
     public static void Register()
     {
+        Engine.PrefabData = c => { if (c is EnemyBase e && e.HP == 0) e.HP = 1; };
         Engine.RegisterScene(BootScene, BuildBoot);
         Engine.RegisterScene("Menu", () => Level(typeof(MenuManager)));
         Engine.RegisterScene("Trophies", () => Level(typeof(TrophyManager)));
@@ -82,8 +83,9 @@ public static class Scenes
             typeof(TranslationMaster), typeof(MusicManager), typeof(SteamManager), typeof(SteamScript));
 
         InputActionAsset asset = InputActionAsset.FromJson(File.ReadAllText(DataFile("Controls.inputactions")));
-        master.GetComponent<PlayerInput>().actions = asset;
         var input = master.GetComponent<InputController>();
+        master.GetComponent<PlayerInput>().actions = asset;
+        master.GetComponent<PlayerInput>().onControlsChanged += p => input.OnInputChanged();
         Set(input, "inputActions", asset);
         Wire(asset, "Move", input.SetMove);
         Wire(asset, "Look", input.SetAim);

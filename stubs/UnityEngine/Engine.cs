@@ -46,7 +46,7 @@ namespace UnityEngine
         /// <summary>Removes every object and resets time, for a fresh boot in the same process.</summary>
         public static void Reset()
         {
-            foreach (GameObject g in Live.ToList()) g.destroyed = true;
+            foreach (GameObject g in Live.Where(g => g.transform.parent is null).ToList()) DestroyNow(g);
             Live.Clear(); toDestroy.Clear(); toStart.Clear(); touching.Clear(); mouseOver.Clear();
             pendingScene = null; pendingAsync = null; fixedAccum = 0; ActiveScene = "";
             Time.Reset();
@@ -56,6 +56,9 @@ namespace UnityEngine
         public static void Boot(string scene) => SwitchScene(scene);
 
         public static bool QuitRequested { get; internal set; }
+
+        /// <summary>Set by the start: the values a blank placeholder of a game class gets that its prefab would have held.</summary>
+        public static Action<Component> PrefabData;
 
         public static IEnumerable<GameObject> Objects => Live.Where(g => !g.destroyed);
 
@@ -428,7 +431,8 @@ namespace UnityEngine
                 if (depth >= 3) return null;
                 GameObject ph = Placeholder(name, owner);
                 Component comp = ph.AddInternal((Component)Activator.CreateInstance(concrete, true));
-                if (HasTrigger(concrete)) ph.AddInternal(new CircleCollider2D());
+                if (!Fetched(concrete).Any(f => typeof(Collider2D).IsAssignableFrom(f))) ph.AddInternal(new CircleCollider2D());
+                PrefabData?.Invoke(comp);
                 shared[t] = comp;
                 queue.Enqueue((comp, ph, depth + 1));
                 return comp;
@@ -484,9 +488,6 @@ namespace UnityEngine
             fetched[type] = list;
             return list;
         }
-
-        static bool HasTrigger(Type t) =>
-            t.GetMethods(All).Any(m => m.Name == "OnTriggerEnter2D" || m.Name == "OnTriggerStay2D");
 
         // ---------------------------------------------------------------- Instantiate
 
