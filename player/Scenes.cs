@@ -8,7 +8,7 @@ using UnityEngine.InputSystem;
 /// What each scene holds, registered with the engine stand-in by the name the game loads it by: the game's own root
 /// objects. Everything a scene or asset would also have held is left to the stand-in's blank placeholders.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
     public const string BootScene = "Boot";
     static string DataFile(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
@@ -26,8 +26,8 @@ public static class Scenes
     {
         Engine.PrefabData = c => { if (c is EnemyBase e && e.HP == 0) e.HP = 1; };
         Engine.RegisterScene(BootScene, BuildBoot);
-        Engine.RegisterScene("Menu", () => Level(typeof(MenuManager)));
-        Engine.RegisterScene("Trophies", () => Level(typeof(TrophyManager)));
+        Engine.RegisterScene("Menu", BuildMenu);
+        Engine.RegisterScene("Trophies", BuildTrophies);
         Engine.RegisterScene("MovieIntro", () => Movie("Level01"));
         Engine.RegisterScene("MovieVarioDefeat", () => Movie("LevelEndless"));
         Engine.RegisterScene("MovingEnding", () => Movie("GameOverV2"));
@@ -37,7 +37,7 @@ public static class Scenes
         Engine.RegisterScene("LevelBossVario", () => Stage(typeof(LevelManager_VarioBoss), typeof(BossStone)));
         Engine.RegisterScene("LevelEndless", () => Stage(typeof(LevelManager_Endless)));
         Engine.RegisterScene("Level_Survival", () => Stage(typeof(LevelManager_Survival)));
-        Engine.RegisterScene("GameOverV2", () => Level(typeof(DeadScreen), typeof(ScoreTable), typeof(DemoGameover)));
+        Engine.RegisterScene("GameOverV2", BuildGameOver);
     }
 
     static GameObject Obj(string name, params Type[] components)
@@ -56,24 +56,6 @@ public static class Scenes
     {
         Camera();
         foreach (Type t in roots) Obj(t.Name, t);
-    }
-
-    static void Stage(params Type[] roots)
-    {
-        Level(roots);
-        Obj("GameManager", typeof(GameManager));
-        foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD) })
-            Obj(t.Name, t);
-        Obj("Savant", typeof(Savant), typeof(CircleCollider2D));
-        Obj("Cutscene", typeof(Cutscene));
-    }
-
-    static void Movie(string next)
-    {
-        Camera();
-        var player = Obj("IntroPlayer", typeof(IntroPlayer)).GetComponent<IntroPlayer>();
-        Set(player, "nextScene", next);
-        Set(player, "skippable", true);
     }
 
     static void BuildBoot()

@@ -155,8 +155,7 @@ namespace UnityEngine
     {
         public float orthographicSize { get; set; } = 5f;
 
-        public static Camera main =>
-            Engine.Live.Where(g => g.activeInHierarchy && g.tagValue == "MainCamera").SelectMany(g => g.components).OfType<Camera>().FirstOrDefault(c => c.enabledValue);
+        public static Camera main => Engine.MainCamera;
 
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
@@ -170,53 +169,58 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public Vector2 offset { get; set; }
-        internal Vector2 Center
-        {
-            get
-            {
-                Vector3 s = transform.LossyScale;
-                return transform.position + new Vector3(offset.x * s.x, offset.y * s.y);
-            }
-        }
-        internal Vector2 Scale => new Vector2(Math.Abs(transform.LossyScale.x), Math.Abs(transform.LossyScale.y));
-        internal virtual float Radius => -1f;
-        internal virtual Vector2 HalfSize => Vector2.one * Radius;
 
-        internal bool Overlaps(Collider2D o)
+        internal struct Shape
         {
-            Vector2 a = Center, b = o.Center;
-            if (Radius >= 0 && o.Radius >= 0) return Vector2.Distance(a, b) <= Radius + o.Radius;
-            if (Radius >= 0) return BoxCircle(b, o.HalfSize, a, Radius);
-            if (o.Radius >= 0) return BoxCircle(a, HalfSize, b, o.Radius);
-            return Math.Abs(a.x - b.x) <= HalfSize.x + o.HalfSize.x && Math.Abs(a.y - b.y) <= HalfSize.y + o.HalfSize.y;
+            public Vector2 c, h;
+            public float r;
         }
 
-        static bool BoxCircle(Vector2 c, Vector2 h, Vector2 p, float r)
+        internal Shape World()
         {
-            float dx = Math.Max(Math.Abs(p.x - c.x) - h.x, 0), dy = Math.Max(Math.Abs(p.y - c.y) - h.y, 0);
+            Vector3 s = transform.LossyScale, p = transform.position;
+            var scale = new Vector2(Math.Abs(s.x), Math.Abs(s.y));
+            float r = RadiusFor(scale);
+            return new Shape { c = new Vector2(p.x + offset.x * s.x, p.y + offset.y * s.y), r = r, h = r >= 0 ? new Vector2(r, r) : HalfFor(scale) };
+        }
+
+        internal virtual float RadiusFor(Vector2 scale) => -1f;
+        internal virtual Vector2 HalfFor(Vector2 scale) => Vector2.zero;
+
+        internal static bool Overlap(Shape a, Shape b)
+        {
+            if (a.r >= 0 && b.r >= 0) return Vector2.Distance(a.c, b.c) <= a.r + b.r;
+            if (a.r >= 0) return BoxCircle(b, a.c, a.r);
+            if (b.r >= 0) return BoxCircle(a, b.c, b.r);
+            return Math.Abs(a.c.x - b.c.x) <= a.h.x + b.h.x && Math.Abs(a.c.y - b.c.y) <= a.h.y + b.h.y;
+        }
+
+        static bool BoxCircle(Shape box, Vector2 p, float r)
+        {
+            float dx = Math.Max(Math.Abs(p.x - box.c.x) - box.h.x, 0), dy = Math.Max(Math.Abs(p.y - box.c.y) - box.h.y, 0);
             return dx * dx + dy * dy <= r * r;
         }
 
-        internal bool Contains(Vector2 p) => Radius >= 0 ? Vector2.Distance(p, Center) <= Radius
-            : Math.Abs(p.x - Center.x) <= HalfSize.x && Math.Abs(p.y - Center.y) <= HalfSize.y;
+        internal bool Overlaps(Collider2D o) => Overlap(World(), o.World());
+        internal bool Contains(Vector2 p) => Overlap(World(), new Shape { c = p, r = 0 });
     }
 
     public sealed class CircleCollider2D : Collider2D
     {
         public float radius { get; set; } = 0.5f;
-        internal override float Radius => radius * Math.Max(Scale.x, Scale.y);
+        internal override float RadiusFor(Vector2 scale) => radius * Math.Max(scale.x, scale.y);
     }
 
     public sealed class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        internal override Vector2 HalfSize => new Vector2(size.x * Scale.x / 2f, size.y * Scale.y / 2f);
+        internal override Vector2 HalfFor(Vector2 scale) => new Vector2(size.x * scale.x / 2f, size.y * scale.y / 2f);
     }
 
     public sealed class CapsuleCollider2D : Collider2D
     {
         internal Vector2 size = new Vector2(0.5f, 1f);
-        internal override Vector2 HalfSize => new Vector2(size.x * Scale.x / 2f, size.y * Scale.y / 2f);
+        internal override Vector2 HalfFor(Vector2 scale) => new Vector2(size.x * scale.x / 2f, size.y * scale.y / 2f);
     }
 
     public struct ContactFilter2D

@@ -17,6 +17,9 @@ namespace UnityEngine
         static readonly Assembly stubs = typeof(Engine).Assembly;
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         internal static readonly List<GameObject> Live = new List<GameObject>();
+        static readonly List<MonoBehaviour> scripts = new List<MonoBehaviour>();
+        static readonly List<Collider2D> colliders = new List<Collider2D>();
+        static Camera mainCamera;
         static readonly List<Object> toDestroy = new List<Object>();
         static readonly List<MonoBehaviour> toStart = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
@@ -47,7 +50,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject g in Live.Where(g => g.transform.parent is null).ToList()) DestroyNow(g);
-            Live.Clear(); toDestroy.Clear(); toStart.Clear(); touching.Clear(); mouseOver.Clear();
+            Live.Clear(); scripts.Clear(); colliders.Clear(); toDestroy.Clear(); toStart.Clear(); touching.Clear(); mouseOver.Clear();
             pendingScene = null; pendingAsync = null; fixedAccum = 0; ActiveScene = "";
             Time.Reset();
         }
@@ -61,6 +64,22 @@ namespace UnityEngine
         public static Action<Component> PrefabData;
 
         public static IEnumerable<GameObject> Objects => Live.Where(g => !g.destroyed);
+
+        internal static void Added(Component c)
+        {
+            if (c is MonoBehaviour mb) scripts.Add(mb);
+            else if (c is Collider2D col) colliders.Add(col);
+        }
+
+        internal static Camera MainCamera
+        {
+            get
+            {
+                if (mainCamera is null || mainCamera.destroyed || !mainCamera.isActiveAndEnabled || mainCamera.go.tagValue != "MainCamera")
+                    mainCamera = Live.Where(g => g.activeInHierarchy && g.tagValue == "MainCamera").SelectMany(g => g.components).OfType<Camera>().FirstOrDefault(c => c.enabledValue);
+                return mainCamera;
+            }
+        }
 
         internal static void Register(GameObject g)
         {
@@ -92,8 +111,7 @@ namespace UnityEngine
             EndOfFrame();
         }
 
-        static IEnumerable<MonoBehaviour> Behaviours() =>
-            Live.ToList().SelectMany(g => g.components.ToList()).OfType<MonoBehaviour>().Where(m => !m.destroyed && m.awoken);
+        static IEnumerable<MonoBehaviour> Behaviours() => scripts.Where(m => !m.destroyed && m.awoken).ToList();
 
         static List<MonoBehaviour> Running() => Behaviours().Where(m => m.started && m.isActiveAndEnabled).ToList();
 
@@ -111,6 +129,8 @@ namespace UnityEngine
 
         static void EndOfFrame()
         {
+            scripts.RemoveAll(m => m.destroyed);
+            colliders.RemoveAll(c => c.destroyed);
             while (toDestroy.Count > 0)
             {
                 Object o = toDestroy[0];
@@ -317,13 +337,14 @@ namespace UnityEngine
             foreach (GameObject g in Live.Where(g => g.transform.parent is null && !Persistent(g)).ToList()) DestroyNow(g);
             touching.Clear();
             ActiveScene = name;
+            int first = Live.Count;
             building = new List<GameObject>();
             try { scenes[name](); }
             catch (Exception ex) { LogException(ex); }
             List<GameObject> built = building;
             building = null;
             Fill(built);
-            foreach (GameObject g in built.Where(g => g.activeInHierarchy).ToList())
+            foreach (GameObject g in Live.Skip(first).Where(g => g.activeInHierarchy).ToList())
                 foreach (Component c in g.components.ToList()) Awaken(c);
         }
 
@@ -415,25 +436,22 @@ namespace UnityEngine
                 if (concrete == null) return null;
                 if (concrete.Assembly == stubs)
                 {
-                    GameObject holder = owner;
-                    if (owner.components.Any(c => t.IsInstanceOfType(c)))
-                    {
-                        holder = new GameObject(name);
-                        holder.transform.SetParent(owner.transform, false);
-                    }
+                    var holder = new GameObject(name);
+                    holder.transform.SetParent(owner.transform, false);
                     Component added = holder.AddInternal((Component)Activator.CreateInstance(concrete, true));
                     used?.Add(added);
                     return added;
                 }
-                Component found = Live.Where(g => !g.destroyed && !g.isPlaceholder).SelectMany(g => g.components).FirstOrDefault(c => t.IsInstanceOfType(c));
+                // Array elements each get their own placeholder; a single reference gets the scene's object of that type.
+                Component found = used == null ? null : Live.Where(g => !g.destroyed && !g.isPlaceholder).SelectMany(g => g.components).FirstOrDefault(c => t.IsInstanceOfType(c));
                 if (found != null) return found;
-                if (shared.TryGetValue(t, out Component s)) return s;
+                if (used != null && shared.TryGetValue(t, out Component s)) return s;
                 if (depth >= 3) return null;
                 GameObject ph = Placeholder(name, owner);
                 Component comp = ph.AddInternal((Component)Activator.CreateInstance(concrete, true));
                 if (!Fetched(concrete).Any(f => typeof(Collider2D).IsAssignableFrom(f))) ph.AddInternal(new CircleCollider2D());
                 PrefabData?.Invoke(comp);
-                shared[t] = comp;
+                if (used != null) shared[t] = comp;
                 queue.Enqueue((comp, ph, depth + 1));
                 return comp;
             }
@@ -575,18 +593,19 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- triggers and mouse
 
-        internal static IEnumerable<Collider2D> Colliders() =>
-            Live.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Collider2D>().Where(c => c.enabledValue && !c.destroyed);
+        internal static IEnumerable<Collider2D> Colliders() => colliders.Where(c => c.enabledValue && !c.destroyed && c.go.activeInHierarchy);
 
         static void Triggers()
         {
-            var cols = Colliders().ToList();
+            var cols = Colliders().Select(c => (c, shape: c.World())).OrderBy(x => x.shape.c.x - x.shape.h.x).ToList();
             var now = new Dictionary<(Collider2D, Collider2D), bool>();
             for (int i = 0; i < cols.Count; i++)
                 for (int j = i + 1; j < cols.Count; j++)
                 {
-                    Collider2D a = cols[i], b = cols[j];
-                    if (a.go == b.go || !a.Overlaps(b)) continue;
+                    var (a, sa) = cols[i];
+                    var (b, sb) = cols[j];
+                    if (sb.c.x - sb.h.x > sa.c.x + sa.h.x) break;
+                    if (a.go == b.go || !Collider2D.Overlap(sa, sb)) continue;
                     now[(a, b)] = true;
                 }
             foreach (var pair in now.Keys)

@@ -77,6 +77,7 @@ namespace UnityEngine
         {
             c.go = this;
             components.Add(c);
+            Engine.Added(c);
             return c;
         }
 
