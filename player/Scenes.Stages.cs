@@ -6,7 +6,7 @@ public static partial class Scenes
     static void Stage(params Type[] roots)
     {
         Level(roots);
-        Obj("GameManager", typeof(GameManager));
+        Obj("GameManager", typeof(GameManager)).tag = "GameManager";
         foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD) })
             Obj(t.Name, t);
         Obj("Savant", typeof(Savant), typeof(CircleCollider2D));

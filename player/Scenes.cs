@@ -24,7 +24,7 @@ public static partial class Scenes
 
     public static void Register()
     {
-        Engine.PrefabData = c => { if (c is EnemyBase e && e.HP == 0) e.HP = 1; };
+        Engine.PrefabData = PrefabData;
         Engine.RegisterScene(BootScene, BuildBoot);
         Engine.RegisterScene("Menu", BuildMenu);
         Engine.RegisterScene("Trophies", BuildTrophies);
@@ -38,6 +38,25 @@ public static partial class Scenes
         Engine.RegisterScene("LevelEndless", () => Stage(typeof(LevelManager_Endless)));
         Engine.RegisterScene("Level_Survival", () => Stage(typeof(LevelManager_Survival)));
         Engine.RegisterScene("GameOverV2", BuildGameOver);
+    }
+
+    /// <summary>What a prefab holds that a blank placeholder lacks: an enemy's hit points and the tags the code finds objects by.</summary>
+    static void PrefabData(Component c)
+    {
+        if (c is EnemyBase e && e.HP == 0) e.HP = 1;
+        c.tag = c switch
+        {
+            BossBase or BossLaserShark or BossStone => "Boss",
+            EnemyBase => "Enemy",
+            DangerBullet => "DangerBullet",
+            Hurtable => "Hurtable",
+            Bolt => "Bolt",
+            SpecialShot => "Bullet",
+            EnemyCluster => "Cluster",
+            PlatePiece => "PlatePiece",
+            ScoreFX => "ScoreFX",
+            _ => c.tag,
+        };
     }
 
     static GameObject Obj(string name, params Type[] components)

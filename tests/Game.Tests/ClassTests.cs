@@ -1,0 +1,69 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The game's own classes that src/ lacked, reached the way the game reaches them.</summary>
+public class ClassTests
+{
+    static GameManager Stage()
+    {
+        Game.Boot();
+        Game.Frames(200);
+        SceneManager.LoadScene("Level02_Elevator");
+        Game.Frames(2);
+        return Object.FindObjectOfType<GameManager>();
+    }
+
+    [Fact]
+    public void BlackHoleDrainsABoltThatEntersIt()
+    {
+        GameManager gm = Stage();
+        var hole = new GameObject("hole").AddComponent<BlackHole>();
+        hole.gameObject.AddComponent<CircleCollider2D>();
+        hole.manager = gm;
+        hole.SetPos(new Vector2(3, 3));
+        Bolt prefab = (Bolt)typeof(Savant).GetField("Prefab_Bolt", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Object.FindObjectOfType<Savant>());
+        Bolt bolt = Object.Instantiate(prefab, new Vector3(3.3f, 3), Quaternion.identity);
+        bolt.Init(gm, 0, bolt.transform.position);
+        Game.Frames(20);
+        Assert.False(bolt.gameObject.activeSelf && bolt != null);
+    }
+
+    [Fact]
+    public void AudioSyncScaleBeatsWhenTheSpectrumPassesItsBias()
+    {
+        Game.Boot();
+        var ring = new GameObject("ring").AddComponent<AudioSyncScale>();
+        ring.bias = 5f;
+        ring.timeToBeat = 0.1f;
+        ring.beatScale = new Vector3(2, 2, 1);
+        ring.restScale = Vector3.one;
+        PropertyInfo spectrum = typeof(AudioSpectrum).GetProperty("spectrumValue");
+        spectrum.SetValue(null, 4f);
+        Game.Frames(3);
+        Assert.Equal(1f, ring.transform.localScale.x);
+        spectrum.SetValue(null, 6f);
+        Game.Frames(3);
+        Assert.True(ring.transform.localScale.x > 1.2f);
+        spectrum.SetValue(null, 0f);
+    }
+
+    [Fact]
+    public void TimeAttackClearSavesTheTimeOfTheStageTheLevelNamed()
+    {
+        GameInfo.gameplaymode = GamePlayMode.TimeAttack;
+        try
+        {
+            GameManager gm = Stage();
+            Assert.Equal(1, AutosplitData.levelIndex);
+            GameInfo.stageTimes = new float[10];
+            GameInfo.gamemaster.stageTime = 42f;
+            gm.ClearScreen();
+            Assert.Equal(42f, GameInfo.stageTimes[1]);
+            Assert.Equal(0f, GameInfo.stageTimes.Sum() - 42f);
+        }
+        finally { GameInfo.gameplaymode = GamePlayMode.Normal; }
+    }
+}
