@@ -29,4 +29,14 @@ public static class Game
     }
 
     public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+    /// <summary>Boots to the menu, then loads a stage as the menu's shortcut keys do, and returns its GameManager.</summary>
+    public static GameManager Stage(string scene = "Level02_Elevator")
+    {
+        Boot();
+        Frames(200);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        Frames(2);
+        return UnityEngine.Object.FindObjectOfType<GameManager>();
+    }
 }

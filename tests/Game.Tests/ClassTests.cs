@@ -7,19 +7,10 @@ using Xunit;
 /// <summary>The game's own classes that src/ lacked, reached the way the game reaches them.</summary>
 public class ClassTests
 {
-    static GameManager Stage()
-    {
-        Game.Boot();
-        Game.Frames(200);
-        SceneManager.LoadScene("Level02_Elevator");
-        Game.Frames(2);
-        return Object.FindObjectOfType<GameManager>();
-    }
-
     [Fact]
     public void BlackHoleDrainsABoltThatEntersIt()
     {
-        GameManager gm = Stage();
+        GameManager gm = Game.Stage();
         var hole = new GameObject("hole").AddComponent<BlackHole>();
         hole.gameObject.AddComponent<CircleCollider2D>();
         hole.manager = gm;
@@ -56,7 +47,7 @@ public class ClassTests
         GameInfo.gameplaymode = GamePlayMode.TimeAttack;
         try
         {
-            GameManager gm = Stage();
+            GameManager gm = Game.Stage();
             Assert.Equal(1, AutosplitData.levelIndex);
             GameInfo.stageTimes = new float[10];
             GameInfo.gamemaster.stageTime = 42f;

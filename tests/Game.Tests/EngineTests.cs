@@ -10,15 +10,6 @@ public class EngineTests
     static T Field<T>(object o, string name) =>
         (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
 
-    static GameManager Stage()
-    {
-        Game.Boot();
-        Game.Frames(200);
-        SceneManager.LoadScene("Level02_Elevator");
-        Game.Frames(2);
-        return Object.FindObjectOfType<GameManager>();
-    }
-
     [Fact]
     public void GameMasterSurvivesASceneLoadWhileTheSceneGoes()
     {
@@ -35,7 +26,7 @@ public class EngineTests
     [Fact]
     public void InstantiatedBoltIsItsOwnCopyAndAwakeRunsAtOnce()
     {
-        GameManager gm = Stage();
+        GameManager gm = Game.Stage();
         Bolt prefab = Field<Bolt>(Object.FindObjectOfType<Savant>(), "Prefab_Bolt");
         Bolt bolt = Object.Instantiate(prefab, new Vector3(1, 2), Quaternion.identity);
         Assert.Equal(new Vector3(1, 2), bolt.transform.position);
@@ -49,7 +40,7 @@ public class EngineTests
     [Fact]
     public void BoltEnteringAnEnemyHitsIt()
     {
-        GameManager gm = Stage();
+        GameManager gm = Game.Stage();
         Game.Frames(120);
         EnemyBase enemy = Object.FindObjectsOfType<EnemyBase>().First(e => e.HP > 0);
         int hp = enemy.HP;
