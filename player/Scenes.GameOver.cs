@@ -1,7 +1,59 @@
 using System;
+using TMPro;
 using UnityEngine;
 
 public static partial class Scenes
 {
-    static void BuildGameOver() => Level(typeof(DeadScreen), typeof(ScoreTable), typeof(DemoGameover));
+    /// <summary>
+    /// The dead screen's texts, the score table's four lines (above the screen until it drops in) and the game-over menu
+    /// (hidden until the table is continued): its two buttons (retry, quit) and five global and five friends rows.
+    /// </summary>
+    static void BuildGameOver()
+    {
+        Level(typeof(DeadScreen), typeof(FlashEffect));
+        GameObject table = Obj("ScoreTable", typeof(ScoreTable)), menu = Obj("DemoGameover", typeof(DemoGameover));
+        table.transform.position = new Vector3(0, 15, 0);
+        var score = table.GetComponent<ScoreTable>();
+        var dead = UnityEngine.Object.FindObjectOfType<DeadScreen>();
+        TextMeshPro results = Label(table, "Results", 0, 3), next = Label(table, "Continue", 0, -3);
+        next.enabled = false;
+        Set(score, "isGameoverTable", true);
+        foreach (var (field, text) in new[] { ("txtResults", results), ("txtContinue", next) })
+        {
+            Set(score, field, text);
+            Set(dead, field, text);
+        }
+        string[] lines = { "lineScore", "lineHits", "lineTime", "lineTotal" };
+        for (int i = 0; i < lines.Length; i++)
+            Set(score, lines[i], Child(table, lines[i], 0, 1.5f - i, typeof(ScoreLine)).GetComponent<ScoreLine>());
+
+        var demo = menu.GetComponent<DemoGameover>();
+        TextMeshPro retry = Label(menu, "Retry", 0, -2.5f), quit = Label(menu, "Quit", 0, -3.2f);
+        Set(demo, "btn", new[] { retry, quit });
+        Set(dead, "txtRetry", retry);
+        Set(dead, "txtQuit", quit);
+        Rows(demo, "Global", "AllTime", -4);
+        Rows(demo, "Friends", "Friends", 4);
+        menu.SetActive(false);
+    }
+
+    /// <summary>Five ScorescreenEntry rows whose name and score texts are also the menu's text rows.</summary>
+    static void Rows(DemoGameover demo, string entries, string texts, float x)
+    {
+        var rows = new ScorescreenEntry[5];
+        TextMeshPro[] names = new TextMeshPro[5], scores = new TextMeshPro[5];
+        for (int i = 0; i < 5; i++)
+        {
+            GameObject row = Child(demo.gameObject, entries + i, x, 2 - 0.6f * i, typeof(ScorescreenEntry));
+            rows[i] = row.GetComponent<ScorescreenEntry>();
+            Set(rows[i], "txtName", names[i] = Label(row, "Name", -1.5f, 0));
+            Set(rows[i], "txtScore", scores[i] = Label(row, "Score", 1.5f, 0));
+        }
+        Set(demo, "scores" + entries, rows);
+        Set(demo, "txtNames" + texts, names);
+        Set(demo, "txtScores" + texts, scores);
+    }
+
+    static TextMeshPro Label(GameObject parent, string name, float x, float y) =>
+        Child(parent, name, x, y, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
 }

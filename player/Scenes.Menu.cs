@@ -40,7 +40,7 @@ public static partial class Scenes
 
         Buttons(Page(master, "ParentStory", 60), "ButtonsStory", "EasyMode easy", "NormalMode normal", "HardcoreMode hardcore", "BackToModes back");
 
-        GameObject stages = Page(master, "ParentStageSelect", 80), row = Child(stages, "Portraits", 0, -1);
+        GameObject stages = Page(master, "ParentStageSelect", 80), row = Child(stages, "Portraits");
         Buttons(stages, "ButtonsStageSelect", "BackToDifficulty back");
         Set(menu, "headerStage", Text(stages, "", 4));
         Set(menu, "StagePortraitParent", row);
@@ -160,15 +160,15 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The page's buttons, top down, as "ButtonType [translation key, - for none: the menu writes the text] [the
-    /// menu's field for this button]". Back types answer the escape key.
+    /// The page's buttons, top down (over the screen, and apart enough for the volume knobs), as "ButtonType
+    /// [translation key, - for none: the menu writes the text] [the menu's field for it]". Back types answer escape.
     /// </summary>
     static List<MenuButton> Buttons(GameObject page, string field, params string[] rows)
     {
         List<MenuButton> list = rows.Select((row, i) =>
         {
             string[] f = row.Split(' ');
-            var b = Child(page, row, 0, 3 - 0.6f * i, typeof(MenuButton)).GetComponent<MenuButton>();
+            var b = Child(page, row, 0, 3 - Mathf.Min(1.5f, 8f / rows.Length) * i, typeof(MenuButton)).GetComponent<MenuButton>();
             b.buttonType = Enum.Parse<ButtonType>(f[0]);
             b.IsBackButton = f[0].StartsWith("BackTo");
             string key = f.Length > 1 && f[1] != "-" ? f[1] : "";
