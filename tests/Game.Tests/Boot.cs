@@ -18,6 +18,8 @@ public static class Game
 
     public static void Boot(string data = null)
     {
+        // A fresh start in this process: the game's static state back to its initial values.
+        typeof(GameInfo).TypeInitializer.Invoke(null, null);
         Engine.SetDataPath(data ?? NewDataFolder());
         Scenes.Boot();
     }

@@ -44,17 +44,12 @@ public class ClassTests
     [Fact]
     public void TimeAttackClearSavesTheTimeOfTheStageTheLevelNamed()
     {
+        GameManager gm = Game.Stage();
         GameInfo.gameplaymode = GamePlayMode.TimeAttack;
-        try
-        {
-            GameManager gm = Game.Stage();
-            Assert.Equal(1, AutosplitData.levelIndex);
-            GameInfo.stageTimes = new float[10];
-            GameInfo.gamemaster.stageTime = 42f;
-            gm.ClearScreen();
-            Assert.Equal(42f, GameInfo.stageTimes[1]);
-            Assert.Equal(0f, GameInfo.stageTimes.Sum() - 42f);
-        }
-        finally { GameInfo.gameplaymode = GamePlayMode.Normal; }
+        Assert.Equal(1, AutosplitData.levelIndex);
+        GameInfo.gamemaster.stageTime = 42f;
+        gm.ClearScreen();
+        Assert.Equal(42f, GameInfo.stageTimes[1]);
+        Assert.Equal(42f, GameInfo.stageTimes.Sum());
     }
 }
