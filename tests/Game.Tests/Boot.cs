@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -9,6 +11,9 @@ using Xunit;
 /// <summary>Boots the game through the start's scene registry in a fresh data folder and steps it.</summary>
 public static class Game
 {
+    static readonly (FieldInfo, object)[] initial = typeof(GameInfo).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+        .Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => (f, f.GetValue(null) is Array a ? a.Clone() : f.GetValue(null))).ToArray();
+
     public static string NewDataFolder()
     {
         string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -19,7 +24,7 @@ public static class Game
     public static void Boot(string data = null)
     {
         // A fresh start in this process: the game's static state back to its initial values.
-        typeof(GameInfo).TypeInitializer.Invoke(null, null);
+        foreach (var (field, value) in initial) field.SetValue(null, value is Array a ? a.Clone() : value);
         Engine.SetDataPath(data ?? NewDataFolder());
         Scenes.Boot();
     }
