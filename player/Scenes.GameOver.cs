@@ -1,4 +1,3 @@
-using System;
 using TMPro;
 using UnityEngine;
 
@@ -10,11 +9,11 @@ public static partial class Scenes
     /// </summary>
     static void BuildGameOver()
     {
-        Level(typeof(DeadScreen), typeof(FlashEffect));
+        Level(typeof(FlashEffect));
+        var dead = Obj("DeadScreen", typeof(DeadScreen)).GetComponent<DeadScreen>();
         GameObject table = Obj("ScoreTable", typeof(ScoreTable)), menu = Obj("DemoGameover", typeof(DemoGameover));
         table.transform.position = new Vector3(0, 15, 0);
         var score = table.GetComponent<ScoreTable>();
-        var dead = UnityEngine.Object.FindObjectOfType<DeadScreen>();
         TextMeshPro results = Label(table, "Results", 0, 3), next = Label(table, "Continue", 0, -3);
         next.enabled = false;
         Set(score, "isGameoverTable", true);

@@ -1,16 +1,133 @@
 using System;
+using System.Linq;
+using TMPro;
 using UnityEngine;
 
 public static partial class Scenes
 {
-    static void Stage(params Type[] roots)
+    /// <summary>A stage: the level manager (and the boss object with its components), the game manager with its HUD, menus and services, the
+    /// player on the first of two dodge spots, standing on the two lifts where the stage has them.</summary>
+    static void Stage(Type level, params Type[] boss)
     {
-        Level(roots);
-        Obj("GameManager", typeof(GameManager)).tag = "GameManager";
-        foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD) })
+        Clips();
+        Camera();
+        var lm = Obj(level.Name, level).GetComponent<LevelManagerBase>();
+        GameObject bossObj = boss.Length > 0 ? Obj(boss[0].Name, boss) : null;
+        if (bossObj != null) bossObj.tag = "Boss";
+        var manager = Obj("GameManager", typeof(GameManager)).GetComponent<GameManager>();
+        foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD), typeof(CDPopup) })
             Obj(t.Name, t);
-        Obj("Savant", typeof(Savant), typeof(CircleCollider2D));
-        Obj("Cutscene", typeof(Cutscene));
+        var savant = Obj("Savant", typeof(Savant), typeof(CircleCollider2D)).GetComponent<Savant>();
+        Obj("Cutscene", typeof(Cutscene), typeof(Animator));
+
+        var spots = new GameObject[2];
+        bool lifts = typeof(LevelManager_Elevator).IsAssignableFrom(level);
+        for (int i = 0; i < 2; i++)
+        {
+            float x = i == 0 ? -1.8f : 1.8f;
+            spots[i] = Obj("DodgeSpot" + i, typeof(DodgeSpot));
+            spots[i].transform.position = new Vector3(x, -1.2f);
+            if (!lifts) continue;
+            var lift = Obj("Elevator" + (i + 1), typeof(Elevator)).GetComponent<Elevator>();
+            lift.transform.position = new Vector3(x, -1.68f);
+            spots[i].transform.parent = lift.transform;
+            lift.DodgeSpot = spots[i];
+            spots[i].GetComponent<DodgeSpot>().elevator = lift;
+            lift.chain = Obj("Chain" + i, typeof(Chain)).GetComponent<Chain>();
+            lift.chain.transform.parent = lift.transform;
+        }
+        lm.DodgeSpots = spots;
+        lm.dodgespots = spots.Select(s => s.GetComponent<DodgeSpot>()).ToList();
+        if (lifts)
+        {
+            lm.elevatorL = spots[0].GetComponent<DodgeSpot>().elevator;
+            lm.elevatorR = spots[1].GetComponent<DodgeSpot>().elevator;
+            ((LevelManager_Elevator)lm).chainL = lm.elevatorL.chain;
+            ((LevelManager_Elevator)lm).chainR = lm.elevatorR.chain;
+        }
+        savant.DodgeSpotCurrent = spots[0];
+        savant.transform.position = spots[0].transform.position;
+
+        if (level == typeof(LevelManager_VarioBoss))
+        {
+            var vario = Obj("Vario", typeof(BossVario), typeof(CircleCollider2D)).GetComponent<BossVario>();
+            vario.dodgespots = spots.ToList();
+            vario.gameObject.SetActive(false);
+            bossObj.GetComponent<BossStone>().vario = vario;
+        }
+
+        var clear = Obj("ClearScreen", typeof(ClearScreen), typeof(Animator));
+        clear.SetActive(false);
+        Set(manager, "clearscreen", clear.GetComponent<ClearScreen>());
+        Set(clear.GetComponent<ClearScreen>(), "anim", clear.GetComponent<Animator>());
+        var clearText = Obj("Clear", typeof(TextMeshPro)).GetComponent<TextMeshPro>();
+        clearText.transform.parent = clear.transform;
+        clearText.text = "CLEAR";
+        clear.GetComponent<ClearScreen>().tClear = clearText;
+        PauseMenu(manager, level == typeof(LevelManager_Survival));
+    }
+
+    /// <summary>The pause menu: five buttons under a menu page, and the music player page with one song per disc.</summary>
+    static void PauseMenu(GameManager manager, bool survival)
+    {
+        var pause = Obj("PauseMenu", typeof(PauseMenu)).GetComponent<PauseMenu>();
+        manager.pauseMenu = pause;
+        Set(pause, "isSurvival", survival);
+        var menu = new GameObject("Menu");
+        menu.transform.parent = pause.transform;
+        Set(pause, "menu", menu);
+        var buttons = new[] { ("resume", PauseMenuButtonType.Resume), ("retry", PauseMenuButtonType.RetryStage),
+            ("playlist", PauseMenuButtonType.Playlist), ("restart", PauseMenuButtonType.Restart), ("quitGame", PauseMenuButtonType.Quit) }
+            .Select((b, i) => Button(menu.transform, b.Item1, b.Item2, i, 1.2f - 0.6f * i)).ToArray();
+        Set(pause, "buttons", buttons);
+
+        var playlist = Obj("Playlist", typeof(PlaylistMenu)).GetComponent<PlaylistMenu>();
+        playlist.transform.parent = pause.transform;
+        pause.playlistMenu = playlist;
+        var back = Button(playlist.transform, "back", PauseMenuButtonType.Resume, 0, -4f);
+        Set(back, "sectionID", "playlist");
+        Set(playlist, "btnBack", back);
+        Set(playlist, "pausemenu", pause);
+        var songs = new GameObject("Songs");
+        songs.transform.parent = playlist.transform;
+        Set(playlist, "songlistParent", songs);
+        playlist.songlist = Enumerable.Range(0, GameInfo.CDsMAX).Select(i =>
+        {
+            var song = Obj("Song" + i, typeof(Song)).GetComponent<Song>();
+            song.transform.parent = songs.transform;
+            song.index = i;
+            song.unlockCheckBonus = i;
+            song.title = GameInfo.translation.GetText("cd" + i, "title");
+            return song;
+        }).ToList();
+        playlist.gameObject.SetActive(false);
+    }
+
+    static PauseMenuButton Button(Transform parent, string text, PauseMenuButtonType type, int index, float y)
+    {
+        var b = Obj("Button" + index, typeof(PauseMenuButton)).GetComponent<PauseMenuButton>();
+        b.transform.parent = parent;
+        b.transform.localPosition = new Vector3(0f, y);
+        b.buttonType = type;
+        b.btnIndex = index;
+        Set(b, "scaleOrig", 1f);
+        Set(b, "sectionID", "pause");
+        Set(b, "textID", text);
+        return b;
+    }
+
+    /// <summary>The animation events of the clips the stages play (clips are assets): seconds into the clip, method.</summary>
+    static void Clips()
+    {
+        var clear = new (float, string)[] { (0f, "FadeBack"), (0.25f, "ShakeBig"), (0.5f, "ShakeSmall"),
+            (2.5f, "ResetGameSpeed"), (2.5f, "FadeInBack"), (3f, "ActionOnClear") };
+        foreach (string s in new[] { "clearStage", "clearBoss", "clearStageTimeAttack", "clearStageWorldRecord" })
+            Animator.Events[s] = clear;
+        Animator.Events["introVarioBoss"] = new (float, string)[] { (1f, "StartMusicVarioIntro"), (2f, "FenceCorrection"),
+            (5f, "IntroVarioBossEnd") };
+        Animator.Events["stoneBroke"] = new (float, string)[] { (0.5f, "VarioSceneSpin"), (1.5f, "VarioSceneSpinComplete"),
+            (2f, "VarioWhite"), (2.2f, "VarioFadeIn"), (3f, "VarioIntroLaugh"), (3.5f, "VarioSceneSpinEnd"),
+            (4f, "StopSlosh"), (4.5f, "StartVarioFight") };
     }
 
     static void Movie(string next)

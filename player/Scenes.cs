@@ -32,9 +32,9 @@ public static partial class Scenes
         Engine.RegisterScene("MovieVarioDefeat", () => Movie("LevelEndless"));
         Engine.RegisterScene("MovingEnding", () => Movie("GameOverV2"));
         Engine.RegisterScene("MovingEndingSecret", () => Movie("GameOverV2"));
-        Engine.RegisterScene("Level01", () => Stage());
+        Engine.RegisterScene("Level01", () => Stage(typeof(LevelManagerBase)));
         Engine.RegisterScene("Level02_Elevator", () => Stage(typeof(LevelManager_Elevator)));
-        Engine.RegisterScene("LevelBossVario", () => Stage(typeof(LevelManager_VarioBoss), typeof(BossStone)));
+        Engine.RegisterScene("LevelBossVario", () => Stage(typeof(LevelManager_VarioBoss), typeof(BossStone), typeof(CircleCollider2D), typeof(Animator)));
         Engine.RegisterScene("LevelEndless", () => Stage(typeof(LevelManager_Endless)));
         Engine.RegisterScene("Level_Survival", () => Stage(typeof(LevelManager_Survival)));
         Engine.RegisterScene("GameOverV2", BuildGameOver);
@@ -44,6 +44,8 @@ public static partial class Scenes
     static void PrefabData(Component c)
     {
         if (c is EnemyBase e && e.HP == 0) e.HP = 1;
+        // A boss's first-phase health: the lasershark total is its buffer plus three sharks of 100.
+        if (c is BossBase b) Set(b, "hpMAX", b is LaserSharkManager ? 400f : b is BossSamuraiEndless ? 400f : 500f);
         c.tag = c switch
         {
             BossBase or BossLaserShark or BossStone => "Boss",

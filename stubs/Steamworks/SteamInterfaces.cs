@@ -23,7 +23,13 @@ namespace Steamworks
             m_bLeaderboardFound = (byte)(index < 0 ? 0 : 1)
         });
 
-        public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName) => Found(Server.boards.FindIndex(b => b.name == pchLeaderboardName));
+        /// <summary>
+        /// The boards the game only looks up are set up on the server: the time boards (lowest first) are made on first
+        /// find; "specialEvent" exists only while an event runs (none does: add it to steam.json to run one).
+        /// </summary>
+        public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName) => pchLeaderboardName == "specialEvent"
+            ? Found(Server.boards.FindIndex(b => b.name == pchLeaderboardName))
+            : FindOrCreateLeaderboard(pchLeaderboardName, ELeaderboardSortMethod.k_ELeaderboardSortMethodAscending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric);
 
         public static SteamAPICall_t FindOrCreateLeaderboard(string pchLeaderboardName, ELeaderboardSortMethod eLeaderboardSortMethod, ELeaderboardDisplayType eLeaderboardDisplayType)
         {
@@ -33,7 +39,7 @@ namespace Steamworks
                 boards.Add(new Board { name = pchLeaderboardName, sort = eLeaderboardSortMethod, display = eLeaderboardDisplayType });
                 Save();
             }
-            return FindLeaderboard(pchLeaderboardName);
+            return Found(boards.FindIndex(b => b.name == pchLeaderboardName));
         }
 
         public static string GetLeaderboardName(SteamLeaderboard_t hSteamLeaderboard) => Find(hSteamLeaderboard)?.name ?? "";

@@ -63,11 +63,30 @@ namespace UnityEngine
         public bool IsName(string name) => name == state;
     }
 
-    /// <summary>State machine stand-in: the played state's normalized time runs 0 to 1 over one second times speed.</summary>
+    /// <summary>State machine stand-in: the played state's normalized time runs 0 to 1 over one second times speed.
+    /// A state listed in Events (its clip is an asset: the start sets them) calls its methods on the scripts of the
+    /// animator's object as its time passes them, after Update, as animation events do.</summary>
     public class Animator : Behaviour, IClonedState
     {
+        public static readonly Dictionary<string, (float time, string method)[]> Events = new Dictionary<string, (float, string)[]>();
+        internal static readonly List<Animator> pending = new List<Animator>();
         [NonSerialized] string state = "";
-        [NonSerialized] float stateTime, since = float.NaN, speedValue = 1f;
+        [NonSerialized] float stateTime, since = float.NaN, speedValue = 1f, fired;
+
+        internal static void FireEvents()
+        {
+            foreach (Animator a in pending.ToList())
+            {
+                if (a.destroyed || !Events.TryGetValue(a.state, out var events)) { pending.Remove(a); continue; }
+                if (!a.isActiveAndEnabled) continue;
+                float from = a.fired, now = a.Elapsed;
+                a.fired = now;
+                foreach (var e in events.Where(e => e.time >= from && e.time < now))
+                    foreach (MonoBehaviour mb in a.go.components.OfType<MonoBehaviour>().Where(m => m.awoken && !m.destroyed).ToList())
+                        Engine.Send(mb, e.method);
+                if (events.All(e => e.time < a.fired)) pending.Remove(a);
+            }
+        }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
@@ -87,8 +106,9 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime)
         {
             state = stateName;
-            stateTime = normalizedTime;
+            stateTime = fired = normalizedTime;
             since = Time.time;
+            if (Events.ContainsKey(stateName) && !pending.Contains(this)) pending.Add(this);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { state = state, normalizedTime = Elapsed };

@@ -50,7 +50,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject g in Live.Where(g => g.transform.parent is null).ToList()) DestroyNow(g);
-            Live.Clear(); scripts.Clear(); colliders.Clear(); toDestroy.Clear(); toStart.Clear(); touching.Clear(); mouseOver.Clear();
+            Live.Clear(); scripts.Clear(); colliders.Clear(); Animator.pending.Clear(); toDestroy.Clear(); toStart.Clear(); touching.Clear(); mouseOver.Clear();
             pendingScene = null; pendingAsync = null; fixedAccum = 0; ActiveScene = "";
             Time.Reset();
         }
@@ -106,6 +106,7 @@ namespace UnityEngine
             RunStarts();
             foreach (MonoBehaviour mb in Running()) Send(mb, "Update");
             foreach (MonoBehaviour mb in Behaviours().Where(b => b.go.activeInHierarchy)) StepCoroutines(mb);
+            Animator.FireEvents();
             foreach (MonoBehaviour mb in Running()) Send(mb, "LateUpdate");
             Mouse();
             EndOfFrame();
@@ -367,7 +368,10 @@ namespace UnityEngine
                 foreach (FieldInfo f in Serialized(target.GetType()))
                 {
                     object v = f.GetValue(target);
-                    object filled = FillValue(f.FieldType, v, f.Name, owner, depth, shared, used, queue);
+                    // A list the inspector hides holds no authored entries: it starts empty, as Unity deserializes it.
+                    object filled = !f.IsDefined(typeof(HideInInspector)) || !(f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType))
+                        ? FillValue(f.FieldType, v, f.Name, owner, depth, shared, used, queue)
+                        : v ?? (f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
                     if (!ReferenceEquals(filled, v)) f.SetValue(target, filled);
                 }
             }
@@ -429,7 +433,8 @@ namespace UnityEngine
             }
             if (typeof(Component).IsAssignableFrom(t))
             {
-                Component own = owner.components.FirstOrDefault(c => t.IsInstanceOfType(c) && !(c is Transform) && (used == null || !used.Contains(c)));
+                // Array elements (used == null) each get their own child, never the owner's component.
+                Component own = used == null ? null : owner.components.FirstOrDefault(c => t.IsInstanceOfType(c) && !(c is Transform) && !used.Contains(c));
                 if (own != null) { used?.Add(own); return own; }
                 if (t == typeof(Camera) && Camera.main != null) return Camera.main;
                 Type concrete = Concrete(t);
@@ -447,11 +452,15 @@ namespace UnityEngine
                 if (found != null) return found;
                 if (used != null && shared.TryGetValue(t, out Component s)) return s;
                 if (depth >= 3) return null;
+                // In a placeholder prefab a single reference not named as a prefab (Pre...) is a part of it: a child
+                // that Instantiate copies along (references to it and from it follow the copy), as a prefab's own child.
+                bool part = used != null && owner.isPlaceholder && !name.StartsWith("Pre", StringComparison.OrdinalIgnoreCase);
                 GameObject ph = Placeholder(name, owner);
+                if (part) ph.transform.SetParentRaw(owner.transform);
                 Component comp = ph.AddInternal((Component)Activator.CreateInstance(concrete, true));
                 if (!Fetched(concrete).Any(f => typeof(Collider2D).IsAssignableFrom(f))) ph.AddInternal(new CircleCollider2D());
                 PrefabData?.Invoke(comp);
-                if (used != null) shared[t] = comp;
+                if (used != null && !part) shared[t] = comp;
                 queue.Enqueue((comp, ph, depth + 1));
                 return comp;
             }

@@ -107,7 +107,8 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => Engine.Live.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Live.Where(g => g.activeInHierarchy && g.tagValue == tag).ToArray();
+        // Tag first: some levels search once per queued wave every frame.
+        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Live.Where(g => g.tagValue == tag && g.activeInHierarchy).ToArray();
     }
 
     public class Component : Object

@@ -1,0 +1,257 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The stages' jobs through the start's scenes: loaded as the menu's shortcut keys load them, then keys.</summary>
+public class StageTests
+{
+    static string Shown => Program.Screen();
+    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+    static object Field(object o, string name)
+    {
+        for (Type t = o.GetType(); ; t = t.BaseType)
+            if (t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) is FieldInfo f) return f.GetValue(o);
+    }
+
+    /// <summary>Boots into a fresh story game and loads the stage at a checkpoint.</summary>
+    static void Load(string scene, CheckPointID checkpoint, Action setup = null)
+    {
+        Game.Boot();
+        Game.Frames(2);
+        GameInfo.gameplaymode = GamePlayMode.Normal;
+        GameInfo.isClassic = false;
+        GameInfo.checkpointID = checkpoint;
+        setup?.Invoke();
+        SceneManager.LoadScene(scene);
+        Game.Frames(2);
+    }
+
+    static void Press(string key, int after = 10)
+    {
+        Game.Frames(1, key);
+        Game.Frames(after);
+    }
+
+    static void FramesUntil(int max, Func<bool> done)
+    {
+        for (int i = 0; i < max && !done(); i++) Game.Frames(1);
+    }
+
+    [Fact]
+    public void ElevatorWavesComeAndTheMouseShootsThemForPoints()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator);
+        UnityEngine.InputSystem.VirtualInput.SetMousePosition(new Vector2(960, 900));
+        Game.Frames(600, "mouseleft");
+        Assert.True(GameInfo.gamemaster.points > 0);
+        Assert.Contains("\n  " + GameInfo.gamemaster.points.ToString("N0", GameInfo.cultInfo) + "\n", Shown);
+        Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Enemy"));
+    }
+
+    [Fact]
+    public void ElevatorWithNoWavesLeftClearsThenRidesUpToTheVarioFight()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator);
+        ((System.Collections.IList)Field(Find<LevelManager_Elevator>(), "waves")).Clear();
+        Game.Frames(60);
+        Assert.True(Find<GameManager>().LevelComplete);
+        Assert.Contains("CLEAR", Shown);
+        FramesUntil(900, () => Game.Scene != "Level02_Elevator");
+        Assert.Equal("LevelBossVario", Game.Scene);
+    }
+
+    [Fact]
+    public void LosingTheLastLifeLeadsToGameOver()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator);
+        Game.Frames(60);
+        var savant = Find<Savant>();
+        for (int i = 0; i < 3; i++) savant.CheckHurt(true, null, true);
+        Assert.True(Find<GameManager>().gameover);
+        FramesUntil(300, () => Game.Scene != "Level02_Elevator");
+        Assert.Equal("GameOverV2", Game.Scene);
+    }
+
+    [Fact]
+    public void StoneFightBreaksToVarioAndItsDefeatPlaysTheMovieThenEndless()
+    {
+        Load("LevelBossVario", CheckPointID.None);
+        var stone = Find<BossStone>();
+        var savant = Find<Savant>();
+        Assert.False(savant.canmove);
+        FramesUntil(600, () => savant.canmove);
+        FramesUntil(400, () => GameObject.FindGameObjectsWithTag("Enemy").Length > 0);
+        Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Enemy"));
+        stone.HitByExplosion(Vector2.zero, 200, null);
+        Assert.False(savant.canmove);
+        FramesUntil(1200, () => savant.canmove);
+        Assert.True(savant.canmove);
+        Assert.True(Find<BossVario>().isActiveAndEnabled);
+        stone.HitByExplosion(Vector2.zero, 250, null);
+        FramesUntil(900, () => Game.Scene != "LevelBossVario");
+        Assert.Equal("MovieVarioDefeat", Game.Scene);
+        FramesUntil(300, () => Game.Scene != "MovieVarioDefeat");
+        Assert.Equal("LevelEndless", Game.Scene);
+    }
+
+    [Theory]
+    [InlineData(CheckPointID.Assembly, 3)]
+    [InlineData(CheckPointID.BossLasersharks, 4)]
+    [InlineData(CheckPointID.Catacombs, 5)]
+    [InlineData(CheckPointID.BossValchemist, 6)]
+    [InlineData(CheckPointID.Space, 7)]
+    [InlineData(CheckPointID.BossSamurai, 8)]
+    public void EachEndlessCheckpointStartsItsStageOrBoss(CheckPointID checkpoint, int levelIndex)
+    {
+        Load("LevelEndless", checkpoint);
+        Game.Frames(300, "rightStick/up");
+        Assert.Equal(levelIndex, AutosplitData.levelIndex);
+        Assert.Equal(checkpoint, GameInfo.checkpointID);
+        Assert.Equal(levelIndex % 2 == 0, Find<GameManager>().IsBossFight);
+    }
+
+    [Fact]
+    public void SurvivalWavesRepeatForTheSameSeed()
+    {
+        string Waves()
+        {
+            var patterns = (System.Collections.IEnumerable)Field(Find<LevelManager_Survival>(), "wavePatterns");
+            return string.Join(",", patterns.Cast<System.Collections.IEnumerable>().SelectMany(l => l.Cast<object>())
+                .Select(w => ((Delegate)w.GetType().GetField("action").GetValue(w)).Method.Name));
+        }
+        void Week(int week) { GameInfo.survivalType = SurvivalType.Weekly; GameInfo.gamemaster.steamScript.weeks = week; }
+        Load("Level_Survival", CheckPointID.None, () => Week(2900));
+        string first = Waves();
+        Assert.Contains("WAVES REMAIN", Shown);
+        Load("Level_Survival", CheckPointID.None, () => Week(2900));
+        Assert.Equal(first, Waves());
+        Load("Level_Survival", CheckPointID.None, () => Week(2901));
+        Assert.NotEqual(first, Waves());
+        GameInfo.survivalType = SurvivalType.Random;
+    }
+
+    [Fact]
+    public void SkippingAMovieFadesOutToItsNextSceneBeforeTheClipEnds()
+    {
+        Load("MovieVarioDefeat", CheckPointID.None);
+        Game.Frames(62);
+        Press("enter", 0);
+        FramesUntil(170, () => Game.Scene != "MovieVarioDefeat");
+        Assert.Equal("LevelEndless", Game.Scene);
+        Assert.InRange(Time.frameCount, 160, 175);
+    }
+
+    [Fact]
+    public void EscapePausesAndResumesAndQuitGoesToTheMenu()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator);
+        Game.Frames(60);
+        Press("escape");
+        var manager = Find<GameManager>();
+        Assert.True(manager.IsPause);
+        Assert.Contains("Paused", Shown);
+        Assert.Contains("Quit game", Shown);
+        Press("escape");
+        Assert.False(manager.IsPause);
+        Assert.Equal(1f, Time.timeScale);
+        Press("escape");
+        Press("upArrow");
+        Press("enter");
+        Assert.Equal("Menu", Game.Scene);
+    }
+
+    [Fact]
+    public void MusicPlayerListsAnMp3FromTheMp3FolderAndLoadsItWhenChosen()
+    {
+        string data = Game.NewDataFolder();
+        Directory.CreateDirectory(Path.Combine(data, "MP3"));
+        byte[] frame = new byte[417];
+        frame[0] = 0xFF; frame[1] = 0xFB; frame[2] = 0x90;
+        File.WriteAllBytes(Path.Combine(data, "MP3", "Tiny Tune.mp3"), Enumerable.Repeat(frame, 100).SelectMany(f => f).ToArray());
+        Game.Boot(data);
+        Game.Frames(460);
+        for (int i = 0; i < 10; i++) Press("insert", 1);
+        Press("2", 60);
+        Assert.Equal("Level02_Elevator", Game.Scene);
+        Press("escape");
+        Press("downArrow");
+        Press("downArrow");
+        Press("enter");
+        Assert.Contains("Tiny Tune", Shown);
+        Press("downArrow");
+        Press("enter");
+        Assert.Contains("Now playing - Tiny Tune", Shown);
+        AudioClip clip = GameInfo.gamemaster.music.srcA.clip;
+        Assert.Equal("Tiny Tune.mp3", clip.name);
+        Assert.InRange(clip.length, 2.5f, 2.7f);
+    }
+
+    [Fact]
+    public void ADiscsLastPieceOpensItsPowerMenuAndAKeyResumesWithThePower()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator, () => GameInfo.isClassic = true);
+        Game.Frames(60);
+        var manager = Find<GameManager>();
+        Assert.Equal(0, GameInfo.UnlockPowerBarLV);
+        for (int i = 0; i < 4; i++)
+        {
+            manager.P1.ObtainPiece(manager.ObtainPlatePiece(0, i), false);
+            Game.Frames(60);
+        }
+        FramesUntil(300, () => Shown.Contains("Power shot"));
+        Assert.Contains("Disc 1", Shown);
+        Assert.True(manager.IsPause);
+        Assert.Equal(1, GameInfo.UnlockPowerBarLV);
+        GameInfo.gamemaster.multiplyer = 5;
+        manager.classicHits = 3;
+        Assert.Equal(180, manager.CalculatePoints(100));
+        Game.Frames(150);
+        Press("enter");
+        Assert.False(manager.IsPause);
+        Assert.True(manager.P1.canmove);
+        GameInfo.isClassic = false;
+    }
+
+    [Fact]
+    public void ACheckpointShowsItsMarkerAndRetryFromThePauseMenuResumesThere()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator);
+        Game.Frames(60);
+        Find<GameManager>().SetCheckpoint(CheckPointID.ElevatorSectionB, true);
+        Game.Frames(2);
+        Assert.Contains("Checkpoint", Shown);
+        Press("escape");
+        Press("downArrow");
+        Press("enter", 2);
+        Assert.Equal(CheckPointID.ElevatorSectionB, GameInfo.checkpointID);
+        Assert.True((float)Field(Find<LevelManager_Elevator>(), "waveTime") >= 4997f);
+    }
+
+    [Fact]
+    public void PointsLivesCheckpointsAndRetriesFollowTheMode()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator);
+        var manager = Find<GameManager>();
+        manager.P1.superboltHits = 2;
+        Assert.Equal(300, manager.CalculatePoints(100));
+        foreach (var (mode, cap) in new[] { (GamePlayMode.Normal, 5), (GamePlayMode.Easy, 7), (GamePlayMode.Hardcore, 3) })
+        {
+            GameInfo.gameplaymode = mode;
+            manager.CurrentLives = 3;
+            for (int i = 0; i < 6; i++) manager.GainLife();
+            Assert.Equal(cap, manager.CurrentLives);
+            GameInfo.checkpointID = CheckPointID.Elevator;
+            manager.SetCheckpoint(CheckPointID.ElevatorPart1);
+            Assert.Equal(mode == GamePlayMode.Hardcore ? CheckPointID.Elevator : CheckPointID.ElevatorPart1, GameInfo.checkpointID);
+        }
+        GameInfo.gameplaymode = GamePlayMode.Easy;
+        GameInfo.CurrentLives = 1;
+        manager.RetryStage();
+        Assert.Equal(5, GameInfo.CurrentLives);
+        GameInfo.gameplaymode = GamePlayMode.Normal;
+    }
+}
