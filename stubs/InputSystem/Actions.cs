@@ -91,7 +91,6 @@ namespace UnityEngine.InputSystem
         readonly bool isButton;
         bool pressed;
         Vector2 value;
-        int pressFrame = -1, performFrame = -1;
 
         internal InputAction(string name, string id, string type, string expectedControlType, InputActionMap map, InputBinding[] bindings)
         {
@@ -114,8 +113,6 @@ namespace UnityEngine.InputSystem
 
         public TValue ReadValue<TValue>() where TValue : struct => CallbackContext.Convert<TValue>(value);
         public bool IsPressed() => enabled && (isButton ? pressed : value.magnitude >= .5f);
-        public bool WasPressedThisFrame() => pressFrame == Time.frameCount;
-        public bool triggered => performFrame == Time.frameCount;
 
         public void Enable()
         {
@@ -198,7 +195,6 @@ namespace UnityEngine.InputSystem
                 if (act && !pressed && began)
                 {
                     pressed = true;
-                    pressFrame = performFrame = Time.frameCount;
                     started?.Invoke(ctx);
                     performed?.Invoke(ctx);
                 }
@@ -217,7 +213,6 @@ namespace UnityEngine.InputSystem
                 }
                 if (old.magnitude == 0)
                     started?.Invoke(ctx);
-                performFrame = Time.frameCount;
                 performed?.Invoke(ctx);
             }
         }
@@ -250,9 +245,6 @@ namespace UnityEngine.InputSystem
     {
         public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex = -1) =>
             new RebindingOperation(action, Math.Max(bindingIndex, 0));
-
-        public static void ApplyBindingOverride(this InputAction action, int bindingIndex, string path) =>
-            action.m_Bindings[bindingIndex].overridePath = path;
 
         public static void RemoveAllBindingOverrides(this InputAction action)
         {

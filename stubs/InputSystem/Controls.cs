@@ -198,7 +198,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         public bool isPressed => value >= .5f;
         public bool wasPressedThisFrame => isPressed && prev.x < .5f;
-        public bool wasReleasedThisFrame => !isPressed && prev.x >= .5f;
     }
 
     public class KeyControl : ButtonControl { }

@@ -12,7 +12,7 @@ namespace Steamworks
     public record struct SteamLeaderboard_t(ulong m_SteamLeaderboard);
     public record struct SteamLeaderboardEntries_t(ulong m_SteamLeaderboardEntries);
 
-    public enum ELeaderboardDataRequest { k_ELeaderboardDataRequestGlobal, k_ELeaderboardDataRequestGlobalAroundUser, k_ELeaderboardDataRequestFriends }
+    public enum ELeaderboardDataRequest { k_ELeaderboardDataRequestGlobal, k_ELeaderboardDataRequestFriends }
     public enum ELeaderboardSortMethod { k_ELeaderboardSortMethodAscending = 1, k_ELeaderboardSortMethodDescending }
     public enum ELeaderboardDisplayType { k_ELeaderboardDisplayTypeNumeric = 1 }
     public enum ELeaderboardUploadScoreMethod { k_ELeaderboardUploadScoreMethodKeepBest = 1, k_ELeaderboardUploadScoreMethodForceUpdate }

@@ -85,16 +85,13 @@ namespace Steamworks
             });
         }
 
-        /// <summary>Global takes ranks nRangeStart..nRangeEnd, GlobalAroundUser ranks offset from the user's own, Friends the user's own entry (there are no friends).</summary>
+        /// <summary>Global takes ranks nRangeStart..nRangeEnd, Friends the user's own entry (there are no friends).</summary>
         public static SteamAPICall_t DownloadLeaderboardEntries(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardDataRequest eLeaderboardDataRequest, int nRangeStart, int nRangeEnd)
         {
             ulong me = SteamUser.GetSteamID().m_SteamID;
-            Board b = Find(hSteamLeaderboard);
-            int mine = b == null ? 0 : RankOf(b, me);
             return Download(hSteamLeaderboard, eLeaderboardDataRequest switch
             {
                 ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal => (r, e) => r >= nRangeStart && r <= nRangeEnd,
-                ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser => (r, e) => mine > 0 && r >= mine + nRangeStart && r <= mine + nRangeEnd,
                 _ => (r, e) => e.user == me
             });
         }
@@ -121,12 +118,6 @@ namespace Steamworks
                 Server.achievements.Add(pchName);
                 Save();
             }
-            return true;
-        }
-
-        public static bool GetAchievement(string pchName, out bool pbAchieved)
-        {
-            pbAchieved = Server.achievements.Contains(pchName);
             return true;
         }
 

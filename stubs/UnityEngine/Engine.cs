@@ -63,8 +63,6 @@ namespace UnityEngine
         /// <summary>Set by the start: the values a blank placeholder of a game class gets that its prefab would have held.</summary>
         public static Action<Component> PrefabData;
 
-        public static IEnumerable<GameObject> Objects => Live.Where(g => !g.destroyed);
-
         internal static void Added(Component c)
         {
             if (c is MonoBehaviour mb) scripts.Add(mb);

@@ -116,8 +116,7 @@ public class GameOverTests
         UnityEngine.Object.FindObjectOfType<GameManager>().UnlockAchievement("tothetop");
         Game.Boot(data);
         Game.Frames(2);
-        Steamworks.SteamUserStats.GetAchievement("tothetop", out bool achieved);
-        Assert.True(achieved);
+        Assert.Contains("\"tothetop\"", System.IO.File.ReadAllText(System.IO.Path.Combine(data, "steam.json")));
     }
 
     [Fact]
