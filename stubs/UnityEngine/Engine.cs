@@ -12,7 +12,7 @@ namespace UnityEngine
     /// <summary>The engine's part that the start program drives: scene registry, boot and one frame step.</summary>
     public static class Engine
     {
-        public const float FrameTime = 1f / 60f;
+        internal const float FrameTime = 1f / 60f;
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         static readonly Assembly stubs = typeof(Engine).Assembly;
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
