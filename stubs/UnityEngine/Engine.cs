@@ -309,17 +309,22 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- scenes
 
+        static bool Known(string name)
+        {
+            if (scenes.ContainsKey(name)) return true;
+            Console.Error.WriteLine($"Scene '{name}' couldn't be loaded: the start registers no scene by that name.");
+            return false;
+        }
+
         internal static void LoadScene(string name)
         {
-            if (scenes.ContainsKey(name)) pendingScene = name;
-            else Debug.Log($"Scene '{name}' couldn't be loaded because it is not registered with the start.");
+            if (Known(name)) pendingScene = name;
         }
 
         internal static AsyncOperation LoadSceneAsync(string name)
         {
             var op = new AsyncOperation { sceneName = name };
-            if (scenes.ContainsKey(name)) pendingAsync = op;
-            else Debug.Log($"Scene '{name}' couldn't be loaded because it is not registered with the start.");
+            if (Known(name)) pendingAsync = op;
             return op;
         }
 
