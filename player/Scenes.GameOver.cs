@@ -14,7 +14,7 @@ public static partial class Scenes
         GameObject table = Obj("ScoreTable", typeof(ScoreTable)), menu = Obj("DemoGameover", typeof(DemoGameover));
         table.transform.position = new Vector3(0, 15, 0);
         var score = table.GetComponent<ScoreTable>();
-        TextMeshPro results = Label(table, "Results", 0, 3), next = Label(table, "Continue", 0, -3);
+        TextMeshPro results = Text(table, "", 3), next = Text(table, "", -3);
         next.enabled = false;
         Set(score, "isGameoverTable", true);
         foreach (var (field, text) in new[] { ("txtResults", results), ("txtContinue", next) })
@@ -27,7 +27,7 @@ public static partial class Scenes
             Set(score, lines[i], Child(table, lines[i], 0, 1.5f - i, typeof(ScoreLine)).GetComponent<ScoreLine>());
 
         var demo = menu.GetComponent<DemoGameover>();
-        TextMeshPro retry = Label(menu, "Retry", 0, -2.5f), quit = Label(menu, "Quit", 0, -3.2f);
+        TextMeshPro retry = Text(menu, "", -2.5f), quit = Text(menu, "", -3.2f);
         Set(demo, "btn", new[] { retry, quit });
         Set(dead, "txtRetry", retry);
         Set(dead, "txtQuit", quit);
@@ -45,14 +45,11 @@ public static partial class Scenes
         {
             GameObject row = Child(demo.gameObject, entries + i, x, 2 - 0.6f * i, typeof(ScorescreenEntry));
             rows[i] = row.GetComponent<ScorescreenEntry>();
-            Set(rows[i], "txtName", names[i] = Label(row, "Name", -1.5f, 0));
-            Set(rows[i], "txtScore", scores[i] = Label(row, "Score", 1.5f, 0));
+            Set(rows[i], "txtName", names[i] = Text(row, "", 0, -1.5f));
+            Set(rows[i], "txtScore", scores[i] = Text(row, "", 0, 1.5f));
         }
         Set(demo, "scores" + entries, rows);
         Set(demo, "txtNames" + texts, names);
         Set(demo, "txtScores" + texts, scores);
     }
-
-    static TextMeshPro Label(GameObject parent, string name, float x, float y) =>
-        Child(parent, name, x, y, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
 }

@@ -143,9 +143,9 @@ public static partial class Scenes
         return go;
     }
 
-    static TextMeshPro Text(GameObject parent, string text, float y = 0)
+    static TextMeshPro Text(GameObject parent, string text, float y = 0, float x = 0)
     {
-        var t = Child(parent, "Text", 0, y, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
+        var t = Child(parent, "Text", x, y, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
         t.text = text;
         return t;
     }

@@ -60,10 +60,7 @@ public static partial class Scenes
         clear.SetActive(false);
         Set(manager, "clearscreen", clear.GetComponent<ClearScreen>());
         Set(clear.GetComponent<ClearScreen>(), "anim", clear.GetComponent<Animator>());
-        var clearText = Obj("Clear", typeof(TextMeshPro)).GetComponent<TextMeshPro>();
-        clearText.transform.parent = clear.transform;
-        clearText.text = "CLEAR";
-        clear.GetComponent<ClearScreen>().tClear = clearText;
+        clear.GetComponent<ClearScreen>().tClear = Text(clear, "CLEAR");
         PauseMenu(manager, level == typeof(LevelManager_Survival));
     }
 
@@ -73,28 +70,24 @@ public static partial class Scenes
         var pause = Obj("PauseMenu", typeof(PauseMenu)).GetComponent<PauseMenu>();
         manager.pauseMenu = pause;
         Set(pause, "isSurvival", survival);
-        var menu = new GameObject("Menu");
-        menu.transform.parent = pause.transform;
+        var menu = Child(pause.gameObject, "Menu");
         Set(pause, "menu", menu);
         var buttons = new[] { ("resume", PauseMenuButtonType.Resume), ("retry", PauseMenuButtonType.RetryStage),
             ("playlist", PauseMenuButtonType.Playlist), ("restart", PauseMenuButtonType.Restart), ("quitGame", PauseMenuButtonType.Quit) }
-            .Select((b, i) => Button(menu.transform, b.Item1, b.Item2, i, 1.2f - 0.6f * i)).ToArray();
+            .Select((b, i) => Button(menu, b.Item1, b.Item2, i, 1.2f - 0.6f * i)).ToArray();
         Set(pause, "buttons", buttons);
 
-        var playlist = Obj("Playlist", typeof(PlaylistMenu)).GetComponent<PlaylistMenu>();
-        playlist.transform.parent = pause.transform;
+        var playlist = Child(pause.gameObject, "Playlist", 0, 0, typeof(PlaylistMenu)).GetComponent<PlaylistMenu>();
         pause.playlistMenu = playlist;
-        var back = Button(playlist.transform, "back", PauseMenuButtonType.Resume, 0, -4f);
+        var back = Button(playlist.gameObject, "back", PauseMenuButtonType.Resume, 0, -4f);
         Set(back, "sectionID", "playlist");
         Set(playlist, "btnBack", back);
         Set(playlist, "pausemenu", pause);
-        var songs = new GameObject("Songs");
-        songs.transform.parent = playlist.transform;
+        var songs = Child(playlist.gameObject, "Songs");
         Set(playlist, "songlistParent", songs);
         playlist.songlist = Enumerable.Range(0, GameInfo.CDsMAX).Select(i =>
         {
-            var song = Obj("Song" + i, typeof(Song)).GetComponent<Song>();
-            song.transform.parent = songs.transform;
+            var song = Child(songs, "Song" + i, 0, 0, typeof(Song)).GetComponent<Song>();
             song.index = i;
             song.unlockCheckBonus = i;
             song.title = GameInfo.translation.GetText("cd" + i, "title");
@@ -103,11 +96,9 @@ public static partial class Scenes
         playlist.gameObject.SetActive(false);
     }
 
-    static PauseMenuButton Button(Transform parent, string text, PauseMenuButtonType type, int index, float y)
+    static PauseMenuButton Button(GameObject parent, string text, PauseMenuButtonType type, int index, float y)
     {
-        var b = Obj("Button" + index, typeof(PauseMenuButton)).GetComponent<PauseMenuButton>();
-        b.transform.parent = parent;
-        b.transform.localPosition = new Vector3(0f, y);
+        var b = Child(parent, "Button" + index, 0, y, typeof(PauseMenuButton)).GetComponent<PauseMenuButton>();
         b.buttonType = type;
         b.btnIndex = index;
         Set(b, "scaleOrig", 1f);

@@ -233,7 +233,8 @@ namespace UnityEngine
             if (!toDestroy.Contains(obj)) toDestroy.Add(obj);
         }
 
-        static void DestroyComponent(Component c)
+        /// <summary>A script's last messages, then the component counts as destroyed.</summary>
+        static void Teardown(Component c)
         {
             if (c is MonoBehaviour mb && mb.awoken)
             {
@@ -242,6 +243,11 @@ namespace UnityEngine
                 mb.coroutines.Clear();
             }
             c.destroyed = true;
+        }
+
+        static void DestroyComponent(Component c)
+        {
+            Teardown(c);
             c.go.components.Remove(c);
         }
 
@@ -250,16 +256,7 @@ namespace UnityEngine
             if (g.destroyed) return;
             foreach (GameObject h in Hierarchy(g).ToList())
             {
-                foreach (Component c in h.components.ToList())
-                {
-                    if (c is MonoBehaviour mb && mb.awoken)
-                    {
-                        if (mb.isActiveAndEnabled) Send(mb, "OnDisable");
-                        Send(mb, "OnDestroy");
-                        mb.coroutines.Clear();
-                    }
-                    c.destroyed = true;
-                }
+                foreach (Component c in h.components.ToList()) Teardown(c);
                 h.destroyed = true;
                 Live.Remove(h);
             }
@@ -526,7 +523,7 @@ namespace UnityEngine
             GameObject src = original as GameObject ?? (original as Component)?.go;
             if (src == null)
             {
-                var copy = (T)typeof(object).GetMethod("MemberwiseClone", All).Invoke(original, null);
+                var copy = (T)ShallowCopy(original);
                 copy.destroyed = false;
                 return copy;
             }
@@ -547,6 +544,9 @@ namespace UnityEngine
             return (T)map[original];
         }
 
+        static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", All);
+        static object ShallowCopy(object o) => memberwiseClone.Invoke(o, null);
+
         static GameObject CopyTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
         {
             var g = new GameObject(src.name.EndsWith("(Clone)") || parent != null ? src.name : src.name + "(Clone)")
@@ -563,7 +563,7 @@ namespace UnityEngine
                 Component n;
                 if (c.GetType().Assembly == stubs)
                 {
-                    n = (Component)typeof(object).GetMethod("MemberwiseClone", All).Invoke(c, null);
+                    n = (Component)ShallowCopy(c);
                     (n as IClonedState)?.Cloned();
                 }
                 else n = (Component)Activator.CreateInstance(c.GetType(), true);
@@ -599,7 +599,7 @@ namespace UnityEngine
                 foreach (object e in list) copy.Add(e);
                 return copy;
             }
-            if (v != null && GameType(v.GetType()) && v.GetType().IsClass) return typeof(object).GetMethod("MemberwiseClone", All).Invoke(v, null);
+            if (v != null && GameType(v.GetType()) && v.GetType().IsClass) return ShallowCopy(v);
             return v;
         }
 

@@ -35,6 +35,16 @@ public static class Game
         for (int i = 0; i < n; i++) Engine.Step();
     }
 
+    /// <summary>Each key is pressed for one frame, then the game runs on for the given frames.</summary>
+    public static void Keys(string keys, int after = 30)
+    {
+        foreach (string k in keys.Split(' '))
+        {
+            Frames(1, k);
+            Frames(after);
+        }
+    }
+
     public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
     /// <summary>Boots to the menu, then loads a stage as the menu's shortcut keys do, and returns its GameManager.</summary>

@@ -69,25 +69,21 @@ public class GameOverTests
     [Fact]
     public void ASurvivalRunsScoreReachesTheMenusBoardWithItsRank()
     {
-        void Keys(string keys)
-        {
-            foreach (string k in keys.Split(' ')) { Game.Frames(1, k); Game.Frames(30); }
-        }
         VirtualInput.SetMousePosition(Vector2.zero);
         Game.Boot();
         Game.Frames(220);
-        Keys("enter enter down enter enter");
+        Game.Keys("enter enter down enter enter");
         Game.Frames(60);
-        Keys("enter");
+        Game.Keys("enter");
         Game.Frames(200);
         Assert.Equal("Level_Survival", Game.Scene);
         GameInfo.gamemaster.AddPoints(5000);
         for (int i = 0; i < 3; i++) UnityEngine.Object.FindObjectOfType<Savant>().CheckHurt(true, null, true);
         Game.Frames(300);
         ToBoards();
-        Keys("down enter");
+        Game.Keys("down enter");
         Game.Frames(480);
-        Keys("enter down enter enter");
+        Game.Keys("enter down enter enter");
         Game.Frames(60);
         string screen = Program.Screen();
         Assert.Contains("SURVIVAL - Classic Daily", screen);

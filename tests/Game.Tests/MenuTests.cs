@@ -9,23 +9,13 @@ public class MenuTests
 {
     static string[] Shown => Program.Screen().Split('\n').Select(l => l.Trim()).ToArray();
 
-    /// <summary>Each key is pressed for one frame, then the menu gets half a second to slide.</summary>
-    static void Keys(string keys)
-    {
-        foreach (string k in keys.Split(' '))
-        {
-            Game.Frames(1, k);
-            Game.Frames(30);
-        }
-    }
-
     /// <summary>Boots, skips the intro and leaves the title screen.</summary>
     static void ToMain(string data = null)
     {
         VirtualInput.SetMousePosition(Vector2.zero);
         Game.Boot(data);
         Game.Frames(220);
-        Keys("enter enter");
+        Game.Keys("enter enter");
     }
 
     /// <summary>A data folder whose save has survival (so time attack) and the first classic stage unlocked.</summary>
@@ -49,7 +39,7 @@ public class MenuTests
     {
         ToMain();
         Assert.Equal(new[] { "Play the story.", "Story", "Survival", "???", "Settings", "Extras", "Quit" }, Shown.Skip(2).ToArray());
-        Keys("down down enter");
+        Game.Keys("down down enter");
         Assert.Contains("Quit", Shown);
         Assert.DoesNotContain("CLASSIC", Shown);
     }
@@ -58,7 +48,7 @@ public class MenuTests
     public void NewStoryGameOnFreshDataPlaysTheIntroThenLevel01()
     {
         ToMain();
-        Keys("enter enter enter");
+        Game.Keys("enter enter enter");
         Game.Frames(200);
         Assert.Equal("MovieIntro", Game.Scene);
         Game.Frames(300, "enter");
@@ -75,7 +65,7 @@ public class MenuTests
             ("escape down enter", "<color=#FB57B4>Aim:</color> Right Stick"), ("escape escape escape down enter", "Trophies"),
             ("escape up up up up enter", "RALRADEX"), ("enter", "Hardcore"), ("escape", "Survival"), ("up enter", "Quit") })
         {
-            Keys(keys);
+            Game.Keys(keys);
             Assert.Contains(page, Shown);
         }
         Assert.DoesNotContain("Easy", Shown);
@@ -86,9 +76,9 @@ public class MenuTests
     {
         string data = Game.NewDataFolder();
         ToMain(data);
-        Keys("up up up enter down down enter enter enter k");
+        Game.Keys("up up up enter down down enter enter enter k");
         Assert.Contains("<color=#FB57B4>Shoot:</color> K", Shown);
-        Keys("escape escape");
+        Game.Keys("escape escape");
         Game.Boot(data);
         Game.Frames(220);
         Assert.Equal("K", GameInfo.gamemaster.input.GetShootButtonText(0));
@@ -99,12 +89,12 @@ public class MenuTests
     {
         string data = Game.NewDataFolder();
         ToMain(data);
-        Keys("up up up enter enter left left down left");
+        Game.Keys("up up up enter enter left left down left");
         Assert.Contains("Music - 80%", Shown);
         Assert.Contains("Sound - 90%", Shown);
-        Keys("escape");
+        Game.Keys("escape");
         ToMain(data);
-        Keys("up up up enter enter");
+        Game.Keys("up up up enter enter");
         Assert.Contains("Music - 80%", Shown);
         Assert.Equal(0.9f, GameInfo.mastervolume, 3);
     }
@@ -115,7 +105,7 @@ public class MenuTests
         string data = Unlocked("{\"name\":\"DailyClassic" + System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400 + "\",\"sort\":2,\"entries\":[{\"user\":5,\"score\":900,\"details\":[2,65000,12]}," +
             "{\"user\":76561197960265729,\"score\":500,\"details\":[]}]}");
         ToMain(data);
-        Keys("down enter enter");
+        Game.Keys("down enter enter");
         Game.Frames(30);
         string[] shown = Shown;
         Assert.Contains("SURVIVAL - Classic Daily", shown);
@@ -129,10 +119,10 @@ public class MenuTests
     {
         string data = Unlocked("{\"name\":\"TimeAttack0Classic\",\"sort\":1,\"entries\":[{\"user\":5,\"score\":61500,\"details\":[]}]}");
         ToMain(data);
-        Keys("down down enter enter");
+        Game.Keys("down down enter enter");
         Assert.Contains("Stage 1 - Altar", Shown);
         Assert.Contains("<mspace=0.4em>01:01:50</mspace>", Shown);
-        Keys("enter");
+        Game.Keys("enter");
         Game.Frames(40);
         Assert.Equal("Level01", Game.Scene);
         Assert.Equal(CheckPointID.Altar, GameInfo.checkpointID);
@@ -142,7 +132,7 @@ public class MenuTests
     public void HoldingConfirmOnClearSaveClearsTheProgress()
     {
         ToMain(Unlocked(""));
-        Keys("up up up enter down down down down down");
+        Game.Keys("up up up enter down down down down down");
         Game.Frames(100, "enter");
         Assert.Contains("Save cleared", Shown);
         Assert.Empty(GameInfo.StageFlags);
@@ -153,7 +143,7 @@ public class MenuTests
     public void TrophiesOpenByMouseShowTheirTextsAndDoneReturnsToTheMenu()
     {
         ToMain();
-        Keys("up up enter");
+        Game.Keys("up up enter");
         MouseAt(0, 3);
         Game.Frames(2);
         Game.Frames(1, "mouseleft");

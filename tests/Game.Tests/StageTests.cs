@@ -30,12 +30,6 @@ public class StageTests
         Game.Frames(2);
     }
 
-    static void Press(string key, int after = 10)
-    {
-        Game.Frames(1, key);
-        Game.Frames(after);
-    }
-
     static void FramesUntil(int max, Func<bool> done)
     {
         for (int i = 0; i < max && !done(); i++) Game.Frames(1);
@@ -139,7 +133,7 @@ public class StageTests
     {
         Load("MovieVarioDefeat", CheckPointID.None);
         Game.Frames(62);
-        Press("enter", 0);
+        Game.Keys("enter", 0);
         FramesUntil(170, () => Game.Scene != "MovieVarioDefeat");
         Assert.Equal("LevelEndless", Game.Scene);
         Assert.InRange(Time.frameCount, 160, 175);
@@ -150,17 +144,17 @@ public class StageTests
     {
         Load("Level02_Elevator", CheckPointID.Elevator);
         Game.Frames(60);
-        Press("escape");
+        Game.Keys("escape", 10);
         var manager = Find<GameManager>();
         Assert.True(manager.IsPause);
         Assert.Contains("Paused", Shown);
         Assert.Contains("Quit game", Shown);
-        Press("escape");
+        Game.Keys("escape", 10);
         Assert.False(manager.IsPause);
         Assert.Equal(1f, Time.timeScale);
-        Press("escape");
-        Press("upArrow");
-        Press("enter");
+        Game.Keys("escape", 10);
+        Game.Keys("upArrow", 10);
+        Game.Keys("enter", 10);
         Assert.Equal("Menu", Game.Scene);
     }
 
@@ -174,16 +168,16 @@ public class StageTests
         File.WriteAllBytes(Path.Combine(data, "MP3", "Tiny Tune.mp3"), Enumerable.Repeat(frame, 100).SelectMany(f => f).ToArray());
         Game.Boot(data);
         Game.Frames(460);
-        for (int i = 0; i < 10; i++) Press("insert", 1);
-        Press("2", 60);
+        for (int i = 0; i < 10; i++) Game.Keys("insert", 1);
+        Game.Keys("2", 60);
         Assert.Equal("Level02_Elevator", Game.Scene);
-        Press("escape");
-        Press("downArrow");
-        Press("downArrow");
-        Press("enter");
+        Game.Keys("escape", 10);
+        Game.Keys("downArrow", 10);
+        Game.Keys("downArrow", 10);
+        Game.Keys("enter", 10);
         Assert.Contains("Tiny Tune", Shown);
-        Press("downArrow");
-        Press("enter");
+        Game.Keys("downArrow", 10);
+        Game.Keys("enter", 10);
         Assert.Contains("Now playing - Tiny Tune", Shown);
         AudioClip clip = GameInfo.gamemaster.music.srcA.clip;
         Assert.Equal("Tiny Tune.mp3", clip.name);
@@ -210,7 +204,7 @@ public class StageTests
         manager.classicHits = 3;
         Assert.Equal(180, manager.CalculatePoints(100));
         Game.Frames(150);
-        Press("enter");
+        Game.Keys("enter", 10);
         Assert.False(manager.IsPause);
         Assert.True(manager.P1.canmove);
         GameInfo.isClassic = false;
@@ -224,9 +218,9 @@ public class StageTests
         Find<GameManager>().SetCheckpoint(CheckPointID.ElevatorSectionB, true);
         Game.Frames(2);
         Assert.Contains("Checkpoint", Shown);
-        Press("escape");
-        Press("downArrow");
-        Press("enter", 2);
+        Game.Keys("escape", 10);
+        Game.Keys("downArrow", 10);
+        Game.Keys("enter", 2);
         Assert.Equal(CheckPointID.ElevatorSectionB, GameInfo.checkpointID);
         Assert.True((float)Field(Find<LevelManager_Elevator>(), "waveTime") >= 4997f);
     }
