@@ -17,7 +17,7 @@ public static partial class Scenes
         var manager = Obj("GameManager", typeof(GameManager)).GetComponent<GameManager>();
         foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD), typeof(CDPopup) })
             Obj(t.Name, t);
-        var savant = Obj("Savant", typeof(Savant), typeof(CircleCollider2D)).GetComponent<Savant>();
+        var savant = Obj("Savant", typeof(Savant), typeof(BoxCollider2D), typeof(CircleCollider2D)).GetComponent<Savant>();
         Obj("Cutscene", typeof(Cutscene), typeof(Animator));
 
         var spots = new GameObject[2];
@@ -32,6 +32,7 @@ public static partial class Scenes
             lift.transform.position = new Vector3(x, -1.68f);
             spots[i].transform.parent = lift.transform;
             lift.DodgeSpot = spots[i];
+            Set(lift, "RotationFrames", new Sprite[11]);
             spots[i].GetComponent<DodgeSpot>().elevator = lift;
             lift.chain = Obj("Chain" + i, typeof(Chain)).GetComponent<Chain>();
             lift.chain.transform.parent = lift.transform;
@@ -112,8 +113,12 @@ public static partial class Scenes
     {
         var clear = new (float, string)[] { (0f, "FadeBack"), (0.25f, "ShakeBig"), (0.5f, "ShakeSmall"),
             (2.5f, "ResetGameSpeed"), (2.5f, "FadeInBack"), (3f, "ActionOnClear") };
-        foreach (string s in new[] { "clearStage", "clearBoss", "clearStageTimeAttack", "clearStageWorldRecord" })
+        foreach (string s in new[] { "clearStage", "clearBoss" })
             Animator.Events[s] = clear;
+        // A time-attack clear stays on the stage's time and slides its board in: no return to play.
+        var timeAttack = new (float, string)[] { (0f, "FadeBack"), (0.25f, "ShakeBig"), (0.5f, "ShakeSmall"), (1f, "ShowTimeScores") };
+        foreach (string s in new[] { "clearStageTimeAttack", "clearStageWorldRecord" })
+            Animator.Events[s] = timeAttack;
         Animator.Events["introVarioBoss"] = new (float, string)[] { (1f, "StartMusicVarioIntro"), (2f, "FenceCorrection"),
             (5f, "IntroVarioBossEnd") };
         Animator.Events["stoneBroke"] = new (float, string)[] { (0.5f, "VarioSceneSpin"), (1.5f, "VarioSceneSpinComplete"),

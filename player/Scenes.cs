@@ -25,6 +25,8 @@ public static partial class Scenes
     public static void Register()
     {
         Engine.PrefabData = PrefabData;
+        Engine.PrefabHolds = f => f.DeclaringType == typeof(Savant) && f.Name == "Prefab_BoltSuper" ? new[] { typeof(BoltSuper) }
+            : f.DeclaringType == typeof(HudHeart) && f.Name == "Prefab_HeartDebris" ? new[] { typeof(HeartDebris) } : null;
         Engine.RegisterScene(BootScene, BuildBoot);
         Engine.RegisterScene("Menu", BuildMenu);
         Engine.RegisterScene("Trophies", BuildTrophies);

@@ -63,6 +63,9 @@ namespace UnityEngine
         /// <summary>Set by the start: the values a blank placeholder of a game class gets that its prefab would have held.</summary>
         public static Action<Component> PrefabData;
 
+        /// <summary>Set by the start: the components a GameObject prefab field's prefab holds (none: a blank sprite).</summary>
+        public static Func<FieldInfo, Type[]> PrefabHolds;
+
         internal static void Added(Component c)
         {
             if (c is MonoBehaviour mb) scripts.Add(mb);
@@ -351,6 +354,8 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- unassigned references
 
+        static FieldInfo filling;
+
         static void Fill(List<GameObject> built)
         {
             var shared = new Dictionary<Type, Component>();
@@ -369,6 +374,7 @@ namespace UnityEngine
                 {
                     object v = f.GetValue(target);
                     // A list the inspector hides holds no authored entries: it starts empty, as Unity deserializes it.
+                    filling = f;
                     object filled = !f.IsDefined(typeof(HideInInspector)) || !(f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType))
                         ? FillValue(f.FieldType, v, f.Name, owner, depth, shared, used, queue)
                         : v ?? (f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
@@ -394,6 +400,9 @@ namespace UnityEngine
             if (t.IsArray && t.GetArrayRank() == 1)
             {
                 var a = (Array)v;
+                // A prefab's piece of its own kind holds no pieces of its own.
+                if (owner.isPlaceholder && owner.transform.parent != null && t.GetElementType().IsAssignableFrom(filling.DeclaringType))
+                    return a ?? Array.CreateInstance(t.GetElementType(), 0);
                 if (a == null || a.Length == 0) a = Array.CreateInstance(t.GetElementType(), 10);
                 for (int i = 0; i < a.Length; i++)
                     a.SetValue(FillValue(t.GetElementType(), a.GetValue(i), name + i, owner, depth, shared, null, queue), i);
@@ -423,6 +432,13 @@ namespace UnityEngine
             {
                 GameObject blank = Placeholder(name, owner);
                 blank.AddInternal(new SpriteRenderer());
+                if (IsPart(owner, name)) Attach(blank, owner);
+                foreach (Type held in PrefabHolds?.Invoke(filling) ?? Type.EmptyTypes)
+                {
+                    Component comp = blank.AddInternal((Component)Activator.CreateInstance(held, true));
+                    PrefabData?.Invoke(comp);
+                    queue.Enqueue((comp, blank, depth + 1));
+                }
                 return blank;
             }
             if (t == typeof(Transform))
@@ -447,21 +463,21 @@ namespace UnityEngine
                     used?.Add(added);
                     return added;
                 }
-                // Array elements each get their own placeholder; a single reference gets the scene's object of that type.
-                Component found = used == null ? null : Live.Where(g => !g.destroyed && !g.isPlaceholder).SelectMany(g => g.components).FirstOrDefault(c => t.IsInstanceOfType(c));
+                bool part = IsPart(owner, name);
+                // A single reference in a prefab to its own root or parts points at them (and so inside each copy);
+                // array elements each get their own placeholder; else a single reference gets the scene's object of that type.
+                Component found = used == null ? null : (part ? Hierarchy(owner.transform.Root.gameObject).SelectMany(g => g.components).FirstOrDefault(c => t.IsInstanceOfType(c)) : null)
+                    ?? Live.Where(g => !g.destroyed && !g.isPlaceholder).SelectMany(g => g.components).FirstOrDefault(c => t.IsInstanceOfType(c));
                 if (found != null) return found;
-                if (used != null && shared.TryGetValue(t, out Component s)) return s;
+                if (used != null && !part && shared.TryGetValue(t, out Component s)) return s;
                 if (depth >= 3) return null;
-                // In a placeholder prefab a single reference not named as a prefab (Pre...) is a part of it: a child
-                // that Instantiate copies along (references to it and from it follow the copy), as a prefab's own child.
-                bool part = used != null && owner.isPlaceholder && !name.StartsWith("Pre", StringComparison.OrdinalIgnoreCase);
                 GameObject ph = Placeholder(name, owner);
-                if (part) ph.transform.SetParentRaw(owner.transform);
+                if (part) Attach(ph, owner);
                 Component comp = ph.AddInternal((Component)Activator.CreateInstance(concrete, true));
                 if (!Fetched(concrete).Any(f => typeof(Collider2D).IsAssignableFrom(f))) ph.AddInternal(new CircleCollider2D());
                 PrefabData?.Invoke(comp);
                 if (used != null && !part) shared[t] = comp;
-                queue.Enqueue((comp, ph, depth + 1));
+                queue.Enqueue((comp, ph, part && used != null ? depth : depth + 1));
                 return comp;
             }
             if (t.IsAbstract || t.GetConstructor(All, null, Type.EmptyTypes, null) == null) return null;
@@ -472,6 +488,64 @@ namespace UnityEngine
         }
 
         static bool GameType(Type t) => t.Assembly != stubs && !t.Assembly.GetName().Name.StartsWith("System") && t.Assembly != typeof(object).Assembly;
+
+        /// <summary>In a placeholder prefab, what a reference not named as a prefab (Pre...) points at is a part of it.</summary>
+        static bool IsPart(GameObject owner, string name) =>
+            owner.isPlaceholder && !name.StartsWith("Pre", StringComparison.OrdinalIgnoreCase) && Depth(owner.transform) < 4;
+
+        static int Depth(Transform t) => t.parent is null ? 0 : 1 + Depth(t.parent);
+
+        /// <summary>A prefab's part is an active child of it, that Instantiate copies along (references to it and from it
+        /// follow the copy).</summary>
+        static void Attach(GameObject part, GameObject owner)
+        {
+            part.transform.SetParentRaw(owner.transform);
+            part.activeSelfValue = !Activated(filling);
+        }
+
+        static HashSet<FieldInfo> activated;
+
+        /// <summary>Whether the game's code switches on what the field points at (F.SetActive(true),
+        /// F.gameObject.SetActive(true), or that of an element taken from the array or list F last read), read from
+        /// its IL: such a part is held switched off in its prefab.</summary>
+        static bool Activated(FieldInfo field)
+        {
+            if (activated == null)
+            {
+                activated = new HashSet<FieldInfo>();
+                foreach (Type t in field.DeclaringType.Assembly.GetTypes())
+                    foreach (MethodBase m in t.GetMethods(All | BindingFlags.Static | BindingFlags.DeclaredOnly))
+                    {
+                        byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                        FieldInfo list = null;
+                        for (int i = 0; il != null && i + 10 < il.Length; i++)
+                        {
+                            bool local = il[i] >= 0x06 && il[i] <= 0x09;
+                            if (local && list != null && SwitchedOn(t, il, i + 1)) activated.Add(list);
+                            if (il[i] != 0x7B) continue;
+                            FieldInfo f;
+                            try { f = t.Module.ResolveField(BitConverter.ToInt32(il, i + 1)); }
+                            catch (Exception) { continue; }
+                            if (f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType)) list = f;
+                            else if (SwitchedOn(t, il, i + 5)) activated.Add(f);
+                        }
+                    }
+            }
+            return activated.Contains(field);
+        }
+
+        /// <summary>At j: [.gameObject] .SetActive(true).</summary>
+        static bool SwitchedOn(Type t, byte[] il, int j)
+        {
+            if (j + 5 < il.Length && (il[j] == 0x6F || il[j] == 0x28) && Callee(t, il, j)?.Name == "get_gameObject") j += 5;
+            return j + 5 < il.Length && il[j] == 0x17 && il[j + 1] == 0x6F && Callee(t, il, j + 1)?.Name == "SetActive";
+        }
+
+        static MethodBase Callee(Type t, byte[] il, int at)
+        {
+            try { return t.Module.ResolveMethod(BitConverter.ToInt32(il, at + 1)); }
+            catch (Exception) { return null; }
+        }
 
         static GameObject Placeholder(string name, GameObject owner)
         {
@@ -502,10 +576,8 @@ namespace UnityEngine
                         for (int i = 0; il != null && i + 4 < il.Length; i++)
                         {
                             if (il[i] != 0x28 && il[i] != 0x6F) continue;
-                            MethodBase callee;
-                            try { callee = t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1)); }
-                            catch (Exception) { continue; }
-                            if (callee.IsGenericMethod && (callee.Name == "GetComponent" || callee.Name == "TryGetComponent"))
+                            MethodBase callee = Callee(t, il, i);
+                            if (callee != null && callee.IsGenericMethod && (callee.Name == "GetComponent" || callee.Name == "TryGetComponent"))
                             {
                                 Type c = callee.GetGenericArguments()[0];
                                 if (c.Assembly == stubs && typeof(Component).IsAssignableFrom(c) && c != typeof(Transform) && !list.Contains(c)) list.Add(c);
