@@ -1423,6 +1423,7 @@ public class MenuManager : MonoBehaviour
             btnScreen.SetText(GameInfo.translation.GetText("main_new", "displayFullscreen"));
             PlaySFX(sfxAdjustDown, 1f, 1f, 0f);
         }
+        GameInfo.IsFullscreen = Screen.fullScreenMode == FullScreenMode.FullScreenWindow;
     }
     void ToggleLockMouse()
     {

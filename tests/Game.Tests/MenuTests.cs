@@ -85,18 +85,21 @@ public class MenuTests
     }
 
     [Fact]
-    public void AudioVolumesChangeWithLeftAndRightAndAreSaved()
+    public void AudioVolumesAndWindowedDisplayChangeAndAreSaved()
     {
         string data = Game.NewDataFolder();
         ToMain(data);
         Game.Keys("up up up enter enter left left down left");
         Assert.Contains("Music - 80%", Shown);
         Assert.Contains("Sound - 90%", Shown);
+        Game.Keys("escape down enter enter");
+        Assert.Contains("Display: windowed", Shown);
         Game.Keys("escape");
         ToMain(data);
         Game.Keys("up up up enter enter");
         Assert.Contains("Music - 80%", Shown);
         Assert.Equal(0.9f, GameInfo.mastervolume, 3);
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
     }
 
     [Fact]
