@@ -2993,6 +2993,9 @@ public class MenuManager : MonoBehaviour
     {
         this.loadScoresDelay = 0.5f;
         this.leaderboardIDToLoad = id;
+        // leaderboardIDCheck keeps the id that was requested, so a result can be matched against
+        // the board that was asked for.
+        this.leaderboardIDCheck = id;
         this.leaderboardNameToLoad = name;
         txtLeaderboardSurvialHeader.SetText(name);
         txtLeaderboardSurvialHeaderDetailed.SetText(name);
