@@ -31,8 +31,11 @@ public class MenuTests
         return data;
     }
 
-    static void MouseAt(float x, float y) =>
-        VirtualInput.SetMousePosition(new Vector2((x / (10f * 16 / 9) + 0.5f) * 1920, (y / 10f + 0.5f) * 1080));
+    /// <summary>Runs lines of the start's script.</summary>
+    static void Script(params string[] lines)
+    {
+        foreach (string line in lines) Program.Step(line);
+    }
 
     [Fact]
     public void MainMenuShowsItsButtonsAndLockedTimeAttackIsInert()
@@ -147,19 +150,16 @@ public class MenuTests
     {
         ToMain();
         Game.Keys("up up enter");
-        MouseAt(0, 3);
-        Game.Frames(2);
-        Game.Frames(1, "mouseleft");
-        Game.Frames(2);
+        // Screen pixels of world points: Trophies (0, 3), the first two trophies (-7.7, 3) and (-6.3, 3), Done (7, -4).
+        Script("mouse 960 864", "2", "1 mouseleft", "2");
         Assert.Equal("Trophies", Game.Scene);
         Assert.Contains("Discs collected", Shown);
-        MouseAt(-7.7f, 3);
-        Game.Frames(2);
+        Script("mouse 128 864", "2");
         Assert.Contains("Air Shot", Shown);
-        MouseAt(7, -4);
-        Game.Frames(2);
-        Game.Frames(1, "mouseleft");
-        Game.Frames(2);
+        Assert.Contains("Land 10 air shots.", Shown);
+        Script("mouse 279 864", "2");
+        Assert.Contains("Unlock the last power.", Shown);
+        Script("mouse 1716 108", "2", "1 mouseleft", "2");
         Assert.Equal("Menu", Game.Scene);
     }
 }
