@@ -326,7 +326,7 @@ public class PauseMenu : MonoBehaviour
 		CloseMenu();
 		if (playlistMenu.gameObject.activeSelf)
 		{
-			ClosePlaylist();
+			playlistMenu.ReturnToPauseMenu();
 		}
 		btnCurrent = null;
 		renderHighlight.transform.position = new Vector3(0f, -100f, 0f);

@@ -942,7 +942,7 @@ public class PlaylistMenu : MonoBehaviour
         song.Play(false);
     }
 
-    private void ReturnToPauseMenu()
+    public void ReturnToPauseMenu()
     {
         // Saves in reset order, with each song's current position, which is the pairing
         // InitPlaylist reads back.

@@ -18,9 +18,9 @@ public class StageTests
     }
 
     /// <summary>Boots into a fresh story game and loads the stage at a checkpoint.</summary>
-    static void Load(string scene, CheckPointID checkpoint, Action setup = null)
+    static void Load(string scene, CheckPointID checkpoint, Action setup = null, string data = null)
     {
-        Game.Boot();
+        Game.Boot(data);
         Game.Frames(2);
         GameInfo.gameplaymode = GamePlayMode.Normal;
         GameInfo.isClassic = false;
@@ -182,6 +182,19 @@ public class StageTests
         AudioClip clip = GameInfo.gamemaster.music.srcA.clip;
         Assert.Equal("Tiny Tune.mp3", clip.name);
         Assert.InRange(clip.length, 2.5f, 2.7f);
+    }
+
+    [Fact]
+    public void APlaylistOrderSetWithTheMoveKeysOutlastsRetryAndANewBoot()
+    {
+        string data = Game.NewDataFolder();
+        Load("Level02_Elevator", CheckPointID.Elevator, null, data);
+        Game.Keys("escape down down enter l escape escape down enter", 10);
+        Game.Keys("escape down down enter", 10);
+        Assert.Equal("Disc 1", Find<PlaylistMenu>().songlist[1].title);
+        Load("Level02_Elevator", CheckPointID.Elevator, null, data);
+        Game.Keys("escape down down enter", 10);
+        Assert.Equal("Disc 1", Find<PlaylistMenu>().songlist[1].title);
     }
 
     [Fact]
