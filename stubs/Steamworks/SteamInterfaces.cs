@@ -134,7 +134,9 @@ namespace Steamworks
     {
         public static string GetPersonaName() => Server.name;
 
-        public static string GetFriendPersonaName(CSteamID steamIDFriend) => steamIDFriend == SteamUser.GetSteamID() ? Server.name : "[unknown]";
+        /// <summary>The local player's name, else the name a board entry of that user carries, else Steam's "[unknown]".</summary>
+        public static string GetFriendPersonaName(CSteamID steamIDFriend) => steamIDFriend == SteamUser.GetSteamID() ? Server.name
+            : Server.boards.SelectMany(b => b.entries).FirstOrDefault(e => e.user == steamIDFriend.m_SteamID && e.name != null)?.name ?? "[unknown]";
 
         /// <summary>An empty value clears the key.</summary>
         public static bool SetRichPresence(string pchKey, string pchValue)

@@ -108,7 +108,7 @@ public class MenuTests
     [Fact]
     public void SurvivalPageDownloadsTheSelectedBoardWithRanks()
     {
-        string data = Unlocked("{\"name\":\"DailyClassic" + System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400 + "\",\"sort\":2,\"entries\":[{\"user\":5,\"score\":900,\"details\":[2,65000,12]}," +
+        string data = Unlocked("{\"name\":\"DailyClassic" + System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400 + "\",\"sort\":2,\"entries\":[{\"user\":5,\"name\":\"Rival\",\"score\":900,\"details\":[2,65000,12]}," +
             "{\"user\":76561197960265729,\"score\":500,\"details\":[]}]}");
         ToMain(data);
         Game.Keys("down enter enter");
@@ -116,7 +116,7 @@ public class MenuTests
         string[] shown = Shown;
         Assert.Contains("SURVIVAL - Classic Daily", shown);
         Assert.Contains("# of entries: 2", shown);
-        Assert.Equal(new[] { "1. [unknown]", "2. Player", "---" }, shown.SkipWhile(l => !l.StartsWith("1.")).Take(3).ToArray());
+        Assert.Equal(new[] { "1. Rival", "2. Player", "---" }, shown.SkipWhile(l => !l.StartsWith("1.")).Take(3).ToArray());
         Assert.Contains("<mspace=0.4em>900</mspace>", shown);
     }
 
