@@ -104,12 +104,18 @@ public static partial class Scenes
         Wire(asset, "Repeat", input.SetRepeat);
         Wire(asset, "ResetPlaylist", input.SetResetPlaylist);
 
-        var english = ScriptableObject.CreateInstance<SO_Localization>();
-        english.localeID = "en";
-        english.localization = new TextAsset(File.ReadAllText(DataFile("English.txt")));
-        master.GetComponent<TranslationMaster>().localizations = new[] { english };
+        master.GetComponent<TranslationMaster>().localizations = new[] { Localization("en", "English.txt"), Localization("no", "Norwegian.txt") };
 
         Obj("Logo", typeof(CalbeRiaLogo));
+    }
+
+    /// <summary>A language the Language button cycles through: its locale id and its text in TranslationMaster's format.</summary>
+    static SO_Localization Localization(string id, string file)
+    {
+        var localization = ScriptableObject.CreateInstance<SO_Localization>();
+        localization.localeID = id;
+        localization.localization = new TextAsset(File.ReadAllText(DataFile(file)));
+        return localization;
     }
 
     /// <summary>PlayerInput's "Invoke Unity Events" wiring, as the boot scene would hold it.</summary>

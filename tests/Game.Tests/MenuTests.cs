@@ -106,6 +106,19 @@ public class MenuTests
     }
 
     [Fact]
+    public void LanguageShowsTheMenuInNorwegianKeepsItNextBootAndReturnsToEnglish()
+    {
+        string data = Game.NewDataFolder();
+        ToMain(data);
+        Game.Keys("up up up enter down down down enter");
+        Assert.Contains("Endre språket.", Shown);
+        ToMain(data);
+        Assert.Contains("Innstillinger", Shown);
+        Game.Keys("up up up enter down down down enter");
+        Assert.Contains("Change the language.", Shown);
+    }
+
+    [Fact]
     public void SurvivalPageDownloadsTheSelectedBoardWithRanks()
     {
         string data = Unlocked("{\"name\":\"DailyClassic" + System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400 + "\",\"sort\":2,\"entries\":[{\"user\":5,\"name\":\"Rival\",\"score\":900,\"details\":[2,65000,12]}," +
