@@ -18,6 +18,7 @@ public static partial class Scenes
         foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD), typeof(CDPopup) })
             Obj(t.Name, t);
         var savant = Obj("Savant", typeof(Savant), typeof(BoxCollider2D), typeof(CircleCollider2D)).GetComponent<Savant>();
+        savant.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.8f);
         Obj("Cutscene", typeof(Cutscene), typeof(Animator));
 
         var spots = new GameObject[2];
@@ -119,6 +120,7 @@ public static partial class Scenes
         var timeAttack = new (float, string)[] { (0f, "FadeBack"), (0.25f, "ShakeBig"), (0.5f, "ShakeSmall"), (1f, "ShowTimeScores") };
         foreach (string s in new[] { "clearStageTimeAttack", "clearStageWorldRecord" })
             Animator.Events[s] = timeAttack;
+        Animator.Events["ripple"] = new (float, string)[] { (0.5f, "TurnOffCollision"), (1f, "DestroyRipple") };
         Animator.Events["introVarioBoss"] = new (float, string)[] { (1f, "StartMusicVarioIntro"), (2f, "FenceCorrection"),
             (5f, "IntroVarioBossEnd") };
         Animator.Events["stoneBroke"] = new (float, string)[] { (0.5f, "VarioSceneSpin"), (1.5f, "VarioSceneSpinComplete"),

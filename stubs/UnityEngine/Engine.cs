@@ -455,6 +455,14 @@ namespace UnityEngine
                 if (t == typeof(Camera) && Camera.main != null) return Camera.main;
                 Type concrete = Concrete(t);
                 if (concrete == null) return null;
+                // A script's collider, body or animator acts for its own object (its triggers and animation events
+                // reach the script): it is on that object.
+                if (used != null && (typeof(Collider2D).IsAssignableFrom(concrete) || concrete == typeof(Rigidbody2D) || concrete == typeof(Animator)))
+                {
+                    Component physics = owner.AddInternal((Component)Activator.CreateInstance(concrete, true));
+                    used.Add(physics);
+                    return physics;
+                }
                 if (concrete.Assembly == stubs)
                 {
                     var holder = new GameObject(name);
