@@ -463,7 +463,7 @@ public class GameManager : MonoBehaviour
             level.PlayerGeddy.Init(this);
             level.PlayerAlphonse.Init(this);
             level.PlayerTwig.Init(this);
-            if (GameInfo.currentGunner == Gunner.Geddy)
+            if (GameInfo.currentGunner == Gunner.None)
             {
                 P1 = level.PlayerGeddy;
                 level.PlayerGeddy.gameObject.SetActive(true);
