@@ -6,7 +6,8 @@ using UnityEngine;
 public static partial class Scenes
 {
     /// <summary>A stage: the level manager (and the boss object with its components), the game manager with its HUD, menus and services, the
-    /// player on the first of two dodge spots, standing on the two lifts where the stage has them.</summary>
+    /// player (and the three Ralradex gunners, switched off, with their HUD) on the first of two dodge spots, standing on the two lifts where
+    /// the stage has them.</summary>
     static void Stage(Type level, params Type[] boss)
     {
         Clips();
@@ -18,6 +19,10 @@ public static partial class Scenes
         foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD), typeof(CDPopup) })
             Obj(t.Name, t);
         var savant = Obj("Savant", typeof(Savant), typeof(BoxCollider2D), typeof(CircleCollider2D)).GetComponent<Savant>();
+        // GameManager switches on the chosen gunner in Ralradex mode.
+        var gunners = new[] { typeof(Geddy), typeof(Alphonse), typeof(Twig) }.Select(t => Obj(t.Name, t).GetComponent<PlayerBase>()).ToArray();
+        (lm.PlayerGeddy, lm.PlayerAlphonse, lm.PlayerTwig) = (gunners[0], gunners[1], gunners[2]);
+        Obj("HUDRalradex", typeof(HUDRalradex));
         Obj("Cutscene", typeof(Cutscene), typeof(Animator));
 
         var spots = new GameObject[2];
@@ -46,8 +51,16 @@ public static partial class Scenes
             ((LevelManager_Elevator)lm).chainL = lm.elevatorL.chain;
             ((LevelManager_Elevator)lm).chainR = lm.elevatorR.chain;
         }
-        savant.DodgeSpotCurrent = spots[0];
-        savant.transform.position = spots[0].transform.position;
+        foreach (PlayerBase p in gunners.Prepend(savant))
+        {
+            p.DodgeSpotCurrent = spots[0];
+            p.transform.position = spots[0].transform.position;
+            p.gameObject.SetActive(p == savant);
+        }
+        // The points a gunner shoots from and Otus holds it by are its children, at its own position.
+        foreach (PlayerBase p in gunners)
+            foreach (string part in new[] { "bulletPointUp", "bulletPointDown", "bulletPointSide", "grabPoint", p is Alphonse ? "flameBurstPoint" : null }.OfType<string>())
+                Set(p, part, Child(p.gameObject, part));
 
         if (level == typeof(LevelManager_VarioBoss))
         {
