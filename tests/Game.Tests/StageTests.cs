@@ -47,6 +47,25 @@ public class StageTests
     }
 
     [Fact]
+    public void InRalradexModeGeddyShootsTheElevatorsEnemiesForPoints()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator, () => GameInfo.charmode = CharMode.Ralradex);
+        Assert.IsType<Geddy>(Find<GameManager>().P1);
+        // Charge with the mouse on an enemy, then let go to fire.
+        for (int shot = 0; shot < 20 && GameInfo.gamemaster.points == 0; shot++)
+        {
+            for (int f = 0; f < 30; f++)
+            {
+                if (Find<EnemyBase>() is EnemyBase e)
+                    UnityEngine.InputSystem.VirtualInput.SetMousePosition((Vector2)(e.transform.position - Camera.main.transform.position) * 108 + new Vector2(960, 540));
+                Game.Frames(1, "mouseleft");
+            }
+            Game.Frames(5);
+        }
+        Assert.True(GameInfo.gamemaster.points > 0);
+    }
+
+    [Fact]
     public void ElevatorWithNoWavesLeftClearsThenRidesUpToTheVarioFight()
     {
         Load("Level02_Elevator", CheckPointID.Elevator);
