@@ -46,8 +46,16 @@ public static partial class Scenes
     static void PrefabData(Component c)
     {
         if (c is EnemyBase e && e.HP == 0) e.HP = 1;
+        // A plain bullet is smaller than the kinds the code sizes itself (0.3 to 0.45).
+        if (c is DangerBullet) c.GetComponent<CircleCollider2D>().radius = 0.2f;
         // A boss's first-phase health: the lasershark total is its buffer plus three sharks of 100.
         if (c is BossBase b) Set(b, "hpMAX", b is LaserSharkManager ? 400f : b is BossSamuraiEndless ? 400f : 500f);
+        // Each of the three sharks knows its place in the fight.
+        if (c is LaserSharkManager sharks)
+        {
+            var list = (BossLaserShark[])typeof(LaserSharkManager).GetField("sharks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sharks);
+            for (int i = 0; i < list.Length; i++) list[i].sharkID = i;
+        }
         c.tag = c switch
         {
             BossBase or BossLaserShark or BossStone => "Boss",

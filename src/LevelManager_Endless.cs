@@ -2097,12 +2097,12 @@ public class LevelManager_Endless : LevelManager_Elevator {
                     type = wave.CheckSpawn(waveTime);
                 }
 
-                // A later wave reporting anything other than complete cancels the pending jump.
-                // The jump happens only when no "Enemy" or "PlatePiece" objects remain and the
-                // obtain delay has run out.
+                // A later wave reporting any activity cancels the pending jump. The jump happens
+                // only when no "Enemy" or "PlatePiece" objects remain and the obtain delay has run
+                // out.
                 if(waitForFastforward)
                 {
-                    if (type != EnemyWaveType.WaveComplete)
+                    if (type != EnemyWaveType.None)
                     {
                         waitForFastforward = false;
                     }

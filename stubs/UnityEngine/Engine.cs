@@ -355,6 +355,7 @@ namespace UnityEngine
         // ---------------------------------------------------------------- unassigned references
 
         static FieldInfo filling;
+        static readonly List<Component> made = new List<Component>();
 
         static void Fill(List<GameObject> built)
         {
@@ -373,14 +374,17 @@ namespace UnityEngine
                 foreach (FieldInfo f in Serialized(target.GetType()))
                 {
                     object v = f.GetValue(target);
-                    // A list the inspector hides holds no authored entries: it starts empty, as Unity deserializes it.
+                    // A list the inspector hides, or that the game's code fills (F.Add), holds no authored entries: it
+                    // starts empty, as Unity deserializes it.
                     filling = f;
-                    object filled = !f.IsDefined(typeof(HideInInspector)) || !(f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType))
+                    object filled = !(f.IsDefined(typeof(HideInInspector)) || Added(f)) || !(f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType))
                         ? FillValue(f.FieldType, v, f.Name, owner, depth, shared, used, queue)
                         : v ?? (f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
                     if (!ReferenceEquals(filled, v)) f.SetValue(target, filled);
                 }
             }
+            foreach (Component c in made) PrefabData?.Invoke(c);
+            made.Clear();
         }
 
         internal static IEnumerable<FieldInfo> Serialized(Type t)
@@ -403,7 +407,7 @@ namespace UnityEngine
                 // A prefab's piece of its own kind holds no pieces of its own.
                 if (owner.isPlaceholder && owner.transform.parent != null && t.GetElementType().IsAssignableFrom(filling.DeclaringType))
                     return a ?? Array.CreateInstance(t.GetElementType(), 0);
-                if (a == null || a.Length == 0) a = Array.CreateInstance(t.GetElementType(), 10);
+                if (a == null || a.Length == 0) a = Array.CreateInstance(t.GetElementType(), Length(filling));
                 for (int i = 0; i < a.Length; i++)
                     a.SetValue(FillValue(t.GetElementType(), a.GetValue(i), name + i, owner, depth, shared, null, queue), i);
                 return a;
@@ -436,7 +440,7 @@ namespace UnityEngine
                 foreach (Type held in PrefabHolds?.Invoke(filling) ?? Type.EmptyTypes)
                 {
                     Component comp = blank.AddInternal((Component)Activator.CreateInstance(held, true));
-                    PrefabData?.Invoke(comp);
+                    made.Add(comp);
                     queue.Enqueue((comp, blank, depth + 1));
                 }
                 return blank;
@@ -483,7 +487,7 @@ namespace UnityEngine
                 if (part) Attach(ph, owner);
                 Component comp = ph.AddInternal((Component)Activator.CreateInstance(concrete, true));
                 if (!Fetched(concrete).Any(f => typeof(Collider2D).IsAssignableFrom(f))) ph.AddInternal(new CircleCollider2D());
-                PrefabData?.Invoke(comp);
+                made.Add(comp);
                 if (used != null && !part) shared[t] = comp;
                 queue.Enqueue((comp, ph, part && used != null ? depth : depth + 1));
                 return comp;
@@ -512,34 +516,63 @@ namespace UnityEngine
         }
 
         static HashSet<FieldInfo> activated;
+        static Dictionary<FieldInfo, int> indexed;
+        static HashSet<FieldInfo> added;
 
         /// <summary>Whether the game's code switches on what the field points at (F.SetActive(true),
-        /// F.gameObject.SetActive(true), or that of an element taken from the array or list F last read), read from
+        /// F.gameObject.SetActive(true), or that of an element of the array or list F last read), read from
         /// its IL: such a part is held switched off in its prefab.</summary>
         static bool Activated(FieldInfo field)
         {
-            if (activated == null)
-            {
-                activated = new HashSet<FieldInfo>();
-                foreach (Type t in field.DeclaringType.Assembly.GetTypes())
-                    foreach (MethodBase m in t.GetMethods(All | BindingFlags.Static | BindingFlags.DeclaredOnly))
-                    {
-                        byte[] il = m.GetMethodBody()?.GetILAsByteArray();
-                        FieldInfo list = null;
-                        for (int i = 0; il != null && i + 10 < il.Length; i++)
-                        {
-                            bool local = il[i] >= 0x06 && il[i] <= 0x09;
-                            if (local && list != null && SwitchedOn(t, il, i + 1)) activated.Add(list);
-                            if (il[i] != 0x7B) continue;
-                            FieldInfo f;
-                            try { f = t.Module.ResolveField(BitConverter.ToInt32(il, i + 1)); }
-                            catch (Exception) { continue; }
-                            if (f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType)) list = f;
-                            else if (SwitchedOn(t, il, i + 5)) activated.Add(f);
-                        }
-                    }
-            }
+            ReadIL(field.DeclaringType.Assembly);
             return activated.Contains(field);
+        }
+
+        static bool Added(FieldInfo field)
+        {
+            ReadIL(field.DeclaringType.Assembly);
+            return added.Contains(field);
+        }
+
+        /// <summary>How many elements an array of parts holds: one past the highest constant index the game's code
+        /// reads it at (F[2]), where it does; else ten.</summary>
+        static int Length(FieldInfo field)
+        {
+            ReadIL(field.DeclaringType.Assembly);
+            return typeof(Component).IsAssignableFrom(field.FieldType.GetElementType()) && indexed.TryGetValue(field, out int n) ? n : 10;
+        }
+
+        static void ReadIL(Assembly game)
+        {
+            if (activated != null) return;
+            activated = new HashSet<FieldInfo>();
+            added = new HashSet<FieldInfo>();
+            indexed = new Dictionary<FieldInfo, int>();
+            foreach (Type t in game.GetTypes())
+                foreach (MethodBase m in t.GetMethods(All | BindingFlags.Static | BindingFlags.DeclaredOnly))
+                {
+                    byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                    FieldInfo list = null;
+                    for (int i = 0; il != null && i + 10 < il.Length; i++)
+                    {
+                        // An element taken by ldloc.0-3, ldloc.s N, ldelem.ref or list[i]
+                        int local = il[i] >= 0x06 && il[i] <= 0x09 || il[i] == 0x9A ? 1 : il[i] == 0x11 ? 2
+                            : il[i] == 0x6F && Callee(t, il, i)?.Name == "get_Item" ? 5 : 0;
+                        if (local > 0 && list != null && SwitchedOn(t, il, i + local)) activated.Add(list);
+                        if (il[i] != 0x7B) continue;
+                        FieldInfo f;
+                        try { f = t.Module.ResolveField(BitConverter.ToInt32(il, i + 1)); }
+                        catch (Exception) { continue; }
+                        if (f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType)) list = f;
+                        else if (SwitchedOn(t, il, i + 5)) activated.Add(f);
+                        for (int j = i + 5; j < i + 16 && j + 5 < il.Length && !f.FieldType.IsArray && list == f; j++)
+                            if (il[j] == 0x6F && Callee(t, il, j) is MethodBase add && add.Name == "Add" && add.DeclaringType == f.FieldType) added.Add(f);
+                        // ldc.i4.0-8 or ldc.i4.s N, then ldelem/ldelema
+                        int at = il[i + 5] == 0x1F ? i + 7 : i + 6, n = il[i + 5] == 0x1F ? (sbyte)il[i + 6] : il[i + 5] - 0x16;
+                        if (f.FieldType.IsArray && (il[i + 5] == 0x1F || il[i + 5] >= 0x16 && il[i + 5] <= 0x1E) && il[at] >= 0x8F && il[at] <= 0xA3)
+                            indexed[f] = Math.Max(n + 1, indexed.GetValueOrDefault(f));
+                    }
+                }
         }
 
         /// <summary>At j: [.gameObject] .SetActive(true).</summary>
