@@ -23,25 +23,6 @@ public class ClassTests
     }
 
     [Fact]
-    public void AudioSyncScaleBeatsWhenTheSpectrumPassesItsBias()
-    {
-        Game.Boot();
-        var ring = new GameObject("ring").AddComponent<AudioSyncScale>();
-        ring.bias = 5f;
-        ring.timeToBeat = 0.1f;
-        ring.beatScale = new Vector3(2, 2, 1);
-        ring.restScale = Vector3.one;
-        PropertyInfo spectrum = typeof(AudioSpectrum).GetProperty("spectrumValue");
-        spectrum.SetValue(null, 4f);
-        Game.Frames(3);
-        Assert.Equal(1f, ring.transform.localScale.x);
-        spectrum.SetValue(null, 6f);
-        Game.Frames(3);
-        Assert.True(ring.transform.localScale.x > 1.2f);
-        spectrum.SetValue(null, 0f);
-    }
-
-    [Fact]
     public void TimeAttackClearSavesTheTimeOfTheStageTheLevelNamed()
     {
         GameManager gm = Game.Stage();

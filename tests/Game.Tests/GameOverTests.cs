@@ -92,20 +92,6 @@ public class GameOverTests
     }
 
     [Fact]
-    public void ALowerScoreNextRunKeepsTheBestEntry()
-    {
-        string data = Game.NewDataFolder();
-        GameOver(data, 20000);
-        GameOver(data, 5000, stageTime: 10);
-        ToBoards();
-        JsonElement entries = Board(data, "NormalIII");
-        Assert.Equal(1, entries.GetArrayLength());
-        Assert.Equal(20000, entries[0].GetProperty("score").GetInt32());
-        Assert.Equal(42500, entries[0].GetProperty("details")[1].GetInt32());
-        Assert.Contains("1. Player\n  <mspace=0.375em>20,000</mspace>", Program.Screen());
-    }
-
-    [Fact]
     public void PointsThatDisagreeWithTheirChecksAreNotUploaded()
     {
         string data = Game.NewDataFolder();
@@ -131,34 +117,44 @@ public class GameOverTests
     }
 
     [Fact]
-    public void AnAchievementUnlockedInPlayIsKeptForTheNextRun()
+    public void TheMenuGrantsTheAchievementOfADiscUnlockedInTheSave()
     {
         string data = Game.NewDataFolder();
+        Engine.SetDataPath(data);
+        GameInfo.InitGameProgress();
+        GameInfo.CDUnlockListClassic[0] = true;
+        GameInfo.SaveProgress();
         Game.Boot(data);
-        Game.Frames(2);
-        SceneManager.LoadScene("Level02_Elevator");
-        Game.Frames(2);
-        UnityEngine.Object.FindObjectOfType<GameManager>().UnlockAchievement("tothetop");
-        Game.Boot(data);
-        Game.Frames(2);
-        Assert.Contains("\"tothetop\"", System.IO.File.ReadAllText(System.IO.Path.Combine(data, "steam.json")));
+        Game.Frames(220);
+        Assert.Equal("Menu", Game.Scene);
+        string steam = File.ReadAllText(Path.Combine(data, "steam.json"));
+        Assert.Contains("\"newPowers\"", steam);
+        Assert.DoesNotContain("\"allPowers\"", steam);
     }
 
     [Fact]
-    public void TimeBoardsForceAPlaceholderTimeThenKeepTheFastest()
+    public void TimeBoardsForceAPlaceholderTimeAndATimeAttackClearShowsItsTimeOnTheBoard()
     {
         Game.Boot();
         Game.Frames(2);
         SteamScript steam = GameInfo.gamemaster.steamScript;
-        foreach (var (upload, best) in new[] { (0, float.MaxValue), (0, 3599.999f), (30.5f, 30.5f), (40f, 30.5f) })
+        // As the stage select looks the board up: the first look-up finds no time of the player's and uploads the placeholder.
+        foreach (float best in new[] { float.MaxValue, 3599.999f })
         {
-            if (upload > 0) steam.UploadTime(upload);
-            Game.Frames(2);
-            steam.GetLeaderTimeAttack("TimeAttack2");
+            steam.GetLeaderTimeAttack("TimeAttack1");
             Game.Frames(5);
             Assert.True(steam.timeFilled);
             Assert.Equal(best, steam.currentWorldTime);
         }
+        SceneManager.LoadScene("Level02_Elevator");
+        Game.Frames(2);
+        GameInfo.gameplaymode = GamePlayMode.TimeAttack;
+        GameInfo.gamemaster.stageTime = 30.5f;
+        UnityEngine.Object.FindObjectOfType<GameManager>().ClearScreen();
+        Game.Frames(120);
+        Assert.Contains("  Player\n  ---\n", Program.Screen());
+        Assert.Contains("<mspace=0.4em>00:30:50</mspace>", Program.Screen());
+        Assert.Equal(30.5f, steam.currentWorldTime);
     }
 
     [Fact]

@@ -112,19 +112,19 @@ public class StageTests
     }
 
     [Theory]
-    [InlineData(CheckPointID.Assembly, 3)]
-    [InlineData(CheckPointID.BossLasersharks, 4)]
-    [InlineData(CheckPointID.Catacombs, 5)]
-    [InlineData(CheckPointID.BossValchemist, 6)]
-    [InlineData(CheckPointID.Space, 7)]
-    [InlineData(CheckPointID.BossSamurai, 8)]
-    public void EachEndlessCheckpointStartsItsStageOrBoss(CheckPointID checkpoint, int levelIndex)
+    [InlineData(CheckPointID.Assembly, "level3")]
+    [InlineData(CheckPointID.BossLasersharks, "bossLasersharks")]
+    [InlineData(CheckPointID.Catacombs, "level4")]
+    [InlineData(CheckPointID.BossValchemist, "bossValchemist")]
+    [InlineData(CheckPointID.Space, "level5")]
+    [InlineData(CheckPointID.BossSamurai, "bossSamurai")]
+    public void EachEndlessCheckpointStartsItsStageOrBoss(CheckPointID checkpoint, string section)
     {
         Load("LevelEndless", checkpoint);
         Game.Frames(300, "rightStick/up");
-        Assert.Equal(levelIndex, AutosplitData.levelIndex);
-        Assert.Equal(checkpoint, GameInfo.checkpointID);
-        Assert.Equal(levelIndex % 2 == 0, Find<GameManager>().IsBossFight);
+        // Only the section started marks itself reached (the stage select's flag); a boss section is a boss fight.
+        Assert.Equal(new[] { section }, GameInfo.StageFlags);
+        Assert.Equal(section.StartsWith("boss"), Find<GameManager>().IsBossFight);
     }
 
     [Fact]
