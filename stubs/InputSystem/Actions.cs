@@ -41,7 +41,7 @@ namespace UnityEngine.InputSystem
                 var map = new InputActionMap { name = Str(m, "name"), id = Str(m, "id"), asset = asset };
                 var bindings = m.GetProperty("bindings").EnumerateArray().Select(b => new InputBinding
                 {
-                    name = Str(b, "name"), id = Str(b, "id"), path = Str(b, "path"), groups = Str(b, "groups"), action = Str(b, "action"),
+                    name = Str(b, "name"), id = Str(b, "id"), path = Str(b, "path"), action = Str(b, "action"),
                     isComposite = b.TryGetProperty("isComposite", out var c) && c.GetBoolean(),
                     isPartOfComposite = b.TryGetProperty("isPartOfComposite", out var p) && p.GetBoolean(),
                 }).ToList();
@@ -80,7 +80,7 @@ namespace UnityEngine.InputSystem
 
     public struct InputBinding
     {
-        public string name, id, path, overridePath, groups, action;
+        public string name, id, path, overridePath, action;
         public bool isComposite, isPartOfComposite;
         public string effectivePath => string.IsNullOrEmpty(overridePath) ? path : overridePath;
     }

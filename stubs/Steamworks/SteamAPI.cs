@@ -52,7 +52,7 @@ namespace Steamworks
     public static class SteamAPI
     {
         internal class Entry { public ulong user; public string name; public int score; public int[] details; }
-        internal class Board { public string name; public ELeaderboardSortMethod sort; public ELeaderboardDisplayType display; public List<Entry> entries = new(); }
+        internal class Board { public string name; public ELeaderboardSortMethod sort; public List<Entry> entries = new(); }
         internal class State
         {
             public string name = "Player";

@@ -36,7 +36,7 @@ namespace Steamworks
             List<Board> boards = Server.boards;
             if (!boards.Exists(b => b.name == pchLeaderboardName))
             {
-                boards.Add(new Board { name = pchLeaderboardName, sort = eLeaderboardSortMethod, display = eLeaderboardDisplayType });
+                boards.Add(new Board { name = pchLeaderboardName, sort = eLeaderboardSortMethod });
                 Save();
             }
             return Found(boards.FindIndex(b => b.name == pchLeaderboardName));

@@ -33,10 +33,9 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void SetColor(string name, Color value) => values[name] = value;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public void SetVector(string name, Vector4 value) => values[name] = value;
+        public void SetColor(string name, Color value) { }
+        public void SetFloat(string name, float value) { }
+        public void SetVector(string name, Vector4 value) { }
     }
 
     public class Sprite : Object { }

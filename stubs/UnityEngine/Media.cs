@@ -1,22 +1,15 @@
 // Stand-in for Unity's audio mixer, video player, web requests (local audio files) and UnityEvent.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object { }
 
-    /// <summary>Keeps the exposed parameters it is given; nothing is mixed.</summary>
+    /// <summary>Accepts the exposed parameters it is given; nothing is mixed.</summary>
     public class AudioMixer : Object
     {
-        readonly Dictionary<string, float> values = new Dictionary<string, float>();
-
-        public bool SetFloat(string name, float value)
-        {
-            values[name] = value;
-            return true;
-        }
+        public bool SetFloat(string name, float value) => true;
     }
 }
 

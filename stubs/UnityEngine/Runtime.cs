@@ -109,12 +109,9 @@ namespace UnityEngine
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
-    public struct RefreshRate : IEquatable<RefreshRate>, IComparable<RefreshRate>
+    public struct RefreshRate
     {
         public uint numerator, denominator;
-        double Value => denominator == 0 ? 0 : (double)numerator / denominator;
-        public bool Equals(RefreshRate o) => Value == o.Value;
-        public int CompareTo(RefreshRate o) => Value.CompareTo(o.Value);
     }
 
     public struct Resolution
