@@ -10,7 +10,6 @@ public class BoltTailShape : MonoBehaviour
     [SerializeField] Line[] lines;
     [SerializeField] float thickness = 0.15f;
     Bolt bolt;
-    Color color = Color.white;
 
     public void Init(Bolt bolt)
     {
@@ -19,7 +18,6 @@ public class BoltTailShape : MonoBehaviour
 
     public void SetColor(Color c)
     {
-        color = c;
         for (int i = 0; i < lines.Length; i++)
         {
             lines[i].Color = new Color(c.r, c.g, c.b, c.a * Factor(i));
