@@ -50,6 +50,8 @@ public static partial class Scenes
         if (c is DangerBullet) c.GetComponent<CircleCollider2D>().radius = 0.2f;
         // A boss's first-phase health: the lasershark total is its buffer plus three sharks of 100.
         if (c is BossBase b) Set(b, "hpMAX", b is LaserSharkManager ? 400f : b is BossSamuraiEndless ? 400f : 500f);
+        // A survival boss's health where its code sets none: the 150 the vario triplets and the shark set themselves.
+        if (c is BossBaseSurvival sb) Set(sb, "hpMAX", 150f);
         // Each of the three sharks knows its place in the fight.
         if (c is LaserSharkManager sharks)
         {

@@ -738,8 +738,6 @@ namespace UnityEngine
                 string msg = touching.ContainsKey(pair) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
                 Notify(pair.Item1, pair.Item2, msg);
             }
-            foreach (var pair in touching.Keys.Where(p => !now.ContainsKey(p)).ToList())
-                if (!pair.Item1.destroyed && !pair.Item2.destroyed) Notify(pair.Item1, pair.Item2, "OnTriggerExit2D");
             touching.Clear();
             foreach (var p in now.Keys) touching[p] = true;
         }

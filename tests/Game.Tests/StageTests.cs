@@ -65,27 +65,51 @@ public class StageTests
         Assert.True(GameInfo.gamemaster.points > 0);
     }
 
-    [Fact]
-    public void ElevatorWithNoWavesLeftClearsThenRidesUpToTheVarioFight()
+    /// <summary>Plays as a pad player would until done: fire, sweeping the aim round every other time and else at what
+    /// the game aims at, dodge, power and grab.</summary>
+    static void Play(int rounds, Func<bool> done)
     {
-        Load("Level02_Elevator", CheckPointID.Elevator);
-        ((System.Collections.IList)Field(Find<LevelManager_Elevator>(), "waves")).Clear();
-        Game.Frames(60);
-        Assert.True(Find<GameManager>().LevelComplete);
+        string[] aims = { "up", "right", "down", "left" };
+        for (int i = 0; i < rounds && !done(); i++)
+        {
+            for (int a = 0; a < 8; a++)
+                Game.Frames(5, i % 2 == 1 ? new[] { "rightTrigger" } : new[] { "rightTrigger", "rightStick/" + aims[a / 2], "rightStick/" + aims[(a + 1) / 2 % 4] });
+            Game.Frames(4, "rightTrigger", i % 4 < 2 ? "leftStick/left" : "leftStick/right");
+            Game.Frames(3, i % 3 == 0 ? "rightShoulder" : "buttonWest");
+        }
+    }
+
+    [Fact]
+    public void ElevatorPlayedThroughItsLastWavesClearsThenRidesUpToTheVarioFight()
+    {
+        // The classic stage from its last checkpoint, with the first disc's power shot that bursts the bubbles.
+        Load("Level02_Elevator", CheckPointID.ElevatorPart2, () => (GameInfo.isClassic, GameInfo.CDUnlockListClassic[(int)UnlockID.Powerbar1]) = (true, true));
+        Find<GameManager>().DEBUGGodMode = true;
+        Play(150, () => Find<GameManager>().LevelComplete);
         Assert.Contains("CLEAR", Shown);
         FramesUntil(900, () => Game.Scene != "Level02_Elevator");
         Assert.Equal("LevelBossVario", Game.Scene);
     }
 
     [Fact]
-    public void LosingTheLastLifeLeadsToGameOver()
+    public void AnEndlessStageSkipsToItsBossOnceItsLastWaveIsShot()
+    {
+        Load("LevelEndless", CheckPointID.Assembly);
+        var level = Find<LevelManager_Endless>();
+        var waves = (System.Collections.IList)Field(level, "waves");
+        // From the goat squares on: shot down, the clear screen and the lasersharks come at once, not 50000 s later.
+        while ((float)Field(waves[0], "startTime") < 50000f) waves.RemoveAt(0);
+        typeof(LevelManager_Endless).GetField("waveTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(level, 49999f);
+        Find<GameManager>().DEBUGGodMode = true;
+        Play(100, () => Find<LaserSharkManager>() != null);
+        Assert.NotNull(Find<LaserSharkManager>());
+    }
+
+    [Fact]
+    public void AnIdlePlayerIsHurtByTheWavesUntilTheGameIsOver()
     {
         Load("Level02_Elevator", CheckPointID.Elevator);
-        Game.Frames(60);
-        var savant = Find<Savant>();
-        for (int i = 0; i < 3; i++) savant.CheckHurt(true, null, true);
-        Assert.True(Find<GameManager>().gameover);
-        FramesUntil(300, () => Game.Scene != "Level02_Elevator");
+        FramesUntil(6000, () => Game.Scene != "Level02_Elevator");
         Assert.Equal("GameOverV2", Game.Scene);
     }
 
