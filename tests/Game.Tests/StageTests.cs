@@ -172,6 +172,23 @@ public class StageTests
     }
 
     [Fact]
+    public void ASurvivalBossChallengeEndsWhenItsBossIsBeatenAndTheWavesCountOn()
+    {
+        Load("Level_Survival", CheckPointID.None, () => GameInfo.survivalType = SurvivalType.Random);
+        var level = Find<LevelManager_Survival>();
+        object pattern = Field(level, "currentChallengePattern");
+        var order = (System.Collections.IList)Field(pattern, "challengesRandomized");
+        pattern.GetType().GetField("currentRandomIndex").SetValue(pattern, order.Cast<object>().ToList().FindIndex(c => (string)Field(c, "title") == "VARIO TIME"));
+        typeof(LevelManager_Survival).GetField("challengeDelay", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(level, 0.01f);
+        Find<GameManager>().DEBUGGodMode = true;
+        FramesUntil(300, () => Find<BossVarioEndless>() != null);
+        Assert.NotNull(Find<BossVarioEndless>());
+        Play(150, () => !(bool)Field(level, "isChallenge"));
+        Assert.Null(Find<BossVarioEndless>());
+        Assert.Contains("WAVES REMAIN: 8", Shown);
+    }
+
+    [Fact]
     public void SkippingAMovieFadesOutToItsNextSceneBeforeTheClipEnds()
     {
         Load("MovieVarioDefeat", CheckPointID.None);
