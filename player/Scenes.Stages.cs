@@ -83,6 +83,11 @@ public static partial class Scenes
         Set(manager, "clearscreen", clear.GetComponent<ClearScreen>());
         Set(clear.GetComponent<ClearScreen>(), "anim", clear.GetComponent<Animator>());
         clear.GetComponent<ClearScreen>().tClear = Text(clear, "CLEAR");
+        // The time-attack board beside it shows the five entries SteamScript fetches.
+        GameObject board = Child(clear, "Leaderboard");
+        Set(clear.GetComponent<ClearScreen>(), "leaderboardParent", board);
+        foreach (string column in new[] { "tLeaderNames", "tLeaderScores" })
+            Set(clear.GetComponent<ClearScreen>(), column, Enumerable.Range(0, 5).Select(i => Text(board, "", 1 - 0.6f * i, column == "tLeaderNames" ? -1.5f : 1.5f)).ToArray());
         PauseMenu(manager, level == typeof(LevelManager_Survival));
     }
 
