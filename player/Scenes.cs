@@ -26,7 +26,9 @@ public static partial class Scenes
     {
         Engine.PrefabData = PrefabData;
         Engine.PrefabHolds = f => f.DeclaringType == typeof(Savant) && f.Name == "Prefab_BoltSuper" ? new[] { typeof(BoltSuper) }
-            : f.DeclaringType == typeof(HudHeart) && f.Name == "Prefab_HeartDebris" ? new[] { typeof(HeartDebris) } : null;
+            : f.DeclaringType == typeof(HudHeart) && f.Name == "Prefab_HeartDebris" ? new[] { typeof(HeartDebris) }
+            // survival's shark ship (BossShipSurvival) comes without the endless stage's LaserSharkManager
+            : f.DeclaringType == typeof(SharkShip) && f.Name == "sharkManager" ? Type.EmptyTypes : null;
         Engine.RegisterScene(BootScene, BuildBoot);
         Engine.RegisterScene("Menu", BuildMenu);
         Engine.RegisterScene("Trophies", BuildTrophies);

@@ -63,7 +63,8 @@ namespace UnityEngine
         /// <summary>Set by the start: the values a blank placeholder of a game class gets that its prefab would have held.</summary>
         public static Action<Component> PrefabData;
 
-        /// <summary>Set by the start: the components a GameObject prefab field's prefab holds (none: a blank sprite).</summary>
+        /// <summary>Set by the start: the components a GameObject prefab field's prefab holds (none: a blank sprite);
+        /// for a component field, an empty list: its prefab holds nothing there.</summary>
         public static Func<FieldInfo, Type[]> PrefabHolds;
 
         internal static void Added(Component c)
@@ -198,6 +199,14 @@ namespace UnityEngine
             Send(mb, "Awake");
             if (!mb.destroyed && mb.enabledValue && mb.go.activeInHierarchy) Send(mb, "OnEnable");
             toStart.Add(mb);
+        }
+
+        /// <summary>Whether g is on or under an object other than owner that holds a component of that kind.</summary>
+        static bool Sibling(GameObject g, GameObject owner, Type kind)
+        {
+            for (Transform p = g.transform; p != null && p.gameObject != owner; p = p.parent)
+                if (p.gameObject.components.Any(c => c.GetType() == kind)) return true;
+            return false;
         }
 
         static IEnumerable<GameObject> Hierarchy(GameObject g) =>
@@ -355,6 +364,7 @@ namespace UnityEngine
         // ---------------------------------------------------------------- unassigned references
 
         static FieldInfo filling;
+        static object fillingTarget;
         static readonly List<Component> made = new List<Component>();
 
         static void Fill(List<GameObject> built)
@@ -376,7 +386,7 @@ namespace UnityEngine
                     object v = f.GetValue(target);
                     // A list the inspector hides, or that the game's code fills (F.Add), holds no authored entries: it
                     // starts empty, as Unity deserializes it.
-                    filling = f;
+                    (filling, fillingTarget) = (f, target);
                     object filled = !(f.IsDefined(typeof(HideInInspector)) || Added(f)) || !(f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType))
                         ? FillValue(f.FieldType, v, f.Name, owner, depth, shared, used, queue)
                         : v ?? (f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
@@ -476,11 +486,15 @@ namespace UnityEngine
                     return added;
                 }
                 bool part = IsPart(owner, name);
-                // A single reference in a prefab to its own root or parts points at them (and so inside each copy);
-                // array elements each get their own placeholder; else a single reference gets the scene's object of that type.
-                Component found = used == null ? null : (part ? Hierarchy(owner.transform.Root.gameObject).SelectMany(g => g.components).FirstOrDefault(c => t.IsInstanceOfType(c)) : null)
+                // A single reference in a prefab to its own root or parts points at them (and so inside each copy), but not
+                // at the parts of another of the same kind (each shark has its own bubble); array elements each get their own
+                // placeholder; else a single reference gets the scene's object of that type.
+                Component found = used == null ? null : (part ? Hierarchy(owner.transform.Root.gameObject).Where(g => !Sibling(g, owner, fillingTarget.GetType()))
+                    .SelectMany(g => g.components).FirstOrDefault(c => t.IsInstanceOfType(c)) : null)
                     ?? Live.Where(g => !g.destroyed && !g.isPlaceholder).SelectMany(g => g.components).FirstOrDefault(c => t.IsInstanceOfType(c));
                 if (found != null) return found;
+                // A prefab can't point outside itself: a reference the start says its prefab holds nothing for stays empty.
+                if (used != null && PrefabHolds?.Invoke(filling) is Type[] none && none.Length == 0) return null;
                 if (used != null && !part && shared.TryGetValue(t, out Component s)) return s;
                 if (depth >= 3) return null;
                 GameObject ph = Placeholder(name, owner);
@@ -518,10 +532,11 @@ namespace UnityEngine
         static HashSet<FieldInfo> activated;
         static Dictionary<FieldInfo, int> indexed;
         static HashSet<FieldInfo> added;
+        static readonly Dictionary<FieldInfo, FieldInfo> elementOf = new Dictionary<FieldInfo, FieldInfo>();
 
         /// <summary>Whether the game's code switches on what the field points at (F.SetActive(true),
-        /// F.gameObject.SetActive(true), or that of an element of the array or list F last read), read from
-        /// its IL: such a part is held switched off in its prefab.</summary>
+        /// F.gameObject.SetActive(true), or that of an element of the array or list F last read, directly or through a field
+        /// set from it), read from its IL: such a part is held switched off in its prefab.</summary>
         static bool Activated(FieldInfo field)
         {
             ReadIL(field.DeclaringType.Assembly);
@@ -559,6 +574,10 @@ namespace UnityEngine
                         int local = il[i] >= 0x06 && il[i] <= 0x09 || il[i] == 0x9A ? 1 : il[i] == 0x11 ? 2
                             : il[i] == 0x6F && Callee(t, il, i)?.Name == "get_Item" ? 5 : 0;
                         if (local > 0 && list != null && SwitchedOn(t, il, i + local)) activated.Add(list);
+                        // stfld G of such an element: switching G on switches on an element of the list
+                        if (il[i] == 0x7D && list != null && (il[i - 1] == 0x9A || i > 5 && il[i - 5] == 0x6F && Callee(t, il, i - 5)?.Name == "get_Item"))
+                            try { elementOf[t.Module.ResolveField(BitConverter.ToInt32(il, i + 1))] = list; }
+                            catch (Exception) { }
                         if (il[i] != 0x7B) continue;
                         FieldInfo f;
                         try { f = t.Module.ResolveField(BitConverter.ToInt32(il, i + 1)); }
@@ -573,6 +592,7 @@ namespace UnityEngine
                             indexed[f] = Math.Max(n + 1, indexed.GetValueOrDefault(f));
                     }
                 }
+            foreach (var alias in elementOf.Where(a => activated.Contains(a.Key)).ToList()) activated.Add(alias.Value);
         }
 
         /// <summary>At j: [.gameObject] .SetActive(true).</summary>
