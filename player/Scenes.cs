@@ -54,11 +54,11 @@ public static partial class Scenes
         if (c is BossBase b) Set(b, "hpMAX", b is LaserSharkManager ? 400f : b is BossSamuraiEndless ? 400f : 500f);
         // A survival boss's health where its code sets none: the 150 the vario triplets and the shark set themselves.
         if (c is BossBaseSurvival sb) Set(sb, "hpMAX", 150f);
-        // Each of the three sharks knows its place in the fight.
-        if (c is LaserSharkManager sharks)
+        // Each of the three sharks knows its place in the fight, and so its attack (survival's BREAKER, FLASH, BLITZ too).
+        if (c is LaserSharkManager || c is BossSharkSurvival)
         {
-            var list = (BossLaserShark[])typeof(LaserSharkManager).GetField("sharks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sharks);
-            for (int i = 0; i < list.Length; i++) list[i].sharkID = i;
+            var list = (System.Collections.IList)c.GetType().GetField("sharks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
+            for (int i = 0; i < list.Count; i++) ((BossLaserShark)list[i]).sharkID = i;
         }
         c.tag = c switch
         {
