@@ -63,13 +63,10 @@ public static partial class Scenes
             foreach (string part in new[] { "bulletPointUp", "bulletPointDown", "bulletPointSide", "grabPoint", p is Alphonse ? "flameBurstPoint" : null }.OfType<string>())
                 Set(p, part, Child(p.gameObject, part));
 
-        // The endless scene's own objects the samurai flies from and the drill sounds play on (survival's too).
-        if (lm is LevelManager_Endless endless)
-        {
-            endless.samuraiFlyOrigin = Obj("samuraiFlyOrigin");
-            endless.drillSFX = Obj("DrillSFXer", typeof(DrillSFXer)).GetComponent<DrillSFXer>();
-        }
-        if (lm is LevelManager_Survival survival) survival.drillSFX = Obj("DrillSFXer", typeof(DrillSFXer)).GetComponent<DrillSFXer>();
+        // The endless scene's own object the samurai flies from, and the drill sounds' player of the endless and survival
+        // scenes (their drillSFX gets it as the scene's object of its type).
+        if (lm is LevelManager_Endless endless) endless.samuraiFlyOrigin = Obj("samuraiFlyOrigin");
+        if (lm is LevelManager_Endless or LevelManager_Survival) Obj("DrillSFXer", typeof(DrillSFXer));
 
         if (level == typeof(LevelManager_VarioBoss))
         {

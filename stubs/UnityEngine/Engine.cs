@@ -532,7 +532,6 @@ namespace UnityEngine
         static HashSet<FieldInfo> activated;
         static Dictionary<FieldInfo, int> indexed;
         static HashSet<FieldInfo> added;
-        static readonly Dictionary<FieldInfo, FieldInfo> elementOf = new Dictionary<FieldInfo, FieldInfo>();
 
         /// <summary>Whether the game's code switches on what the field points at (F.SetActive(true),
         /// F.gameObject.SetActive(true), or that of an element of the array or list F last read, directly or through a field
@@ -563,6 +562,7 @@ namespace UnityEngine
             activated = new HashSet<FieldInfo>();
             added = new HashSet<FieldInfo>();
             indexed = new Dictionary<FieldInfo, int>();
+            var elementOf = new Dictionary<FieldInfo, FieldInfo>();
             foreach (Type t in game.GetTypes())
                 foreach (MethodBase m in t.GetMethods(All | BindingFlags.Static | BindingFlags.DeclaredOnly))
                 {
@@ -592,7 +592,7 @@ namespace UnityEngine
                             indexed[f] = Math.Max(n + 1, indexed.GetValueOrDefault(f));
                     }
                 }
-            foreach (var alias in elementOf.Where(a => activated.Contains(a.Key)).ToList()) activated.Add(alias.Value);
+            foreach (var alias in elementOf.Where(a => activated.Contains(a.Key))) activated.Add(alias.Value);
         }
 
         /// <summary>At j: [.gameObject] .SetActive(true).</summary>
