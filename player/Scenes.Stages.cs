@@ -15,11 +15,12 @@ public static partial class Scenes
         var lm = Obj(level.Name, level).GetComponent<LevelManagerBase>();
         GameObject bossObj = boss.Length > 0 ? Obj(boss[0].Name, boss) : null;
         if (bossObj != null) bossObj.tag = "Boss";
+        // Savant starts before GameManager, which switches him off in Ralradex mode.
+        var savant = Obj("Savant", typeof(Savant), typeof(BoxCollider2D), typeof(CircleCollider2D)).GetComponent<Savant>();
+        savant.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.8f);
         var manager = Obj("GameManager", typeof(GameManager)).GetComponent<GameManager>();
         foreach (Type t in new[] { typeof(SFX), typeof(FocusPoint), typeof(Powerbar), typeof(GrabChainBar), typeof(Crosshair), typeof(AutoAim), typeof(FlashEffect), typeof(BossHUD), typeof(CDPopup) })
             Obj(t.Name, t);
-        var savant = Obj("Savant", typeof(Savant), typeof(BoxCollider2D), typeof(CircleCollider2D)).GetComponent<Savant>();
-        savant.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.8f);
         // GameManager switches on the chosen gunner in Ralradex mode.
         var gunners = new[] { typeof(Geddy), typeof(Alphonse), typeof(Twig) }.Select(t => Obj(t.Name, t).GetComponent<PlayerBase>()).ToArray();
         (lm.PlayerGeddy, lm.PlayerAlphonse, lm.PlayerTwig) = (gunners[0], gunners[1], gunners[2]);

@@ -63,6 +63,10 @@ public class StageTests
             Game.Frames(5);
         }
         Assert.True(GameInfo.gamemaster.points > 0);
+        // The last wave shot, the stage completes: the clear screen shows.
+        Find<LevelManager_Elevator>().OnLevelComplete();
+        Game.Frames(120);
+        Assert.Contains("CLEAR", Shown);
     }
 
     /// <summary>Plays as a pad player would until done: fire, sweeping the aim round every other time and else at what
