@@ -509,6 +509,9 @@ namespace UnityEngine
             if (t.IsAbstract || t.GetConstructor(All, null, Type.EmptyTypes, null) == null) return null;
             var asset = (Object)Activator.CreateInstance(t, true);
             asset.name = name;
+            // The game names its music itself (ost..., a playlist song's song and songIntro): a blank track lasts 60 s,
+            // longer than the samurai's music-timed schedules (to 52.25 s); other blank clips last 1 s.
+            if (asset is AudioClip clip && (name.StartsWith("ost") || name.StartsWith("song"))) clip.clipLength = 60f;
             if (t.Assembly != stubs && depth < 3) queue.Enqueue((asset, owner, depth + 1));
             return asset;
         }
