@@ -3970,8 +3970,11 @@ public class BossAntiAlchemist : BossBase
             dangerBullet.SetLayer("FrontLayer", 10);
 
             EffectAnim effectAnim2 = manager.HitSplodeFX(pos + vectorDeg, "hitsplodeSmall");
-            effectAnim2.SetLayer("FrontLayer");
-            effectAnim2.SetOrder(9);
+            if (effectAnim2 != null)
+            {
+                effectAnim2.SetLayer("FrontLayer");
+                effectAnim2.SetOrder(9);
+            }
         }
     }
 
