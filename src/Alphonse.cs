@@ -133,7 +133,7 @@ public class Alphonse : PlayerRalradex
                             Dodge();
                         }
                     }
-                    if (controls.right ||
+                    else if (controls.right ||
                 (controls.touchDodge && dodgeSpotIndex == 0))
                     {
                         // Index is clamped to the spot array; at an end, input in that direction
@@ -158,7 +158,7 @@ public class Alphonse : PlayerRalradex
                         Dodge();
                     }
                 }
-                if ((controls.right ||
+                else if ((controls.right ||
                 (controls.touchDodge && dodgeSpotIndex == 0)))
                 {
                     if (dodgeSpotIndex < level.DodgeSpots.Length - 1)
@@ -584,8 +584,7 @@ public class Alphonse : PlayerRalradex
         render.flipX = isLeft;
 
         Vector2 armOffset = new Vector2(-0.095f, 0.135f);
-        // Compares aimPos, a direction, against pos.y, a world position.
-        if (!(Mathf.Abs(aimPos.x) > Mathf.Abs(aimPos.y)) && !(aimPos.y > pos.y))
+        if (!(Mathf.Abs(aimPos.x) > Mathf.Abs(aimPos.y)) && !(aimPos.y > 0f))
             aimingDown = true;
 
         renderArm.flipX = render.flipX;
@@ -631,7 +630,7 @@ public class Alphonse : PlayerRalradex
 
             bulletPoint = bulletPointSide;
         }
-        else if (aimPos.y > pos.y)
+        else if (aimPos.y > 0f)
         {
             if (isJumping)
             {
