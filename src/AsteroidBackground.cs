@@ -105,28 +105,28 @@ public class AsteroidBackground : MonoBehaviour
         // re-enters on the side it was heading away from, at a random offset along that edge.
         if (velocity.x > 0 && fpos.x > campos.x + 18f)
         {
-            pos.x = campos.x - 18f;
-            pos.y = campos.y + 10f.Slingr();
+            pos.x = campos.x - scrollPos.x - 18f;
+            pos.y = campos.y - scrollPos.y + 10f.Slingr();
             OnReposition();
         }
         if (velocity.x < 0 && fpos.x < campos.x - 18f)
         {
-            pos.x = campos.x + 18f;
-            pos.y = campos.y + 10f.Slingr();
+            pos.x = campos.x - scrollPos.x + 18f;
+            pos.y = campos.y - scrollPos.y + 10f.Slingr();
             OnReposition();
         }
 
         if (velocity.y > 0 && fpos.y > campos.y + 12f)
         {
-            pos.x = campos.x + 12f.Slingr();
-            pos.y = campos.y  -12f;
+            pos.x = campos.x - scrollPos.x + 12f.Slingr();
+            pos.y = campos.y - scrollPos.y - 12f;
             OnReposition();
 
         }
         if (velocity.y < 0 && fpos.y < campos.y  - 12)
         {
-            pos.x = campos.x + 12f.Slingr();
-            pos.y = campos.y + 12f;
+            pos.x = campos.x - scrollPos.x + 12f.Slingr();
+            pos.y = campos.y - scrollPos.y + 12f;
             OnReposition();
         }
     }
@@ -149,20 +149,20 @@ public class AsteroidBackground : MonoBehaviour
 
             if (100f.Chance())
             {
-                pos.x = campos.x +20;
+                pos.x = campos.x - scrollPos.x + 20;
             }
             else
             {
-                pos.x = campos.x -20;
+                pos.x = campos.x - scrollPos.x - 20;
             }
 
             if (100f.Chance())
             {
-                pos.y = campos.y -12;
+                pos.y = campos.y - scrollPos.y - 12;
             }
             else
             {
-                pos.y = campos.y+12;
+                pos.y = campos.y - scrollPos.y + 12;
             }
 
             Vector2 posTarget = Geom.ToVectorDeg(10f.Random(), 360f.Random());
