@@ -134,8 +134,8 @@ public class Bolt : MonoBehaviour
 
         transform.eulerAngles = new Vector3(0, 0, angle);
 
-        // The isExplosive argument is not stored; the flag always ends up false here.
-        this.isExplosive = false;
+        // The isExplosive argument is stored so Destroy can splash.
+        this.isExplosive = isExplosive;
     }
 
     public void Init(GameManager manager, int lvl, Vector2 boltTailPos)
