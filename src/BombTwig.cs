@@ -41,6 +41,7 @@ public class BombTwig : MonoBehaviour
 
     public void Drop()
     {
+        pos = transform.position;
         isThrown = true;
         fall = true;
     }
