@@ -979,6 +979,7 @@ public class DangerBullet : Hurtable
         render.sortingOrder = 1;
         knockbackSpeed = 0;
         isGrabbed = false;
+        isIndestructable = false;
         altMovement = false;
         posOffset = Vector2.zero;
         homeFactor = 0;
@@ -1178,7 +1179,7 @@ public class DangerBullet : Hurtable
         {
             Deflect(b);
 
-            if(bulletType == DangerBulletType.ScarecrowBullet)
+            if(bulletType == DangerBulletType.ScarecrowBullet && hp > 0)
             {
                 hp = 0;
                 life = 0;
