@@ -492,9 +492,11 @@ public class EnemyBase : Aimable
             PickupDefeat();
             return;
         }
+        float baseCharge = ChargeAmount;
         ChargeAmount *= 2f;
         SetHitAngle(Geom.DegAngle(Manager.P1.transform.position, transform.position) + NumExtensions.Slingr(45f));
         Defeat();
+        ChargeAmount = baseCharge;
     }
 
     public override void SetGrabPos(Vector2 p)
