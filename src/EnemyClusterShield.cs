@@ -40,7 +40,7 @@ public class EnemyClusterShield : EnemyCluster
     }
 
     /// <summary>
-    /// The attackDelay parameter is not stored, so the field keeps its default of 10.
+    /// The attackDelay parameter sets the number of ticks before the first member attacks.
     /// </summary>
     public void InitShield(float circleRadiusStart, float circleRadiusTarget, bool reverse, int attackDelay = 10, bool isFodderShield = false)
     {
@@ -48,6 +48,7 @@ public class EnemyClusterShield : EnemyCluster
         this.circleRadiusStart = circleRadiusStart;
         this.circleRadiusTarget = circleRadiusTarget;
         this.reverse = reverse;
+        this.attackDelay = attackDelay;
         this.isFodderShield = isFodderShield;
     }
 
