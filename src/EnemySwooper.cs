@@ -86,6 +86,7 @@ public class EnemySwooper : EnemyBase
         delay = swoopdelay / 60f;
         this.reverse = reverse;
         this.directionOffset = directionOffset;
+        this.swoopUpside = swoopUpside;
         swingAngle = (reverse) ? 180 : 0;
         render.flipX = (reverse) ? false : true;
         // Grows in through UpdateStoneSwooper, at 0.025 per frame without tStep, so about 40
@@ -1083,7 +1084,7 @@ public class EnemySwooper : EnemyBase
             speedUpValue = 0.005f * Tween.EaseInOut(fact);
         }
 
-        float speed = (0.005f + (speedUpValue)) * Manager.tStep;
+        float speed = (0.005f + (speedUpValue));
 
         NumExtensions.Step(ref spawnFactor, 0.015f * Manager.tStep, 1f);
 
