@@ -2359,7 +2359,7 @@ public class GameManager : MonoBehaviour
         stageTitle.gameObject.SetActive(true);
         // The title text is looked up through the translation table, so titleID is a key rather
         // than the text shown.
-        stageTitle.ShowTitle(title, titleDelay);
+        stageTitle.ShowTitle(title, delay);
         stageTitle.SetFont(GameInfo.translation.GetFontPirata());
     }
     public void AddAimable(Aimable aimable)
