@@ -104,7 +104,7 @@ public class Geddy : PlayerRalradex
                         this.Dodge();
                     }
                 }
-                if (this.controls.right || (this.controls.touchDodge && this.dodgeSpotIndex == 0))
+                if (this.pstate != PlayerState.Dodge && (this.controls.right || (this.controls.touchDodge && this.dodgeSpotIndex == 0)))
                 {
                     if (this.dodgeSpotIndex < this.level.DodgeSpots.Length - 1)
                     {
@@ -428,7 +428,7 @@ public class Geddy : PlayerRalradex
 
     /// <summary>
     /// Picks the body and arm animations and the bullet point from the dominant axis of aimPos. The
-    /// up/down test compares aimPos.y against pos.y, as UpdateAim does.
+    /// up/down test compares aimPos.y against zero, since aimPos is relative to the player.
     /// </summary>
     private void UpdateAimSprite()
     {
@@ -465,7 +465,7 @@ public class Geddy : PlayerRalradex
             this.bulletPoint = this.bulletPointSide;
             return;
         }
-        if (this.aimPos.y > this.pos.y)
+        if (this.aimPos.y > 0f)
         {
             if (this.isJumping)
             {
@@ -566,7 +566,7 @@ public class Geddy : PlayerRalradex
         {
             armOffset = new Vector2(-0.045f, -0.09f);
         }
-        else if (this.aimPos.y > this.pos.y)
+        else if (this.aimPos.y > 0f)
         {
             armOffset = new Vector2(-0.045f, -0.09f);
         }
