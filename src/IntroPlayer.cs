@@ -165,7 +165,7 @@ public class IntroPlayer : MonoBehaviour
                 }
                 else
                 {
-                    if (!video.isPlaying)
+                    if (!waitingForPlay && !video.isPlaying)
                     {
                         if (AsyncLoad == true)
                         {
