@@ -498,8 +498,8 @@ public class LevelManagerBase : MonoBehaviour
 		{
 			// Alternates facing, so the first fodder has flip false, the next true, and so on.
 			flip = !flip;
-			// Geom.ToVector here, whereas the other spawners use ToVectorDeg.
-			Vector2 spawnPos = Geom.ToVector(spawnLength, baseDirection + offAngle * i);
+			// Geom.ToVectorDeg here, as the other spawners use.
+			Vector2 spawnPos = Geom.ToVectorDeg(spawnLength, baseDirection + offAngle * i);
 			EnemyFodder fodder = Instantiate(manager.Pre_Fodder, spawnPos, Quaternion.identity);
 			fodder.InitSpawn(manager, spawnLength, baseDirection + offAngle * i, flip);
 			fodder.HP = 1;
