@@ -299,6 +299,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
             // Attack delays go 5, 6, 7 and so on per wyrmoid, and the interval equals the group
             // size.
             CreateWyrmoid(currentWyrmoidCluster, 15f, dirNext, 7f + NumExtensions.Random(3f), 5 + i, wyrmoidsToSpawn, flip);
+            dir = dirNext;
         }
 
         currentWyrmoidCluster.FinalizeCluster();
