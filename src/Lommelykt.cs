@@ -121,6 +121,7 @@ public class Lommelykt : MonoBehaviour
     public void TurnOn()
     {
         cover = false;
+        instant = false;
         // The object is activated here because a finished fade-out or cover deactivates it.
         gameObject.SetActive(true);        
         fadeIn = true;
