@@ -4,8 +4,9 @@ using UnityEngine;
 public class LotteryManager : MonoBehaviour
 {
     /// <summary>
-    /// preName is not serialized, so it must be assigned in some other way before Start clones it.
+    /// preName is serialized so it can be assigned in the Inspector before Start clones it.
     /// </summary>
+    [SerializeField]
     TextMeshPro preName;
     [SerializeField]
     string[] names;
