@@ -226,6 +226,8 @@ public class PlatePiece : MonoBehaviour
     public void Grab()
     {
         isGrab = true;
+        vanishDelay = 0f;
+        render.enabled = true;
         // Freezes the current spot so the shake centres on where it was grabbed.
         origPos = transform.position;
         buttonPrompt.gameObject.SetActive(false);
