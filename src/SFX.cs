@@ -993,6 +993,7 @@ public class SFX : MonoBehaviour
 
                     srcStrong.Play();
                 }
+                else return;
             }
             //nothing is playing, so just play...
             else
@@ -1007,7 +1008,7 @@ public class SFX : MonoBehaviour
         }
 
 
-        // This is recorded after every call, including negative ones and ones that did not play.
+        // This is recorded only after a call with priority 0 or more that played.
         strongPriority = priority;
 
     }
