@@ -640,7 +640,7 @@ public class Savant : PlayerBase
 			}
 
 			//TO THE RIGHT
-			if (controls.right || (controls.touchDodge && dodgeSpotIndex == 0))
+			else if (controls.right || (controls.touchDodge && dodgeSpotIndex == 0))
 			{
 				if (dodgeSpotIndex < level.DodgeSpots.Length - 1)
 				{
@@ -1045,7 +1045,7 @@ public class Savant : PlayerBase
 			}
 			else
 			{
-				if (aimPos.y > pos.y)
+				if (aimPos.y > 0f)
 				{
 					rPos = new Vector2(-0.1f, 0.27f);
 				}
@@ -1202,7 +1202,7 @@ public class Savant : PlayerBase
 
 					animArm.Play("armShootStraight");
 				}
-				else if (aimPos.y > pos.y)
+				else if (aimPos.y > 0f)
 				{
 					if (isAirShoot)
 					{
@@ -1268,6 +1268,7 @@ public class Savant : PlayerBase
 						if (lastAimable != null)
 						{
 							currentAimable = lastAimable;
+							autoPos = lastAimable.GetAimPos();
 						}
 						else
 						{
@@ -1585,7 +1586,7 @@ public class Savant : PlayerBase
 					}
 
 					//TO THE RIGHT SPIN DASH
-					if (controls.right || controls.touchDodge)
+					if (spindashFactor > 0 && (controls.right || controls.touchDodge))
 					{
 						if (dodgeSpotIndex < level.DodgeSpots.Length - 1)
 						{
@@ -3332,16 +3333,15 @@ public class Savant : PlayerBase
 	private void LoadEXP()
 	{
 		exp = GameInfo.exp;
-		// This loop has no upper bound on boltLVL. A large saved exp value can push the level past
-		// 8, beyond the range that LevelUp clamps to.
-		while (exp > expNext)
+		// The loop stops at level 8, the same range that LevelUp clamps to.
+		while (exp > expNext && boltLVL < 8)
 		{
 			boltLVL++;
 			superLVL = boltLVL;
 			expPrev = expNext;
-			// This uses a step of 2000 per level, while LevelUp uses 1500, so a loaded level can
-			// differ from the one earned live for the same total.
-			expNext += ((boltLVL + 1) * 2000);
+			// This uses the same step of 1500 per level as LevelUp, so a loaded level matches the
+			// one earned live for the same total.
+			expNext += ((boltLVL + 1) * 1500);
 		}
 
 		SetLVLHue();
@@ -4923,12 +4923,12 @@ public class Savant : PlayerBase
 		Aimable _priority = null;
 
 		Vector2 playerPos = transform.position.XY();
-		float aimAngle = Geom.DegAngle(transform.position, aimPos);
+		float aimAngle = Geom.DegAngle(Vector2.zero, aimPos);
 
 		// Angles are measured from a point 0.5 units behind the player along the aim line, so
 		// targets just beside the player are less likely to be picked.
 		Vector2 fakePos = playerPos + Geom.ToVectorDeg(0.5f, aimAngle + 180f);
-		float baseAimAngle = Geom.DegAngle(playerPos + fakePos, aimPos);
+		float baseAimAngle = Geom.DegAngle(fakePos, playerPos + aimPos);
 
 		foreach (Aimable a in manager.aimables)
 		{
@@ -4937,7 +4937,7 @@ public class Savant : PlayerBase
 			{
 				//We can shoot this
 
-				float testAngle = Geom.DegAngle(playerPos + fakePos, a.GetAimPos());
+				float testAngle = Geom.DegAngle(fakePos, a.GetAimPos());
 
 				float angleDisplacement = Mathf.DeltaAngle(baseAimAngle, testAngle);
 				float angleDisplace = Mathf.Abs(angleDisplacement);
