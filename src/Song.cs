@@ -500,6 +500,8 @@ public class Song : MonoBehaviour
 
             renderIcon.color = new Color(1f, 1f, 1f, 1f * menuAlpha);
 
+            renderRepeat.enabled = !isGrabbed;
+
             if (songActive)
             {
                 tTitle.text = this.title;
