@@ -334,6 +334,7 @@ public class SpecialShot : BulletBase
             this.fadeDelay -= this.manager.deltatime;
             if (this.fadeDelay <= 0f)
             {
+                this.manager.Level.PlayerSavant.RemoveGhost(this);
                 this.FireballSplode(3f, "hitsplodeSmall", 10);
             }
         }
@@ -851,6 +852,7 @@ public class SpecialShot : BulletBase
         this.renderGlow.transform.localScale = Vector3.one;
         this.circleCollider.radius = 0.425f;
         this.SplitAsteroid = false;
+        this.scale = Vector2.one;
     }
 
     /// <summary>
