@@ -33,6 +33,7 @@ public class SpellSlot : MonoBehaviour
 		// With obtainFactor 0 this always gives scale 3.
 		float d = 3f - 2f * Tween.EaseOut(this.obtainFactor);
 		base.transform.localScale = new Vector3(d, d, 1f);
+		this.renderGlow.enabled = true;
 		this.renderGlow.material.SetFloat("_FlashAmount", 1f);
 		this.renderIcon.material.SetFloat("_FlashAmount", 1f);
 	}
