@@ -28,6 +28,8 @@ public class StarCloud : MonoBehaviour {
     // The cloud follows the camera by (1 - scroll): scroll 0.55 with camera x 10 gives offset 4.5.
     float offsetX = cPos.x - cPos.x * scroll.x;
     float offsetY = cPos.y - cPos.y * scroll.y;
+    // Wrap limits are measured in pos space, where the drawn offset has been taken away.
+    cPos -= new Vector2(offsetX, offsetY);
 
     // Move
     Vector2 move = Geom.ToVector(scroll.magnitude * level.manager.tStep * level.ElevatorSpeedFactor * speedFactor, (level.elevatorDirection - 90f) * Mathf.Deg2Rad);
@@ -55,7 +57,7 @@ public class StarCloud : MonoBehaviour {
       Transition();
     }
 
-    // The offsets go only into the drawn position, so they never affect the wrap checks on pos.
+    // The offsets go into the drawn position; the wrap checks on pos already allow for them.
     transform.position = new Vector3(pos.x + offsetX, pos.y + offsetY) + spaceOffset.XYZ(0f);
   }
 
