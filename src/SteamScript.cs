@@ -360,6 +360,11 @@ public class SteamScript : MonoBehaviour
 
 	void OnUserTimeDownload(LeaderboardScoresDownloaded_t pCallback, bool bIOFailure)
 	{
+		if (bIOFailure)
+		{
+			return;
+		}
+
 		// This overwrites the shared entries handle that the top-10 time list was built from. The
 		// list itself is already copied into entriesTime.
 		m_SteamLeaderboardEntries = pCallback.m_hSteamLeaderboardEntries;
@@ -380,12 +385,15 @@ public class SteamScript : MonoBehaviour
 		else
 		{
 			// Fallback used when the player has no time. It matches the field's initial value and
-			// is then force-uploaded, so the player gets an entry.
+			// is force-uploaded when the download returned no entry, so the player gets an entry.
 			currentUserTime = 3599.999f;
 			TimeSpan t1 = TimeSpan.FromSeconds(currentUserTime);
 			string answer1 = t1.ToString(@"mm\:ss\:ff");
 			DebugLog("No Time found for user - uploading time " + answer1);
-			UploadTime(currentUserTime, true);
+			if (pCallback.m_cEntryCount == 0)
+			{
+				UploadTime(currentUserTime, true);
+			}
 		}
 	}
 
@@ -559,7 +567,7 @@ public class SteamScript : MonoBehaviour
 			st = keyboard.pKey.wasPressedThisFrame;
 		}
 
-		if (st)
+		if (st && m_NumberOfCurrentPlayers != null)
 		{
 			SteamAPICall_t steamAPICall = SteamUserStats.GetNumberOfCurrentPlayers();
 			m_NumberOfCurrentPlayers.Set(steamAPICall);
