@@ -90,6 +90,10 @@ public class TopScoreEntry : MonoBehaviour
                     scoreFactor.Step(scoreStep * tf, 1f);
                     // Ceil makes the last step land exactly on the target, so the count stops.
                     score = (int)Mathf.Ceil(scoreTarget * scoreFactor.EaseOut());
+                    if (score >= scoreTarget)
+                    {
+                        scoreFactor = 1f;
+                    }
 
                     string final = score.ToString("N0", GameInfo.cultInfo);
 
