@@ -37,8 +37,8 @@ public class TranslationMaster : MonoBehaviour
         // Load our ini file and package it into a nice dictionary
         ini = new Dictionary<string, Dictionary<string, string>>();
 
-        // Each line is split at its first comma into key and data; every line needs a comma, or
-        // Substring throws on index -1.
+        // Each non-blank line is split at its first comma into key and data; every such line needs a
+        // comma, or Substring throws on index -1.
         string[] lines = Regex.Split(localizations[GameInfo.translationIndex].localization.text, "\n");
 
         List<string[]> lineSplit = new List<string[]>();
@@ -46,6 +46,8 @@ public class TranslationMaster : MonoBehaviour
 
         for (int i = 0; i < lines.Length; i++)
         {
+            if (string.IsNullOrWhiteSpace(lines[i]))
+                continue;
             int equals = lines[i].IndexOf(',');
             string key = lines[i].Substring(0, equals);
             string data = lines[i].Substring(equals + 1);
@@ -66,8 +68,8 @@ public class TranslationMaster : MonoBehaviour
             string[] lineSplitCur = lineSplit[i];
             if (lineSplitCur[0].StartsWith('['))
             {
-                // A section is stored only when the next header starts, so the last section is
-                // added only if another header follows it; a repeated section or key throws.
+                // A section is stored when the next header starts, and the last one after the final
+                // line; a repeated section or key throws.
                 ini.Add(curSection, subPairs);
 
                 curSection = lineSplit[i][0];
@@ -85,6 +87,7 @@ public class TranslationMaster : MonoBehaviour
                 subPairs.Add(k, data);
             }
         }
+        ini.Add(curSection, subPairs);
 
     }
 
@@ -100,8 +103,10 @@ public class TranslationMaster : MonoBehaviour
 
         for (int i = 0; i < lines.Length; i++)
         {
-            // Split with a count of 2 keeps commas inside the text; a line with no comma gives one
-            // element and fails on index 1.
+            // Split with a count of 2 keeps commas inside the text; blank lines are skipped, and any
+            // other line with no comma gives one element and fails on index 1.
+            if (string.IsNullOrWhiteSpace(lines[i]))
+                continue;
             lineSplit.Add(lines[i].Split(",",2));
         }
         string curSection = lineSplit[0][0];
@@ -133,6 +138,7 @@ public class TranslationMaster : MonoBehaviour
             }
             
         }
+        iniEnglish.Add(curSection, subPairs);
     }
 
 
