@@ -142,6 +142,7 @@ public class TutorialV2 : MonoBehaviour
 
     public void HideTip()
     {
+        tipDelay = 0f;
         if (showTip)
         {
             showTip = false;
@@ -150,6 +151,14 @@ public class TutorialV2 : MonoBehaviour
     }
     public void HideVideo()
     {
+        if (videoDelay > 0f)
+        {
+            videoDelay = 0f;
+            if (!showVideo)
+            {
+                VideoParent.gameObject.SetActive(false);
+            }
+        }
         if (showVideo)
         {
             showVideo = false;
