@@ -100,7 +100,8 @@ public class Twig : PlayerRalradex
 			if ( pstate != PlayerState.Dodge &&
 			     pstate != PlayerState.Jump )
 			{
-				if ( controls.left || (controls.touchDodge && dodgeSpotIndex == 1) )
+				int touchSpotIndex=dodgeSpotIndex;
+				if ( controls.left || (controls.touchDodge && touchSpotIndex == 1) )
 				{
 					// Rolling stops at the first and last spot; there is no wrap here.
 					if ( dodgeSpotIndex > 0 )
@@ -110,7 +111,7 @@ public class Twig : PlayerRalradex
 					}
 				}
 
-				if ( controls.right || (controls.touchDodge && dodgeSpotIndex == 0) )
+				if ( controls.right || (controls.touchDodge && touchSpotIndex == 0) )
 				{
 					if ( dodgeSpotIndex<level.DodgeSpots.Length-1 )
 					{
@@ -419,7 +420,7 @@ public class Twig : PlayerRalradex
 
 		var armflip=new Vector2(-0.005f,0.035f);
 		if (Mathf.Abs(aimPos.x)>Mathf.Abs(aimPos.y)) armflip=new Vector2(-0.005f,0.035f);
-		else if (aimPos.y>this.pos.y)                armflip=new Vector2(-0.005f,0.035f);
+		else if (aimPos.y>0)                       armflip=new Vector2(-0.005f,0.035f);
 		else                                         armflip=new Vector2(-0.005f,0.035f);
 
 		renderArm.flipX=render.flipX;
@@ -446,7 +447,7 @@ public class Twig : PlayerRalradex
 			animArm.Play("armSide");
 			bulletPoint=bulletPointSide;
 		}
-		else if (aimPos.y>pos.y)
+		else if (aimPos.y>0)
 		{
 			anim.Play("aimUp");
 			animArm.Play("armUp");
@@ -489,12 +490,12 @@ public class Twig : PlayerRalradex
 					List<Aimable> candidates=new List<Aimable>();
 
 					var ppos = transform.position.XY();
-					var angle = Geom.DegAngle(transform.position,aimPos);
+					var angle = Geom.DegAngle(ppos,ppos+aimPos);
 					var npos = ppos+Geom.ToVectorDeg(0.5f,angle+180f);
-					var a2 = Geom.DegAngle(ppos+npos,aimPos);
+					var a2 = Geom.DegAngle(npos,ppos+aimPos);
 					foreach (var aimable in manager.aimables)
 					{
-						var b = Geom.DegAngle(ppos+npos,aimable.GetAimPos());
+						var b = Geom.DegAngle(npos,aimable.GetAimPos());
 						
 						// Every aimable within 25 degrees of the aim direction is grabbed, each
 						// with its own chain.
