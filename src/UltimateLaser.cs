@@ -159,6 +159,9 @@ public class UltimateLaser : MonoBehaviour
         renderDome.enabled = true;
         renderBeam.enabled = true;
 
+        renderCharge.enabled = true;
+        animCharge.Play(0, -1, 0f);
+
         renderDome.color   = new Color(1f, 1f, 1f, 0.5f);
         renderBeam.color   = new Color(1f, 1f, 1f, 0.5f);
 

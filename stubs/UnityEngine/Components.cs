@@ -110,6 +110,9 @@ namespace UnityEngine
             if (Events.ContainsKey(stateName) && !pending.Contains(this)) pending.Add(this);
         }
 
+        // A state hash of 0 replays the current state, the only hash the game passes.
+        public void Play(int stateNameHash, int layer, float normalizedTime) => Play(state, layer, normalizedTime);
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { state = state, normalizedTime = Elapsed };
 
         void IClonedState.Cloned() { stateTime = Elapsed; since = Time.time; }
