@@ -109,6 +109,8 @@ public class LaserBeam : MonoBehaviour
         renderBeam.sprite = sprBeamEnd;
         renderDome.enabled = true;
         renderBeam.enabled = true;
+        renderCharge.enabled = true;
+        animCharge.Play(0, -1, 0f);
         CanHurt = false;
         endDelay = 0f;
 
