@@ -2255,7 +2255,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 		{
 			dirMod = !dirMod;
 
-			Vector2 pos = center + Geom.ToVector(spawnLength, i);
+			Vector2 pos = center + Geom.ToVectorDeg(spawnLength, i);
 			EnemyFodder Clone = (EnemyFodder)Instantiate(manager.Pre_Fodder, pos, Quaternion.identity);
 			Clone.InitSpawn(manager, spawnLength, i, dirMod);
 			Clone.SetCluster(cluster);
