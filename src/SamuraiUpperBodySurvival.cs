@@ -169,7 +169,7 @@ public class SamuraiUpperBodySurvival : Aimable
         if(forceDirection > -100000f){
             // A forced direction gives a point 6 units from the origin, not from the current
             // position.
-            posB = Geom.ToVector(6f, forceDirection);
+            posB = Geom.ToVectorDeg(6f, forceDirection);
         }else{
             float dir = Geom.Direction(transform.position, samurai.manager.P1.transform.position);
             float add1 = NumExtensions.Slingr(90f) * Mathf.Deg2Rad;
