@@ -303,6 +303,26 @@ public class StageTests
     }
 
     [Fact]
+    public void AClassicPlayersExperienceGivesTheSameLevelInTheNextStage()
+    {
+        // 53,600 is past level 8's threshold as LevelUp counts it (1,000, then steps of 1,500 more each level).
+        Load("Level02_Elevator", CheckPointID.Elevator, () => (GameInfo.isClassic, GameInfo.exp) = (true, 53600f));
+        Assert.Equal(8, (int)Field(Find<Savant>(), "boltLVL"));
+        GameInfo.isClassic = false;
+    }
+
+    [Fact]
+    public void APooledBulletLaunchedAgainAfterAChainIsSpentByItsHit()
+    {
+        Load("Level02_Elevator", CheckPointID.Elevator);
+        DangerBullet bullet = Find<LevelManagerBase>().GetBullet();
+        bullet.LaunchChain(Vector2.zero, false, false, null);
+        bullet.LaunchRegular(Vector2.zero, new Vector2(0.1f, 0f));
+        bullet.OnHit();
+        Assert.False(bullet.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void PointsLivesCheckpointsAndRetriesFollowTheMode()
     {
         Load("Level02_Elevator", CheckPointID.Elevator);
