@@ -56,7 +56,7 @@ public class Alphonse : PlayerRalradex
     {
         base.Update();
 
-        var settings = manager.tg;
+        var timeFactor = manager.tg;
         var step = manager.tStep;
 
         // Reset every frame; only UpdateAim sets it again.
@@ -359,10 +359,9 @@ public class Alphonse : PlayerRalradex
                     // dodgeFactor is not clamped here, so an overshoot goes past dest until the
                     // end check below.
                     Vector2 flow = from + (dest - from) * dodgeFactor;
-                    var addy = jumpHeight;
 
                     //increase full curve up
-                    flow.y += addy * Tween.EaseOut(dodgeFactor * 2f);
+                    flow.y += jumpHeight * Tween.EaseOut(dodgeFactor * 2f);
 
                     //set
                     pos = flow;
@@ -510,8 +509,7 @@ public class Alphonse : PlayerRalradex
             var y = DodgeSpotCurrent.transform.position.y + 4f;
             if (jumpPos.y + jumpHeight > y)
             {
-                var dif = y - jumpPos.y;
-                jumpHeight = dif;
+                jumpHeight = y - jumpPos.y;
             }
             dashDelay = 0.075f;
             numjumps++;

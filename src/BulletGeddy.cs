@@ -52,21 +52,21 @@ public class BulletGeddy : BulletBase
         {
             // The splash centre sits ahead of the bullet along its facing, 1.5 units for a full
             // charge, so the blast lands on the target rather than behind it.
-            Vector2 V = pos + (1.5f).ToVectorDeg(transform.localEulerAngles.z);
-            manager.HitSplodeFX(V, "hitsplodeMedium");
-            manager.SplodeEnemies(V, 4.25f, true, gameObject);
+            Vector2 splashPos = pos + (1.5f).ToVectorDeg(transform.localEulerAngles.z);
+            manager.HitSplodeFX(splashPos, "hitsplodeMedium");
+            manager.SplodeEnemies(splashPos, 4.25f, true, gameObject);
         }
         else if (chargeFactor >= 0.25f)
         {
-            Vector2 V = pos + (1f).ToVectorDeg(transform.localEulerAngles.z);
-            manager.HitSplodeFX(V, "hitsplodeSmall");
-            manager.SplodeEnemiesHPCheck(V, 2.5f, true, gameObject, 5);
+            Vector2 splashPos = pos + (1f).ToVectorDeg(transform.localEulerAngles.z);
+            manager.HitSplodeFX(splashPos, "hitsplodeSmall");
+            manager.SplodeEnemiesHPCheck(splashPos, 2.5f, true, gameObject, 5);
         }
         else
         {
-            Vector2 V = pos + (0.75f).ToVectorDeg(transform.localEulerAngles.z);
-            manager.HitSplodeFX(V, "hitsplodeTiny");
-            manager.SplodeEnemiesHPCheck(V, 1.5f, true, gameObject, 3);
+            Vector2 splashPos = pos + (0.75f).ToVectorDeg(transform.localEulerAngles.z);
+            manager.HitSplodeFX(splashPos, "hitsplodeTiny");
+            manager.SplodeEnemiesHPCheck(splashPos, 1.5f, true, gameObject, 3);
         }
         Destroy();
     }
@@ -75,9 +75,9 @@ public class BulletGeddy : BulletBase
     {
         if (chargeFactor >= 1)
         {
-            Vector2 V = pos + (1.5f).ToVectorDeg(transform.localEulerAngles.z);
-            manager.HitSplodeFX(V, "hitsplodeMedium");
-            manager.SplodeEnemiesAndBubbles(V, 4.25f, true, gameObject, 3);
+            Vector2 splashPos = pos + (1.5f).ToVectorDeg(transform.localEulerAngles.z);
+            manager.HitSplodeFX(splashPos, "hitsplodeMedium");
+            manager.SplodeEnemiesAndBubbles(splashPos, 4.25f, true, gameObject, 3);
 
             // Works on a copy because HitBySplode may remove enemies from bubble.Enemies while the
             // loop runs.
@@ -90,8 +90,8 @@ public class BulletGeddy : BulletBase
         }
         else
         {
-            Vector2 V = pos + (0.75f).ToVectorDeg(transform.localEulerAngles.z);
-            manager.HitSplodeFX(V, "hitsplodeTiny");
+            Vector2 splashPos = pos + (0.75f).ToVectorDeg(transform.localEulerAngles.z);
+            manager.HitSplodeFX(splashPos, "hitsplodeTiny");
             Destroy();
         }
     }

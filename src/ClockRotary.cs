@@ -20,12 +20,12 @@ public class ClockRotary : MonoBehaviour
 	// Update is called once per frame
 	private void Update()
 	{
-		float num = manager.GetTimeFactor() * Time.timeScale;
+		float timeFactor = manager.GetTimeFactor() * Time.timeScale;
 		if (this.manager.Beat)
 		{
 			this.rotSpeed = this.rotStep;
 		}
-		this.rotSpeed = this.rotSpeed.EaseTowards(100f / 1000f * num, 0f);
-		base.transform.localEulerAngles += new Vector3(0f, 0f, this.rotSpeed * num);
+		this.rotSpeed = this.rotSpeed.EaseTowards(100f / 1000f * timeFactor, 0f);
+		base.transform.localEulerAngles += new Vector3(0f, 0f, this.rotSpeed * timeFactor);
 	}
 }

@@ -159,15 +159,15 @@ public class ClusterBubble : EnemyCluster
 		if (!this.isAttack)
 		{
 			this.spawnDir += this.clusterRotateSpeed * this.manager.tStep;
-			Vector2 vector = this.pos;
+			Vector2 prevPos = this.pos;
 			this.pos = Geom.ToVectorDeg(this.spawnLength + 3f - 3f * this.spawnFactor.EaseOut(), this.spawnDir);
 			this.bubble.transform.position = this.pos;
 			// Flips only on the frame x crosses zero, not every frame.
-			if (this.pos.x < 0f && vector.x >= 0f)
+			if (this.pos.x < 0f && prevPos.x >= 0f)
 			{
 				this.bubble.Flip(true);
 			}
-			else if (this.pos.x > 0f && vector.x <= 0f)
+			else if (this.pos.x > 0f && prevPos.x <= 0f)
 			{
 				this.bubble.Flip(false);
 			}
@@ -231,8 +231,8 @@ public class ClusterBubble : EnemyCluster
 			this.moveFactor += this.moveSpeed * 0.375f * this.manager.tStep;
 			// At moveFactor 0 the sideways offset is +waveLength. It heads toward -waveLength as
 			// the eased factor reaches 1.
-			float num = this.waveLength - this.waveLength * 2f * this.moveFactor.EaseInOut();
-			this.pos = this.posOrig + Geom.ToVectorDeg(num, this.moveDir + 90f);
+			float sideOffset = this.waveLength - this.waveLength * 2f * this.moveFactor.EaseInOut();
+			this.pos = this.posOrig + Geom.ToVectorDeg(sideOffset, this.moveDir + 90f);
 			this.bubble.transform.position = this.pos;
 			this.UpdateEnemyPositions();
 			// If the shield was burst some other way, the attack fires on the next frame.
@@ -318,7 +318,7 @@ public class ClusterBubble : EnemyCluster
 
 	private void UpdateSerpentMove()
 	{
-		Vector2 pos = this.pos;
+		Vector2 prevPos = this.pos;
 		this.attackDelay -= this.manager.deltatime;
 		if (this.attackDelay <= 0f)
 		{
@@ -326,29 +326,29 @@ public class ClusterBubble : EnemyCluster
 		}
 		// Each velocity axis steps toward ±0.1 by 0.001 per tick. This gives a lagging pursuit
 		// that overshoots the target.
-		float num = 0.1f;
-		float num2 = 0.1f / 100f * this.manager.tStep;
+		float maxSpeed = 0.1f;
+		float speedStep = 0.1f / 100f * this.manager.tStep;
 		if (this.pos.x > this.posTarget.x)
 		{
-			this.velocity.x.Step(num2, -num);
+			this.velocity.x.Step(speedStep, -maxSpeed);
 		}
 		else
 		{
-			this.velocity.x.Step(num2, num);
+			this.velocity.x.Step(speedStep, maxSpeed);
 		}
 		if (this.pos.y > this.posTarget.y)
 		{
-			this.velocity.y.Step(num2, -num);
+			this.velocity.y.Step(speedStep, -maxSpeed);
 		}
 		else
 		{
-			this.velocity.y.Step(num2, num);
+			this.velocity.y.Step(speedStep, maxSpeed);
 		}
 		this.pos += this.velocity * this.manager.tStep;
 		this.transform.position = this.pos;
 		this.bubble.transform.position = this.pos;
 		// Bubble and enemies flip only when the cluster crosses the target's x.
-		if (this.pos.x < this.posTarget.x && pos.x >= this.posTarget.x)
+		if (this.pos.x < this.posTarget.x && prevPos.x >= this.posTarget.x)
 		{
 			this.bubble.Flip(true);
 			foreach (EnemyBase enemyBase in this.Enemies)
@@ -359,7 +359,7 @@ public class ClusterBubble : EnemyCluster
 				}
 			}
 		}
-		else if (this.pos.x > this.posTarget.x && pos.x <= this.posTarget.x)
+		else if (this.pos.x > this.posTarget.x && prevPos.x <= this.posTarget.x)
 		{
 			this.bubble.Flip(false);
 			foreach (EnemyBase enemyBase2 in this.Enemies)
@@ -401,15 +401,15 @@ public class ClusterBubble : EnemyCluster
 	{
 		if (this.followEnemy != null)
 		{
-			Vector2 pos = this.pos;
+			Vector2 prevPos = this.pos;
 			this.pos = this.followEnemy.transform.position.XY();
 			this.transform.position = this.pos;
 			this.bubble.transform.position = this.pos;
-			if (this.pos.x < 0f && pos.x >= 0f)
+			if (this.pos.x < 0f && prevPos.x >= 0f)
 			{
 				this.bubble.Flip(true);
 			}
-			else if (this.pos.x > 0f && pos.x <= 0f)
+			else if (this.pos.x > 0f && prevPos.x <= 0f)
 			{
 				this.bubble.Flip(false);
 			}
@@ -433,14 +433,14 @@ public class ClusterBubble : EnemyCluster
 
 	private void UpdateMoveWithSelf()
 	{
-		Vector2 pos = this.pos;
+		Vector2 prevPos = this.pos;
 		this.pos = this.transform.position.XY();
 		this.bubble.transform.position = this.pos;
-		if (this.pos.x < 0f && pos.x >= 0f)
+		if (this.pos.x < 0f && prevPos.x >= 0f)
 		{
 			this.bubble.Flip(true);
 		}
-		else if (this.pos.x > 0f && pos.x <= 0f)
+		else if (this.pos.x > 0f && prevPos.x <= 0f)
 		{
 			this.bubble.Flip(false);
 		}
@@ -469,7 +469,7 @@ public class ClusterBubble : EnemyCluster
 
 	private void UpdateBatMove()
 	{
-		int num = this.enemyList.Length;
+		int batCount = this.enemyList.Length;
 		if (this.spawnFactor < 1f)
 		{
 			this.spawnFactor.Step(0.05f * this.manager.tStep, 1f);
@@ -489,7 +489,7 @@ public class ClusterBubble : EnemyCluster
 		this.bubble.transform.position = this.pos;
 		// Three bats circle 120° apart. Otherwise the first bat sits at the centre and the rest
 		// ring around it.
-		if (num == 3)
+		if (batCount == 3)
 		{
 			this.rot += 1.5f * this.manager.tStep;
 		}
@@ -547,7 +547,7 @@ public class ClusterBubble : EnemyCluster
 		{
 			if (this.enemyList[k] != null && !this.enemyList[k].isGrabbed)
 			{
-				if (num == 3)
+				if (batCount == 3)
 				{
 					this.enemyList[k].SetPos(this.pos + Geom.ToVectorDeg(0.55f, this.rot + (float)(120 * k)));
 				}
@@ -557,10 +557,10 @@ public class ClusterBubble : EnemyCluster
 				}
 				else
 				{
-					// With 4 bats, num2 is 120, so ring offsets sit at rot+45, +165 and +285
+					// With 4 bats, ringSpacing is 120, so ring offsets sit at rot+45, +165 and +285
 					// degrees.
-					float num2 = 360f / (float)(num - 1);
-					this.enemyList[k].SetPos(this.pos + Geom.ToVectorDeg(0.65f, this.rot + 45f + num2 * (float)(k - 1)));
+					float ringSpacing = 360f / (float)(batCount - 1);
+					this.enemyList[k].SetPos(this.pos + Geom.ToVectorDeg(0.65f, this.rot + 45f + ringSpacing * (float)(k - 1)));
 				}
 			}
 		}
@@ -590,7 +590,7 @@ public class ClusterBubble : EnemyCluster
 
 	private void UpdateBatLine()
 	{
-		int num = this.enemyList.Length;
+		int batCount = this.enemyList.Length;
 		if (this.spawnFactor < 1f)
 		{
 			this.spawnFactor.Step(0.05f * this.manager.tStep, 1f);
@@ -609,8 +609,8 @@ public class ClusterBubble : EnemyCluster
 				}
 				else
 				{
-					float num2 = 360f / (float)(num - 1);
-					this.enemyList[i].SetPos(this.pos + Geom.ToVectorDeg(0.65f, this.rot + 45f + num2 * (float)(i - 1)));
+					float ringSpacing = 360f / (float)(batCount - 1);
+					this.enemyList[i].SetPos(this.pos + Geom.ToVectorDeg(0.65f, this.rot + 45f + ringSpacing * (float)(i - 1)));
 				}
 			}
 		}
@@ -656,9 +656,9 @@ public class ClusterBubble : EnemyCluster
 			{
 				this.bobFactor += 0.015f * this.manager.tStep;
 				// The x bob runs at twice the y rate with a phase offset, within ±0.05 and ±0.1.
-				float num = 0.05f - 0.1f * (this.bobFactor * 2f + 0.5f).EaseInOut();
-				float num2 = 0.1f - 0.2f * this.bobFactor.EaseInOut();
-				this.enemyList[0].SetPos(this.pos + new Vector2(num, num2));
+				float bobX = 0.05f - 0.1f * (this.bobFactor * 2f + 0.5f).EaseInOut();
+				float bobY = 0.1f - 0.2f * this.bobFactor.EaseInOut();
+				this.enemyList[0].SetPos(this.pos + new Vector2(bobX, bobY));
 			}
 			return;
 		}
@@ -666,13 +666,12 @@ public class ClusterBubble : EnemyCluster
 		{
 			// Spacing uses the count taken at finalize. Four enemies sit 90° apart at radius
 			// 0.675.
-			float num3 = 360f / (float)this.numEnemies;
+			float spacing = 360f / (float)this.numEnemies;
 			for (int i = 0; i < this.numEnemies; i++)
 			{
 				if (this.enemyList[i] != null && !this.enemyList[i].isGrabbed)
 				{
-					Vector2 vector = this.pos + Geom.ToVectorDeg(0.675f, this.rot + num3 * (float)i);
-					this.enemyList[i].SetPos(vector);
+					this.enemyList[i].SetPos(this.pos + Geom.ToVectorDeg(0.675f, this.rot + spacing * (float)i));
 				}
 			}
 			return;
@@ -688,15 +687,15 @@ public class ClusterBubble : EnemyCluster
 		}
 		this.hitDelay -= manager.deltatime;
 
-		Bolt component;
-		if (collision.TryGetComponent(out component))
+		Bolt bolt;
+		if (collision.TryGetComponent(out bolt))
 		{
 			// Plain bolts are absorbed: the bolt is destroyed and the player still gains meter,
 			// but the shield is never lowered.
-			bool flag = this.bubble.HitBounce();
+			bool bounced = this.bubble.HitBounce();
 
-			manager.HitFX(component.transform.position.XY());
-			component.Destroy(true);
+			manager.HitFX(bolt.transform.position.XY());
+			bolt.Destroy(true);
 			if (this.manager.isClassic)
 			{
 				this.manager.P1.ReplenishClassicHit(base.transform.position.XY(), this.clusterID);
@@ -705,44 +704,44 @@ public class ClusterBubble : EnemyCluster
 			{
 				this.manager.P1.AddSuperBar(this.transform.position.XY(), 0.1f);
 			}
-			if (flag)
+			if (bounced)
 			{
 				this.manager.sfx.PlayImpactA(this.sfxBubble.RandomItem(), 1.2f + 0.2f.Random(), 1f, 0f);
 			}
 			return;
 		}
-		BoltSuper component2;
-		if (collision.TryGetComponent(out component2))
+		BoltSuper superBolt;
+		if (collision.TryGetComponent(out superBolt))
 		{
 			// Each super volley affects the shield only once, and later bolts from that volley are
 			// just destroyed. Ultrashots stay alive after the hit.
-			if (this.volleyID < component2.volleyID)
+			if (this.volleyID < superBolt.volleyID)
 			{
-				this.volleyID = component2.volleyID;
-				this.BurstBubble(false, component2.isUltrashot);
-				if (!component2.isUltrashot)
+				this.volleyID = superBolt.volleyID;
+				this.BurstBubble(false, superBolt.isUltrashot);
+				if (!superBolt.isUltrashot)
 				{
-					component2.Destroy(false);
+					superBolt.Destroy(false);
 					return;
 				}
 			}
 			else
 			{
-				component2.Destroy(false);
+				superBolt.Destroy(false);
 			}
 			return;
 		}
-		SpecialShot component3;
-		if (collision.TryGetComponent(out component3))
+		SpecialShot specialShot;
+		if (collision.TryGetComponent(out specialShot))
 		{
 			// Each spell id can lower the shield only once.
-			if (!this.spellHitIDs.Contains(component3.spellID))
+			if (!this.spellHitIDs.Contains(specialShot.spellID))
 			{
 				hitDelay = 0.05f;
-				this.spellHitIDs.Add(component3.spellID);
+				this.spellHitIDs.Add(specialShot.spellID);
 				this.BurstBubble(false, false);
 			}
-			component3.OnImpact();
+			specialShot.OnImpact();
 			return;
 		}
 		DangerBullet d;
@@ -754,14 +753,14 @@ public class ClusterBubble : EnemyCluster
 			}
 			return;
 		}
-		BulletBase component4;
-		if (collision.TryGetComponent(out component4))
+		BulletBase bullet;
+		if (collision.TryGetComponent(out bullet))
 		{
-			if (component4.burstBubble)
+			if (bullet.burstBubble)
 			{
 				this.BurstBubble(false);
 			}
-			component4.OnBubbleHit(this);
+			bullet.OnBubbleHit(this);
 			return;
 		}
 	}

@@ -182,10 +182,10 @@ public class DangerBullet : Hurtable
             }
             else
             {
-                float yu = posOrig.y + 2.5f;
+                float peakY = posOrig.y + 2.5f;
                 // Fall: bounceFactor * 2 - 1 maps 0.5..1 onto 0..1, so y runs from the peak down
                 // to the spot's y.
-                pos.y = yu + (dest.y - yu) * Tween.EaseIn(bounceFactor * 2 - 1);
+                pos.y = peakY + (dest.y - peakY) * Tween.EaseIn(bounceFactor * 2 - 1);
             }
             posTarget = dodgespot.transform.position;
             pos.x = posOrig.x + (posTarget.x - posOrig.x) * Tween.EaseOut(bounceFactor);
@@ -222,17 +222,17 @@ public class DangerBullet : Hurtable
         {
             // The second hop uses bounceHeight, which OnReset sets to 4.5; here x is linear in
             // bounceFactor, not eased.
-            float ty = bounceHeight;
+            float hopHeight = bounceHeight;
 
             bounceFactor += 0.0175f * t;
             if (bounceFactor < 0.5f)
             {
-                pos.y = posOrig.y + ty * Tween.EaseOut(bounceFactor * 2);
+                pos.y = posOrig.y + hopHeight * Tween.EaseOut(bounceFactor * 2);
             }
             else
             {
-                float yu = posOrig.y + ty;
-                pos.y = yu + (dest.y - yu) * Tween.EaseIn(bounceFactor * 2 - 1);
+                float peakY = posOrig.y + hopHeight;
+                pos.y = peakY + (dest.y - peakY) * Tween.EaseIn(bounceFactor * 2 - 1);
             }
             posTarget = dodgespot.transform.position;
             pos.x = posOrig.x + (posTarget.x - posOrig.x) * bounceFactor;
@@ -247,16 +247,16 @@ public class DangerBullet : Hurtable
 
                 // Final kick up and away; velocity.y then steps toward -0.5 and velocity.x toward
                 // 0 in action 2.
-                float xe = 0.07f;
-                float xf = 0.175f;
+                float kickX = 0.07f;
+                float kickY = 0.175f;
                 if (bounceReverse == false)
                 {
-                    velocity = new Vector2(xe, xf);
+                    velocity = new Vector2(kickX, kickY);
                     level.elevatorR.shake.SetShake(0.06f, 0.06f, true, 0.01f, 0.01f);
                 }
                 else
                 {
-                    velocity = new Vector2(-xe, xf);
+                    velocity = new Vector2(-kickX, kickY);
                     level.elevatorL.shake.SetShake(0.06f, 0.06f, true, 0.01f, 0.01f);
                 }
             }
@@ -405,15 +405,15 @@ public class DangerBullet : Hurtable
 
         if (ticks % 2 == 0)
         {
-            var v = manager.CreateDebris(transform.position, starDebris.RandomItem());
-            if (v != null)
+            var debris = manager.CreateDebris(transform.position, starDebris.RandomItem());
+            if (debris != null)
             {
-                v.SetGravity(0);
-                v.SetVelocity(Vector2.zero);
-                v.SetAngle(homeDirection);
-                v.SetLife(1);
-                v.SetFade(0.075f);
-                v.dontRotate = true;
+                debris.SetGravity(0);
+                debris.SetVelocity(Vector2.zero);
+                debris.SetAngle(homeDirection);
+                debris.SetLife(1);
+                debris.SetFade(0.075f);
+                debris.dontRotate = true;
             }
         }
     }
@@ -471,15 +471,15 @@ public class DangerBullet : Hurtable
         // and nothing is set on the debris when it does.
         if (ticks % 2 == 0)
         {
-            var v = manager.CreateDebris(transform.position, starDebris.RandomItem());
-            if (v != null)
+            var debris = manager.CreateDebris(transform.position, starDebris.RandomItem());
+            if (debris != null)
             {
-                v.SetGravity(0);
-                v.SetVelocity(Vector2.zero);
-                v.SetAngle(homeDirection);
-                v.SetLife(1);
-                v.SetFade(0.075f);
-                v.dontRotate = true;
+                debris.SetGravity(0);
+                debris.SetVelocity(Vector2.zero);
+                debris.SetAngle(homeDirection);
+                debris.SetLife(1);
+                debris.SetFade(0.075f);
+                debris.dontRotate = true;
             }
         }
     }
@@ -528,10 +528,10 @@ public class DangerBullet : Hurtable
 
             // Only endless levels are told that a chain bullet is active, and they are told every
             // frame of the undeflected flight.
-            var l = level as LevelManager_Endless;
-            if(l != null)
+            var endless = level as LevelManager_Endless;
+            if(endless != null)
             {
-                l.SignalChainBullet();
+                endless.SignalChainBullet();
             }
             
 
@@ -1130,9 +1130,9 @@ public class DangerBullet : Hurtable
 
                 shake.SetShake(0.03f, 0.03f, true, 0.01f, 0.01f);
 
-                var x = manager.HitFX(bullet.transform.position);
-                x.SetLayer("FrontLayer");
-                x.SetOrder(10000);
+                var fx = manager.HitFX(bullet.transform.position);
+                fx.SetLayer("FrontLayer");
+                fx.SetOrder(10000);
                 homeSpeed.Ease(0.2f, 0);
                 FlashHurt(7);
                 return true;
@@ -1173,11 +1173,11 @@ public class DangerBullet : Hurtable
             return;
         }
 
-        var b = collision.GetComponent<BoltSuper>();
+        var superBolt = collision.GetComponent<BoltSuper>();
 
-        if (b != null)
+        if (superBolt != null)
         {
-            Deflect(b);
+            Deflect(superBolt);
 
             if(bulletType == DangerBulletType.ScarecrowBullet && hp > 0)
             {
@@ -1188,7 +1188,7 @@ public class DangerBullet : Hurtable
                 bounce.SetBounce(BounceType.Soft);
                 shake.SetShake(0.03f, 0.03f, true, 0.01f, 0.01f);
                 knockbackSpeed = 0.2f;
-                knockbackDir = b.GetAngle();
+                knockbackDir = superBolt.GetAngle();
                 FlashHurt(7);
                 manager.sfx.PlayImpactA(sfxGhostDefeat, 1, 1, pan);
             }
@@ -1196,9 +1196,9 @@ public class DangerBullet : Hurtable
             return;
         }
 
-        var c = collision.GetComponent<Bolt>();
+        var bolt = collision.GetComponent<Bolt>();
 
-        if(c != null)
+        if(bolt != null)
         {
             if(bulletType == DangerBulletType.ScarecrowBullet)
             {
@@ -1223,12 +1223,12 @@ public class DangerBullet : Hurtable
 
                     shake.SetShake(0.03f, 0.03f, true, 0.01f, 0.01f);
 
-                    var x = manager.HitFX(c.transform.position);
-                    x.SetLayer("FrontLayer");
-                    x.SetOrder(10000);
+                    var fx = manager.HitFX(bolt.transform.position);
+                    fx.SetLayer("FrontLayer");
+                    fx.SetOrder(10000);
                     homeSpeed.Ease(0.2f, 0);
 
-                    c.Destroy(true);
+                    bolt.Destroy(true);
                     FlashHurt(7);
                 }
 

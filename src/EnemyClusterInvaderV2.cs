@@ -243,10 +243,10 @@ public class EnemyClusterInvaderV2 : EnemyCluster
             movesTillTurn = squareMovesTillTurn;
         }
 
-        foreach (EnemyInvader acer in enemyList)
+        foreach (EnemyInvader invader in enemyList)
         {
-            acer.SetFlip(flipInvaders);
-            acer.isVertical = isVertical;
+            invader.SetFlip(flipInvaders);
+            invader.isVertical = isVertical;
         }
     }
 
@@ -407,9 +407,9 @@ public class EnemyClusterInvaderV2 : EnemyCluster
                     Vector2 invaderPos = enemyList[i].GetTargetPos();
                     // An invader is removed only on the move where its target first crosses ±15 on
                     // x or ±12 on y, that is, when it leaves the field.
-                    bool a = invaderPos.x < 15f && targetPositions[i].x >= 15f || invaderPos.x > -15f && targetPositions[i].x <= -15f;
-                    bool b = invaderPos.y < 12f && targetPositions[i].y >= 12f || invaderPos.y > -12f && targetPositions[i].y <= -12f;
-                    if (a || b)
+                    bool leavesX = invaderPos.x < 15f && targetPositions[i].x >= 15f || invaderPos.x > -15f && targetPositions[i].x <= -15f;
+                    bool leavesY = invaderPos.y < 12f && targetPositions[i].y >= 12f || invaderPos.y > -12f && targetPositions[i].y <= -12f;
+                    if (leavesX || leavesY)
                     {
                         ClearEnemy(i);
                     }

@@ -64,9 +64,8 @@ public class EnemyFodder : EnemyBase
                 Flash(12);
                 Manager.SparkFX(base.transform.position);
             }
-            float x = base.transform.position.x;
             // Face away from the centre so enemies on the right side look left.
-            render.flipX = x > 0f;
+            render.flipX = base.transform.position.x > 0f;
         }
     }
 
@@ -137,17 +136,17 @@ public class EnemyFodder : EnemyBase
             }
             // Radius pulses by up to 0.35 each beat: outward when not reversed, inward when
             // reversed, e.g. BeatFactor 0.5 adds 0.175 either way.
-            float num = 0.35f;
-            float num2 = 0f;
+            float pulse = 0.35f;
+            float pulseOffset = 0f;
             if (isReverse)
             {
-                num2 = num - num * Manager.BeatFactor;
+                pulseOffset = pulse - pulse * Manager.BeatFactor;
             }
             else
             {
-                num2 = num * Manager.BeatFactor;
+                pulseOffset = pulse * Manager.BeatFactor;
             }
-            pos = Geom.ToVectorDeg(moveLength + num2, moveAngle);
+            pos = Geom.ToVectorDeg(moveLength + pulseOffset, moveAngle);
             float x = pos.x;
             if (spawnFactor >= 1f)
             {

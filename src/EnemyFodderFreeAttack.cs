@@ -38,21 +38,21 @@ public class EnemyFodderFreeAttack : EnemyFodderFree
         if (FState == EnemyFodder.FodderState.Attack)
         {
             attackspeed = attackspeed.StepTowards(0.001f * Manager.tStep, -0.16f);
-            Vector2 vector = Geom.ToVector(attackspeed * Manager.tStep, attackangle);
-            pos += vector;
+            Vector2 dashStep = Geom.ToVector(attackspeed * Manager.tStep, attackangle);
+            pos += dashStep;
             animspeed = animspeed.StepTowards(0.01f * Manager.tStep, 2f);
-            bool flag = false;
-            bool flag2 = false;
+            bool offScreenX = false;
+            bool offScreenY = false;
             // The off-screen cull (14 wide, 8 tall from camPos) is only checked for angles at or
             // below -0.08; others rely on the 240-frame timeout.
             if (attackangle <= -0.08f)
             {
                 Vector2 camPos = Manager.camPos;
-                flag = (vector.x > 0f && pos.x > camPos.x + 14f) || (vector.x < 0f && pos.x < camPos.x - 14f);
-                flag2 = (vector.y > 0f && pos.y > camPos.y + 8f) || (vector.y < 0f && pos.y < camPos.y - 8f);
+                offScreenX = (dashStep.x > 0f && pos.x > camPos.x + 14f) || (dashStep.x < 0f && pos.x < camPos.x - 14f);
+                offScreenY = (dashStep.y > 0f && pos.y > camPos.y + 8f) || (dashStep.y < 0f && pos.y < camPos.y - 8f);
             }
             destroydelay -= 1f * Manager.tStep;
-            if (destroydelay <= 0f || flag || flag2)
+            if (destroydelay <= 0f || offScreenX || offScreenY)
             {
                 NoPoints = true;
                 FailClassicCombo();

@@ -250,9 +250,9 @@ public class EnemyNinja : EnemyBase
         {
             if (Manager.tick % 12 == 0)
             {
-                EffectAnim sfx = Manager.GlowFX(transform.position + new Vector3(NumExtensions.Slingr(.45f), NumExtensions.Slingr(.45f)));
-                sfx.SetScale(2f);
-                sfx.SetOrder(30001);
+                EffectAnim fx = Manager.GlowFX(transform.position + new Vector3(NumExtensions.Slingr(.45f), NumExtensions.Slingr(.45f)));
+                fx.SetScale(2f);
+                fx.SetOrder(30001);
             }
         }
 
@@ -294,12 +294,12 @@ public class EnemyNinja : EnemyBase
 
         if (action == 1)
         {
-            var d = moveDelay;
+            var prevDelay = moveDelay;
 
             moveDelay.Countdown(tg);
 
             // Fires only on the frame where the threshold is crossed, not on every frame below it.
-            if (moveDelay < .25f && d >= .25f)
+            if (moveDelay < .25f && prevDelay >= .25f)
             {
                 anim.Play("Clap", 0, 0f);
                 SetShake(.03f, .03f, .01f, true);
@@ -334,7 +334,7 @@ public class EnemyNinja : EnemyBase
                     SetShake(.03f, .03f, .01f, true);
             }
 
-            var altP = attackSpeed;
+            var prevSpeed = attackSpeed;
             var altT = moveDelay;
             // moveDelay is near or below zero here after the clap. Once StartSpin sets it to .25,
             // movement pauses for that long.
@@ -347,7 +347,7 @@ public class EnemyNinja : EnemyBase
                 else attackSpeed.Step(.01f * t, .45f);
                 pos += Geom.ToVectorDeg(attackSpeed * t, attackDir);
 
-                if (altP < 0f && attackSpeed >= 0f)
+                if (prevSpeed < 0f && attackSpeed >= 0f)
                 {
                     anim.Play("StartSpin", 0, 0f);
 
@@ -367,7 +367,7 @@ public class EnemyNinja : EnemyBase
                 }
 
                 // The afterimages start once the speed passes .05.
-                if (altP < .05f && attackSpeed >= .05f)
+                if (prevSpeed < .05f && attackSpeed >= .05f)
                     ShowShades();
 
                 if (attackSpeed > .05f)
@@ -976,16 +976,16 @@ public class EnemyNinja : EnemyBase
         // teleport-in.
         if (canHurtDelay <= 0f)
         {
-            Asteroid a = collision.GetComponent<Asteroid>();
-            if (a != null && a.isPiece)
+            Asteroid piece = collision.GetComponent<Asteroid>();
+            if (piece != null && piece.isPiece)
             {
-                bool destruiPiece = false;
+                bool sparedByPiece = false;
                 // A ninja still attached to an asteroid whose spawnFactor is at most .75 is spared
                 // by pieces.
                 if (asteroid != null)
-                    if (asteroid.spawnFactor <= .75f) destruiPiece = true;
+                    if (asteroid.spawnFactor <= .75f) sparedByPiece = true;
 
-                if (!destruiPiece)
+                if (!sparedByPiece)
                 {
                     // A piece kill gives no power and plays its own sound in place of the usual
                     // death effect.

@@ -113,7 +113,7 @@ public static class GameInfo
     static public List<string> StageFlags;
 
     static public int MaxSpells = 3;
-    static public SpellType[] CurrentSpells = new SpellType[3];
+    static public SpellType[] CurrentSpells = new SpellType[MaxSpells];
 
     static public int cdsUnlocked;
     static public int cdsUnlockedClassic;

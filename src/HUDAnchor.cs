@@ -41,12 +41,12 @@ public class HUDAnchor : MonoBehaviour
         transform.localScale = new Vector3(scale, scale, 1);
         float screenWidthInPIxels = Screen.width / 100f;
         float screenHeightInPIxels = Screen.height / 100f;
-        // y is pixels per hundredth unit ratio; dividing by it converts a screen fraction to world
-        // units. E.g. height 1080, size 5.4: y = 2, anchor 1 gives 10.8 / 2 = 5.4 units, half the
-        // view height.
-        float y = (Screen.height / (Camera.main.orthographicSize * 100));
-        float anchorx = AnchorFactor.x * screenWidthInPIxels / y;
-        float anchory = AnchorFactor.y * screenHeightInPIxels / y;
+        // pixelRatio is pixels per hundredth unit; dividing by it converts a screen fraction to world
+        // units. E.g. height 1080, size 5.4: pixelRatio = 2, anchor 1 gives 10.8 / 2 = 5.4 units,
+        // half the view height.
+        float pixelRatio = (Screen.height / (Camera.main.orthographicSize * 100));
+        float anchorx = AnchorFactor.x * screenWidthInPIxels / pixelRatio;
+        float anchory = AnchorFactor.y * screenHeightInPIxels / pixelRatio;
 
         anchorx += AnchorOffset.x;
         anchory += AnchorOffset.y;

@@ -48,7 +48,7 @@ public class HeartDebris : MonoBehaviour
 	/// </summary>
 	public void Launch(float speed, float angle)
 	{
-		this.velocity = Geom.ToVector(speed, angle * 0.017453292f);
+		this.velocity = Geom.ToVector(speed, angle * Mathf.Deg2Rad);
 		if (angle < 180f)
 		{
 			this.angleSpeed = -2.5f;

@@ -24,10 +24,10 @@ public class ParaMoveIndependent : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		Vector2 vector = cam.transform.position.XY() - origCamPos;
+		Vector2 camOffset = cam.transform.position.XY() - origCamPos;
 		// Same rule as ParaMove: scroll 1 stays fixed in the world, 0 follows the camera.
-		float x = pos.x + vector.x - vector.x * scroll.x;
-		float y = pos.y + vector.y - vector.y * scroll.y;
+		float x = pos.x + camOffset.x - camOffset.x * scroll.x;
+		float y = pos.y + camOffset.y - camOffset.y * scroll.y;
 		base.transform.position = new Vector3(x, y, 0f);
 	}
 }

@@ -172,9 +172,9 @@ public class SamuraiUpperBodySurvival : Aimable
             posB = Geom.ToVectorDeg(6f, forceDirection);
         }else{
             float dir = Geom.Direction(transform.position, samurai.manager.P1.transform.position);
-            float add1 = NumExtensions.Slingr(90f) * Mathf.Deg2Rad;
+            float randomTurn = NumExtensions.Slingr(90f) * Mathf.Deg2Rad;
             // Direction is in radians here, so the random degree offset is converted first.
-            posB = Geom.ToVector(6f, dir + add1);
+            posB = Geom.ToVector(6f, dir + randomTurn);
         }
 
 

@@ -1636,15 +1636,15 @@ public class Savant : PlayerBase
 					}
 				}
 
-				bool f1 = false;
+				bool spinReleased = false;
 				if (spindashFactor > 0f && (!controls.leftHold && !controls.rightHold && !controls.downHold))
 				{
-					f1 = true;
+					spinReleased = true;
 				}
 
 				// A non-short-circuit | is used. The dodge ends either when the tween finishes or
 				// when a spin dash is released, meaning no left, right or down is held.
-				if (dodgeFactor >= 1 | f1)
+				if (dodgeFactor >= 1 | spinReleased)
 				{
 					isJumping = false;
 					if (numjumps > 0)

@@ -46,13 +46,13 @@ public class SpawnHole : MonoBehaviour
 		// hidden.
 		this.bobPos = Geom.ToVector3Deg(0.06f * this.appearFactor, -this.bobFactor * 360f, 0f);
 		base.transform.localPosition = (Vector3)(this.pos + this.bobPos + this.shake.offset);
-		float rTime;
+		float appearScale;
 		if (this.flashFactor < 1f)
 		{
 			this.flashFactor.Step(0.075f * tStep, 1f);
 			// A green flash that fades from 0.75 to black; Appear does not reset flashFactor.
-			float num = 0.75f - 0.75f * Tween.EaseOut(this.flashFactor);
-			Color colorInner = new Color(0f, num, 0f, 1f);
+			float green = 0.75f - 0.75f * Tween.EaseOut(this.flashFactor);
+			Color colorInner = new Color(0f, green, 0f, 1f);
 			this.discFade.ColorInner = colorInner;
             this.discFade.ColorOuter = new Color(colorInner.r, colorInner.g, colorInner.b, 0f);
 		}
@@ -64,8 +64,7 @@ public class SpawnHole : MonoBehaviour
 			{
 				this.appearFactor.Step(0.035f * tStep, 0f);
 				this.rotateSpeedFactor = 1f + 1f * (1f - this.appearFactor);
-				float num2 = 0.35f * this.appearFactor;
-				this.gustColor.a = num2;
+				this.gustColor.a = 0.35f * this.appearFactor;
 				SpriteRenderer[] array = this.gusts;
 				for (int i = 0; i < array.Length; i++)
 				{
@@ -83,12 +82,11 @@ public class SpawnHole : MonoBehaviour
 			this.appearFactor.Step(0.01f * tStep, 1f);
 			this.rotateSpeedFactor = this.appearFactor;
 			// Gusts contract from three times size to normal as the hole appears.
-			float num3 = 3f - 2f * Tween.EaseOut(this.appearFactor);
-			float num5 = 2f - 1f * Tween.EaseOut(this.appearFactor);
-			this.gustParent.transform.localScale = new Vector3(num3, num3, 1f);
-			this.superGustParent.transform.localScale = new Vector3(num5, num5, 1f);
-			float num6 = 0.35f * this.appearFactor;
-			this.gustColor.a = num6;
+			float gustScale = 3f - 2f * Tween.EaseOut(this.appearFactor);
+			float superGustScale = 2f - 1f * Tween.EaseOut(this.appearFactor);
+			this.gustParent.transform.localScale = new Vector3(gustScale, gustScale, 1f);
+			this.superGustParent.transform.localScale = new Vector3(superGustScale, superGustScale, 1f);
+			this.gustColor.a = 0.35f * this.appearFactor;
 			SpriteRenderer[] array = this.gusts;
 			for (int i = 0; i < array.Length; i++)
 			{
@@ -107,27 +105,27 @@ public class SpawnHole : MonoBehaviour
 			}
 			else
 			{
-				Vector2 vector = base.transform.position.XY();
+				Vector2 holePos = base.transform.position.XY();
 				// Spreads start positions evenly, for example 120 degrees apart when spawnAmount
 				// is 3.
-				int num7 = 360 / this.spawnAmount;
+				int spreadAngle = 360 / this.spawnAmount;
 				for (int j = 0; j < this.spawnAmount; j++)
 				{
-					SamuraiBomb samuraiBomb2 = UnityEngine.Object.Instantiate<SamuraiBomb>(this.PreBomb, vector + Geom.ToVectorDeg(0.1f, (float)(num7 * j)), Quaternion.identity);
+					SamuraiBomb samuraiBomb2 = UnityEngine.Object.Instantiate<SamuraiBomb>(this.PreBomb, holePos + Geom.ToVectorDeg(0.1f, (float)(spreadAngle * j)), Quaternion.identity);
 					samuraiBomb2.Init(this.manager, this.level);
 					// Targets are 120 degrees apart whatever spawnAmount is, so only three
 					// distinct directions exist.
-					samuraiBomb2.SpawnFromBlackHole(vector + Geom.ToVectorDeg(1f, (float)(120 * j)));
+					samuraiBomb2.SpawnFromBlackHole(holePos + Geom.ToVectorDeg(1f, (float)(120 * j)));
 				}
 			}
 		}
 		// Overall scale grows from 0.15 when hidden to 1 when fully shown.
-		rTime = 0.15f + 0.85f * this.appearFactor;
+		appearScale = 0.15f + 0.85f * this.appearFactor;
 		this.scaleFactor += 0.01f * tStep;
 		// Squash and stretch keeps the x and y scales inside 0.97 to 1.03.
-		float num8 = 0.97f + 0.06f * Tween.EaseInOut(this.scaleFactor);
-		float num9 = 1.03f - 0.06f * Tween.EaseInOut(this.scaleFactor);
-		base.transform.localScale = new Vector3(num8 * this.bounce.bouncescale.x, num9 * this.bounce.bouncescale.y, 1f) * rTime;
+		float squashX = 0.97f + 0.06f * Tween.EaseInOut(this.scaleFactor);
+		float squashY = 1.03f - 0.06f * Tween.EaseInOut(this.scaleFactor);
+		base.transform.localScale = new Vector3(squashX * this.bounce.bouncescale.x, squashY * this.bounce.bouncescale.y, 1f) * appearScale;
 		this.rippleRot -= 10f * tStep;
 		this.renderRipple.transform.localEulerAngles = new Vector3(0f, 0f, this.rippleRot);
 		base.transform.localEulerAngles += new Vector3(0f, 0f, -0.2f * tStep);

@@ -52,14 +52,14 @@ public class TimeAttackClearMenu : MonoBehaviour
         // Without a mouse the point sits far off screen so no button is hovered.
         Vector3 mousePos = new Vector3(0f, -1000f);
         Vector2 mousePosReg = Vector2.zero;
-        bool mouseP = false;
+        bool mousePressed = false;
 
         Mouse mouse = UnityEngine.InputSystem.Mouse.current;
         if(mouse != null)
         {
             mousePos = Camera.main.ScreenToWorldPoint(mouse.position.ReadValue());
             mousePosReg = mouse.position.ReadValue();
-            mouseP = mouse.leftButton.wasPressedThisFrame;
+            mousePressed = mouse.leftButton.wasPressedThisFrame;
         }
 
         // Hover is only re-tested when the mouse moves, so a still cursor never steals the
@@ -156,7 +156,7 @@ public class TimeAttackClearMenu : MonoBehaviour
         }
 
         // Confirm with nothing selected does nothing.
-        if (input.btnConfirm.press || (usingMouse && mouseP))
+        if (input.btnConfirm.press || (usingMouse && mousePressed))
         {
             if (indexSelected != -1)
             {
@@ -199,9 +199,9 @@ public class TimeAttackClearMenu : MonoBehaviour
     {
         indexSelected = index;
 
-        foreach (TextMeshPro buttons in buttons)
+        foreach (TextMeshPro btn in buttons)
         {
-            buttons.color = new Color(1f, 1f, 1f, 0.5f);
+            btn.color = new Color(1f, 1f, 1f, 0.5f);
         }
 
         TextMeshPro button = buttons[indexSelected];
@@ -215,9 +215,9 @@ public class TimeAttackClearMenu : MonoBehaviour
         indexSelected = -1;
         highlight.transform.localPosition = new Vector2(-1000f, -1000f);
 
-        foreach (TextMeshPro buttons in buttons)
+        foreach (TextMeshPro btn in buttons)
         {
-            buttons.color = new Color(1f, 1f, 1f, 0.5f);
+            btn.color = new Color(1f, 1f, 1f, 0.5f);
         }
     }
 }

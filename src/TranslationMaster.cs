@@ -48,9 +48,9 @@ public class TranslationMaster : MonoBehaviour
         {
             if (string.IsNullOrWhiteSpace(lines[i]))
                 continue;
-            int equals = lines[i].IndexOf(',');
-            string key = lines[i].Substring(0, equals);
-            string data = lines[i].Substring(equals + 1);
+            int comma = lines[i].IndexOf(',');
+            string key = lines[i].Substring(0, comma);
+            string data = lines[i].Substring(comma + 1);
 
             lineSplit.Add(new string[] { key, data });
         }

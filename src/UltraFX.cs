@@ -148,8 +148,7 @@ public class UltraFX : MonoBehaviour
             s = 1f + NumExtensions.Slingr(0.1f);
             // An extra 0.5 of circle scale fades out as the ready state settles, on top of the
             // random pulse.
-            float r = 0.5f - 0.5f*readyFactor;
-            s += r;
+            s += 0.5f - 0.5f*readyFactor;
             renderReadyCircle.transform.localScale = new Vector3(s,s,1f);
         }
     }

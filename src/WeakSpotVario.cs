@@ -134,12 +134,12 @@ public class WeakSpotVario : WeakSpot {
 			bolt.Destroy(true);
 		}
 
-		BoltSuper bolts = collision.GetComponent<BoltSuper>();
+		BoltSuper superBolt = collision.GetComponent<BoltSuper>();
 		// volleyID filters super bolts so each volley counts once here; a later volley needs a
 		// higher ID, since superboltID starts at 0.
-		if(bolts != null && superboltID < bolts.volleyID) {
-			bolts.OnHit(1);
-			superboltID = bolts.volleyID;
+		if(superBolt != null && superboltID < superBolt.volleyID) {
+			superBolt.OnHit(1);
+			superboltID = superBolt.volleyID;
 			render.material.SetFloat("_FlashAmount", 1);
 			flashDelay = 12;
 			boss.manager.SetFlash(Color.white, 0.2f);
