@@ -416,21 +416,21 @@ public class BossAntiAlchemist : BossBase
                 s.alphaFactor = factor;
             }
 
-            float num = factor.FindMidFactor(0.15f, 0.5f);
-            renderBody.color = new Color(1f, 1f, 1f, num);
+            float bodyAlpha = factor.FindMidFactor(0.15f, 0.5f);
+            renderBody.color = new Color(1f, 1f, 1f, bodyAlpha);
 
-            float num2 = 0.35f * factor.FindMidFactor(0f, 0.25f);
-            renderAura.color = new Color(1f, 1f, 1f, num2);
+            float auraAlpha = 0.35f * factor.FindMidFactor(0f, 0.25f);
+            renderAura.color = new Color(1f, 1f, 1f, auraAlpha);
 
             auraScale = 0.5f + 1.5f * Tween.EaseInOut(factor.FindMidFactor(0f, 0.65f));
 
-            float num3 = 0.5f + 0.5f * Tween.EaseOut(factor.FindMidFactor(0f, 0.8f));
-            renderBody.transform.localScale = new Vector3(num3, num3, 1f);
+            float bodyScale = 0.5f + 0.5f * Tween.EaseOut(factor.FindMidFactor(0f, 0.8f));
+            renderBody.transform.localScale = new Vector3(bodyScale, bodyScale, 1f);
 
             if (factor >= 0.65f)
             {
-                float num4 = factor.FindMidFactor(0.65f, 1f);
-                renderBody.material.SetFloat("_FlashAmount", 1f - num4);
+                float flashFade = factor.FindMidFactor(0.65f, 1f);
+                renderBody.material.SetFloat("_FlashAmount", 1f - flashFade);
             }
 
             if (factor >= 1f)
@@ -448,16 +448,16 @@ public class BossAntiAlchemist : BossBase
         {
             // Keep the value from before the countdown, so the phase sound plays on the one frame
             // where delay crosses 0.35 s.
-            float num5 = this.delay;
+            float prevDelay = this.delay;
             if (delay.Countdown(tg))
             {
-                bool flag = true;
+                bool burstFlip = true;
                 foreach (DarkAuraFX s in auraFX)
                 {
-                    s.Burst(flag);
+                    s.Burst(burstFlip);
                     s.transform.localScale = new Vector3(2.5f, 2.5f, 1f);
 
-                    flag = !flag;
+                    burstFlip = !burstFlip;
                 }
 
                 factor = 0f;
@@ -474,7 +474,7 @@ public class BossAntiAlchemist : BossBase
                     r.color = new Color(1f, 1f, 1f, 1f);
                 }
             }
-            if (this.delay < 0.35f && num5 >= 0.35f)
+            if (this.delay < 0.35f && prevDelay >= 0.35f)
             {
                 manager.sfx.PlayOneShot(sfxIntroPhase, 1f);
             }
@@ -485,15 +485,15 @@ public class BossAntiAlchemist : BossBase
             {
                 factor.Step(0.05f * t, 1f);
 
-                int num6 = 0;
+                int shadeIndex = 0;
                 foreach (SpriteRenderer r in renderShades)
                 {
                     // Each shade moves out at 90 times its index in degrees. This assumes four
                     // shades. A fifth one would land on top of the first.
-                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), (float)(90 * num6)));
+                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), 90 * shadeIndex));
                     r.color = new Color(1f, 1f, 1f, 1f - factor);
 
-                    num6++;
+                    shadeIndex++;
                 }
             }
 
@@ -550,17 +550,17 @@ public class BossAntiAlchemist : BossBase
 
         // Removing an item during foreach throws, so this removes one null block per pass and
         // starts over until none are left.
-        bool flag = true;
-        while (flag)
+        bool removedBlock = true;
+        while (removedBlock)
         {
-            flag = false;
+            removedBlock = false;
 
             foreach (ValchemistBlock valchemistBlock in blocks)
             {
                 if (valchemistBlock == null)
                 {
                     this.blocks.Remove(valchemistBlock);
-                    flag = true;
+                    removedBlock = true;
                     break;
                 }
             }
@@ -643,10 +643,10 @@ public class BossAntiAlchemist : BossBase
             this.convergeFactor.Step(0.00175f * manager.tStep, 1f);
 
             float z = -180f + 180f * Tween.EaseOut(convergeFactor);
-            float num = 0.8f + 0.2f * Tween.EaseOut(convergeFactor);
+            float spaceScale = 0.8f + 0.2f * Tween.EaseOut(convergeFactor);
 
             level.SpaceOrigin.transform.localEulerAngles = new Vector3(0f, 0f, z);
-            level.SpaceOrigin.transform.localScale = new Vector3(num, num, 1f);
+            level.SpaceOrigin.transform.localScale = new Vector3(spaceScale, spaceScale, 1f);
 
             foreach (SpaceEmerge spaceEmerge in level.emergers)
             {
@@ -678,17 +678,17 @@ public class BossAntiAlchemist : BossBase
                     manager.WildShake(0.24f, 0.0075f, 3);
                 }
 
-                Vector2 a = renderBody.transform.position;
+                Vector2 splodeCenter = renderBody.transform.position;
 
                 // The ring grows with each burst. At index 1 there are 35 blasts at radius 3.5. At
                 // index 4 there are 65 blasts at radius 9.5.
-                int num2 = 25 + deadSplodeIndex * 10;
-                for (int k = 0; k < num2; k++)
+                int blastCount = 25 + deadSplodeIndex * 10;
+                for (int k = 0; k < blastCount; k++)
                 {
-                    float num3 = 360f / num2 * k;
+                    float blastAngle = 360f / blastCount * k;
 
-                    Vector2 b = Geom.ToVectorDeg(1.5f + 2f * deadSplodeIndex, num3);
-                    manager.SplodeFXBig(a + b, 0.75f, 1f);
+                    Vector2 blastOffset = Geom.ToVectorDeg(1.5f + 2f * deadSplodeIndex, blastAngle);
+                    manager.SplodeFXBig(splodeCenter + blastOffset, 0.75f, 1f);
                 }
             }
         }
@@ -698,13 +698,13 @@ public class BossAntiAlchemist : BossBase
             {
                 factor.Step(0.05f * t, 1f);
 
-                int num4 = 0;
+                int shadeIndex = 0;
                 foreach (SpriteRenderer r in renderShades)
                 {
-                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), (float)(90 * num4)));
+                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), 90 * shadeIndex));
                     r.color = new Color(1f, 1f, 1f, 1f - factor);
 
-                    num4++;
+                    shadeIndex++;
                 }
             }
             if (delay.Countdown(tg))
@@ -717,12 +717,12 @@ public class BossAntiAlchemist : BossBase
                 pos = new Vector2(0f, 10f);
                 manager.FocusPoint.SetFocusTarget(pos, 0.1f);
 
-                foreach (SpriteRenderer or in renderShades)
+                foreach (SpriteRenderer shade in renderShades)
                 {
-                    or.enabled = true;
-                    or.color = new Color(1f, 1f, 1f, 0f);
-                    or.transform.position = new Vector3(0f, -100f, 0f);
-                    or.transform.localScale = Vector3.one;
+                    shade.enabled = true;
+                    shade.color = new Color(1f, 1f, 1f, 0f);
+                    shade.transform.position = new Vector3(0f, -100f, 0f);
+                    shade.transform.localScale = Vector3.one;
                 }
                 renderBody.transform.localScale = Vector3.one;
             }
@@ -731,13 +731,13 @@ public class BossAntiAlchemist : BossBase
         {
             factor.Step(0.02f * t, 1f);
 
-            float num5 = 45f;
+            float startAngle = 45f;
             // Uses renderShades[0..3] directly, so it needs at least four shades. They start at
             // 45° and gather from radius 0.75 to 0 with a little jitter.
             for (int l = 0; l < 4; l++)
             {
-                Vector2 b2 = Geom.ToVectorDeg(0.75f - 0.75f * Tween.EaseIn(factor), num5 + l * 90f);
-                renderShades[l].transform.localPosition = (b2 + Geom.ToVectorDeg(NumExtensions.Random(0.02f), NumExtensions.Random(360f)));
+                Vector2 gatherOffset = Geom.ToVectorDeg(0.75f - 0.75f * Tween.EaseIn(factor), startAngle + l * 90f);
+                renderShades[l].transform.localPosition = (gatherOffset + Geom.ToVectorDeg(NumExtensions.Random(0.02f), NumExtensions.Random(360f)));
                 renderShades[l].color = new Color(1f, 1f, 1f, factor);
             }
 
@@ -774,7 +774,7 @@ public class BossAntiAlchemist : BossBase
             }
             // Keep the delay from before the countdown, so the one-time SetActive calls below
             // trigger only on the frame that crosses 2.5 s and 2 s.
-            float num6 = this.delay;
+            float prevDelay = this.delay;
 
             if (delay.Countdown(tg))
             {
@@ -783,34 +783,34 @@ public class BossAntiAlchemist : BossBase
                 srcLoop.Stop();
                 srcOneshot.PlayOneShot(this.sfxExplodeFinal);
 
-                Vector2 a2 = this.renderBody.transform.position;
+                Vector2 bodyPos = this.renderBody.transform.position;
 
-                int num7 = 0;
-                int num8 = 15;
-                while (num7 < num8)
+                int ringIndex = 0;
+                int ringCount = 15;
+                while (ringIndex < ringCount)
                 {
-                    float z2 = 24f * (float)num7;
+                    float ringAngle = 24f * ringIndex;
 
-                    Vector2 b3 = Geom.ToVectorDeg(1.5f, z2);
-                    manager.SplodeFXBig(a2 + b3, 0.75f, 1f);
+                    Vector2 ringOffset = Geom.ToVectorDeg(1.5f, ringAngle);
+                    manager.SplodeFXBig(bodyPos + ringOffset, 0.75f, 1f);
 
-                    num7++;
+                    ringIndex++;
                 }
 
-                Instantiate(this.PreRipple, a2, Quaternion.identity).manager = this.manager;
+                Instantiate(this.PreRipple, bodyPos, Quaternion.identity).manager = this.manager;
 
-                float num9 = NumExtensions.Random(360f);
+                float splodeAngle = NumExtensions.Random(360f);
 
-                Vector2 b4 = Geom.ToVectorDeg(0.32f, num9);
-                EffectAnim effectAnim = manager.SplodeFXBig(a2 + b4, 1.25f, 1.25f);
+                Vector2 splodeOffset = Geom.ToVectorDeg(0.32f, splodeAngle);
+                EffectAnim effectAnim = manager.SplodeFXBig(bodyPos + splodeOffset, 1.25f, 1.25f);
                 effectAnim.Play("explodeMedium", 0.2f, 1.25f);
 
-                b4 = Geom.ToVectorDeg(0.32f, num9 + 120f);
-                effectAnim = manager.SplodeFXBig(a2 + b4, 1.35f, 1.35f);
+                splodeOffset = Geom.ToVectorDeg(0.32f, splodeAngle + 120f);
+                effectAnim = manager.SplodeFXBig(bodyPos + splodeOffset, 1.35f, 1.35f);
                 effectAnim.Play("explodeMedium", 0.25f, 1.5f);
 
-                b4 = Geom.ToVectorDeg(0.32f, num9 + 240f);
-                effectAnim = manager.SplodeFXBig(a2 + b4, 1.45f, 1.45f);
+                splodeOffset = Geom.ToVectorDeg(0.32f, splodeAngle + 240f);
+                effectAnim = manager.SplodeFXBig(bodyPos + splodeOffset, 1.45f, 1.45f);
                 effectAnim.Play("explodeMedium", 0.1f, 1.75f);
 
                 this.renderBody.enabled = false;
@@ -818,14 +818,14 @@ public class BossAntiAlchemist : BossBase
                 this.manager.SetFlash(Color.white, 0.5f, 0.02f, 0f, "FlashLayer", 0);
                 this.manager.WildShake(0.25f, 0.05f, 3);
 
-                bool flag2 = true;
+                bool burstFlip = true;
                 foreach (DarkAuraFX fx in auraFX)
                 {
                     fx.gameObject.SetActive(true);
-                    fx.Burst(flag2);
+                    fx.Burst(burstFlip);
                     fx.transform.localScale = new Vector3(2.5f, 2.5f, 1f);
 
-                    flag2 = !flag2;
+                    burstFlip = !burstFlip;
                 }
 
                 // The intro black hole is reused when it still exists. If SkipIntro was used, one
@@ -865,32 +865,32 @@ public class BossAntiAlchemist : BossBase
             // tracks the boss's transform.
             if (delay <= 2.5f && action == 2)
             {
-                if (num6 > 2.5f)
+                if (prevDelay > 2.5f)
                     this.convergeDisc.gameObject.SetActive(true);
 
-                float num10 = this.delay.FindMidFactor(0f, 2.5f);
+                float discFactor = this.delay.FindMidFactor(0f, 2.5f);
 
-                this.convergeDisc.Radius = 8f * Tween.EaseOut(num10);
-                this.convergeDisc.Color = new Color(1f, 1f, 1f, Tween.EaseOut(1f - num10));
+                this.convergeDisc.Radius = 8f * Tween.EaseOut(discFactor);
+                this.convergeDisc.Color = new Color(1f, 1f, 1f, Tween.EaseOut(1f - discFactor));
                 this.convergeDisc.transform.position = transform.position;
             }
 
             if (delay <= 2f && action == 2)
             {
-                if (num6 > 2f)
+                if (prevDelay > 2f)
                 {
                     this.renderDeathCharge.gameObject.SetActive(true);
                 }
 
-                float num11 = this.delay.FindMidFactor(0f, 2f);
+                float chargeGrow = this.delay.FindMidFactor(0f, 2f);
                 // The charge sprite grows over the last 2 s. It stays fully visible until delay
                 // reaches 1, then fades out.
-                float num12 = this.delay.FindMidFactor(1f, 2f);
+                float chargeFade = this.delay.FindMidFactor(1f, 2f);
 
-                float num13 = 6f * Tween.EaseOut(num11);
-                this.renderDeathCharge.transform.localScale = new Vector3(num13, num13, 1f);
+                float chargeScale = 6f * Tween.EaseOut(chargeGrow);
+                this.renderDeathCharge.transform.localScale = new Vector3(chargeScale, chargeScale, 1f);
 
-                this.renderDeathCharge.color = new Color(1f, 1f, 1f, 1f - num12);
+                this.renderDeathCharge.color = new Color(1f, 1f, 1f, 1f - chargeFade);
             }
         }
 
@@ -934,10 +934,10 @@ public class BossAntiAlchemist : BossBase
 
             this.level.SpaceConverge.SetActive(true);
 
-            foreach (SpaceEmerge spaceEmerge2 in this.level.emergers)
+            foreach (SpaceEmerge spaceEmerge in this.level.emergers)
             {
-                spaceEmerge2.Init();
-                spaceEmerge2.UpdatePos(0f);
+                spaceEmerge.Init();
+                spaceEmerge.UpdatePos(0f);
             }
 
             this.convergeFactor = 0f;
@@ -952,8 +952,8 @@ public class BossAntiAlchemist : BossBase
 
             this.spaceMaskScale.Step(0.0015f * this.manager.tStep, 1f);
 
-            float num15 = 35f * this.spaceMaskScale;
-            this.level.SpaceMask.transform.localScale = new Vector3(num15, num15, 1f);
+            float maskScale = 35f * this.spaceMaskScale;
+            this.level.SpaceMask.transform.localScale = new Vector3(maskScale, maskScale, 1f);
         }
 
         if (this.action == 5)
@@ -980,16 +980,16 @@ public class BossAntiAlchemist : BossBase
             this.factor.Step(0.0035f * this.manager.tStep, 1f);
             this.manager.FocusPoint.rumbleAmount.Step(0.003f, 0.05f);
 
-            float num16 = factor.FindMidFactor(0.5f, 1f);
-            float num17 = 1f * Tween.EaseOut(num16);
-            float num18 = 2f - 1f * Tween.EaseOut(num16);
+            float samuraiFactor = factor.FindMidFactor(0.5f, 1f);
+            float samuraiScaleX = 1f * Tween.EaseOut(samuraiFactor);
+            float samuraiScaleY = 2f - 1f * Tween.EaseOut(samuraiFactor);
 
             if (this.factor > 0.5f)
             {
                 this.cyclone.FadeGusts();
             }
 
-            this.renderSamurai.transform.localScale = new Vector3(num17, num18, 1f);
+            this.renderSamurai.transform.localScale = new Vector3(samuraiScaleX, samuraiScaleY, 1f);
 
             // From the halfway point one piece spawns each frame, and two from 0.85 on. Action 7
             // keeps two per frame until delay drops to 0.75.
@@ -1013,7 +1013,7 @@ public class BossAntiAlchemist : BossBase
 
         if (action == 7)
         {
-            float num19 = this.delay;
+            float prevDelay = this.delay;
 
             // factor goes from 0 to 1 as delay counts from 1.5 down to 0. Only the flash below
             // reads delay directly.
@@ -1031,8 +1031,8 @@ public class BossAntiAlchemist : BossBase
 
             if (delay < 1f)
             {
-                float num20 = this.delay.FindMidFactor(0f, 1f);
-                this.manager.SetFlash(Color.white, 1f - num20, 0f, 1000f, "FlashLayer", 0);
+                float flashFade = this.delay.FindMidFactor(0f, 1f);
+                this.manager.SetFlash(Color.white, 1f - flashFade, 0f, 1000f, "FlashLayer", 0);
             }
 
             if (this.delay.Countdown(tg))
@@ -1056,7 +1056,7 @@ public class BossAntiAlchemist : BossBase
                 level.ShowSpace();
             }
 
-            if (num19 > 0.75f && delay <= 0.75f)
+            if (prevDelay > 0.75f && delay <= 0.75f)
             {
                 vortex.StopSpawn();
             }
@@ -1095,17 +1095,17 @@ public class BossAntiAlchemist : BossBase
             renderPhaseA.transform.position = phasePos;
             renderPhaseB.transform.position = phasePos;
 
-            float num21 = Tween.EaseOut(factor);
-            float num22 = 1f - 0.9f * num21;
+            float phaseEase = Tween.EaseOut(factor);
+            float phaseThin = 1f - 0.9f * phaseEase;
             // Scales A to 0.1 by 10 and B to 10 by 0.1, so the two stretch into a cross as they
             // fade out.
-            float num23 = 1f + 9f * num21;
+            float phaseLong = 1f + 9f * phaseEase;
 
-            renderPhaseA.transform.localScale = new Vector3(num22, num23, 1f);
-            renderPhaseB.transform.localScale = new Vector3(num23, num22, 1f);
+            renderPhaseA.transform.localScale = new Vector3(phaseThin, phaseLong, 1f);
+            renderPhaseB.transform.localScale = new Vector3(phaseLong, phaseThin, 1f);
 
-            renderPhaseA.color = new Color(1f, 1f, 1f, 1f - num21);
-            renderPhaseB.color = new Color(1f, 1f, 1f, 1f - num21);
+            renderPhaseA.color = new Color(1f, 1f, 1f, 1f - phaseEase);
+            renderPhaseB.color = new Color(1f, 1f, 1f, 1f - phaseEase);
 
             if (factor >= 1f)
             {
@@ -1206,47 +1206,47 @@ public class BossAntiAlchemist : BossBase
     {
         if (action == 0)
         {
-            float num = this.factor;
+            float prevFactor = this.factor;
             factor.Step(hidestep * t, 1f);
 
             // The arc offset comes from EaseInOut(factor*2). Going by that input, it bows out
             // during the first half and stays at full size after it.
-            float num2 = this.offsetLength * Tween.EaseInOut(this.factor * 2f);
+            float arcOffset = this.offsetLength * Tween.EaseInOut(this.factor * 2f);
 
             pos = posOrig + (posTarget - posOrig) * Tween.EaseInOut(factor);
-            pos += Geom.ToVectorDeg(num2, this.offsetAngle);
+            pos += Geom.ToVectorDeg(arcOffset, this.offsetAngle);
 
             SetAlpha(0f);
 
-            float num3 = 1.5f;
+            float shadeRadius = 1.5f;
             if (this.factor < 0.1f)
             {
-                float num4 = factor.FindMidFactor(0f, 0.1f);
-                SetShadeAlpha(1f - 0.5f * num4);
+                float startFactor = factor.FindMidFactor(0f, 0.1f);
+                SetShadeAlpha(1f - 0.5f * startFactor);
 
-                num3 = 1.5f * Tween.EaseOut(num4);
+                shadeRadius = 1.5f * Tween.EaseOut(startFactor);
             }
             else if (factor >= 0.75)
             {
-                float num5 = factor.FindMidFactor(0.75f, 1f);
-                SetShadeAlpha(0.5f + 0.5f * num5);
+                float endFactor = factor.FindMidFactor(0.75f, 1f);
+                SetShadeAlpha(0.5f + 0.5f * endFactor);
 
-                num3 = 1.5f - 1.5f * Tween.EaseOut(num5);
+                shadeRadius = 1.5f - 1.5f * Tween.EaseOut(endFactor);
             }
 
-            float num6 = 3f * Tween.EaseOut(factor * 2f);
-            this.shadeAngle += num6 * manager.tStep;
+            float shadeSpin = 3f * Tween.EaseOut(factor * 2f);
+            this.shadeAngle += shadeSpin * manager.tStep;
 
-            int num7 = 0;
+            int shadeIndex = 0;
             foreach (SpriteRenderer r in renderShades)
             {
-                r.transform.localPosition = (Geom.ToVectorDeg(num3, this.shadeAngle + (float)num7 * 90f));
-                num7++;
+                r.transform.localPosition = (Geom.ToVectorDeg(shadeRadius, this.shadeAngle + shadeIndex * 90f));
+                shadeIndex++;
             }
 
             // The pre-step factor catches the one frame where factor crosses 0.75, so the phase-in
             // sound plays once.
-            if (num < 0.75f && factor >= 0.75f)
+            if (prevFactor < 0.75f && factor >= 0.75f)
             {
                 manager.sfx.PlayEnemyA(this.sfxPhaseIn, 1f, 1f, this.panning);
             }
@@ -1259,8 +1259,7 @@ public class BossAntiAlchemist : BossBase
                 this.flipflopSolid = !this.flipflopSolid;
                 manager.sfx.PlayEnemyB(this.flipflopSolid ? this.sfxSolidA : this.sfxSolidB, 1f, 1f, this.panning);
 
-                Vector3 localScale = new Vector3(this.posTarget.x < 0f ? -1f : 1f, 1f, 1f);
-                this.renderBody.transform.localScale = localScale;
+                this.renderBody.transform.localScale = new Vector3(this.posTarget.x < 0f ? -1f : 1f, 1f, 1f);
 
                 this.Flash(7, Color.white);
 
@@ -1282,18 +1281,18 @@ public class BossAntiAlchemist : BossBase
                     {
                         // hp / hpMAX only gives a real fraction if one of them is a float. Both
                         // are compared with floats in this class.
-                        float value = this.hp / this.hpMAX;
+                        float hpFactor = this.hp / this.hpMAX;
                         this.action = 1;
 
-                        this.delay = 0.25f + 0.75f * value;
+                        this.delay = 0.25f + 0.75f * hpFactor;
                         return;
                     }
                     else
                     {
                         this.action = 2;
 
-                        float value2 = this.hp / this.hpMAX;
-                        this.delay = 0.5f + 1f * value2;
+                        float hpFactor = this.hp / this.hpMAX;
+                        this.delay = 0.5f + 1f * hpFactor;
                     }
                 }
             }
@@ -1324,7 +1323,7 @@ public class BossAntiAlchemist : BossBase
 
         if (action == 2)
         {
-            float num8 = this.delay;
+            float prevDelay = this.delay;
             // Once delay reaches 0 it stays in action 2 with delay 0.001 and takes the countdown
             // path on the next frame, but only if hpTillPhase has reached 0 or below.
             if (this.delay > 0f)
@@ -1341,7 +1340,7 @@ public class BossAntiAlchemist : BossBase
                 this.action = 2;
             }
 
-            if (num8 > 0.1f && delay <= 0.1f)
+            if (prevDelay > 0.1f && delay <= 0.1f)
             {
                 manager.sfx.PlayEnemyAttackC(this.sfxHoverStart, 1f, 1f, this.panning);
             }
@@ -1358,10 +1357,10 @@ public class BossAntiAlchemist : BossBase
             this.hidestep = UnityEngine.Random.Range(0.0125f, 0.015f);
 
             this.posOrig = pos;
-            float num9 = Geom.DegAngle(pos, Vector2.zero);
+            float currentAngle = Geom.DegAngle(pos, Vector2.zero);
             // The next point is 7.5 units from the centre, at the current angle ±55°, then
             // squashed to 65% in y.
-            this.posTarget = (Geom.ToVectorDeg(7.5f, num9 + NumExtensions.Slingr(55f)));
+            this.posTarget = (Geom.ToVectorDeg(7.5f, currentAngle + NumExtensions.Slingr(55f)));
             this.posTarget.y *= 0.65f;
 
             this.offsetLength = 5f + NumExtensions.Random(2f);
@@ -1386,13 +1385,13 @@ public class BossAntiAlchemist : BossBase
             {
                 factor.Step(0.05f * t, 1f);
 
-                int num10 = 0;
+                int shadeIndex = 0;
                 foreach (SpriteRenderer r in this.renderShades)
                 {
-                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num10)));
+                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex));
                     r.color = new Color(1f, 1f, 1f, 1f - this.factor);
 
-                    num10++;
+                    shadeIndex++;
                 }
 
                 if (factor >= 1f)
@@ -1535,11 +1534,11 @@ public class BossAntiAlchemist : BossBase
             factor.Step(0.05f * t, 1f);
             renderAura.enabled = true;
 
-            float num = 4f - 3f * Tween.EaseOut(this.factor);
-            this.renderAura.transform.localScale = new Vector3(num, num, 1f);
+            float auraSize = 4f - 3f * Tween.EaseOut(this.factor);
+            this.renderAura.transform.localScale = new Vector3(auraSize, auraSize, 1f);
 
-            float a = 1f * this.factor;
-            this.renderAura.color = new Color(1f, 1f, 1f, a);
+            float auraAlpha = 1f * this.factor;
+            this.renderAura.color = new Color(1f, 1f, 1f, auraAlpha);
 
             this.renderBody.color = new Color(1f, 1f, 1f, this.factor);
             this.renderBody.enabled = true;
@@ -1573,8 +1572,8 @@ public class BossAntiAlchemist : BossBase
                     this.blackholeMini.transform.parent = this.renderBody.transform;
                 }
 
-                float num2 = this.hp / this.hpMAX;
-                this.delay = 0.5f + 1.25f * num2;
+                float hpFactor = this.hp / this.hpMAX;
+                this.delay = 0.5f + 1.25f * hpFactor;
 
                 // The charge sound is pitched so its 1.25 s length matches delay. For delay 0.625
                 // the pitch is 2.
@@ -1624,10 +1623,10 @@ public class BossAntiAlchemist : BossBase
         if (action == 2)
         {
             this.shootFactor.Step(0.05f * this.manager.tStep, 1f);
-            float num4 = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
-            float a2 = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
-            this.renderAura.transform.localScale = new Vector3(num4, num4, 1f);
-            this.renderAura.color = new Color(1f, 1f, 1f, a2);
+            float recoilScale = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
+            float recoilAlpha = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
+            this.renderAura.transform.localScale = new Vector3(recoilScale, recoilScale, 1f);
+            this.renderAura.color = new Color(1f, 1f, 1f, recoilAlpha);
 
             if (delay.Countdown(tg))
             {
@@ -1729,13 +1728,13 @@ public class BossAntiAlchemist : BossBase
             {
                 this.factor.Step(0.05f * t, 1f);
 
-                int num6 = 0;
+                int shadeIndex = 0;
                 foreach (SpriteRenderer r in this.renderShades)
                 {
-                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num6)));
+                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex));
                     r.color = new Color(1f, 1f, 1f, 1f - this.factor);
 
-                    num6++;
+                    shadeIndex++;
                 }
                 if (this.factor >= 1f)
                 {
@@ -1788,18 +1787,18 @@ public class BossAntiAlchemist : BossBase
         delay = 10f;
         blockDelay = 1000f;
 
-        int num = 12;
-        for (int i = 0; i < num; i++)
+        int batCount = 12;
+        for (int i = 0; i < batCount; i++)
         {
-            float num2 = (float)i / num * 360f;
+            float batAngle = (float)i / batCount * 360f;
 
             // Bats spawn at radius 16 and are told to go to radius 5.5, 30° apart.
-            Vector2 b = Geom.ToVectorDeg(16f, num2);
-            Vector2 pos = Geom.ToVectorDeg(5.5f, num2);
+            Vector2 batSpawn = Geom.ToVectorDeg(16f, batAngle);
+            Vector2 batTarget = Geom.ToVectorDeg(5.5f, batAngle);
 
             CrystalBatSingle crystalBatSingle =
-                Instantiate<CrystalBatSingle>(PreBatSingle, b, Quaternion.identity);
-            crystalBatSingle.InitCircle(level, pos);
+                Instantiate<CrystalBatSingle>(PreBatSingle, batSpawn, Quaternion.identity);
+            crystalBatSingle.InitCircle(level, batTarget);
             crystalBatSingle.HP = 1;
         }
 
@@ -1820,9 +1819,8 @@ public class BossAntiAlchemist : BossBase
 
         taunted = false;
 
-        Vector3 localScale =
+        renderBody.transform.localScale =
             new Vector3(this.currentSpot.transform.position.x < 0f ? -1f : 1f, 1f, 1f);
-        renderBody.transform.localScale = (localScale);
 
         foreach (SpriteRenderer r in renderShades)
         {
@@ -1844,11 +1842,11 @@ public class BossAntiAlchemist : BossBase
         pos = this.currentSpot.transform.position + new Vector3(0f, 0.07f, 0f);
 
         sublteGlowFactor += 0.035f * manager.tStep;
-        float num = 1f - 0.25f * Tween.EaseInOut(sublteGlowFactor);
+        float glowAlpha = 1f - 0.25f * Tween.EaseInOut(sublteGlowFactor);
 
         // This color is overwritten by the hitAlpha color a few lines down, so the glow does not
         // show.
-        this.renderBody.color = new Color(1f, 1f, 1f, num);
+        this.renderBody.color = new Color(1f, 1f, 1f, glowAlpha);
 
         PlayerBase p1 = this.manager.P1;
 
@@ -1902,14 +1900,14 @@ public class BossAntiAlchemist : BossBase
             // snaps pos onto the spot.
             this.factor += 0.05f * t;
 
-            Vector2 a = this.dodgePos;
-            Vector2 b = currentSpot.transform.position;
-            Vector2 a2 = a + (b - a) * this.factor;
+            Vector2 leapStart = this.dodgePos;
+            Vector2 leapEnd = currentSpot.transform.position;
+            Vector2 leapPos = leapStart + (leapEnd - leapStart) * this.factor;
 
             // The arc's height comes from EaseOut(factor*2), so it peaks at the halfway point, at
             // 2.5 units.
-            a2.y += this.jumpHeight * Tween.EaseOut(this.factor * 2f);
-            this.pos = a2;
+            leapPos.y += this.jumpHeight * Tween.EaseOut(this.factor * 2f);
+            this.pos = leapPos;
 
             if (factor >= 1f)
             {
@@ -1941,11 +1939,11 @@ public class BossAntiAlchemist : BossBase
         {
             this.factor += 0.065f * manager.tStep;
 
-            Vector2 a = this.dodgePos;
-            Vector2 b = currentSpot.transform.position;
-            Vector2 a2 = a + (b - a) * this.factor;
+            Vector2 leapStart = this.dodgePos;
+            Vector2 leapEnd = currentSpot.transform.position;
+            Vector2 leapPos = leapStart + (leapEnd - leapStart) * this.factor;
 
-            this.pos = a2;
+            this.pos = leapPos;
 
             if (this.factor >= 1f)
             {
@@ -2010,13 +2008,13 @@ public class BossAntiAlchemist : BossBase
             {
                 factor.Step(0.05f * t, 1f);
 
-                int num2 = 0;
+                int shadeIndex = 0;
                 foreach (SpriteRenderer r in renderShades)
                 {
-                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), (float)(90 * num2)));
+                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), 90 * shadeIndex));
                     r.color = new Color(1f, 1f, 1f, 1f - factor);
 
-                    num2++;
+                    shadeIndex++;
                 }
             }
 
@@ -2125,13 +2123,13 @@ public class BossAntiAlchemist : BossBase
         {
             factor.Step(0.05f * t, 1f);
 
-            int num = 0;
+            int shadeIndex = 0;
             foreach (SpriteRenderer r in renderShades)
             {
-                r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), num * 90));
+                r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), shadeIndex * 90));
                 r.color = new Color(1f, 1f, 1f, 1f - factor);
 
-                num++;
+                shadeIndex++;
             }
 
             if (factor >= 1f)
@@ -2166,9 +2164,9 @@ public class BossAntiAlchemist : BossBase
 
             // The radius goes from 15 in to 6 as scatterFactor rises, then back out during the
             // retract. A 0.25 wobble is added, and y is squashed to 75%.
-            float num2 = 15f - 9f * Tween.EaseOut(scatterFactor);
+            float circleRadius = 15f - 9f * Tween.EaseOut(scatterFactor);
 
-            pos = Geom.ToVectorDeg(num2 + 0.25f * Tween.EaseInOut(this.scatterOffsetFactor), this.scatterDir);
+            pos = Geom.ToVectorDeg(circleRadius + 0.25f * Tween.EaseInOut(this.scatterOffsetFactor), this.scatterDir);
             pos.y = pos.y * 0.75f;
 
             if (this.action != 10)
@@ -2186,27 +2184,27 @@ public class BossAntiAlchemist : BossBase
                 }
                 else
                 {
-                    Color color2 = renderBody.color;
-                    color2.a.Step(0.05f, this.scatterFactor);
+                    Color color = renderBody.color;
+                    color.a.Step(0.05f, this.scatterFactor);
 
-                    renderBody.color = color2;
+                    renderBody.color = color;
                 }
             }
 
             renderBody.transform.localScale = new Vector3(pos.x > 0f ? 1f : -1f, 1f, 1f);
 
-            float num3 = pos.x / 10f;
+            float pan = pos.x / 10f;
 
-            this.srcLoop.panStereo = Mathf.Clamp(num3, -1f, 1f);
+            this.srcLoop.panStereo = Mathf.Clamp(pan, -1f, 1f);
 
             // Needs four shades at offsets of 72°, 144°, 216° and 288°. Together with the body
             // that makes five points evenly spaced.
             for (int i = 0; i < 4; i++)
             {
                 SpriteRenderer r = this.renderShades[i];
-                Vector2 b = Geom.ToVectorDeg(num2 + 0.25f * Tween.EaseInOut(this.scatterOffsetFactor + 0.2f * (i + 1)),
+                Vector2 shadePos = Geom.ToVectorDeg(circleRadius + 0.25f * Tween.EaseInOut(this.scatterOffsetFactor + 0.2f * (i + 1)),
                     this.scatterDir + 72f * (i + 1));
-                r.transform.position = new Vector3(b.x, b.y * 0.75f);
+                r.transform.position = new Vector3(shadePos.x, shadePos.y * 0.75f);
                 r.color = new Color(1f, 1f, 1f, this.scatterFactor * 0.5f);
 
                 float x = r.transform.position.x > 0f ? 1f : -1f;
@@ -2258,9 +2256,9 @@ public class BossAntiAlchemist : BossBase
                     this.blackholeMini.transform.parent = this.renderBody.transform;
                 }
 
-                float num = this.hp / this.hpMAX;
+                float hpFactor = this.hp / this.hpMAX;
                 // The charge time goes from 1 s at full hp down to 0.35 s near zero.
-                this.delay = 0.35f + 0.65f * num;
+                this.delay = 0.35f + 0.65f * hpFactor;
 
                 float pitchFactor = 1f / (this.delay / 1.25f);
                 manager.sfx.PlaySFXC(this.sfxChargeShoot, 1f, pitchFactor, this.panning);
@@ -2302,10 +2300,10 @@ public class BossAntiAlchemist : BossBase
         if (action == 3)
         {
             this.shootFactor.Step(0.05f * manager.tStep, 1f);
-            float num3 = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
-            float a = 0.75f - 0.75f * Tween.EaseOut(shootFactor);
-            this.renderAura.transform.localScale = new Vector3(num3, num3, 1f);
-            this.renderAura.color = new Color(1f, 1f, 1f, a);
+            float recoilScale = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
+            float recoilAlpha = 0.75f - 0.75f * Tween.EaseOut(shootFactor);
+            this.renderAura.transform.localScale = new Vector3(recoilScale, recoilScale, 1f);
+            this.renderAura.color = new Color(1f, 1f, 1f, recoilAlpha);
 
             if (delay.Countdown(tg))
             {
@@ -2373,12 +2371,12 @@ public class BossAntiAlchemist : BossBase
 
             this.scatterPaceFactor += 0.01f * manager.tStep;
 
-            float num2 = this.scatterMaxSpeed + this.scatterSpeedBonus;
+            float maxSpeed = this.scatterMaxSpeed + this.scatterSpeedBonus;
             // The speed eases from max+bonus down to 0.25 as scatterPaceFactor rises.
             // scatterPaceFactor is never reset, so later loops start slower.
-            float num3 = num2 + (0.25f - num2) * Tween.EaseInOut(this.scatterPaceFactor);
+            float circleSpeed = maxSpeed + (0.25f - maxSpeed) * Tween.EaseInOut(this.scatterPaceFactor);
 
-            this.scatterDir += num3 * manager.tStep * this.scatterSlowdownFactor;
+            this.scatterDir += circleSpeed * manager.tStep * this.scatterSlowdownFactor;
         }
     }
 
@@ -2391,8 +2389,8 @@ public class BossAntiAlchemist : BossBase
         hideTimes = 3;
         hpTillPhase = 30;
 
-        float num = hp / hpMAX;
-        delay = 0.35f + 0.65f * num;
+        float hpFactor = hp / hpMAX;
+        delay = 0.35f + 0.65f * hpFactor;
 
         action = 0;
 
@@ -2458,10 +2456,10 @@ public class BossAntiAlchemist : BossBase
         if (action == 1)
         {
             this.shootFactor.Step(0.05f * manager.tStep, 1f);
-            float num2 = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
-            float a = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
-            this.renderAura.transform.localScale = new Vector3(num2, num2, 1f);
-            this.renderAura.color = new Color(1f, 1f, 1f, a);
+            float recoilScale = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
+            float recoilAlpha = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
+            this.renderAura.transform.localScale = new Vector3(recoilScale, recoilScale, 1f);
+            this.renderAura.color = new Color(1f, 1f, 1f, recoilAlpha);
 
             if (this.delay.Countdown(tg))
             {
@@ -2512,13 +2510,13 @@ public class BossAntiAlchemist : BossBase
             {
                 factor.Step(0.05f * t, 1f);
 
-                int num2 = 0;
+                int shadeIndex = 0;
                 foreach (SpriteRenderer r in renderShades)
                 {
-                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), (float)(90 * num2)));
+                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), 90 * shadeIndex));
                     r.color = new Color(1f, 1f, 1f, 1f - factor);
 
-                    num2++;
+                    shadeIndex++;
                 }
             }
 
@@ -2552,13 +2550,13 @@ public class BossAntiAlchemist : BossBase
             {
                 factor.Step(0.05f * t, 1f);
 
-                int num3 = 0;
+                int shadeIndex = 0;
                 foreach (SpriteRenderer r in this.renderShades)
                 {
-                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), (float)(90 * num3)));
+                    r.transform.localPosition = (Geom.ToVectorDeg(2f * Tween.EaseIn(factor), 90 * shadeIndex));
                     r.color = new Color(1f, 1f, 1f, 1f - factor);
 
-                    num3++;
+                    shadeIndex++;
                 }
 
                 if (factor >= 1f)
@@ -2602,18 +2600,18 @@ public class BossAntiAlchemist : BossBase
     /// </summary>
     private void ShootBlackHole(float forceAngle = -1f)
     {
-        Vector2 vector = Vector2.zero;
+        Vector2 aimPoint = Vector2.zero;
 
         bool flip = false;
-        Vector2 b = vector;
+        Vector2 aimOffset = aimPoint;
 
         if (forceAngle > -1f)
         {
-            Vector2 vectorDeg = Geom.ToVectorDeg(1f, forceAngle);
-            vector = (Vector2)this.shoulderPoint.transform.position + vectorDeg;
+            Vector2 forcedDir = Geom.ToVectorDeg(1f, forceAngle);
+            aimPoint = (Vector2)this.shoulderPoint.transform.position + forcedDir;
 
             // Turns the body to face the target by the sign of x relative to the shoulder.
-            flip = (vector.x > this.shoulderPoint.transform.position.x);
+            flip = (aimPoint.x > this.shoulderPoint.transform.position.x);
 
             if (flip)
             {
@@ -2624,13 +2622,13 @@ public class BossAntiAlchemist : BossBase
                 this.renderBody.transform.localScale = new Vector3(1f, 1f, 1f);
             }
 
-            b = vectorDeg;
+            aimOffset = forcedDir;
         }
         else
         {
-            vector = (level.P1.transform.position);
+            aimPoint = (level.P1.transform.position);
 
-            flip = (vector.x > this.shoulderPoint.transform.position.x);
+            flip = (aimPoint.x > this.shoulderPoint.transform.position.x);
 
             if (flip)
             {
@@ -2641,15 +2639,15 @@ public class BossAntiAlchemist : BossBase
                 this.renderBody.transform.localScale = new Vector3(1f, 1f, 1f);
             }
 
-            b = (vector - (Vector2)this.shoulderPoint.transform.position);
+            aimOffset = (aimPoint - (Vector2)this.shoulderPoint.transform.position);
         }
 
         // Picks the arm by the main direction: side when |dx| > |dy|, else up or down.
-        if (Mathf.Abs(b.x) > Mathf.Abs(b.y))
+        if (Mathf.Abs(aimOffset.x) > Mathf.Abs(aimOffset.y))
         {
             ShowArmSide();
         }
-        else if (vector.y > this.shoulderPoint.transform.position.y)
+        else if (aimPoint.y > this.shoulderPoint.transform.position.y)
         {
             ShowArmUp();
         }
@@ -2658,15 +2656,15 @@ public class BossAntiAlchemist : BossBase
             ShowArmDown();
         }
 
-        float num2 = Geom.DegAngle((Vector2)this.shoulderPoint.transform.position, (Vector2)vector);
+        float armAngle = Geom.DegAngle((Vector2)this.shoulderPoint.transform.position, aimPoint);
 
         if (flip)
         {
-            this.armCurrent.transform.eulerAngles = new Vector3(0f, 0f, num2);
+            this.armCurrent.transform.eulerAngles = new Vector3(0f, 0f, armAngle);
         }
         else
         {
-            this.armCurrent.transform.eulerAngles = new Vector3(0f, 0f, num2 + 180f);
+            this.armCurrent.transform.eulerAngles = new Vector3(0f, 0f, armAngle + 180f);
         }
 
         this.renderArm = this.armCurrent.GetComponent<SpriteRenderer>();
@@ -2677,18 +2675,18 @@ public class BossAntiAlchemist : BossBase
         {
             blackholeMini.SetPos(this.pointCurrent.transform.position);
 
-            float num4 = Geom.DegAngle((Vector2)blackholeMini.transform.position, (Vector2)level.P1.transform.position);
+            float shotAngle = Geom.DegAngle((Vector2)blackholeMini.transform.position, (Vector2)level.P1.transform.position);
 
             if (forceAngle > -1f)
             {
-                num4 = forceAngle;
+                shotAngle = forceAngle;
             }
 
             this.blackholeMiniShot = blackholeMini;
 
-            float num6 = blackholeMini.transform.position.x / 10f;
+            float pan = blackholeMini.transform.position.x / 10f;
 
-            this.srcBlackholeLoop.panStereo = Mathf.Clamp(num6, -1f, 1f);
+            this.srcBlackholeLoop.panStereo = Mathf.Clamp(pan, -1f, 1f);
 
             // Starts above 1 so the loop holds full volume for a short time before the step-down
             // in Update takes it below 1.
@@ -2697,19 +2695,19 @@ public class BossAntiAlchemist : BossBase
             this.srcBlackholeLoop.clip = this.sfxBlackholeLoop;
             this.srcBlackholeLoop.Play();
 
-            blackholeMini.Launch(0.01f, num4);
+            blackholeMini.Launch(0.01f, shotAngle);
             blackholeMini = null;
         }
         else
         {
-            float num4 = Geom.DegAngle((Vector2)this.transform.position, (Vector2)level.P1.transform.position);
+            float shotAngle = Geom.DegAngle((Vector2)this.transform.position, (Vector2)level.P1.transform.position);
 
             if (forceAngle > -1f)
             {
-                num4 = forceAngle;
+                shotAngle = forceAngle;
             }
 
-            this.ShootBullet(num4);
+            this.ShootBullet(shotAngle);
 
             this.flipflopAttackSFX = !this.flipflopAttackSFX;
             manager.sfx.PlayStrong(flipflopAttackSFX ? sfxShootA : sfxShootB, 1f,
@@ -2788,9 +2786,9 @@ public class BossAntiAlchemist : BossBase
                 bobFactor += 0.025f * manager.tStep;
             }
 
-            float num = 0.05f - 0.1f * Tween.EaseInOut(this.bobFactor);
+            float bobY = 0.05f - 0.1f * Tween.EaseInOut(this.bobFactor);
 
-            base.transform.position = (Vector3)pos + new Vector3(0f, num, 0f) + (Vector3)shake.offset;
+            base.transform.position = (Vector3)pos + new Vector3(0f, bobY, 0f) + (Vector3)shake.offset;
         }
 
         base.transform.localScale = bounce.scale;
@@ -2801,8 +2799,8 @@ public class BossAntiAlchemist : BossBase
 
         if (blackholeMiniShot != null)
         {
-            float num = this.blackholeMiniShot.transform.position.x / 10f;
-            this.srcBlackholeLoop.panStereo = Mathf.Clamp(num, -1f, 1f);
+            float pan = this.blackholeMiniShot.transform.position.x / 10f;
+            this.srcBlackholeLoop.panStereo = Mathf.Clamp(pan, -1f, 1f);
             this.srcBlackholeLoop.volume = Mathf.Clamp(this.blackholeVol, 0f, 1f);
 
             // Once the shot is grabbed, the pan and volume stop following it. On the next frame
@@ -3328,13 +3326,13 @@ public class BossAntiAlchemist : BossBase
         // Overwritten below. UpdateDead action 0 uses the delay of 2.
         this.delay = 3f;
 
-        bool flag = true;
+        bool burstFlip = true;
         foreach (DarkAuraFX s in auraFX)
         {
-            s.Burst(flag);
+            s.Burst(burstFlip);
             s.transform.localScale = new Vector3(2.5f, 2.5f, 1f);
 
-            flag = !flag;
+            burstFlip = !burstFlip;
         }
 
         this.factor = 0f;
@@ -3515,21 +3513,21 @@ public class BossAntiAlchemist : BossBase
             float x = NumExtensions.Slingr(0.35f);
             float y = NumExtensions.Slingr(0.5f);
 
-            Vector3 b = renderBody.transform.position + new Vector3(x, y);
-            manager.SplodeFXBig(b, 0.6f, 0.8f);
+            Vector3 splodePos = renderBody.transform.position + new Vector3(x, y);
+            manager.SplodeFXBig(splodePos, 0.6f, 0.8f);
         }
     }
 
     private void SplashAuraFX()
     {
-        bool flag = true;
+        bool burstFlip = true;
         foreach (DarkAuraFX s in auraFX)
         {
             s.gameObject.SetActive(true);
-            s.Burst(flag);
+            s.Burst(burstFlip);
             s.transform.localScale = new Vector3(2.5f, 2.5f, 1f);
 
-            flag = !flag;
+            burstFlip = !burstFlip;
         }
     }
 
@@ -3578,8 +3576,8 @@ public class BossAntiAlchemist : BossBase
 
     private void SpawnBatSingle()
     {
-        CrystalBatSingle a = Instantiate<CrystalBatSingle>(PreBatSingle, transform.position, Quaternion.identity);
-        a.InitSingle(this.level);
+        CrystalBatSingle bat = Instantiate<CrystalBatSingle>(PreBatSingle, transform.position, Quaternion.identity);
+        bat.InitSingle(this.level);
     }
 
     /// <summary>
@@ -3587,25 +3585,25 @@ public class BossAntiAlchemist : BossBase
     /// </summary>
     private void SpawnBatTripple()
     {
-        float num = NumExtensions.Random(360f);
+        float startAngle = NumExtensions.Random(360f);
 
-        CrystalBatSingle crystalBatSingle =
-            Instantiate<CrystalBatSingle>(PreBatSingle, NumExtensions.XY(transform.position) + Geom.ToVectorDeg(0.16f, num),
+        CrystalBatSingle batA =
+            Instantiate<CrystalBatSingle>(PreBatSingle, NumExtensions.XY(transform.position) + Geom.ToVectorDeg(0.16f, startAngle),
                 Quaternion.identity);
-        crystalBatSingle.InitSingle(level);
-        crystalBatSingle.Push(0.125f, num);
+        batA.InitSingle(level);
+        batA.Push(0.125f, startAngle);
 
-        CrystalBatSingle CrystalBatSingle2 =
-            Instantiate<CrystalBatSingle>(PreBatSingle, NumExtensions.XY(transform.position) + Geom.ToVectorDeg(0.16f, num + 120f),
+        CrystalBatSingle batB =
+            Instantiate<CrystalBatSingle>(PreBatSingle, NumExtensions.XY(transform.position) + Geom.ToVectorDeg(0.16f, startAngle + 120f),
                 Quaternion.identity);
-        CrystalBatSingle2.InitSingle(this.level);
-        CrystalBatSingle2.Push(0.125f, num + 120f);
+        batB.InitSingle(this.level);
+        batB.Push(0.125f, startAngle + 120f);
 
-        CrystalBatSingle CrystalBatSingle3 =
-            Instantiate<CrystalBatSingle>(PreBatSingle, NumExtensions.XY(transform.position) + Geom.ToVectorDeg(0.16f, num + 240f),
+        CrystalBatSingle batC =
+            Instantiate<CrystalBatSingle>(PreBatSingle, NumExtensions.XY(transform.position) + Geom.ToVectorDeg(0.16f, startAngle + 240f),
                 Quaternion.identity);
-        CrystalBatSingle3.InitSingle(level);
-        CrystalBatSingle3.Push(0.125f, num + 240f);
+        batC.InitSingle(level);
+        batC.Push(0.125f, startAngle + 240f);
     }
 
     /// <summary>
@@ -3956,24 +3954,24 @@ public class BossAntiAlchemist : BossBase
     /// </summary>
     private void ShootBullet(float aimDir)
     {
-        float num = hp / hpMAX;
+        float hpFactor = hp / hpMAX;
 
-        float r = 0.06f - 0.03f * num;
+        float bulletSpeed = 0.06f - 0.03f * hpFactor;
 
         for (int i = 0; i < 3; i++)
         {
-            float num2 = aimDir + 15f - 15f * i;
-            Vector2 vectorDeg = Geom.ToVectorDeg(0.75f, num2);
+            float bulletAngle = aimDir + 15f - 15f * i;
+            Vector2 muzzleOffset = Geom.ToVectorDeg(0.75f, bulletAngle);
 
             DangerBullet dangerBullet = level.GetBullet();
-            dangerBullet.LaunchBat(pos + vectorDeg, Geom.ToVectorDeg(r, num2), 0f, 7.5f);
+            dangerBullet.LaunchBat(pos + muzzleOffset, Geom.ToVectorDeg(bulletSpeed, bulletAngle), 0f, 7.5f);
             dangerBullet.SetLayer("FrontLayer", 10);
 
-            EffectAnim effectAnim2 = manager.HitSplodeFX(pos + vectorDeg, "hitsplodeSmall");
-            if (effectAnim2 != null)
+            EffectAnim effectAnim = manager.HitSplodeFX(pos + muzzleOffset, "hitsplodeSmall");
+            if (effectAnim != null)
             {
-                effectAnim2.SetLayer("FrontLayer");
-                effectAnim2.SetOrder(9);
+                effectAnim.SetLayer("FrontLayer");
+                effectAnim.SetOrder(9);
             }
         }
     }
@@ -4014,10 +4012,10 @@ public class BossAntiAlchemist : BossBase
         {
             this.alphaFactor += 0.075f * timefactor;
 
-            float num = 1f - 0.75f * Tween.EaseOut(alphaFactor);
+            float slowdown = 1f - 0.75f * Tween.EaseOut(alphaFactor);
 
-            this.pos.x += velocity.x * num * timefactor;
-            this.pos.y += velocity.y * num * timefactor;
+            this.pos.x += velocity.x * slowdown * timefactor;
+            this.pos.y += velocity.y * slowdown * timefactor;
 
             if (this.alphaFactor >= 2f)
             {
@@ -4037,11 +4035,11 @@ public class BossAntiAlchemist : BossBase
             {
                 alphaFactor = 0f;
 
-                float num2 = 4f + NumExtensions.Random(3f);
-                float num3 = 2.5f + NumExtensions.Random(2f);
+                float spawnX = 4f + NumExtensions.Random(3f);
+                float spawnY = 2.5f + NumExtensions.Random(2f);
 
-                pos.x = (NumExtensions.Random(100f) < 50f ? num2 : -num2);
-                pos.y = (NumExtensions.Random(100f) < 50f ? num3 : -num3);
+                pos.x = (NumExtensions.Random(100f) < 50f ? spawnX : -spawnX);
+                pos.y = (NumExtensions.Random(100f) < 50f ? spawnY : -spawnY);
 
                 velocity = Geom.ToVectorDeg(0.12f, 90f * NumExtensions.Random(4));
             }

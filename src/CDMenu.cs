@@ -391,13 +391,12 @@ public class CDMenu : MonoBehaviour
             {
                 videoFactor.Step(0.0425f * manager.deltastepUnscaled, 1f);
 
-                // Despite its name, this animates y: the panel drops from -3.32 to -8 while
-                // shrinking 35%.
-                float startx = -3.32f;
-                float stopx = -8f;
+                // The panel drops from -3.32 to -8 while shrinking 35%.
+                float starty = -3.32f;
+                float stopy = -8f;
                 float eased = Tween.EaseIn(videoFactor);
-                float dist = (stopx - startx);
-                float posy = startx + dist * eased;
+                float dist = (stopy - starty);
+                float posy = starty + dist * eased;
                 VideoParent.transform.localPosition = new Vector3(6.1f, posy, -1f);
 
                 float scaleX = 0.65f - 0.35f * 0.65f * eased;

@@ -28,7 +28,7 @@ public class Castle : PostCamObject
 
         lightTween += 0.05f * LevelManager.manager.tStep;
         // Light alpha stays between 0.75 and 1 as the tween advances.
-        float ac = 0.75f + (0.25f * Tween.EaseInOut(lightTween));
-        renderLights.color = new Color(1, 1, 1, ac);
+        float lightAlpha = 0.75f + (0.25f * Tween.EaseInOut(lightTween));
+        renderLights.color = new Color(1, 1, 1, lightAlpha);
     }
 }

@@ -24,17 +24,17 @@ public class ClockCog : MonoBehaviour
 	// Update is called once per frame
 	private void Update()
 	{
-		// Scales per-frame steps to 60 fps. At 30 fps num is 2, so each frame covers two steps.
-		float num = Time.deltaTime * 60f;
+		// Scales per-frame steps to 60 fps. At 30 fps frameSteps is 2, so each frame covers two steps.
+		float frameSteps = Time.deltaTime * 60f;
 		if (this.angleSpeed > 0f)
 		{
-			this.angleSpeed = this.angleSpeed.StepTowards(this.anglePerStep * num, 0f);
+			this.angleSpeed = this.angleSpeed.StepTowards(this.anglePerStep * frameSteps, 0f);
 		}
-		this.angle += this.angleSpeed * num;
+		this.angle += this.angleSpeed * frameSteps;
 		this.shake.Update();
 		this.transform.localPosition = Geom.ToVectorDeg(0.64f, this.angle) + this.shake.offset;
 		// Self-rotation runs at four times the orbit speed.
-		base.transform.localEulerAngles += new Vector3(0f, 0f, this.angleSpeed * 4f * num);
+		base.transform.localEulerAngles += new Vector3(0f, 0f, this.angleSpeed * 4f * frameSteps);
 		if (manager.Beat && !manager.LevelComplete)
 		{
 			this.shake.SetShake(0.02f, 0.02f, true, 0.01f, 0.01f);

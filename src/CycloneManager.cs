@@ -54,13 +54,13 @@ public class CycloneManager : MonoBehaviour
 			gustsLarge[i].rotspeed = 2.5f;
 			// Staggers when the gusts appear. Large gusts start at 2.5, 3, 3.5 seconds and so on;
 			// small ones at 2, 2.5 and so on.
-			gustsLarge[i].showdelay = 2.5f + 0.5f * (float)i;
+			gustsLarge[i].showdelay = 2.5f + 0.5f * i;
 		}
 		for (int j = 0; j < gustsSmall.Length; j++)
 		{
 			gustsSmall[j].rot = renderGustsSmall[j].transform.localEulerAngles.z;
 			gustsSmall[j].rotspeed = 3.5f;
-			gustsSmall[j].showdelay = 2f + 0.5f * (float)j;
+			gustsSmall[j].showdelay = 2f + 0.5f * j;
 		}
 	}
 
@@ -72,51 +72,51 @@ public class CycloneManager : MonoBehaviour
 		{
 			// Gust is a struct, so this is a copy. It is written back to the array at the end of
 			// the loop.
-			Gust value = gustsSmall[i];
+			Gust gust = gustsSmall[i];
 			SpriteRenderer spriteRenderer = renderGustsSmall[i];
 			// The angle is applied before it is advanced, so the drawn angle trails the stored one
 			// by one step.
-			spriteRenderer.transform.localEulerAngles = new Vector3(0f, 0f, value.rot);
-			value.rot += value.rotspeed * tStep;
+			spriteRenderer.transform.localEulerAngles = new Vector3(0f, 0f, gust.rot);
+			gust.rot += gust.rotspeed * tStep;
 			if (fadeGusts)
 			{
-				value.alpha.Step(0.005f * tStep, 0f);
+				gust.alpha.Step(0.005f * tStep, 0f);
 			}
 			else
 			{
 				// The delay counts in scaled game time, so slow motion also delays when the gusts
 				// appear.
-				value.showdelay -= Time.deltaTime * timeFactor;
-				if (value.showdelay <= 0f)
+				gust.showdelay -= Time.deltaTime * timeFactor;
+				if (gust.showdelay <= 0f)
 				{
-					value.alpha.Step(0.0035f * tStep, 0.5f);
+					gust.alpha.Step(0.0035f * tStep, 0.5f);
 				}
 			}
-			spriteRenderer.color = new Color(1f, 1f, 1f, value.alpha);
-			gustsSmall[i] = value;
+			spriteRenderer.color = new Color(1f, 1f, 1f, gust.alpha);
+			gustsSmall[i] = gust;
 			renderGustsSmall[i] = spriteRenderer;
 		}
 		for (int j = 0; j < gustsLarge.Length; j++)
 		{
-			Gust value2 = gustsLarge[j];
-			SpriteRenderer spriteRenderer2 = renderGustsLarge[j];
-			spriteRenderer2.transform.localEulerAngles = new Vector3(0f, 0f, value2.rot);
-			value2.rot += value2.rotspeed * tStep;
+			Gust gust = gustsLarge[j];
+			SpriteRenderer spriteRenderer = renderGustsLarge[j];
+			spriteRenderer.transform.localEulerAngles = new Vector3(0f, 0f, gust.rot);
+			gust.rot += gust.rotspeed * tStep;
 			if (fadeGusts)
 			{
-				value2.alpha.Step(0.005f * tStep, 0f);
+				gust.alpha.Step(0.005f * tStep, 0f);
 			}
 			else
 			{
-				value2.showdelay -= Time.deltaTime * timeFactor;
-				if (value2.showdelay <= 0f)
+				gust.showdelay -= Time.deltaTime * timeFactor;
+				if (gust.showdelay <= 0f)
 				{
-					value2.alpha.Step(0.0035f * tStep, 0.5f);
+					gust.alpha.Step(0.0035f * tStep, 0.5f);
 				}
 			}
-			spriteRenderer2.color = new Color(1f, 1f, 1f, value2.alpha);
-			gustsLarge[j] = value2;
-			renderGustsLarge[j] = spriteRenderer2;
+			spriteRenderer.color = new Color(1f, 1f, 1f, gust.alpha);
+			gustsLarge[j] = gust;
+			renderGustsLarge[j] = spriteRenderer;
 		}
 		if (showMain)
 		{

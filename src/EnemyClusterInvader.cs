@@ -565,10 +565,10 @@ public class EnemyClusterInvader : EnemyCluster {
                     // Removal fires only on the step whose target crosses ±15 in x or y, judged
                     // from the previous target, so line invaders that spawn beyond 15 stay while
                     // their targets are inside.
-                    bool isRightOOB = (previousPos.x < 15 && targetPositions[i].x >= 15) || (previousPos.x > -15 && targetPositions[i].x <= -15);
+                    bool isHorizontalOOB = (previousPos.x < 15 && targetPositions[i].x >= 15) || (previousPos.x > -15 && targetPositions[i].x <= -15);
                     bool isVerticalOOB = (previousPos.y < 15 && targetPositions[i].y >= 15) || (previousPos.y > -15 && targetPositions[i].y <= -15);
 
-                    if (isRightOOB || isVerticalOOB) {
+                    if (isHorizontalOOB || isVerticalOOB) {
                         ClearEnemy(i);
                     } else {
                         enemyList[i].SetTargetPos(targetPositions[i]);

@@ -123,10 +123,10 @@ public class EnemyClusterInvaderBox : EnemyCluster {
 
                 if (enemyList[i] != null) {
                     // Bounds here are ±14 in x and ±10 in y, crossed from the previous target.
-                    bool isRightOOB = (previousPos.x < 14 && targetPositions[i].x >= 14) || (previousPos.x > -14 && targetPositions[i].x <= -14);
+                    bool isHorizontalOOB = (previousPos.x < 14 && targetPositions[i].x >= 14) || (previousPos.x > -14 && targetPositions[i].x <= -14);
                     bool isVerticalOOB = (previousPos.y < 10 && targetPositions[i].y >= 10) || (previousPos.y > -10 && targetPositions[i].y <= -10);
 
-                    if (isRightOOB || isVerticalOOB) {
+                    if (isHorizontalOOB || isVerticalOOB) {
                         ClearEnemy(i);
                     } else {
                         enemyList[i].SetTargetPos(targetPositions[i]);
@@ -136,14 +136,14 @@ public class EnemyClusterInvaderBox : EnemyCluster {
             }
 
             // x / 10 of the first slot, clamped to -1..1: x 4 gives 0.4, x 15 gives 1.
-            float index = Mathf.Clamp(targetPositions[0].x / 10, -1, 1);
+            float pan = Mathf.Clamp(targetPositions[0].x / 10, -1, 1);
 
             flipflopSFX = !flipflopSFX;
 
             if(flipflopSFX == true) {
-                manager.sfx.PlayEnemyAttackA(sfxMoveSideA, 1, 1, index);
+                manager.sfx.PlayEnemyAttackA(sfxMoveSideA, 1, 1, pan);
             }else {
-                manager.sfx.PlayEnemyAttackA(sfxMoveSideB, 1, 1, index);
+                manager.sfx.PlayEnemyAttackA(sfxMoveSideB, 1, 1, pan);
             }
         }
     }

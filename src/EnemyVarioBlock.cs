@@ -114,21 +114,21 @@ public class EnemyVarioBlock : Aimable {
 		if (isMoving) {
 			// Acceleration per step is 0.00025, and speed is capped at 0.12 per axis. Steering
 			// reverses per axis, so the block overshoots and wobbles around the player.
-			float maxVelocity = 0.0025f*0.1f;
+			float acceleration = 0.0025f*0.1f;
 
             float trackx = manager.P1.transform.position.x;
             float tracky = manager.P1.transform.position.y;
 
             if (pos.x > trackx) {
-				velocity.x -= maxVelocity * manager.tStep;
+				velocity.x -= acceleration * manager.tStep;
 			} else {
-				velocity.x += maxVelocity * manager.tStep;
+				velocity.x += acceleration * manager.tStep;
 			}
 			
 			if (pos.y > tracky) {
-				velocity.y -= maxVelocity * manager.tStep;
+				velocity.y -= acceleration * manager.tStep;
 			} else {
-				velocity.y += maxVelocity * manager.tStep;
+				velocity.y += acceleration * manager.tStep;
 			}
 
 			velocity.x = Mathf.Clamp(velocity.x, -0.0025f*48, 0.0025f*48);
@@ -236,7 +236,7 @@ public class EnemyVarioBlock : Aimable {
 
 			if (Prefab_DestroyEffect != null)
 			{
-				EffectAnim ea = (EffectAnim)Instantiate(Prefab_DestroyEffect,transform.position,Quaternion.identity);
+				EffectAnim ea = Instantiate(Prefab_DestroyEffect,transform.position,Quaternion.identity);
 				ea.manager = manager;
 			}
 		}

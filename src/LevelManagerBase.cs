@@ -277,12 +277,10 @@ public class LevelManagerBase : MonoBehaviour
 		wyrmClusterId++;
 		cluster.Init("WyrmCluster" + wyrmClusterId, this.manager, clusterID);
 
-		float spawnLength = length;
-		float spawnAngle = dir;
-		Vector2 vector = Geom.ToVectorDeg(spawnLength, spawnAngle);
+		Vector2 spawnPos = Geom.ToVectorDeg(length, dir);
 		EnemyWyrm wyrm = Instantiate<EnemyWyrm>(manager.Pre_Wyrm, Vector3.zero, Quaternion.identity);
 		wyrm.SetCluster(cluster);
-		wyrm.Init(this.manager, vector, false, false, forceDirection);
+		wyrm.Init(this.manager, spawnPos, false, false, forceDirection);
 
 		if (warnPlayer)
 		{
@@ -291,7 +289,7 @@ public class LevelManagerBase : MonoBehaviour
 			SetWarningDelay(1.5f);
 			// Focus target is the midpoint between the origin and the wyrm's spawn point, e.g. a
 			// spawn at (8, 4) focuses the camera at (4, 2).
-			this.manager.FocusPoint.SetFocusTarget(new Vector2(vector.x / 2.0f, vector.y / 2.0f), 0.05f);
+			this.manager.FocusPoint.SetFocusTarget(new Vector2(spawnPos.x / 2.0f, spawnPos.y / 2.0f), 0.05f);
 		}
 		return wyrm;
 	}
@@ -493,7 +491,7 @@ public class LevelManagerBase : MonoBehaviour
 		fodderClusterId++;
 		fodderCluster.Init("FodderCircleCluster" + fodderClusterId, this.manager, clusterID);
 		PlaySpawnSFX();
-		float offAngle = 360.0f / (float)number;
+		float offAngle = 360.0f / number;
 		for (int i = 0; i < number; i++)
 		{
 			// Alternates facing, so the first fodder has flip false, the next true, and so on.

@@ -425,7 +425,7 @@ public class SharkShip : Aimable
 				// FindMidFactor over 0..5 maps 3 to 0.6, so the volume starts near 0.7.
 				loopVol = 1f - 0.5f * NumExtensions.FindMidFactor(this.attackdelay, 0, 5);
 
-				float ad = this.attackdelay;
+				float prevDelay = this.attackdelay;
 				if (this.attackdelay.Countdown(tg))
                 {
                     if (isSurvival)
@@ -451,10 +451,10 @@ public class SharkShip : Aimable
 					}
                 }
 
-                // ad holds the delay from before this frame's countdown. The check fires once, on
+                // prevDelay holds the delay from before this frame's countdown. The check fires once, on
                 // the frame attackdelay crosses 2, which is one second into the survival fall from
                 // 3.
-                if (attackdelay <= 2f && ad > 2f && isSurvival)
+                if (attackdelay <= 2f && prevDelay > 2f && isSurvival)
                 {
 					levelSurvival.EndChallenge();
                 }
@@ -610,8 +610,8 @@ public class SharkShip : Aimable
 		{
 			// The hit effect is placed a little ahead of the bolt along its heading, 0.32 to 0.48
 			// units, so the spark shows on the hull instead of at the bolt's centre.
-			var pos = ((Vector2)bolt.transform.position) + Geom.ToVectorDeg(0.32f + NumExtensions.Random(0.16f), bolt.transform.localEulerAngles.z);
-			manager.HitFX(pos + Geom.ToVectorDeg(0.06f, NumExtensions.Random(360f)));
+			var hitPos = ((Vector2)bolt.transform.position) + Geom.ToVectorDeg(0.32f + NumExtensions.Random(0.16f), bolt.transform.localEulerAngles.z);
+			manager.HitFX(hitPos + Geom.ToVectorDeg(0.06f, NumExtensions.Random(360f)));
 			// Plain bolts do no damage to this boss. They only spark, fill the super bar and flash
 			// the ship.
 			bolt.Destroy(true);
@@ -621,20 +621,20 @@ public class SharkShip : Aimable
 			return;
 		}
 
-		BoltSuper bolt2 = collision.GetComponent<BoltSuper>();
-		if (bolt2 != null)
+		BoltSuper superBolt = collision.GetComponent<BoltSuper>();
+		if (superBolt != null)
 		{
 			// A super-shot volley can touch the ship with several colliders; superID keeps the
 			// last volley seen, so for ultrashots an ID at or below it is ignored and each volley
 			// hurts only once.
-			if (bolt2.isUltrashot && superID >= bolt2.volleyID)
+			if (superBolt.isUltrashot && superID >= superBolt.volleyID)
 				return;
 
-			superID = bolt2.volleyID;
+			superID = superBolt.volleyID;
 			Flash(12, 0.5f);
 			if (this.sharkActive != null) this.sharkActive.PlayStun();
-			this.Hurt(bolt2.GetDamage(10), true);
-			bolt2.Destroy(false);
+			this.Hurt(superBolt.GetDamage(10), true);
+			superBolt.Destroy(false);
 
 			this.shake.SetShake(0.06f, 0.06f, true, 0.01f, 0.01f);
 			manager.P1.AddSuperBar(transform.position, 0.1f);
@@ -879,15 +879,15 @@ public class SharkShip : Aimable
 
 		if (action == 0)
 		{
-			// pd holds the delay from before this frame, so the appear sound and greeting play
+			// prevDelay holds the delay from before this frame, so the appear sound and greeting play
 			// only on the frame the delay first reaches zero, not on every frame of the swoop.
-			float pd = attackdelay;
+			float prevDelay = attackdelay;
 			attackdelay -= manager.deltatime;
 			if (attackdelay <= 0)
 			{
                 // SetFinal starts this with attackdelay 0.001, which still counts as positive, so
                 // the greeting also plays when the final fight opens.
-                if (pd > 0)
+                if (prevDelay > 0)
                 {
 					srcOneshot.PlayOneShot(sfxAppear);
 					sharkActive.PlayGreet();
@@ -1126,13 +1126,13 @@ public class SharkShip : Aimable
     {
 		if (action == 0)
         {
-			float pf = attackfactor;
+			float prevFactor = attackfactor;
 
 			// This uses the unscaled step, so the survival intro keeps moving even when game time
 			// is slowed or stopped.
 			attackfactor.Step(0.0135f * manager.deltastepUnscaled, 1f);
 
-			if (pf <= 0)
+			if (prevFactor <= 0)
 			{
 				srcOneshot.PlayOneShot(sfxAppear);
 				sharkActive.PlayGreet();

@@ -49,8 +49,8 @@ public class SliderArrow : MonoBehaviour {
 			}
 		}
 		// True while the button is held; letting go ends the drag.
-		bool released = Input.GetMouseButton(0);
-		if (isGrabbed && !released) {
+		bool held = Input.GetMouseButton(0);
+		if (isGrabbed && !held) {
 			isGrabbed = false;
 		}
 		// Cleared every frame and set again by OnMouseOver, which runs before Update while the

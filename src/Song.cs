@@ -216,11 +216,11 @@ public class Song : MonoBehaviour
                 // the mouse 1.5 below the grab point and no scroll gives 3 + (int)(1.5 / 0.7) = 3
                 // + 2 = 5. The int cast truncates toward zero, so a partial row does not move the
                 // song.
-                int diff = grabbedIndex + (int)((diffPos + diffScroll) / 0.7f);
+                int targetIndex = grabbedIndex + (int)((diffPos + diffScroll) / 0.7f);
 
                 // Moves only when the target row changes and lies inside the song list, so
                 // dragging past either end pins the song at that end.
-                if (diff != this.grabbedIndex && diff >= 0 && diff < playlist.songlist.Count)
+                if (targetIndex != this.grabbedIndex && targetIndex >= 0 && targetIndex < playlist.songlist.Count)
                 {
                     // Re-anchors the grab point at the new slot. Without this, the next frame
                     // would measure from the old anchor and add the same offset again, jumping
@@ -233,7 +233,7 @@ public class Song : MonoBehaviour
                     playlist.songlist.Remove(this);
 
                     int oldIndex = this.grabbedIndex;
-                    grabbedIndex = diff;
+                    grabbedIndex = targetIndex;
                     orderIndex = grabbedIndex;
 
                     playlist.songlist.Insert(orderIndex, this);

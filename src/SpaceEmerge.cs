@@ -10,7 +10,7 @@ public class SpaceEmerge : MonoBehaviour
 	public void Init()
 	{
 		// Final distance as a fraction of the starting one, between 0.5 and 1.
-		this.gorfFactor = 0.5f + 0.5f.Random();
+		this.endLengthFactor = 0.5f + 0.5f.Random();
 		this.dirBonus = 45f + 180f.Random();
 		// Takes the starting local position as the fully emerged target, so Init must run before
 		// UpdatePos moves the object.
@@ -20,21 +20,21 @@ public class SpaceEmerge : MonoBehaviour
 
 	public void UpdatePos(float emergeFactor)
 	{
-		// emergeFactor runs from 0 to 1; at 1, d equals gorfFactor and the swirl offset ends at
-		// dirBonus times (1 - gorfFactor).
-		float num = Tween.EaseOut(emergeFactor);
-		float d = emergeFactor + (this.gorfFactor - emergeFactor) * num;
+		// emergeFactor runs from 0 to 1; at 1, d equals endLengthFactor and the swirl offset ends at
+		// dirBonus times (1 - endLengthFactor).
+		float eased = Tween.EaseOut(emergeFactor);
+		float d = emergeFactor + (this.endLengthFactor - emergeFactor) * eased;
 		base.transform.localPosition = (Vector3)Geom.ToVectorDeg(this.length * d, this.direction + this.dirBonus * (1f - d));
 		// Scale grows from 0.75 at the centre to 1 at full distance.
-		float d2 = 0.75f + 0.25f * d;
-		base.transform.localScale = new Vector3(d2, d2, 1f);
+		float scale = 0.75f + 0.25f * d;
+		base.transform.localScale = new Vector3(scale, scale, 1f);
 	}
 
 	private float length;
 
 	private float direction;
 
-	private float gorfFactor;
+	private float endLengthFactor;
 
 	private float dirBonus;
 }

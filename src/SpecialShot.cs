@@ -288,11 +288,11 @@ public class SpecialShot : BulletBase
             if (this.aimableTarget == null && this.seekDelay <= 0f)
             {
                 Savant playerSavant = this.manager.Level.PlayerSavant;
-                Vector2 b = this.manager.P1.transform.position.XY();
+                Vector2 playerPos = this.manager.P1.transform.position.XY();
                 this.speed.Step(0.01f * this.manager.tStep, 0.03f);
                 // Idle ghosts gather 2.5 units from the player, spread 120 degrees apart by
                 // ghostID, so three ghosts form an even ring.
-                this.dir = Geom.DegAngle(this.pos, b + Geom.ToVectorDeg(2.5f, (float)(playerSavant.ghostCircleDirection + 120 * this.ghostID)));
+                this.dir = Geom.DegAngle(this.pos, playerPos + Geom.ToVectorDeg(2.5f, playerSavant.ghostCircleDirection + 120 * this.ghostID));
             }
             else
             {
@@ -327,8 +327,8 @@ public class SpecialShot : BulletBase
         }
         // The bob adds an offset of 0.15 to 0.45 on each axis to the drawn position only. The two
         // axes are half a cycle apart.
-        Vector2 a = new Vector2(0.15f + 0.3f * Tween.EaseInOut(this.bobFactor), 0.15f + 0.3f * Tween.EaseInOut(this.bobFactor + 0.5f));
-        base.transform.position = this.pos + a;
+        Vector2 bobOffset = new Vector2(0.15f + 0.3f * Tween.EaseInOut(this.bobFactor), 0.15f + 0.3f * Tween.EaseInOut(this.bobFactor + 0.5f));
+        base.transform.position = this.pos + bobOffset;
         if (this.fadeDelay > 0f)
         {
             this.fadeDelay -= this.manager.deltatime;
@@ -511,14 +511,14 @@ public class SpecialShot : BulletBase
         if (this.doCircle)
         {
             this.circleFactor += 0.0175f * this.manager.tStep;
-            // Launch sets fadeDelay to 2, so both speed-ups apply from the first frame. num grows
+            // Launch sets fadeDelay to 2, so both speed-ups apply from the first frame. fadeProgress grows
             // from one third toward 1 as the timer runs out, which speeds the orbit and raises the
             // shield pitch up to 1.5.
             if (this.fadeDelay < 3f)
             {
-                float num = 1f - this.fadeDelay.FindMidFactor(0f, 3f);
-                this.circleFactor += 0.0175f * num * this.manager.tStep;
-                this.manager.Level.PlayerSavant.SetShieldPitch(1f + num * 0.5f);
+                float fadeProgress = 1f - this.fadeDelay.FindMidFactor(0f, 3f);
+                this.circleFactor += 0.0175f * fadeProgress * this.manager.tStep;
+                this.manager.Level.PlayerSavant.SetShieldPitch(1f + fadeProgress * 0.5f);
             }
             if (this.fadeDelay < 2f)
             {
@@ -577,22 +577,22 @@ public class SpecialShot : BulletBase
         this.pos += this.velocity * this.manager.tStep;
         this.velocity.y.Step(0.0075f * this.manager.tStep, -0.3f);
         this.transform.position = this.pos;
-        Vector3 position = Camera.main.transform.position;
+        Vector3 cameraPos = Camera.main.transform.position;
         // A bomb that leaves 12 units across or 8 units up or down from the camera is removed
         // without exploding.
-        if (this.velocity.x > 0f && this.pos.x > position.x + 12f)
+        if (this.velocity.x > 0f && this.pos.x > cameraPos.x + 12f)
         {
             this.Destroy();
         }
-        if (this.velocity.x < 0f && this.pos.x < position.x - 12f)
+        if (this.velocity.x < 0f && this.pos.x < cameraPos.x - 12f)
         {
             this.Destroy();
         }
-        if (this.velocity.y > 0f && this.pos.y > position.y + 8f)
+        if (this.velocity.y > 0f && this.pos.y > cameraPos.y + 8f)
         {
             this.Destroy();
         }
-        if (this.velocity.y < 0f && this.pos.y < position.y - 8f)
+        if (this.velocity.y < 0f && this.pos.y < cameraPos.y - 8f)
         {
             this.Destroy();
         }
@@ -606,7 +606,7 @@ public class SpecialShot : BulletBase
         this.velocity = Geom.ToVectorDeg(speed, dir);
         // The blocks are staggered by index: index 0 waits 0.5 seconds before homing, and index 4
         // waits 0.1.
-        this.seekDelay = 0.5f - (float)index * 0.1f;
+        this.seekDelay = 0.5f - index * 0.1f;
         this.specialType = SpellType.VarioBlock;
         this.fadeDelay = 7f;
         this.updatestate = UpdateVarioBlock;
@@ -623,37 +623,37 @@ public class SpecialShot : BulletBase
 
     private void UpdateVarioBlock()
     {
-        float num = 0f;
+        float targetAngle = 0f;
         this.circleFactor.Ease(0.05f * this.manager.tStep, 1f);
         // The turn rate eases up from zero, so a new block barely steers at first. At full
         // strength it turns 3 degrees per step.
-        float num2 = 3f * this.circleFactor * this.manager.tStep;
+        float turnStep = 3f * this.circleFactor * this.manager.tStep;
         this.seekDelay -= this.manager.deltatime;
         if (this.seekDelay <= 0f)
         {
             Aimable closestTarget = this.GetClosestTarget(this.transform.position);
             if (closestTarget != null)
             {
-                num = Geom.DegAngle(this.transform.position, closestTarget.transform.position);
-                this.dir = Mathf.MoveTowardsAngle(this.dir, num, num2);
+                targetAngle = Geom.DegAngle(this.transform.position, closestTarget.transform.position);
+                this.dir = Mathf.MoveTowardsAngle(this.dir, targetAngle, turnStep);
             }
             else
             {
                 // With no target, the block homes in on the player.
-                num = Geom.DegAngle(this.transform.position, this.manager.P1.transform.position);
-                this.dir = Mathf.MoveTowardsAngle(this.dir, num, num2);
+                targetAngle = Geom.DegAngle(this.transform.position, this.manager.P1.transform.position);
+                this.dir = Mathf.MoveTowardsAngle(this.dir, targetAngle, turnStep);
             }
             // Once aligned within 1 degree, homing pauses for another 0.5 seconds.
-            if (Mathf.DeltaAngle(this.dir, num).Abs() < 1f)
+            if (Mathf.DeltaAngle(this.dir, targetAngle).Abs() < 1f)
             {
                 this.seekDelay = 0.5f;
             }
-            float num3 = Mathf.DeltaAngle(this.dir, num).Abs();
+            float angleOff = Mathf.DeltaAngle(this.dir, targetAngle).Abs();
             // The target speed runs from 0.3 when the block faces its target down to 0.05 when it
             // is 90 or more degrees off.
-            float num4 = 0.05f + 0.25f * (1f - num3.FindMidFactor(0f, 90f));
-            this.speed.Ease(0.05f * this.manager.tStep, num4);
-            if (num3 > 45f)
+            float targetSpeed = 0.05f + 0.25f * (1f - angleOff.FindMidFactor(0f, 90f));
+            this.speed.Ease(0.05f * this.manager.tStep, targetSpeed);
+            if (angleOff > 45f)
             {
                 this.animspeedFactor.Ease(0.15f * this.manager.tStep, 1f);
             }
@@ -711,9 +711,9 @@ public class SpecialShot : BulletBase
             this.speed = 1.5f - 1.46f * Tween.EaseOut(this.circleFactor);
             this.velocity = Geom.ToVectorDeg(this.speed, this.dir);
             this.pos += this.velocity * this.manager.deltastepUnscaled;
-            float num = 2.75f;
-            float num2 = 1.5f;
-            this.scale = new Vector2(num + num2 - num2 * this.circleFactor, num - num2 + num2 * this.circleFactor);
+            float baseScale = 2.75f;
+            float stretch = 1.5f;
+            this.scale = new Vector2(baseScale + stretch - stretch * this.circleFactor, baseScale - stretch + stretch * this.circleFactor);
         }
         else
         {
@@ -742,22 +742,22 @@ public class SpecialShot : BulletBase
         {
             this.shake.SetShake(0.03f, 0.03f, true, 0.01f, 0.01f);
         }
-        Vector2 vector = Camera.main.transform.position;
+        Vector2 cameraPos = Camera.main.transform.position;
         // The meteor leaves silently 15 units past the camera, but only on the side it is moving
         // toward.
-        if (this.velocity.x > 0f && this.pos.x > vector.x + 15f)
+        if (this.velocity.x > 0f && this.pos.x > cameraPos.x + 15f)
         {
             this.Destroy();
         }
-        if (this.velocity.x < 0f && this.pos.x < vector.x - 15f)
+        if (this.velocity.x < 0f && this.pos.x < cameraPos.x - 15f)
         {
             this.Destroy();
         }
-        if (this.velocity.y > 0f && this.pos.y > vector.y + 15f)
+        if (this.velocity.y > 0f && this.pos.y > cameraPos.y + 15f)
         {
             this.Destroy();
         }
-        if (this.velocity.y < 0f && this.pos.y < vector.y - 15f)
+        if (this.velocity.y < 0f && this.pos.y < cameraPos.y - 15f)
         {
             this.Destroy();
         }
@@ -766,12 +766,12 @@ public class SpecialShot : BulletBase
     private void SplodeEnemies(float radius, int dmg)
     {
         Vector3 position = this.transform.position;
-        GameObject[] array = GameObject.FindGameObjectsWithTag("Enemy");
-        for (int i = 0; i < array.Length; i++)
+        GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
+        for (int i = 0; i < enemies.Length; i++)
         {
-            GameObject gameObject = array[i];
+            GameObject enemy = enemies[i];
             EnemyWyrm enemyWyrm;
-            if (gameObject.TryGetComponent<EnemyWyrm>(out enemyWyrm))
+            if (enemy.TryGetComponent<EnemyWyrm>(out enemyWyrm))
             {
                 // Wyrms run their own collision check, with a fixed 3 damage whatever dmg is.
                 enemyWyrm.CheckSpecialShotCollision(this, 3, radius);
@@ -779,22 +779,22 @@ public class SpecialShot : BulletBase
             else
             {
                 Hurtable hurtable;
-                if (Vector2.Distance(position, gameObject.transform.position) < radius && gameObject.TryGetComponent<Hurtable>(out hurtable))
+                if (Vector2.Distance(position, enemy.transform.position) < radius && enemy.TryGetComponent<Hurtable>(out hurtable))
                 {
                     hurtable.HitByExplosion(position, dmg, this);
                 }
             }
         }
-        List<GameObject> list = new List<GameObject>();
-        list.AddRange(GameObject.FindGameObjectsWithTag("Hurtable"));
-        list.AddRange(GameObject.FindGameObjectsWithTag("Boss"));
-        list.AddRange(GameObject.FindGameObjectsWithTag("DangerBullet"));
-        foreach (GameObject gameObject2 in list)
+        List<GameObject> others = new List<GameObject>();
+        others.AddRange(GameObject.FindGameObjectsWithTag("Hurtable"));
+        others.AddRange(GameObject.FindGameObjectsWithTag("Boss"));
+        others.AddRange(GameObject.FindGameObjectsWithTag("DangerBullet"));
+        foreach (GameObject other in others)
         {
-            Hurtable hurtable2;
-            if (Vector2.Distance(position, gameObject2.transform.position) < radius && gameObject2.TryGetComponent<Hurtable>(out hurtable2))
+            Hurtable otherHurtable;
+            if (Vector2.Distance(position, other.transform.position) < radius && other.TryGetComponent<Hurtable>(out otherHurtable))
             {
-                hurtable2.HitByExplosion(position, dmg, this);
+                otherHurtable.HitByExplosion(position, dmg, this);
             }
         }
         // Bubble clusters are hit by spell ID rather than by damage.
@@ -810,12 +810,12 @@ public class SpecialShot : BulletBase
     private void HurtRadius(float radius, int dmg)
     {
         Vector3 position = this.transform.position;
-        GameObject[] array = GameObject.FindGameObjectsWithTag("Enemy");
-        for (int i = 0; i < array.Length; i++)
+        GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
+        for (int i = 0; i < enemies.Length; i++)
         {
-            GameObject gameObject = array[i];
+            GameObject enemy = enemies[i];
             EnemyWyrm enemyWyrm;
-            if (gameObject.TryGetComponent<EnemyWyrm>(out enemyWyrm))
+            if (enemy.TryGetComponent<EnemyWyrm>(out enemyWyrm))
             {
                 // Unlike the explosion path, wyrms here get the dmg that was passed in.
                 enemyWyrm.CheckSpecialShotCollision(this, dmg, radius);
@@ -823,22 +823,22 @@ public class SpecialShot : BulletBase
             else
             {
                 Hurtable hurtable;
-                if (Vector2.Distance(position, gameObject.transform.position) < radius && gameObject.TryGetComponent<Hurtable>(out hurtable))
+                if (Vector2.Distance(position, enemy.transform.position) < radius && enemy.TryGetComponent<Hurtable>(out hurtable))
                 {
                     hurtable.HurtByBullet(this, dmg);
                 }
             }
         }
-        List<GameObject> list = new List<GameObject>();
-        list.AddRange(GameObject.FindGameObjectsWithTag("Hurtable"));
-        list.AddRange(GameObject.FindGameObjectsWithTag("Boss"));
-        list.AddRange(GameObject.FindGameObjectsWithTag("DangerBullet"));
-        foreach (GameObject gameObject2 in list)
+        List<GameObject> others = new List<GameObject>();
+        others.AddRange(GameObject.FindGameObjectsWithTag("Hurtable"));
+        others.AddRange(GameObject.FindGameObjectsWithTag("Boss"));
+        others.AddRange(GameObject.FindGameObjectsWithTag("DangerBullet"));
+        foreach (GameObject other in others)
         {
-            Hurtable hurtable2;
-            if (Vector2.Distance(position, gameObject2.transform.position) < radius && gameObject2.TryGetComponent<Hurtable>(out hurtable2))
+            Hurtable otherHurtable;
+            if (Vector2.Distance(position, other.transform.position) < radius && other.TryGetComponent<Hurtable>(out otherHurtable))
             {
-                hurtable2.HurtByBullet(this, dmg);
+                otherHurtable.HurtByBullet(this, dmg);
             }
         }
     }
@@ -863,35 +863,35 @@ public class SpecialShot : BulletBase
     public Aimable GetAutoAimTargetNarrow(Vector2 center, float aimAngle, float angleDelta = 15f)
     {
         Aimable result = null;
-        float num = 1000f;
-        int num2 = 0;
-        Aimable result2 = null;
+        float bestAngleDiff = 1000f;
+        int bestPriority = 0;
+        Aimable priorityResult = null;
         foreach (Aimable aimable in this.manager.aimables)
         {
             int aimPriority = aimable.GetAimPriority();
             if (aimPriority > -100000)
             {
-                float num3 = Geom.DegAngle(center, aimable.GetAimPos());
-                float num4 = Mathf.DeltaAngle(aimAngle, num3).Abs();
-                if (num4 < angleDelta && aimable.gameObject.activeInHierarchy)
+                float angle = Geom.DegAngle(center, aimable.GetAimPos());
+                float angleDiff = Mathf.DeltaAngle(aimAngle, angle).Abs();
+                if (angleDiff < angleDelta && aimable.gameObject.activeInHierarchy)
                 {
-                    if (num4 < num)
+                    if (angleDiff < bestAngleDiff)
                     {
-                        num = num4;
+                        bestAngleDiff = angleDiff;
                         result = aimable;
                     }
-                    // num2 starts at 0, so a priority of 0 or less never triggers the override.
-                    if (aimPriority > num2)
+                    // bestPriority starts at 0, so a priority of 0 or less never triggers the override.
+                    if (aimPriority > bestPriority)
                     {
-                        num2 = aimPriority;
-                        result2 = aimable;
+                        bestPriority = aimPriority;
+                        priorityResult = aimable;
                     }
                 }
             }
         }
-        if (result2 != null)
+        if (priorityResult != null)
         {
-            result = result2;
+            result = priorityResult;
         }
         return result;
     }
@@ -904,30 +904,30 @@ public class SpecialShot : BulletBase
     public Aimable GetClosestTarget(Vector2 center)
     {
         Aimable result = null;
-        int num = 0;
-        Aimable result2 = null;
-        float num2 = 10000f;
+        int bestPriority = 0;
+        Aimable priorityResult = null;
+        float nearestDist = 10000f;
         foreach (Aimable aimable in this.manager.aimables)
         {
             int aimPriority = aimable.GetAimPriority();
             if (aimPriority > -100000)
             {
-                float num3 = Geom.Distance(center, aimable.GetAimPos());
-                if (num3 < num2 && aimable.gameObject.activeInHierarchy && aimPriority > -100)
+                float dist = Geom.Distance(center, aimable.GetAimPos());
+                if (dist < nearestDist && aimable.gameObject.activeInHierarchy && aimPriority > -100)
                 {
-                    num2 = num3;
+                    nearestDist = dist;
                     result = aimable;
-                    if (aimPriority > num)
+                    if (aimPriority > bestPriority)
                     {
-                        num = aimPriority;
-                        result2 = aimable;
+                        bestPriority = aimPriority;
+                        priorityResult = aimable;
                     }
                 }
             }
         }
-        if (result2 != null)
+        if (priorityResult != null)
         {
-            result = result2;
+            result = priorityResult;
         }
         return result;
     }

@@ -559,15 +559,15 @@ public class SteamScript : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		bool st = false;
+		bool queryPlayerCount = false;
 		if (Keyboard.current != null)
         {
 			var keyboard = Keyboard.current;
 			// The P key triggers a player-count query. A null keyboard simply skips this.
-			st = keyboard.pKey.wasPressedThisFrame;
+			queryPlayerCount = keyboard.pKey.wasPressedThisFrame;
 		}
 
-		if (st && m_NumberOfCurrentPlayers != null)
+		if (queryPlayerCount && m_NumberOfCurrentPlayers != null)
 		{
 			SteamAPICall_t steamAPICall = SteamUserStats.GetNumberOfCurrentPlayers();
 			m_NumberOfCurrentPlayers.Set(steamAPICall);

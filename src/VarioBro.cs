@@ -242,11 +242,11 @@ public class VarioBro : MonoBehaviour
         {
             if(actionFactor < 1f)
             {
-                float temp = actionFactor;
+                float prevFactor = actionFactor;
                 actionFactor = actionFactor.StepTowards(0.03f * tm, 1f);
 
                 // Fires once as the wind-up crosses 35%, about 12 steps in at tm 1.
-                if(temp < 0.35f && actionFactor >= 0.35f)
+                if(prevFactor < 0.35f && actionFactor >= 0.35f)
                 {
                     if(!isSanta)
                         PlayAnim("VarioAppear");
@@ -290,12 +290,12 @@ public class VarioBro : MonoBehaviour
             {
                 if(actionFactor < 1f)
                 {
-                    float t = actionFactor;
+                    float prevFactor = actionFactor;
                     // The stomp sound plays at 90% of the slide so it lands just before the
                     // character arrives.
                     actionFactor.Step(0.05f * tm, 1f);
 
-                    if(t < 0.9f && actionFactor >= 0.9f)
+                    if(prevFactor < 0.9f && actionFactor >= 0.9f)
                     {
                         manager.sfx.PlaySFXA(sfxStomp.RandomItem());
                         manager.sfx.PlayOneShot(voxStomp);
@@ -380,10 +380,10 @@ public class VarioBro : MonoBehaviour
         {
             if (actionFactor < 1f)
             {
-                float temp = actionFactor;
+                float prevFactor = actionFactor;
                 actionFactor = actionFactor.StepTowards(0.03f * tm, 1f);
 
-                if (temp < 0.35f && actionFactor >= 0.35f)
+                if (prevFactor < 0.35f && actionFactor >= 0.35f)
                 {
                     if(!isSanta)
                         PlayAnim("VarioAppear");
@@ -427,10 +427,10 @@ public class VarioBro : MonoBehaviour
             {
                 if (actionFactor < 1f)
                 {
-                    float t = actionFactor;
+                    float prevFactor = actionFactor;
                     actionFactor.Step(0.05f * tm, 1f);
 
-                    if (t < 0.9f && actionFactor >= 0.9f)
+                    if (prevFactor < 0.9f && actionFactor >= 0.9f)
                     {
                         manager.sfx.PlaySFXA(sfxStomp.RandomItem());
                         manager.sfx.PlayOneShot(voxStomp);
