@@ -146,8 +146,8 @@ public class Asteroid : Aimable
             if (spawnFactor < 1f)
             {
                 spawnFactor.Step(0.015f * level.manager.tStep, 1f);
-                float diffDeg = 0.1f * (1f - spawnFactor);
-                velocity = Geom.ToVectorDeg(speed + diffDeg, direction);
+                float speedBonus = 0.1f * (1f - spawnFactor);
+                velocity = Geom.ToVectorDeg(speed + speedBonus, direction);
             }
             pos += velocity * t;
 
@@ -211,9 +211,9 @@ public class Asteroid : Aimable
 
             // The glow fades as the piece speeds up. Between speeds 0.05 and 0.24, _FlashAmount
             // falls from 0.5 toward 0.
-            float mid = 0.5f - 0.5f * speed.FindMidFactor(0.05f, 0.24f);
+            float flashAmount = 0.5f - 0.5f * speed.FindMidFactor(0.05f, 0.24f);
             render.material.SetColor("_FlashColor", new Color(1f, 0.15f, 0f));
-            render.material.SetFloat("_FlashAmount", mid);
+            render.material.SetFloat("_FlashAmount", flashAmount);
             // Shake and flames are skipped when the time step is near zero, so a paused game does
             // not keep spawning effects.
             if (t > 0.01f)
@@ -430,10 +430,10 @@ public class Asteroid : Aimable
             return false;
         }
         // With hpMax 20, the thresholds are 15, 10 and 5.
-        float a = hpMax * 0.75f;
-        float b = hpMax * 0.5f;
-        float c = hpMax * 0.25f;
-        if (hp <= a && hpPrev > a)
+        float hp75 = hpMax * 0.75f;
+        float hp50 = hpMax * 0.5f;
+        float hp25 = hpMax * 0.25f;
+        if (hp <= hp75 && hpPrev > hp75)
         {
             brittleIndex = 0;
 
@@ -450,7 +450,7 @@ public class Asteroid : Aimable
             level.manager.sfx.PlayImpactB(sfxBrittle[0], 1f, 1f, 0);
             return true;
         }
-        if(hp <= b && hpPrev > b)
+        if(hp <= hp50 && hpPrev > hp50)
         {
             brittleIndex = 1;
 
@@ -464,7 +464,7 @@ public class Asteroid : Aimable
             level.manager.sfx.PlayImpactB(sfxBrittle[1], 1f, 1f, 0);
             return true;
         }
-        if (hp <= c && hpPrev > c)
+        if (hp <= hp25 && hpPrev > hp25)
         {
             brittleIndex = 2;
 
@@ -531,11 +531,11 @@ public class Asteroid : Aimable
                 float deg = Geom.DegAngle(transform.position, level.P1.transform.position);
                 transform.localEulerAngles = new Vector3(0f, 0f, deg + 90f);
                 int i = 0;
-                foreach(Asteroid a in verticalPieces)
+                foreach(Asteroid piece in verticalPieces)
                 {
-                    a.gameObject.SetActive(true);
-                    float dir = Geom.DegAngle(pos, a.transform.position);
-                    a.InitPiece(level, render.sortingOrder + i, 0.05f, dir, superboltHit);
+                    piece.gameObject.SetActive(true);
+                    float dir = Geom.DegAngle(pos, piece.transform.position);
+                    piece.InitPiece(level, render.sortingOrder + i, 0.05f, dir, superboltHit);
                     i++;
                 }
             }
@@ -547,11 +547,11 @@ public class Asteroid : Aimable
                 float deg = Geom.DegAngle(transform.position, level.P1.transform.position);
                 transform.localEulerAngles = new Vector3(0f, 0f, deg + 10f);
                 int i = 0;
-                foreach (Asteroid a in horizontalPieces)
+                foreach (Asteroid piece in horizontalPieces)
                 {
-                    a.gameObject.SetActive(true);
-                    float dir = Geom.DegAngle(pos, a.transform.position);
-                    a.InitPiece(level, render.sortingOrder + i, 0.05f, dir, superboltHit);
+                    piece.gameObject.SetActive(true);
+                    float dir = Geom.DegAngle(pos, piece.transform.position);
+                    piece.InitPiece(level, render.sortingOrder + i, 0.05f, dir, superboltHit);
                     i++;
                 }
             }
@@ -576,22 +576,22 @@ public class Asteroid : Aimable
         }
 
         // Debris is spread over 15 spokes, 24° apart, each jittered by ±15°, starting 1 unit out.
-        float num = 15;
-        for (int i = 0; i < num; i++)
+        float spokes = 15;
+        for (int i = 0; i < spokes; i++)
         {
-            float a = 360 / num * i;
-            float da = a + 15f.Slingr();
-            float dd = 1f;
-            Vector2 dpos = adjPos + Geom.ToVectorDeg(dd, da);
+            float spokeAngle = 360 / spokes * i;
+            float debrisAngle = spokeAngle + 15f.Slingr();
+            float spokeDist = 1f;
+            Vector2 dpos = adjPos + Geom.ToVectorDeg(spokeDist, debrisAngle);
             Debris deb = man.CreateDebris(dpos, debrisSprites.RandomItem(), true, true,10);
             if(deb != null)
             {
-                deb.SetVelocity(Geom.ToVectorDeg(0.1f + 0.05f.Random(), da));
+                deb.SetVelocity(Geom.ToVectorDeg(0.1f + 0.05f.Random(), debrisAngle));
                 deb.SetGravity(0);
                 deb.SetFade(0.005f + 0.005f.Random());
             }
 
-            man.SplodeFXBig(adjPos + Geom.ToVectorDeg(dd, a), 0.75f, 1f);
+            man.SplodeFXBig(adjPos + Geom.ToVectorDeg(spokeDist, spokeAngle), 0.75f, 1f);
         }
         // Must run before Destroy, because the pieces are children of this object and are detached
         // in InitPiece.

@@ -106,7 +106,7 @@ public class BombTwig : MonoBehaviour
             float dir = 360f / points * i;
             NumExtensions.Slingr(15f);
             float dist = radius + 0.5f;
-            manager.SplodeFXBig(pos + Geom.ToVectorDeg(dist, dir), 0.75f, 1.0f / 1.0f);
+            manager.SplodeFXBig(pos + Geom.ToVectorDeg(dist, dir), 0.75f, 1.0f);
         }
 
         manager.HitSplodeFX(transform.position, "hitsplodeMedium");

@@ -594,12 +594,12 @@ public class BossLaserShark : Aimable {
             // restarts when the timer crosses 0.75 s. Because of that, the survival value of 0.5 s
             // never passes 0.75, so the charge is started earlier, at the end of phase-in.
             if (shootDelay > 0) {
-                var pp = shootDelay;
+                var prevShootDelay = shootDelay;
                 shootDelay -= manager.deltatime;
 
-                // pp holds the previous frame's value, so the charge effect fires exactly once as
-                // the timer crosses 0.75 s.
-                if(shootDelay <= 0.75f && pp > 0.75 ) {
+                // prevShootDelay holds the previous frame's value, so the charge effect fires
+                // exactly once as the timer crosses 0.75 s.
+                if(shootDelay <= 0.75f && prevShootDelay > 0.75 ) {
                     laserFXAnim.gameObject.SetActive(true);
                     laserFXAnim.Play("laserchargeFX", 0, 0);
                 }
@@ -608,9 +608,9 @@ public class BossLaserShark : Aimable {
                     var bullet = level.GetBullet();
                     // Fires straight left (180 degrees) facing right, or right (0 degrees) when
                     // reversed. Survival adds two slower shots spread 25 degrees either side.
-                    float a = 180;
+                    float angle = 180;
                     if (reverse) {
-                        a = 0;
+                        angle = 0;
                     }
 
                     float speed = 0.12f;
@@ -618,17 +618,17 @@ public class BossLaserShark : Aimable {
                         speed = 0.12f;
                     }
 
-                    bullet.LaunchRegular(shootPoint.transform.position, Geom.ToVectorDeg(speed, a));
+                    bullet.LaunchRegular(shootPoint.transform.position, Geom.ToVectorDeg(speed, angle));
 
                     if (isSurvival) {
                         var bullet2 = level.GetBullet();
                         if(bullet2 != null) {
-                            bullet2.LaunchRegular(shootPoint.transform.position, Geom.ToVectorDeg(speed * 0.75f, a + 25f));
+                            bullet2.LaunchRegular(shootPoint.transform.position, Geom.ToVectorDeg(speed * 0.75f, angle + 25f));
                         }
                         
                         var bullet3 = level.GetBullet();
                         if (bullet3 != null) {
-                            bullet3.LaunchRegular(shootPoint.transform.position, Geom.ToVectorDeg(speed * 0.75f, a - 25f));
+                            bullet3.LaunchRegular(shootPoint.transform.position, Geom.ToVectorDeg(speed * 0.75f, angle - 25f));
                         }
                     }
 
@@ -757,10 +757,10 @@ public class BossLaserShark : Aimable {
             }
 
             if (shootDelay > 0) {
-                var pp = shootDelay;
+                var prevShootDelay = shootDelay;
                 shootDelay -= manager.deltatime;
 
-                if (shootDelay <= 0.75f && pp > 0.75) {
+                if (shootDelay <= 0.75f && prevShootDelay > 0.75) {
                     laserFXAnim.gameObject.SetActive(true);
                     laserFXAnim.Play("laserchargeFX", 0, 0);
                 }
@@ -909,10 +909,10 @@ public class BossLaserShark : Aimable {
             }
 
             if (shootDelay > 0) {
-                var pp = shootDelay;
+                var prevShootDelay = shootDelay;
                 shootDelay -= manager.deltatime;
 
-                if (shootDelay <= 0.75f && pp > 0.75) {
+                if (shootDelay <= 0.75f && prevShootDelay > 0.75) {
                     laserFXAnim.gameObject.SetActive(true);
                     laserFXAnim.Play("laserchargeFX", 0, 0);
                 }
@@ -1474,7 +1474,7 @@ public class BossLaserShark : Aimable {
 
                 manager.RemoveAimable(this);
 
-                int colorIndex = 12;
+                int flashDuration = 12;
                 
                 RippleEffect ripple = Instantiate(PreRipple, transform.position, Quaternion.identity);
                 ripple.manager = manager;
@@ -1484,13 +1484,13 @@ public class BossLaserShark : Aimable {
                 // Every player bolt still in flight is destroyed, so none can hit anything during
                 // the defeat flash.
                 var bolts = GameObject.FindGameObjectsWithTag("Bolt");
-                foreach (var a in bolts) {
-                    var bolt = a.GetComponent<Bolt>();
+                foreach (var boltObject in bolts) {
+                    var bolt = boltObject.GetComponent<Bolt>();
                     if (bolt != null) {
                         bolt.Destroy(true);
                     }
 
-                    var superbolt = a.GetComponent<BoltSuper>();
+                    var superbolt = boltObject.GetComponent<BoltSuper>();
                     if (superbolt != null) {
                         superbolt.Destroy(false);
                     }
@@ -1500,7 +1500,7 @@ public class BossLaserShark : Aimable {
                 m.SetHurtTime(0.01f, 1f);
                 m.SetFlash(Color.black, 0.85f, 0.05f, 1f, "SpriteLayer", 99);
 
-                FlashHurt(colorIndex);
+                FlashHurt(flashDuration);
                 velocity.y = 0.09f;
 
                 // The body is flung away from the centre of the screen: rightward when right of x

@@ -496,26 +496,26 @@ public class BossSamuraiEndless : BossBase {
 
         pos = new Vector2(0, -15);
 
-        List<SamuraiOmniBody> odabies = new List<SamuraiOmniBody>();
-        odabies.AddRange(omnibodies);
+        List<SamuraiOmniBody> pendingBodies = new List<SamuraiOmniBody>();
+        pendingBodies.AddRange(omnibodies);
 
-        float rDelay = 1;
-        float rStep = 2;
+        float appearDelay = 1;
+        float appearGap = 2;
         omniSpeed = 1;
         anim.Play("feet");
         omniDuration = 13;
         // Bodies appear in random order. The gap between them shrinks by 0.25 each time down to
         // 0.5, giving appear delays of 1, 3, 4.75, 6.25, …
-        while (odabies.Count > 0)
+        while (pendingBodies.Count > 0)
         {
-            SamuraiOmniBody bod = odabies.RandomItem();
+            SamuraiOmniBody body = pendingBodies.RandomItem();
 
-            bod.DoReset();
-            bod.Appear(rDelay);
-            rDelay += rStep;
-            NumExtensions.Step(ref rStep, 0.25f, 0.5f);
+            body.DoReset();
+            body.Appear(appearDelay);
+            appearDelay += appearGap;
+            NumExtensions.Step(ref appearGap, 0.25f, 0.5f);
 
-            odabies.Remove(bod);
+            pendingBodies.Remove(body);
         }
         float angleStep = 360f / omnibodies.Count;
         for (int i = 0; i < omnibodies.Count; i++)
@@ -798,8 +798,7 @@ public class BossSamuraiEndless : BossBase {
 
         if (action == 0)
         {
-            float a = battlefactor * 3;
-            srcFly.volume = NumExtensions.Clamp(a, 0, 1);
+            srcFly.volume = NumExtensions.Clamp(battlefactor * 3, 0, 1);
 
             Vector2 posA = new Vector2(15, p.y + 5.5f);
             Vector2 posB = new Vector2(-4, p.y + 5.5f);
@@ -910,8 +909,7 @@ public class BossSamuraiEndless : BossBase {
         {
             NumExtensions.Step(ref battlefactor, 0.01f * tstep, 1);
 
-            float a = 1 - battlefactor * 2;
-            srcFly.volume = NumExtensions.Clamp(a, 0, 1);
+            srcFly.volume = NumExtensions.Clamp(1 - battlefactor * 2, 0, 1);
 
             if (reverse)
             {
@@ -1010,8 +1008,7 @@ public class BossSamuraiEndless : BossBase {
 
         if (action == 0)
         {
-            float a = battlefactor * 3;
-            srcFly.volume = NumExtensions.Clamp(a, 0, 1);
+            srcFly.volume = NumExtensions.Clamp(battlefactor * 3, 0, 1);
 
             
             // The step shrinks from 0.05 to 0.015 as the approach progresses, so the boss enters
@@ -1119,8 +1116,7 @@ public class BossSamuraiEndless : BossBase {
         {
             NumExtensions.Step(ref battlefactor, 0.01f * tstep, 1);
 
-            float a = 1 - battlefactor * 2;
-            srcFly.volume = NumExtensions.Clamp(a, 0, 1);
+            srcFly.volume = NumExtensions.Clamp(1 - battlefactor * 2, 0, 1);
 
             pos.x += (0.3f + 0.2f * battlefactor) * tstep;
             if (pos.x > 15)
@@ -1550,8 +1546,7 @@ public class BossSamuraiEndless : BossBase {
 
         if (action == 0)
         {
-            float a = battlefactor * 2;
-            srcFly.volume = NumExtensions.Clamp(a, 0, 1);
+            srcFly.volume = NumExtensions.Clamp(battlefactor * 2, 0, 1);
 
             Vector2 posA = new Vector2(p.x + 4, -15);
             Vector2 posB = new Vector2(p.x + 4, 2);
@@ -1637,8 +1632,7 @@ public class BossSamuraiEndless : BossBase {
         }
         if (action == 1)
         {
-            float step = 0.015f * tstep;
-            NumExtensions.Step(ref battlefactor, step, 1);
+            NumExtensions.Step(ref battlefactor, 0.015f * tstep, 1);
             float _x = p.x + 4 - (4 * Tween.EaseInOut(battlefactor));
             if (reverse)
             {
@@ -1658,8 +1652,7 @@ public class BossSamuraiEndless : BossBase {
 
             pos.y -= (0.3f + 0.1f * battlefactor) * tstep;
 
-            float a = 1 - battlefactor * 2;
-            srcFly.volume = NumExtensions.Clamp(a, 0, 1);
+            srcFly.volume = NumExtensions.Clamp(1 - battlefactor * 2, 0, 1);
 
             if (pos.y < -15)
             {
@@ -1821,7 +1814,7 @@ public class BossSamuraiEndless : BossBase {
 
     private void UpdateSaltoBounce()
     {
-        float startY = 7.5f;
+        float hopHeight = 7.5f;
         if (action == 0)
         {
             NumExtensions.Step(ref battlefactor, 0.025f * tstep, 1);
@@ -1868,7 +1861,7 @@ public class BossSamuraiEndless : BossBase {
         }
         if (action >= 3 && action <= 6)
         {
-            float f = rotateSpeed;
+            float prevRotateSpeed = rotateSpeed;
 
             if (!reverse)
             {
@@ -1876,7 +1869,7 @@ public class BossSamuraiEndless : BossBase {
                 NumExtensions.Step(ref rotateSpeed, 0.35f * tstep, -55);
                 // The spin's direction follows reverse. Shadows and the fast salto start on the
                 // frame speed crosses 15°/step.
-                if (f > -15 && rotateSpeed <= -15)
+                if (prevRotateSpeed > -15 && rotateSpeed <= -15)
                 {
                     anim.Play("saltoFast");
                     ShowShadows();
@@ -1886,7 +1879,7 @@ public class BossSamuraiEndless : BossBase {
             else
             {
                 NumExtensions.Step(ref rotateSpeed, 0.35f * tstep, 55);
-                if (f < 15 && rotateSpeed >= 15)
+                if (prevRotateSpeed < 15 && rotateSpeed >= 15)
                 {
                     anim.Play("saltoFast");
                     showshadows = true;
@@ -1922,12 +1915,12 @@ public class BossSamuraiEndless : BossBase {
 
             if (battlefactor < 0.5f)
             {
-                pos.y = posOrig.y + (startY * Tween.EaseOut(battlefactor * 2));
+                pos.y = posOrig.y + (hopHeight * Tween.EaseOut(battlefactor * 2));
             }
             else
             {
-                float _startY = posOrig.y + startY;
-                pos.y = _startY + (spotY - _startY) * Tween.EaseIn(battlefactor * 2 - 1);
+                float apexY = posOrig.y + hopHeight;
+                pos.y = apexY + (spotY - apexY) * Tween.EaseIn(battlefactor * 2 - 1);
             }
 
             posTarget = dodgespot.transform.position;
@@ -1958,9 +1951,9 @@ public class BossSamuraiEndless : BossBase {
                 posTarget = dodgespot.transform.position;
             }
 
-            float f = rotateSpeed;
+            float prevRotateSpeed = rotateSpeed;
             NumExtensions.Step(ref rotateSpeed, 0.1f * tstep, -35);
-            if (f > -15 && rotateSpeed <= -15)
+            if (prevRotateSpeed > -15 && rotateSpeed <= -15)
             {
                 anim.Play("saltoFast");
             }
@@ -1972,12 +1965,12 @@ public class BossSamuraiEndless : BossBase {
             battlefactor += 0.0125f * tstep;
             if (battlefactor < 0.5f)
             {
-                pos.y = posOrig.y + (startY * Tween.EaseOut(battlefactor * 2));
+                pos.y = posOrig.y + (hopHeight * Tween.EaseOut(battlefactor * 2));
             }
             else
             {
-                float _startY = posOrig.y + startY;
-                pos.y = _startY + (spotY - _startY) * Tween.EaseIn(battlefactor * 2 - 1);
+                float apexY = posOrig.y + hopHeight;
+                pos.y = apexY + (spotY - apexY) * Tween.EaseIn(battlefactor * 2 - 1);
             }
 
             posTarget = dodgespot.transform.position;
@@ -2189,17 +2182,17 @@ public class BossSamuraiEndless : BossBase {
            
 
             pos = posOrig + (posTarget - posOrig) * battlefactor;
-            float bA = 0.565f;
-            float bB = 0.615f;
-            float bC = 0.665f;
-            bool a = battlefactor >= bA && prev < bA;
-            bool b = battlefactor >= bB && prev < bB;
-            bool c = battlefactor >= bC && prev < bC;
-            if (a || b || c)
+            float dropA = 0.565f;
+            float dropB = 0.615f;
+            float dropC = 0.665f;
+            bool crossedA = battlefactor >= dropA && prev < dropA;
+            bool crossedB = battlefactor >= dropB && prev < dropB;
+            bool crossedC = battlefactor >= dropC && prev < dropC;
+            if (crossedA || crossedB || crossedC)
             {
-                Vector2 pos = posOrig + (posTarget - posOrig) * bA;
-                if (b) { pos = posOrig + (posTarget - posOrig) * bB; }
-                if (c) { pos = posOrig + (posTarget - posOrig) * bC; }
+                Vector2 pos = posOrig + (posTarget - posOrig) * dropA;
+                if (crossedB) { pos = posOrig + (posTarget - posOrig) * dropB; }
+                if (crossedC) { pos = posOrig + (posTarget - posOrig) * dropC; }
 
                 spawnDelay = 2;
                 SamuraiBomb bomb = Instantiate(
@@ -2649,15 +2642,15 @@ public class BossSamuraiEndless : BossBase {
 
                 battlefactor = 0;
 
-                // Despite its name, this holds an x coordinate, 0.75 to one side of the boss.
-                float angle = transform.position.x - 0.75f;
+                // The hole spawns 0.75 to one side of the boss.
+                float holeX = transform.position.x - 0.75f;
 
                 if (!reverse)
                 {
-                    angle = transform.position.x + 0.75f;
+                    holeX = transform.position.x + 0.75f;
                 }
 
-                Vector3 p = new Vector3(angle, transform.position.y + 0.9f);
+                Vector3 p = new Vector3(holeX, transform.position.y + 0.9f);
                 BlackHole blackHole = Instantiate(PreBlackHole, p, Quaternion.identity);
                 blackHole.manager = manager;
                 blackHole.Appear(2);
@@ -2967,9 +2960,7 @@ public class BossSamuraiEndless : BossBase {
     {
         if (hp > 0)
         {
-            float bonusDamage = 0;
-
-            base.Hurt(dmg + (int)bonusDamage);
+            base.Hurt(dmg);
             if (!dontDrop)
             {
                 hpTillNextDrop--;

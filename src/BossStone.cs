@@ -626,8 +626,7 @@ public class BossStone : Aimable
 
 			if(isMoving)
 			{
-                float tSpeed = 0.0025f;
-                phaseBLength.Step(tSpeed * step, 4f);
+                phaseBLength.Step(0.0025f * step, 4f);
                 // The orbit radius eases toward 4 while the angle falls by 0.1 degrees per step.
                 // pos is taken as an offset from the origin, not from phaseBCenterPoint.
                 phaseBAngle -= 0.1f * step * Mathf.Deg2Rad;
@@ -1122,8 +1121,8 @@ public class BossStone : Aimable
 
 		
         // The stone is placed 0.24 units to the side the player faces and slightly below.
-        float tStep = player.render.flipX ? 0.24f : -0.24f;
-        pos = player.transform.position + new Vector3(tStep, -0.06f);
+        float sideOffset = player.render.flipX ? 0.24f : -0.24f;
+        pos = player.transform.position + new Vector3(sideOffset, -0.06f);
 		transform.position = pos;
 
 		manager.FocusPoint.SetFocusTarget(transform.position, 0.1f);

@@ -29,20 +29,20 @@ public class ConnectingPrompt : MonoBehaviour
 			this.fadeFactor.Step(Time.unscaledDeltaTime / 1.25f, 1f);
 			if (this.fadeFactor < 0.1f)
 			{
-				float num = this.fadeFactor.FindMidFactor(0f, 0.1f);
-				this.txtText.color = new Color(this.color.r, this.color.g, this.color.b, num);
-				this.txtText.transform.localPosition = new Vector3(-0.5f + 0.4f * num.EaseOut(), 0f);
+				float fadeInFactor = this.fadeFactor.FindMidFactor(0f, 0.1f);
+				this.txtText.color = new Color(this.color.r, this.color.g, this.color.b, fadeInFactor);
+				this.txtText.transform.localPosition = new Vector3(-0.5f + 0.4f * fadeInFactor.EaseOut(), 0f);
 				return;
 			}
 			if (this.fadeFactor < 0.9f)
 			{
-				float num2 = this.fadeFactor.FindMidFactor(0.1f, 0.9f);
-				this.txtText.transform.localPosition = new Vector3(-0.1f + 0.2f * num2, 0f);
+				float driftFactor = this.fadeFactor.FindMidFactor(0.1f, 0.9f);
+				this.txtText.transform.localPosition = new Vector3(-0.1f + 0.2f * driftFactor, 0f);
 				return;
 			}
-			float num3 = this.fadeFactor.FindMidFactor(0.9f, 1f);
-			this.txtText.color = new Color(this.color.r, this.color.g, this.color.b, 1f - num3);
-			this.txtText.transform.localPosition = new Vector3(0.1f + 0.9f * num3, 0f);
+			float fadeOutFactor = this.fadeFactor.FindMidFactor(0.9f, 1f);
+			this.txtText.color = new Color(this.color.r, this.color.g, this.color.b, 1f - fadeOutFactor);
+			this.txtText.transform.localPosition = new Vector3(0.1f + 0.9f * fadeOutFactor, 0f);
 			return;
 		}
 		else

@@ -211,21 +211,21 @@ public class EnemyClusterBat : EnemyCluster
         // moves the cluster 3 units out instead.
         NumExtensions.Step(ref spawnFactor, 0.015f * manager.tStep, 1f);
         float decayDist = 1.5f - 1.5f * Tween.EaseOut(spawnFactor);
-        Vector2 ecks = Geom.ToVectorDeg(radius + decayDist, direction);
-        Vector2 ecksMark = pos + ecks;
+        Vector2 centerOffset = Geom.ToVectorDeg(radius + decayDist, direction);
+        Vector2 ringCenter = pos + centerOffset;
 
-        float prevPos = transform.position.x;
-        transform.position = ecksMark;
+        float prevX = transform.position.x;
+        transform.position = ringCenter;
 
         // Detect when the ring center crosses x = 0 this frame, so the bats are flipped only on
         // the crossing and not every frame.
         float flip = 0f;
 
-        if (transform.position.x <= 0f && prevPos > 0f)
+        if (transform.position.x <= 0f && prevX > 0f)
         {
             flip = 1f;
         }
-        if (transform.position.x >= 0f && prevPos < 0f)
+        if (transform.position.x >= 0f && prevX < 0f)
         {
             flip = -1f;
         }
@@ -249,21 +249,21 @@ public class EnemyClusterBat : EnemyCluster
                 {
                     // This assumes that in the three-bat case every entry is a CrystalBat.
                     CrystalBat bat = enemyList[i] as CrystalBat;
-                    enemyList[i].SetPos(ecksMark + Geom.ToVectorDeg(
+                    enemyList[i].SetPos(ringCenter + Geom.ToVectorDeg(
                         0.55f + 0.5f * Tween.EaseInOut(bat.kickbackFactor * 2f), flockDir + 120f * (float)i));
                 }
                 else
                 {
                     if (i == 0)
                     {
-                        enemyList[i].SetPos(ecksMark);
+                        enemyList[i].SetPos(ringCenter);
                     }
                     else
                     {
                         // Only the non-leader bats share the circle. For example, with 5 bats the
                         // spacing is 90 degrees.
                         float delta = 360f / (float)(numBats - 1);
-                        enemyList[i].SetPos(ecksMark + Geom.ToVectorDeg(0.65f, flockDir + 45f + delta * (float)(i - 1)));
+                        enemyList[i].SetPos(ringCenter + Geom.ToVectorDeg(0.65f, flockDir + 45f + delta * (float)(i - 1)));
                     }
                 }
 

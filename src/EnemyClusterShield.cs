@@ -60,9 +60,9 @@ public class EnemyClusterShield : EnemyCluster
     void Update()
     {
         float runSpeed = manager.tg;
-        float deltatime = manager.tStep;
+        float tStep = manager.tStep;
 
-        if (deltatime <= 0)
+        if (tStep <= 0)
         {
             return;
         }
@@ -144,14 +144,14 @@ public class EnemyClusterShield : EnemyCluster
                         // attackLength grows each frame and is subtracted from the radius. A
                         // charging member therefore moves inward past the centre, starting fast at
                         // speed factor 8 and easing down to 1.
-                        float deg = enemyInfos[i].attackLength;
+                        float attackLength = enemyInfos[i].attackLength;
                         float rot = enemyInfos[i].attackRotation;
 
                         //This is the attacking version.
-                        enemyInfos[i].attackLength += rotateFactor * 0.01f * enemyInfos[i].attackSpeedFactor * deltatime;
-                        NumExtensions.Step(ref enemyInfos[i].attackSpeedFactor, 0.15f * deltatime, 1);
+                        enemyInfos[i].attackLength += rotateFactor * 0.01f * enemyInfos[i].attackSpeedFactor * tStep;
+                        NumExtensions.Step(ref enemyInfos[i].attackSpeedFactor, 0.15f * tStep, 1);
 
-                        Vector2 enemyPos = pos + Geom.ToVectorDeg(circleRadius - deg, rot);
+                        Vector2 enemyPos = pos + Geom.ToVectorDeg(circleRadius - attackLength, rot);
                         enemyList[i].SetPos(enemyPos);
                     }
                 }
@@ -163,7 +163,7 @@ public class EnemyClusterShield : EnemyCluster
 
         if (rotateFactor < 1f)
         {
-            NumExtensions.Step(ref rotateFactor, rotateStep * deltatime, 1f);
+            NumExtensions.Step(ref rotateFactor, rotateStep * tStep, 1f);
             float newRot = rotatePrev + (increment / 2 * Tween.EaseOut(rotateFactor));
             if (reverse)
             {
@@ -172,7 +172,7 @@ public class EnemyClusterShield : EnemyCluster
             circleRotation = newRot;
         }
 
-        circleRadius = NumExtensions.EaseTowards(circleRadius, 0.025f * deltatime, circleRadiusTarget);
+        circleRadius = NumExtensions.EaseTowards(circleRadius, 0.025f * tStep, circleRadiusTarget);
     }
 
     public override void FinalizeCluster()

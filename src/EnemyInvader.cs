@@ -72,12 +72,12 @@ public class EnemyInvader : EnemyBase
             // bullets count as a power kill.
             if (this.canHurtDelay <= 0f && !immune)
             {
-                EnemyNinja component = collision.GetComponent<EnemyNinja>();
-                if (component != null && component.attackSpeed > 0f)
+                EnemyNinja ninja = collision.GetComponent<EnemyNinja>();
+                if (ninja != null && ninja.attackSpeed > 0f)
                 {
                     NoPower = true;
                     NoPoints = true;
-                    component.Splode();
+                    ninja.Splode();
                     PlayDeathSFX = false;
                     level.sfx.PlayEnemyDefeatSingle(sfxPowerDeath.RandomItem<AudioClip>(), 1f, 1f, 0f);
                     Defeat();
@@ -154,13 +154,13 @@ public class EnemyInvader : EnemyBase
 
     public void SetTargetPos(Vector2 p)
     {
-        Vector3 a = this.targetPos;
+        Vector3 previousTarget = this.targetPos;
         this.targetPos = p;
         MoveFX();
         // Face toward the target when it lies to the right.
         render.flipX = (this.targetPos.x > this.pos.x);
         // Dominant axis of the move picks the clip, though both clips are currently the same.
-        if (Geom.Distance(a.x, this.targetPos.x) > Geom.Distance(a.y, this.targetPos.y))
+        if (Geom.Distance(previousTarget.x, this.targetPos.x) > Geom.Distance(previousTarget.y, this.targetPos.y))
         {
             MoveForward();
             return;
@@ -193,8 +193,7 @@ public class EnemyInvader : EnemyBase
                     {
                         hitAngle = hitBoltSuper.GetAngle();
                     }
-                    float d = hitAngle;
-                    debris.SetVelocity(Geom.ToVectorDeg(0.12f + NumExtensions.Random(0.06f), d + NumExtensions.Slingr(25f)));
+                    debris.SetVelocity(Geom.ToVectorDeg(0.12f + NumExtensions.Random(0.06f), hitAngle + NumExtensions.Slingr(25f)));
                     debris.SetSmokeIntervalTime(0.01f);
                     debris.SetSmokeDelay(0.05f);
                     debris.SetGravity(0f);
@@ -215,9 +214,9 @@ public class EnemyInvader : EnemyBase
     {
         // Two eased offsets with different rates give a looping bob of up to ±0.03 horizontally
         // and ±0.05 vertically.
-        float a = 0.03f - 0.06f * Tween.EaseInOut(this.bobFactor);
-        float b = 0.05f - 0.1f * Tween.EaseInOut(this.bobFactor * 2f + 0.5f);
-        base.transform.position = pos + shakeOffset + new Vector2(a, b);
+        float bobX = 0.03f - 0.06f * Tween.EaseInOut(this.bobFactor);
+        float bobY = 0.05f - 0.1f * Tween.EaseInOut(this.bobFactor * 2f + 0.5f);
+        base.transform.position = pos + shakeOffset + new Vector2(bobX, bobY);
     }
 
     public void SetBobFactor(float b)

@@ -93,12 +93,12 @@ public class EnemyMedusa : EnemyBase
 		}
 		if (medusaType == MedusaType.CircleChopper)
 		{
-			var c = new Vector2(0, 0.5f);
+			var circleCenter = new Vector2(0, 0.5f);
 
 			// Angle and radius are taken from the centre (0, 0.5) to the spawn target, so circling
 			// starts from that target point.
-			circleDir = Geom.DegAngle(c, posTarget);
-			circleRadius = Geom.Distance(c, posTarget);
+			circleDir = Geom.DegAngle(circleCenter, posTarget);
+			circleRadius = Geom.Distance(circleCenter, posTarget);
 			lobShot = false;
 			updatestate = UpdateCircleChopper;
 		}
@@ -248,7 +248,7 @@ public class EnemyMedusa : EnemyBase
 		if (shootDelay > 1 && dodgeFactor >= 1)
 		{
 			float angle = moveSpeed * 100;
-			transform.localEulerAngles = new Vector3(0, 0, (float)angle);
+			transform.localEulerAngles = new Vector3(0, 0, angle);
 		}
 	}
 
@@ -316,7 +316,7 @@ public class EnemyMedusa : EnemyBase
 				kickbackOffset *= -1;
 		}
 
-		Vector2 dodgeEof = Vector2.zero;
+		Vector2 dodgeOffset = Vector2.zero;
 		if (dodgeFactor < 1)
 		{
 			// The first half of the dodge eases out to the full offset at step 0.025; the second
@@ -326,31 +326,31 @@ public class EnemyMedusa : EnemyBase
 			{
 				dodgeFactor.Step(0.025f * tstep, 1);
 				float dodgeMidFactor = dodgeFactor.FindMidFactor(0, 0.5f);
-				dodgeEof.x = dodgePos.x * Tween.EaseOut(dodgeMidFactor);
-				dodgeEof.y = dodgePos.y * Tween.EaseOut(dodgeMidFactor);
-				var af = -25 * Tween.EaseInOut(dodgeMidFactor * 2);
-				transform.localEulerAngles = new Vector3(0, 0, af);
+				dodgeOffset.x = dodgePos.x * Tween.EaseOut(dodgeMidFactor);
+				dodgeOffset.y = dodgePos.y * Tween.EaseOut(dodgeMidFactor);
+				var tilt = -25 * Tween.EaseInOut(dodgeMidFactor * 2);
+				transform.localEulerAngles = new Vector3(0, 0, tilt);
 			}
 			else
 			{
 				dodgeFactor.Step(0.01f * tstep, 1);
 				float dodgeMidFactor = dodgeFactor.FindMidFactor(0.5f, 1);
-				dodgeEof.x = dodgePos.x - dodgePos.x * Tween.EaseInOut(dodgeMidFactor);
-				dodgeEof.y = dodgePos.y - dodgePos.y * Tween.EaseInOut(dodgeMidFactor);
-				var af = 10 * Tween.EaseInOut(dodgeMidFactor * 2);
-				transform.localEulerAngles = new Vector3(0, 0, af);
+				dodgeOffset.x = dodgePos.x - dodgePos.x * Tween.EaseInOut(dodgeMidFactor);
+				dodgeOffset.y = dodgePos.y - dodgePos.y * Tween.EaseInOut(dodgeMidFactor);
+				var tilt = 10 * Tween.EaseInOut(dodgeMidFactor * 2);
+				transform.localEulerAngles = new Vector3(0, 0, tilt);
 			}
 		}
 		else if (shootDelay < 1)
 		{
 
 			var ang = 10 - 20 * Tween.EaseInOut(bobFactor + 0.5f);
-			transform.localEulerAngles = new Vector3(0, 0, (float)ang);
+			transform.localEulerAngles = new Vector3(0, 0, ang);
 		}
 
 		// Gameplay position lives in pos; shake, bob, recoil and dodge are only visual offsets
 		// added here, so they never build up in pos.
-		transform.position = pos + shakeOffset + bob + new Vector2(kickbackOffset * bobLength, 0) + dodgeEof;
+		transform.position = pos + shakeOffset + bob + new Vector2(kickbackOffset * bobLength, 0) + dodgeOffset;
 	}
 
 	void OnTriggerEnter2D(Collider2D collision)
@@ -473,17 +473,17 @@ public class EnemyMedusa : EnemyBase
 						speed = 0.1f;
 					if (pos.x < 0 && level.P1.transform.position.x > 0)
 						speed = 0.1f;
-					var anga = render.flipX ? -speed : speed;
+					var speedX = render.flipX ? -speed : speed;
 					var counterGrav = 0.0025f;
-					var angb = 0.14f;
-					bullet.LaunchChopper(transform.position.XY() + new Vector2(offsetx, -0.06f), new Vector2(anga, angb), -counterGrav);
+					var speedY = 0.14f;
+					bullet.LaunchChopper(transform.position.XY() + new Vector2(offsetx, -0.06f), new Vector2(speedX, speedY), -counterGrav);
 					bullet.SetLayer("FrontLayer", 10);
 				}
 				else
 				{
 					var speed = 0.08f;
-					var anga = render.flipX ? -speed : speed;
-					bullet.LaunchChopper(transform.position.XY() + new Vector2(offsetx, -0.06f), new Vector2(anga, 0), 0);
+					var speedX = render.flipX ? -speed : speed;
+					bullet.LaunchChopper(transform.position.XY() + new Vector2(offsetx, -0.06f), new Vector2(speedX, 0), 0);
 					bullet.SetLayer("FrontLayer", 10);
 				}
 

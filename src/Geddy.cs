@@ -166,8 +166,8 @@ public class Geddy : PlayerRalradex
             // ToVectorDeg expects.
             float startAngle = this.arm.transform.localEulerAngles.z + 90f;
             // Shot speed scales from 0.65 when uncharged to 1.0 at full charge.
-            float range = 0.65f + 0.35f * this.chargeFactor;
-            bulletGeddy.Launch(Geom.ToVectorDeg(range, startAngle), this.chargeFactor);
+            float shotSpeed = 0.65f + 0.35f * this.chargeFactor;
+            bulletGeddy.Launch(Geom.ToVectorDeg(shotSpeed, startAngle), this.chargeFactor);
             this.shootFrame = true;
             if (this.isReady)
             {
@@ -264,10 +264,9 @@ public class Geddy : PlayerRalradex
                 Vector2 startPos = this.jumpPos;
                 Vector2 targetPos = this.DodgeSpotCurrent.transform.position;
                 Vector2 jumpPoint = startPos + (targetPos - startPos) * this.dodgeFactor;
-                float height = this.jumpHeight;
                 // EaseOut of twice the factor gives the height arc; for example at factor 0.25 the
                 // input is 0.5.
-                jumpPoint.y += height * Tween.EaseOut(this.dodgeFactor * 2f);
+                jumpPoint.y += this.jumpHeight * Tween.EaseOut(this.dodgeFactor * 2f);
                 if (this.isGrabbed)
                 {
                     this.pos = jumpPoint + this.otus.GetBob();
@@ -394,8 +393,7 @@ public class Geddy : PlayerRalradex
             float maxHeight = this.DodgeSpotCurrent.transform.position.y + 4f;
             if (this.jumpPos.y + this.jumpHeight > maxHeight)
             {
-                float clampedHeight = maxHeight - this.jumpPos.y;
-                this.jumpHeight = clampedHeight;
+                this.jumpHeight = maxHeight - this.jumpPos.y;
             }
             this.dashDelay = 0.075f;
             this.numjumps++;

@@ -28,7 +28,7 @@ public class KnobSlider : MonoBehaviour
     {
         Vector2 pos = GameInfo.gamemaster.input.mousePosWorld;
         // The mouse counts as hovering within 0.75 world units of the knob centre.
-        bool grabbing = Geom.Distance(transform.position, pos) < 0.75f;
+        bool hovering = Geom.Distance(transform.position, pos) < 0.75f;
         bool mouseIsPressed = false;
         bool mousePressedThisFrame = false;
         if (Mouse.current != null)
@@ -36,7 +36,7 @@ public class KnobSlider : MonoBehaviour
             mouseIsPressed = Mouse.current.leftButton.isPressed;
             mousePressedThisFrame = Mouse.current.leftButton.wasPressedThisFrame;
         }
-        if (grabbing || isGrabbed)
+        if (hovering || isGrabbed)
         {
             scale.Ease(0.2f, 1.25f);
             if (!isGrabbed)

@@ -119,14 +119,13 @@ public class LaserSharkManager : BossBase
             float prevFactor = actionFactor;
             // At 0.003 per step, the intro pan takes about 333 steps.
             actionFactor.Step(0.003f * manager.tStep, 1f);
-            float f = camOrigY + (12f - camOrigY) * actionFactor.EaseInOut();
-            manager.FocusPoint.SetFocusTarget(new Vector2(0f, f), 0.1f);
+            float focusY = camOrigY + (12f - camOrigY) * actionFactor.EaseInOut();
+            manager.FocusPoint.SetFocusTarget(new Vector2(0f, focusY), 0.1f);
             if (actionFactor > 0.05f)
             {
                 float factor = actionFactor.FindMidFactor(0.05f, 1f);
                 float y = -15f + 45f * factor.EaseOut();
-                Vector2 pos = new Vector2(0, y);
-                ship.SetPos(pos);
+                ship.SetPos(new Vector2(0, y));
             }
             if (actionFactor > 0.1f)
             {

@@ -496,11 +496,11 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 
             if (level.squadIndex == 1)
             {
-                float i = level.flipSide ? 0.1f : -0.1f;
-                // Three circles start 120 degrees apart; the sign of i follows flipSide.
-                level.SpawnSwooperCircle(7, Vector2.zero, 12, 0, i, true, 60, true, level.currentClusterID, .75f,-1);
-                level.SpawnSwooperCircle(7, Vector2.zero, 12, 120, i, true, 120, true, level.currentClusterID, .75f,-1);
-                level.SpawnSwooperCircle(7, Vector2.zero, 12, 240, i, true, 180, true, level.currentClusterID, .75f,-1);
+                float rotateSpeed = level.flipSide ? 0.1f : -0.1f;
+                // Three circles start 120 degrees apart; the sign of rotateSpeed follows flipSide.
+                level.SpawnSwooperCircle(7, Vector2.zero, 12, 0, rotateSpeed, true, 60, true, level.currentClusterID, .75f,-1);
+                level.SpawnSwooperCircle(7, Vector2.zero, 12, 120, rotateSpeed, true, 120, true, level.currentClusterID, .75f,-1);
+                level.SpawnSwooperCircle(7, Vector2.zero, 12, 240, rotateSpeed, true, 180, true, level.currentClusterID, .75f,-1);
             }
 
             if (level.squadIndex == 2)

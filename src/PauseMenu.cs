@@ -141,9 +141,7 @@ public class PauseMenu : MonoBehaviour
 					LeaderboardEntry leaderboardEntry = gamemaster.steamScript.entriesSpecial[j];
 					if (leaderboardEntry.name != null && leaderboardEntry.name.Length != 0)
 					{
-						string playerName = leaderboardEntry.name;
-						string text = leaderboardEntry.score;
-						entries[j].SetScore(playerName, text);
+						entries[j].SetScore(leaderboardEntry.name, leaderboardEntry.score);
 					}
 				}
 			}
@@ -151,12 +149,10 @@ public class PauseMenu : MonoBehaviour
 			{
 				for (int k = 0; k < 10; k++)
 				{
-					LeaderboardEntry leaderboardEntry2 = gamemaster.steamScript.entriesTop[k];
-					if (leaderboardEntry2.name != null && leaderboardEntry2.name.Length != 0)
+					LeaderboardEntry leaderboardEntry = gamemaster.steamScript.entriesTop[k];
+					if (leaderboardEntry.name != null && leaderboardEntry.name.Length != 0)
 					{
-						string playerName2 = leaderboardEntry2.name;
-						string text2 = leaderboardEntry2.score;
-						entries[k].SetScore(playerName2, text2);
+						entries[k].SetScore(leaderboardEntry.name, leaderboardEntry.score);
 					}
 				}
 			}
@@ -172,15 +168,15 @@ public class PauseMenu : MonoBehaviour
 		}
 		// Scale tracks the camera zoom against a base ortho size of 5.4 so the menu keeps its
 		// screen size.
-		float num = Camera.main.orthographicSize / 5.4f;
-		base.transform.localScale = new Vector3(num, num, 1f);
-		Mouse current = Mouse.current;
-		bool flag = false;
-		if (current != null)
+		float menuScale = Camera.main.orthographicSize / 5.4f;
+		base.transform.localScale = new Vector3(menuScale, menuScale, 1f);
+		Mouse mouse = Mouse.current;
+		bool clicked = false;
+		if (mouse != null)
 		{
-			flag = current.leftButton.wasPressedThisFrame;
+			clicked = mouse.leftButton.wasPressedThisFrame;
 		}
-		if (usingMouse && flag && btnCurrent != null && !btnCurrent.isFrozen)
+		if (usingMouse && clicked && btnCurrent != null && !btnCurrent.isFrozen)
 		{
 			ActivateButton();
 		}
@@ -191,8 +187,8 @@ public class PauseMenu : MonoBehaviour
 			// Uses unscaled time since the game is paused while this menu is open.
 			leaderboardShowFactor.Step(0.075f * UnityEngine.Time.unscaledDeltaTime * 60f, 1f);
 			leaderboard.transform.localPosition = new Vector3(5.4f - 8f * Tween.EaseOut(leaderboardShowFactor), 0f);
-			float num2 = 1.5f - 0.5f * Tween.EaseOut(leaderboardShowFactor);
-			leaderboard.transform.localScale = new Vector3(num2, num2, 1f);
+			float leaderboardScale = 1.5f - 0.5f * Tween.EaseOut(leaderboardShowFactor);
+			leaderboard.transform.localScale = new Vector3(leaderboardScale, leaderboardScale, 1f);
 		}
 		// Swallows input for 0.1 s after opening so the press that paused does not also act here.
 		inputDelay -= UnityEngine.Time.fixedUnscaledDeltaTime;
@@ -277,17 +273,17 @@ public class PauseMenu : MonoBehaviour
 		SelectButton(buttons[0]);
 		isPlaylist = false;
 		PauseMenuButton[] array = buttons;
-		foreach (PauseMenuButton obj in array)
+		foreach (PauseMenuButton button in array)
 		{
-			obj.ActivateButton();
+			button.ActivateButton();
 		}
 		// Translation is reapplied on each open so a language change shows without rebuilding.
 		txtPaused.SetText(GameInfo.translation.GetText("pause", "pauseHeader"));
 		txtPaused.font = GameInfo.translation.GetFontPirata();
 		array = buttons;
-		foreach (PauseMenuButton obj2 in array)
+		foreach (PauseMenuButton button in array)
 		{
-			obj2.InitTranslation();
+			button.InitTranslation();
 		}
 		// Playlist is frozen during boss fights; EnterPlaylist checks the same flag.
 		if (manager.IsBossFight)
@@ -302,18 +298,18 @@ public class PauseMenu : MonoBehaviour
 			}
 		}
 		CDPause[] array2 = cds;
-		foreach (CDPause cDPause in array2)
+		foreach (CDPause cd in array2)
 		{
-			cDPause.Init();
+			cd.Init();
 		}
 	}
 
 	public void CloseMenu()
 	{
 		PauseMenuButton[] array = buttons;
-		foreach (PauseMenuButton obj in array)
+		foreach (PauseMenuButton button in array)
 		{
-			obj.Deselect();
+			button.Deselect();
 		}
 		btnCurrent = null;
 		renderHighlight.transform.position = new Vector3(0f, -100f, 0f);

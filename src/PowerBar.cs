@@ -285,14 +285,14 @@ public class Powerbar : MonoBehaviour
 
         bounce.Update();
 
-        float fox = 1;
+        float fxScale = 1;
         // The shoot animation takes priority over the charged animation. With shootFXFactor = 0
         // the meter is at 2x scale and the number sprite at 3x, and both ease back to 1 as the
         // factor reaches 1.
         if (shootFXFactor < 1) //POWERBAR SHOOT ANIM
         {
             shootFXFactor.Step(0.15f * manager.deltastepUnscaled, 1);
-			fox = 2 - (1 * shootFXFactor);
+			fxScale = 2 - (1 * shootFXFactor);
             float numScale = 3 - (2 * Tween.EaseOut(shootFXFactor));
 			renderNum.transform.localScale = new Vector3(numScale, numScale, 1);
 
@@ -314,7 +314,7 @@ public class Powerbar : MonoBehaviour
 		else if (fxFactor < 1) //POWERBAR CHARGED ANIM
         {
             fxFactor.Step(0.075f * manager.deltastepUnscaled, 1);
-			fox = 1.15f - (0.15f * fxFactor);
+			fxScale = 1.15f - (0.15f * fxFactor);
             // The number sprite pops from 8x down to 1x. At fxFactor = 0.5 the size is 8 - 7 ×
             // EaseOut(0.5).
             float numScale = 8 - (7 * Tween.EaseOut(fxFactor) );
@@ -357,8 +357,8 @@ public class Powerbar : MonoBehaviour
             }
 		}
 
-        // fox is 1 whenever no animation is running, so the resting scale is scale × bounce.
-        float overallScale = scale * fox;
+        // fxScale is 1 whenever no animation is running, so the resting scale is scale × bounce.
+        float overallScale = scale * fxScale;
 		transform.localScale = new Vector3(overallScale*bounce.scale.x, overallScale*bounce.scale.y,1);
     }
 

@@ -137,10 +137,9 @@ public class ScoreTable : MonoBehaviour
         // Each unit of the multiplier is worth 1000 points. A multiplier of 5 gives 5000.
         int sessionHitPoints = 1000 * hitMultiply;
 
-        string text = translation.GetText("deadscreen", "hitsBonus");
         // Carriage returns are stripped so the translated title stays on one line when the
         // multiplier is appended.
-        string pureText = text.Replace("\r", string.Empty);
+        string pureText = translation.GetText("deadscreen", "hitsBonus").Replace("\r", string.Empty);
 
 
         if (GameInfo.gameplaymode == GamePlayMode.Survival)
@@ -216,7 +215,7 @@ public class ScoreTable : MonoBehaviour
 
 
         //check if has cheated
-        bool hasCheated = true;
+        bool checksPassed = true;
         float[] checkList = GameInfo.gamemaster.pointChecks;
         for (int q = 0; q < checkList.Length; q++)
         {
@@ -224,11 +223,11 @@ public class ScoreTable : MonoBehaviour
             
             if (Mathf.Abs(points - pt) > 10000)
             {
-                hasCheated = false;
+                checksPassed = false;
             }
         }
 
-        if (hasCheated)
+        if (checksPassed)
         {
             demoMenu.SetLoadingScore();
             gamemaster.steamScript.UploadScore(finalScore, (int)GameInfo.charmode, gamemaster.stageTime, hitMultiply);

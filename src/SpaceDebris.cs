@@ -26,15 +26,15 @@ public class SpaceDebris : ParaMove {
 		// Sways the rotation within plus or minus 3 degrees around the starting angle.
 		float rotZ = 3f - 6f * Tween.EaseInOut(rotateFactor);
 		transform.localEulerAngles = new Vector3(0f, 0f, rot + rotZ);
-		float num = cam.transform.position.x - origCamX;
-		float num2 = cam.transform.position.y - origCamY;
+		float camTravelX = cam.transform.position.x - origCamX;
+		float camTravelY = cam.transform.position.y - origCamY;
 		// Parallax: with scrollX 0 the debris follows the camera fully; with scrollX 1 it stays
 		// fixed in the world.
-		float num3 = origX + num - num * scrollX;
-		float num4 = origY + num2 - num2 * scrollY;
+		float x = origX + camTravelX - camTravelX * scrollX;
+		float y = origY + camTravelY - camTravelY * scrollY;
 		bobFactor += 0.0035f * timefactor;
 		// Vertical bob of plus or minus 0.16, scaled by scrollY so distant layers bob less.
 		float yBob = 0.16f - 0.32f * Tween.EaseInOut(bobFactor);
-		transform.position = new Vector3(num3+offsetX, num4 + offsetY + yBob*scrollY, 0f);
+		transform.position = new Vector3(x+offsetX, y + offsetY + yBob*scrollY, 0f);
 	}
 }
