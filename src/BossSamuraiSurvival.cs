@@ -1440,9 +1440,9 @@ public class BossSamuraiSurvival : BossBaseSurvival
             cutlineB.Start = new Vector3(20f, 0f, 0f);
             cutlineB.End = new Vector3(20f, 0f, 0f);
             cutlineB.Thickness = 0.6f;
-            float z = 15f + NumExtensions.Random(15f);
+            float angleOffset = 15f + NumExtensions.Random(15f);
             // Line B sits roughly opposite A, turned away by 15 to 30 degrees to either side.
-            cutlineAngle = cutlineAngle + 180f + (NumExtensions.Chance(100f) ? z : -z);
+            cutlineAngle = cutlineAngle + 180f + (NumExtensions.Chance(100f) ? angleOffset : -angleOffset);
             cutlineB.transform.position = Geom.ToVectorDeg(5.5f + NumExtensions.Random(0.5f), cutlineAngle);
             cutlineB.transform.eulerAngles = new Vector3(0f, 0f, cutlineAngle + 90f + NumExtensions.Slingr(15f));
         }
@@ -1884,14 +1884,14 @@ public class BossSamuraiSurvival : BossBaseSurvival
             }
             if(battlefactor > 0.5f && battlefactor < 1.5f)
             {
-                float l = NumExtensions.FindMidFactor(battlefactor, 0.5f, 1.5f);
+                float settleFactor = NumExtensions.FindMidFactor(battlefactor, 0.5f, 1.5f);
                 if (!arcBelow)
                 {
-                    pos.y = spotY + 5f - 5f * Tween.EaseInOut(l);
+                    pos.y = spotY + 5f - 5f * Tween.EaseInOut(settleFactor);
                 }
                 else
                 {
-                    pos.y = spotY - 5f + 5f * Tween.EaseInOut(l);
+                    pos.y = spotY - 5f + 5f * Tween.EaseInOut(settleFactor);
                 }
             }
             // The slash animation and sound trigger once, on the frame the factor crosses 1.4.
@@ -3264,18 +3264,18 @@ public class BossSamuraiSurvival : BossBaseSurvival
     }
     private void AddTimedAction(float time, System.Action action)
     {
-        SamuraiTimedAction t;
-        t.time = time;
-        t.action = action;
-        actionList.Add(t);
+        SamuraiTimedAction timedAction;
+        timedAction.time = time;
+        timedAction.action = action;
+        actionList.Add(timedAction);
     }
 
     private void AddTimedBomb(float time, System.Action action)
     {
-        SamuraiTimedAction t;
-        t.time = time;
-        t.action = action;
-        timeBombList.Add(t);
+        SamuraiTimedAction timedAction;
+        timedAction.time = time;
+        timedAction.action = action;
+        timeBombList.Add(timedAction);
     }
 
     private void SwitchReverse()

@@ -261,20 +261,20 @@ public class BossVario : MonoBehaviour
                     PlayAnim("VarioGlitchIn");
                     transform.position = pos;
                     Appear();
-                    GameObject targetVario = dodgespots.RandomItem<GameObject>();
+                    GameObject targetSpot = dodgespots.RandomItem<GameObject>();
                     // A dodge spot the player currently holds wins over the random pick, so the
                     // stomp lands on the player.
                     if (manager.P1.DodgeSpotCurrent != null)
                     {
-                        targetVario = manager.P1.DodgeSpotCurrent;
+                        targetSpot = manager.P1.DodgeSpotCurrent;
                     }
-                    pos.x = targetVario.transform.position.x;
+                    pos.x = targetSpot.transform.position.x;
                     // Starts 2 above the spot and ends 2 below it: a 4-unit drop through the spot.
-                    pos.y = targetVario.transform.position.y + 2f;
+                    pos.y = targetSpot.transform.position.y + 2f;
                     showGlow = true;
                     posStart = pos;
                     posTarget.x = pos.x;
-                    posTarget.y = targetVario.transform.position.y - 2f;
+                    posTarget.y = targetSpot.transform.position.y - 2f;
                 }
                 if (actionTimer <= 0f)
                 {
@@ -566,7 +566,7 @@ public class BossVario : MonoBehaviour
         // Ten glitch sparks within 0.32 on each axis mark the vanish point.
         for (int i = 0; i < 10; i++)
         {
-            manager.FXGlitchHit((Vector2)(transform.position + new Vector3(NumExtensions.Slingr(0.32f), NumExtensions.Slingr(0.32f))));
+            manager.FXGlitchHit(transform.position + new Vector3(NumExtensions.Slingr(0.32f), NumExtensions.Slingr(0.32f)));
         }
     }
 

@@ -48,41 +48,41 @@ public class CDPopup : MonoBehaviour
 	{
 		if (GameInfo.isClassic && GameInfo.gameplaymode != GamePlayMode.Survival)
 		{
-			int num = 0;
+			int collectedClassic = 0;
 			for (int i = 0; i < GameInfo.CDUnlockListClassic.Length; i++)
 			{
 				for (int j = 0; j < 4; j++)
 				{
 					if (GameInfo.CDPieceListClassic[i, j])
 					{
-						num++;
+						collectedClassic++;
 					}
 				}
 			}
-			int num2;
+			int inProgressClassic;
 			int k;
 			// Flags are only ever set here, never cleared, so stale true values from an earlier
 			// disc stay until CDUnlock resets them.
-			for (num2 = num - GameInfo.cdsUnlockedClassic * 4, k = 0; k < num2; k++)
+			for (inProgressClassic = collectedClassic - GameInfo.cdsUnlockedClassic * 4, k = 0; k < inProgressClassic; k++)
 			{
 				this.unlocked[k] = true;
 				this.pieces[k].transform.localPosition = Vector3.zero;
 			}
 			return;
 		}
-		int num3 = 0;
+		int collected = 0;
 		for (int l = 0; l < GameInfo.CDUnlockList.Length; l++)
 		{
 			for (int m = 0; m < 4; m++)
 			{
 				if (GameInfo.CDPieceList[l, m])
 				{
-					num3++;
+					collected++;
 				}
 			}
 		}
-		int num4 = num3 - GameInfo.cdsUnlocked * 4;
-		for (int n = 0; n < num4; n++)
+		int inProgress = collected - GameInfo.cdsUnlocked * 4;
+		for (int n = 0; n < inProgress; n++)
 		{
 			this.unlocked[n] = true;
 			this.pieces[n].transform.localPosition = Vector3.zero;
@@ -100,14 +100,14 @@ public class CDPopup : MonoBehaviour
 		this.manager.OpenCDMenu(cdindex);
 		// Moves the popup onto the pause layer so it draws above the power menu. Continue() puts
 		// it back on HUDLayer.
-		int num = SortingLayer.NameToID("PauseLayer");
-		this.pieces[0].sortingLayerID = num;
-		this.pieces[1].sortingLayerID = num;
-		this.pieces[2].sortingLayerID = num;
-		this.pieces[3].sortingLayerID = num;
-		this.tObtained.sortingLayerID = num;
-		this.cdFullRender.sortingLayerID = num;
-		this.renderShine.sortingLayerID = num;
+		int pauseLayer = SortingLayer.NameToID("PauseLayer");
+		this.pieces[0].sortingLayerID = pauseLayer;
+		this.pieces[1].sortingLayerID = pauseLayer;
+		this.pieces[2].sortingLayerID = pauseLayer;
+		this.pieces[3].sortingLayerID = pauseLayer;
+		this.tObtained.sortingLayerID = pauseLayer;
+		this.cdFullRender.sortingLayerID = pauseLayer;
+		this.renderShine.sortingLayerID = pauseLayer;
 	}
 
 	private void LateUpdate()
@@ -128,9 +128,9 @@ public class CDPopup : MonoBehaviour
 		// frame it crosses 1, and isFull clears when it reaches 0, which starts the fly-out.
 		if (this.continueDelay > 0f)
 		{
-			float num = this.continueDelay;
+			float previousDelay = this.continueDelay;
 			this.continueDelay.Countdown(1f);
-			if (num > 1f && this.continueDelay <= 1f)
+			if (previousDelay > 1f && this.continueDelay <= 1f)
 			{
 				this.ReturnToGameplay();
 			}
@@ -148,41 +148,41 @@ public class CDPopup : MonoBehaviour
 			if (this.cdFactor < 1f)
 			{
 				this.cdFactor.Step(0.015f * this.manager.deltastepUnscaled, 1f);
-				float d = 1080f * Tween.EaseIn(this.cdFactor);
-				this.cdFull.transform.localEulerAngles = new Vector3(0f, d, 0f);
-				Vector2 a = Camera.main.transform.position.XY();
-				float num2 = 4.7f;
+				float spinAngle = 1080f * Tween.EaseIn(this.cdFactor);
+				this.cdFull.transform.localEulerAngles = new Vector3(0f, spinAngle, 0f);
+				Vector2 cameraPos = Camera.main.transform.position.XY();
+				float discY = 4.7f;
 				// Secret discs sit one unit lower, at 3.7 instead of 4.7. This offset must match
 				// in the hold and fly-out branches.
 				if (this.isSecret)
 				{
-					num2 = 3.7f;
+					discY = 3.7f;
 				}
-				Vector2 a2 = base.transform.position.XY();
-				Vector2 b = a + new Vector2(-2.2f, num2);
-				this.cdFull.transform.position = a2 + (b - a2) * Tween.EaseInOut(this.cdFactor);
+				Vector2 startPos = base.transform.position.XY();
+				Vector2 targetPos = cameraPos + new Vector2(-2.2f, discY);
+				this.cdFull.transform.position = startPos + (targetPos - startPos) * Tween.EaseInOut(this.cdFactor);
 				this.cdFullRender.material.SetFloat("_FlashAmount", Tween.EaseOut(this.cdFactor * 2f) * 0.5f);
 				this.cdFullRender.material.SetColor("_FlashColor", Color.white);
 				if (this.cdFactor < 0.5f)
 				{
-					float d2 = 1f + 0.5f * Tween.EaseIn(this.cdFactor * 2f);
-					this.cdFull.transform.localScale = new Vector3(d2, d2, 1f);
+					float scale = 1f + 0.5f * Tween.EaseIn(this.cdFactor * 2f);
+					this.cdFull.transform.localScale = new Vector3(scale, scale, 1f);
 				}
 				else
 				{
-					float num3 = 1.5f;
-					float num4 = 0.75f;
-					float d3 = num3 + (num4 - num3) * Tween.EaseOut((this.cdFactor - 0.5f) * 2f);
-					this.cdFull.transform.localScale = new Vector3(d3, d3, 1f);
+					float scaleFrom = 1.5f;
+					float scaleTo = 0.75f;
+					float scale = scaleFrom + (scaleTo - scaleFrom) * Tween.EaseOut((this.cdFactor - 0.5f) * 2f);
+					this.cdFull.transform.localScale = new Vector3(scale, scale, 1f);
 				}
 				if (this.cdFactor > 0.75f)
 				{
-					float num5 = this.cdFactor.FindMidFactor(0.75f, 1f);
-					Vector2 b2 = a + new Vector2(0f, 7f);
-					Vector2 b3 = a + new Vector2(0f, num2);
-					this.tObtained.transform.position = b2 + (b3 - b2) * Tween.EaseOut(num5);
-					float d4 = 1.5f - 0.7f * Tween.EaseOut(num5);
-					this.tObtained.transform.localScale = new Vector3(d4, d4, 1f);
+					float textFactor = this.cdFactor.FindMidFactor(0.75f, 1f);
+					Vector2 textStart = cameraPos + new Vector2(0f, 7f);
+					Vector2 textEnd = cameraPos + new Vector2(0f, discY);
+					this.tObtained.transform.position = textStart + (textEnd - textStart) * Tween.EaseOut(textFactor);
+					float textScale = 1.5f - 0.7f * Tween.EaseOut(textFactor);
+					this.tObtained.transform.localScale = new Vector3(textScale, textScale, 1f);
 				}
 				this.renderShine.transform.position = this.cdFull.transform.position;
 				if (this.cdFactor >= 1f)
@@ -209,14 +209,14 @@ public class CDPopup : MonoBehaviour
 				// matches the final scale of the spin-in.
 				this.cdFull.transform.localScale = new Vector3(this.fullBounce.x * 0.75f, this.fullBounce.y * 0.75f, 1f);
 				this.tObtained.transform.localScale = new Vector3(0.8f, this.fullBounce.y * 0.8f, 1f);
-				float num6 = 4.7f;
+				float discY = 4.7f;
 				if (this.isSecret)
 				{
-					num6 = 3.7f;
+					discY = 3.7f;
 				}
-				Vector2 a3 = Camera.main.transform.position.XY();
-				this.cdFull.transform.position = a3 + new Vector2(-2.2f, num6);
-				this.tObtained.transform.position = a3 + new Vector2(0f, num6);
+				Vector2 cameraPos = Camera.main.transform.position.XY();
+				this.cdFull.transform.position = cameraPos + new Vector2(-2.2f, discY);
+				this.tObtained.transform.position = cameraPos + new Vector2(0f, discY);
 				this.renderShine.transform.position = this.cdFull.transform.position;
 			}
 			return;
@@ -229,10 +229,10 @@ public class CDPopup : MonoBehaviour
 				y = 3.7f;
 			}
 			this.cdFactor.Step(0.05f * this.manager.deltastepUnscaled, 0f);
-			Vector2 a4 = Camera.main.transform.position.XY();
-			float d5 = 3f * Tween.EaseIn(1f - this.cdFactor);
-			this.cdFull.transform.position = a4 + new Vector2(-2.2f, y + d5);
-			this.tObtained.transform.position = a4 + new Vector2(0f, y + d5);
+			Vector2 cameraPos = Camera.main.transform.position.XY();
+			float rise = 3f * Tween.EaseIn(1f - this.cdFactor);
+			this.cdFull.transform.position = cameraPos + new Vector2(-2.2f, y + rise);
+			this.tObtained.transform.position = cameraPos + new Vector2(0f, y + rise);
 			if (this.cdFactor <= 0f)
 			{
 				this.cdFull.SetActive(false);
@@ -255,9 +255,8 @@ public class CDPopup : MonoBehaviour
 						this.factors[i].Step(0.075f * this.manager.deltastepUnscaled, 1f);
 						// Each piece flies in from its own diagonal, one unit out. Pieces 0 to 3
 						// start at 135, 45, -45 and -135 degrees.
-						Vector2 v = Geom.ToVectorDeg(1f, 135f - (float)i * 90f);
-						Vector2 vector = Vector2.zero;
-						this.pieces[i].transform.localPosition = v + (vector - v) * Tween.EaseOut(this.factors[i]);
+						Vector2 startOffset = Geom.ToVectorDeg(1f, 135f - i * 90f);
+						this.pieces[i].transform.localPosition = startOffset + (Vector2.zero - startOffset) * Tween.EaseOut(this.factors[i]);
 						this.pieces[i].color = new Color(1f, 1f, 1f, this.factors[i]);
 						this.pieces[i].material.SetFloat("_FlashAmount", 1f - this.factors[i]);
 						this.pieces[i].material.SetColor("_FlashColor", Color.white);
@@ -265,17 +264,17 @@ public class CDPopup : MonoBehaviour
 						{
 							this.shake.SetShake(0.03f, 0.03f, true, 0.01f, 0.01f);
 							this.shineFactor = 0f;
-							bool flag = true;
+							bool allUnlocked = true;
 							// When the last arriving piece lands and all four are unlocked, the
 							// popup switches to the full-disc sequence.
 							for (int j = 0; j < 4; j++)
 							{
 								if (!this.unlocked[j])
 								{
-									flag = false;
+									allUnlocked = false;
 								}
 							}
-							if (flag)
+							if (allUnlocked)
 							{
 								this.CDUnlock();
 							}
@@ -366,14 +365,14 @@ public class CDPopup : MonoBehaviour
 	{
 		this.ReturnToGameplay();
 		this.isFull = false;
-		int num = SortingLayer.NameToID("HUDLayer");
-		this.pieces[0].sortingLayerID = num;
-		this.pieces[1].sortingLayerID = num;
-		this.pieces[2].sortingLayerID = num;
-		this.pieces[3].sortingLayerID = num;
-		this.tObtained.sortingLayerID = num;
-		this.cdFullRender.sortingLayerID = num;
-		this.renderShine.sortingLayerID = num;
+		int hudLayer = SortingLayer.NameToID("HUDLayer");
+		this.pieces[0].sortingLayerID = hudLayer;
+		this.pieces[1].sortingLayerID = hudLayer;
+		this.pieces[2].sortingLayerID = hudLayer;
+		this.pieces[3].sortingLayerID = hudLayer;
+		this.tObtained.sortingLayerID = hudLayer;
+		this.cdFullRender.sortingLayerID = hudLayer;
+		this.renderShine.sortingLayerID = hudLayer;
 	}
 
 	/// <summary>

@@ -17,8 +17,8 @@ public class DarkShine : MonoBehaviour
         {
             // The spin speed is 3 plus a random 0..7, and even and odd shines spin in opposite
             // directions.
-            float rs = 3 + 7f.Random();
-            shines[i].rotspeed = i % 2 == 0 ? rs : -rs;
+            float spinSpeed = 3 + 7f.Random();
+            shines[i].rotspeed = i % 2 == 0 ? spinSpeed : -spinSpeed;
             shines[i].rot = 360f.Random();
             shines[i].alpha = 0;
             // The shines appear one after another, 0.35 s apart; for example, the fourth one (i =

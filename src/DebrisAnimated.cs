@@ -29,7 +29,7 @@ public class DebrisAnimated : MonoBehaviour
     {
         // Life and smoke timers run on Time.deltaTime times the manager's time factor, while
         // motion uses tStep.
-        float timefacto = manager.GetTimeFactor();
+        float timeFactor = manager.GetTimeFactor();
         float dt = manager.tStep;
 
         pos.x += velocity.x * dt;
@@ -54,7 +54,7 @@ public class DebrisAnimated : MonoBehaviour
             }
         }
 
-        life -= Time.deltaTime * timefacto;
+        life -= Time.deltaTime * timeFactor;
         if (life <= 0 || pos.y < -10)
         {
             // isPooled is never set in this class, so a piece that expires is destroyed.
@@ -71,7 +71,7 @@ public class DebrisAnimated : MonoBehaviour
 
         if (numSmokes > 0)
         {
-            timeTillSmoke -= Time.deltaTime * timefacto;
+            timeTillSmoke -= Time.deltaTime * timeFactor;
             if (timeTillSmoke <= 0)
             {
 

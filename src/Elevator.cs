@@ -83,15 +83,15 @@ public class Elevator : MonoBehaviour
     }
     void Update()
     {
-        float timefacto = Manager.tStep;
-        float timefactodd = Manager.tg;
+        float tStep = Manager.tStep;
+        float tg = Manager.tg;
 
 
         chainParent.transform.localEulerAngles = new Vector3(0, 0, level.elevatorDirection);
 
         shake.Update();
 
-        landRotFactor += 0.04f * timefacto;
+        landRotFactor += 0.04f * tStep;
 
         // With the cap at 1 this never exceeds 2, so after the first step it falls to 0; only
         // LandFX's value of 9 survives a single frame.
@@ -99,7 +99,7 @@ public class Elevator : MonoBehaviour
         if (landRotLength <= 2)
             landRotLength = 0;
 
-        idleRotFactor += (0.01f + NumExtensions.Random(0.003f)) * timefacto;
+        idleRotFactor += (0.01f + NumExtensions.Random(0.003f)) * tStep;
         float sin = 3f - 6 * Tween.EaseOut(idleRotFactor);
         // Swings from +length to -length as the easing runs, for the tilt after a landing.
         float land =  landRotLength - (landRotLength*2) * Tween.EaseInOut(landRotFactor);
@@ -119,10 +119,10 @@ public class Elevator : MonoBehaviour
         if (!isPushed)
         {
             if (pushOffset.x.Abs() > 0)
-                pushOffset.x.Ease(0.015f * timefacto, 0);
+                pushOffset.x.Ease(0.015f * tStep, 0);
 
             if (pushOffset.y.Abs() > 0)
-                pushOffset.y.Ease(0.015f * timefacto, 0);
+                pushOffset.y.Ease(0.015f * tStep, 0);
         }
         else
         {
@@ -132,27 +132,27 @@ public class Elevator : MonoBehaviour
 
         if (InSpace)
         {
-            this.cog.angleFactor.Step(0.002f * timefacto, 0);
+            this.cog.angleFactor.Step(0.002f * tStep, 0);
 
-            rotFactor += rotStep * (1f + NumExtensions.Random(0.25f)) * timefacto;
+            rotFactor += rotStep * (1f + NumExtensions.Random(0.25f)) * tStep;
             // Weightless rocking builds slowly: the step grows to 0.001 and the amplitude to 3
             // degrees.
-            rotStep.Step(0.00001f * timefacto, 0.001f);
+            rotStep.Step(0.00001f * tStep, 0.001f);
 
 
-            rotFactor += rotStep * timefacto;
-            rotAmount.Step(0.001f * timefacto, 3f);
+            rotFactor += rotStep * tStep;
+            rotAmount.Step(0.001f * tStep, 3f);
 
-            float angler = rotAmount * Tween.EaseInOut(rotFactor);
-            transform.localEulerAngles = new Vector3(0, 0, angler);
+            float tiltAngle = rotAmount * Tween.EaseInOut(rotFactor);
+            transform.localEulerAngles = new Vector3(0, 0, tiltAngle);
 
         }
 
         if (GoingUp)
         {
-            yspeed += 0.00035f * timefacto;
+            yspeed += 0.00035f * tStep;
 
-            pos.y += yspeed * timefacto;
+            pos.y += yspeed * tStep;
         }
         else
         {
@@ -162,26 +162,26 @@ public class Elevator : MonoBehaviour
             
             if (!reachedTarget)
             {
-                float factoids = movespeed * timefacto;
+                float acceleration = movespeed * tStep;
                 if(InSpace)
                 {
-                    factoids = (movespeed/10) * timefacto;
+                    acceleration = (movespeed/10) * tStep;
                 }
                 // Speed accelerates toward the target and the flag is set once it is passed, so it
                 // can overshoot; the else branch then damps the speed.
                 if (pos.y > yTarget)
                 {
-                    yspeed -= factoids;
+                    yspeed -= acceleration;
                     
-                    pos.y += yspeed * timefacto;
+                    pos.y += yspeed * tStep;
                     
                     reachedTarget = pos.y <= yTarget;
                     
                 }
                 if (pos.y < yTarget)
                 {
-                    yspeed += factoids;
-                    pos.y += yspeed * timefacto;
+                    yspeed += acceleration;
+                    pos.y += yspeed * tStep;
                     
                     reachedTarget = pos.y >= yTarget;
                 }
@@ -190,18 +190,18 @@ public class Elevator : MonoBehaviour
             {
                 if (yspeed > 0)
                 {
-                    yspeed -= 0.0002f * timefacto;
+                    yspeed -= 0.0002f * tStep;
                 }
                 if (yspeed < 0)
                 {
-                    yspeed += 0.0002f * timefacto;
+                    yspeed += 0.0002f * tStep;
                 }
                 // Deadband so that leftover speed settles to zero instead of oscillating around
                 // it.
                 if (Mathf.Abs(yspeed) <= 0.0005f)
                     yspeed = 0;
 
-                pos.y += yspeed * timefacto;
+                pos.y += yspeed * tStep;
             }
 
             yspeed = Mathf.Clamp(yspeed, -0.01f, 0.01f);
@@ -213,7 +213,7 @@ public class Elevator : MonoBehaviour
 
             // New random bob targets keep being picked even while LockedInPlace, though they only
             // move the lift after it is unlocked.
-            yTargetDelay -= Manager.deltatime * timefactodd;
+            yTargetDelay -= Manager.deltatime * tg;
             if (yTargetDelay <= 0)
             {
                 reachedTarget = false;
@@ -233,7 +233,7 @@ public class Elevator : MonoBehaviour
 
         if (InSpace)
         {
-            playerOffset.Ease(0.01f * timefacto, 0f);
+            playerOffset.Ease(0.01f * tStep, 0f);
         }
         else if (isPlayerOnTop)
         {
@@ -241,23 +241,23 @@ public class Elevator : MonoBehaviour
             if ((Manager.Level.PlayerSavant.spindashFactor > 0.001f && Manager.Level.PlayerSavant.spinDown) || isHeavy)
             {
                 landFactor = 2;
-                playerOffset.Ease(0.075f * timefacto, -1.85f);
+                playerOffset.Ease(0.075f * tStep, -1.85f);
             }
             else
             {
-                playerOffset.Ease(0.0225f * timefacto, -0.75f);
+                playerOffset.Ease(0.0225f * tStep, -0.75f);
             }
         }
         else if (elevatorOpposite.isPlayerOnTop)
         {
-            playerOffset.Ease(0.0225f * timefacto, 0.35f);
+            playerOffset.Ease(0.0225f * tStep, 0.35f);
         }
         else
         {
             // Return speed ramps up from 0 after the player leaves, so the lift drifts back
             // softly.
-            easeSpeed.Step(0.0005f * timefacto, 0.01f);
-            playerOffset.Ease(easeSpeed * timefacto, 0f);
+            easeSpeed.Step(0.0005f * tStep, 0.01f);
+            playerOffset.Ease(easeSpeed * tStep, 0f);
         }
       
 

@@ -218,16 +218,16 @@ public class EnemyClusterSpecial:EnemyCluster{
 			Vector2 tpos = enemy.GetPos();
 			
 			// Outside |x|>4 the speed scales up; at |x|=8 the factor is 1+4*0.25=2.
-			float f = 1;
+			float speedFactor = 1;
 			if (N.Abs(tpos.x) > 4){
-				f = 1+(N.Abs(tpos.x)-4)*0.25f;
+				speedFactor = 1+(N.Abs(tpos.x)-4)*0.25f;
 			}
 			
-			tpos+=velocity*f*manager.tStep;
+			tpos+=velocity*speedFactor*manager.tStep;
 			enemy.SetPos(tpos);
 			
-			float amod = 0.25f*manager.tStep*f;
-			enemy.transform.localEulerAngles += new Vector3(0,0,enemy.IsFlipped()?amod:-amod);
+			float spin = 0.25f*manager.tStep*speedFactor;
+			enemy.transform.localEulerAngles += new Vector3(0,0,enemy.IsFlipped()?spin:-spin);
 			
 			// Only one enemy is destroyed per frame, since destroying it may remove it from
 			// Enemies mid-iteration.
@@ -405,7 +405,7 @@ public class EnemyClusterSpecial:EnemyCluster{
 			if(spawndelay<=0){
 
 				// Wave difficulty rises linearly from 0.01 on spawn 0 to about 0.03 on spawn 11.
-				float difficultyMod = ((float)(spawns))/12f;
+				float difficultyMod = spawns/12f;
 
 				float waveDifficulty = 0.01f+0.02f*difficultyMod;
 

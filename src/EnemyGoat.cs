@@ -52,7 +52,7 @@ public class EnemyGoat : EnemyBase
     {
         base.SetLVL(lvl);
         // Level adds HP slowly: lvl 3 gives 2 + 1 = 3, lvl 6 gives 2 + 2 = 4.
-        HP = 2 + (int)((float)lvl * 0.335f);
+        HP = 2 + (int)(lvl * 0.335f);
         anim.runtimeAnimatorController = animLV1;
         if (lvl >= 3 && lvl < 6)
         {
@@ -129,10 +129,10 @@ public class EnemyGoat : EnemyBase
     {
         if (spawnFactor < 1f)
         {
-            float num = spawnFactor;
+            float previousFactor = spawnFactor;
             NumExtensions.Step(ref spawnFactor, 0.045f * Manager.tStep, 1f);
             // The soft bounce and sparks fire once, on the frame spawnFactor crosses 0.1.
-            if (num < 0.1f && spawnFactor >= 0.1f)
+            if (previousFactor < 0.1f && spawnFactor >= 0.1f)
             {
                 bounce.SetBounce(BounceType.Soft);
                 Manager.SparkFX(base.transform.position);

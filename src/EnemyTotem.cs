@@ -343,7 +343,7 @@ public class EnemyTotem : EnemyBase {
         base.DecreaseHP(value);
         if (HP > 0)
         {
-            hpbar.SetHPFactor((float)HP/(float)maxHP);
+            hpbar.SetHPFactor((float)HP/maxHP);
         }
     }
 

@@ -81,7 +81,7 @@ public class EnemyWyrm : EnemyBase
 			{
 				// Segments are laid out 0.42 apart, trailing away from the player, which matches
 				// the follow gap in UpdateSnake.
-				part.pos = pos + Geom.ToVector3Deg(0.42f * (float)index, spawnAngle + 180f, 0f);
+				part.pos = pos + Geom.ToVector3Deg(0.42f * index, spawnAngle + 180f, 0f);
 				part.transform.localPosition = part.pos;
 				part.render.flipY = (pos.x > 0f);
 				if (part.renderBack != null)
@@ -235,7 +235,7 @@ public class EnemyWyrm : EnemyBase
 		int i = 0;
 		while (i < this.parts.Count - 1)
 		{
-			pieceAngle = this.ringRotation + headGap + pieceSpacing * (float)i;
+			pieceAngle = this.ringRotation + headGap + pieceSpacing * i;
 			this.parts[i].pos = Geom.ToVectorDeg(this.ringRadius, pieceAngle);
 			this.parts[i].transform.localEulerAngles = new Vector3(0f, 0f, pieceAngle - 90f);
 			i++;
@@ -364,7 +364,7 @@ public class EnemyWyrm : EnemyBase
 		// Each time the countdown runs out, the radial direction flips. The attack factor then
 		// eases from ±1 toward the other sign at 0.02 per step, so it passes through 0, where the
 		// orbit radius collapses to the center. Reaching the end flips the side the bob goes to.
-		if ((float)this.wyrmoidAttackDelay <= 0f)
+		if (this.wyrmoidAttackDelay <= 0f)
 		{
 			this.reverseMoveRadius = !this.reverseMoveRadius;
 			this.wyrmoidAttackDelay = this.wyrmoidAttackInterval;
@@ -398,7 +398,7 @@ public class EnemyWyrm : EnemyBase
 		}
 		// The radius target shrinks as the attack nears: 8.5 at a full countdown, down to 5.5 at
 		// zero. Example: delay 3 of 5 gives 7.3.
-		float attackProgress = (float)this.wyrmoidAttackDelay / (float)this.wyrmoidAttackInterval;
+		float attackProgress = (float)this.wyrmoidAttackDelay / this.wyrmoidAttackInterval;
 		this.wyrmoidMoveRadiusTarget = 5.5f + 3f * attackProgress;
 		if (moveOutward)
 		{
@@ -466,7 +466,7 @@ public class EnemyWyrm : EnemyBase
 		this.UpdateShake();
 		base.transform.position = this.shake;
 		// From the charge tick on, the wyrm flashes and shakes every 6th tick as a warning.
-		if ((float)this.wyrmoidAttackDelay <= 1f && (float)this.Manager.tick % 6f == 0f)
+		if (this.wyrmoidAttackDelay <= 1f && this.Manager.tick % 6f == 0f)
 		{
 			this.SetShake(0.03f, 0.03f, 0.01f, true);
 			this.head.FlashAttack();
@@ -641,7 +641,7 @@ public class EnemyWyrm : EnemyBase
 				{
 					this.Manager.AddPower(0.1f, false);
 				}
-				Vector2 v = NumExtensions.XY(this.head.transform.position);
+				Vector2 headPos = NumExtensions.XY(this.head.transform.position);
 				if (this.isWyrmoid || this.isMiniWyrm)
 				{
 					this.Manager.SetHurtTime(0.1f, 0.1f);
@@ -663,7 +663,7 @@ public class EnemyWyrm : EnemyBase
 					while (i < 3)
 					{
 						Vector2 partPos = NumExtensions.XY(this.parts[partIndex].transform.position);
-						float splodeAngle = 120f * (float)i;
+						float splodeAngle = 120f * i;
 						float debrisAngle = splodeAngle + NumExtensions.Slingr(15f);
 						float dist = 0.35f;
 						Debris debris = this.Manager.CreateDebris(partPos + Geom.ToVectorDeg(dist, debrisAngle), ListExtensions.RandomItem<Sprite>(this.DebrisSprites), true, true, 10);
@@ -687,23 +687,23 @@ public class EnemyWyrm : EnemyBase
 					this.Manager.SetHurtTime(0.001f, 0.15f);
 					for (int j = 0; j < 15; j++)
 					{
-						float splodeAngle = 360f / 15f * (float)j;
+						float splodeAngle = 360f / 15f * j;
 						float debrisAngle = splodeAngle + NumExtensions.Slingr(15f);
-						float dist2 = 1.65f;
-						Debris debris2 = this.Manager.CreateDebris(v + Geom.ToVectorDeg(dist2, debrisAngle), ListExtensions.RandomItem<Sprite>(this.DebrisSprites), true, true, 10);
-						if (debris2 != null)
+						float dist = 1.65f;
+						Debris debris = this.Manager.CreateDebris(headPos + Geom.ToVectorDeg(dist, debrisAngle), ListExtensions.RandomItem<Sprite>(this.DebrisSprites), true, true, 10);
+						if (debris != null)
 						{
-							debris2.SetVelocity(Geom.ToVectorDeg(0.1f + NumExtensions.Random(0.05f), debrisAngle));
+							debris.SetVelocity(Geom.ToVectorDeg(0.1f + NumExtensions.Random(0.05f), debrisAngle));
 						}
-						this.Manager.SplodeFXBig(v + Geom.ToVectorDeg(1.5f, splodeAngle), 0.75f, 1f);
+						this.Manager.SplodeFXBig(headPos + Geom.ToVectorDeg(1.5f, splodeAngle), 0.75f, 1f);
 					}
 					float baseAngle = NumExtensions.Random(360f);
-					this.Manager.SplodeFXBig(v + Geom.ToVectorDeg(0.32f, baseAngle), 1.25f, 1.25f).Play("explodeMedium", 0.2f, 1.25f);
-					this.Manager.SplodeFXBig(v + Geom.ToVectorDeg(0.32f, baseAngle + 120f), 1.35f, 1.35f).Play("explodeMedium", 0.25f, 1.5f);
-					this.Manager.SplodeFXBig(v + Geom.ToVectorDeg(0.32f, baseAngle + 240f), 1.45f, 1.45f).Play("explodeMedium", 0.1f, 1.75f);
+					this.Manager.SplodeFXBig(headPos + Geom.ToVectorDeg(0.32f, baseAngle), 1.25f, 1.25f).Play("explodeMedium", 0.2f, 1.25f);
+					this.Manager.SplodeFXBig(headPos + Geom.ToVectorDeg(0.32f, baseAngle + 120f), 1.35f, 1.35f).Play("explodeMedium", 0.25f, 1.5f);
+					this.Manager.SplodeFXBig(headPos + Geom.ToVectorDeg(0.32f, baseAngle + 240f), 1.45f, 1.45f).Play("explodeMedium", 0.1f, 1.75f);
 					// A non-mini death spawns a ripple that wipes out other enemies and danger
 					// bullets. A vario wyrm's ripple, and the wyrm itself, award no points.
-					RippleEffect rippleEffect = UnityEngine.Object.Instantiate<RippleEffect>(this.Manager.PreRipple, v, Quaternion.identity);
+					RippleEffect rippleEffect = UnityEngine.Object.Instantiate<RippleEffect>(this.Manager.PreRipple, headPos, Quaternion.identity);
 					rippleEffect.manager = this.Manager;
 					rippleEffect.ObliterateEnemies = true;
 					rippleEffect.ObliterateDangerbullets = true;

@@ -10,11 +10,11 @@ public class FodderClusterCircle : EnemyCluster
     private float AttackDelay = 3.5f;
 
     EnemyFodderFreeAttack[] enemyList;
-    int num;
+    int numEnemies;
     public void InitFodderCircle(EnemyFodderFreeAttack[] enemies,float startLength,float targetLength,float rot,float rotIncrement,float attackDelay=3.5f)
     {
         enemyList = enemies;
-        num = enemyList.Length;
+        numEnemies = enemyList.Length;
         length= startLength;
         lengthStart = startLength;
         lengthTarget = targetLength;
@@ -54,16 +54,16 @@ public class FodderClusterCircle : EnemyCluster
         if (AttackDelay > 0)
         {
             float newLength = length + bonusLength;
-            // Spread evenly: 5 enemies sit 72 degrees apart; an empty array gives num 0 and no
-            // loop iterations.
-            float rotIncrement = 360f / num;
-            for (int i = 0; i < num; i++)
+            // Spread evenly: 5 enemies sit 72 degrees apart; an empty array gives numEnemies 0 and
+            // no loop iterations.
+            float angleStep = 360f / numEnemies;
+            for (int i = 0; i < numEnemies; i++)
             {
                 if (enemyList[i] != null)
                 {
                     if (!enemyList[i].isGrabbed)
                     {
-                    Vector2 newPos = pos + Geom.ToVectorDeg(newLength, rotCurr + (rotIncrement * i));
+                    Vector2 newPos = pos + Geom.ToVectorDeg(newLength, rotCurr + (angleStep * i));
                     enemyList[i].SetPos(newPos);
                     }
                 }

@@ -1177,14 +1177,14 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 	protected void CreateWyrmRing(float rotation, bool playSFX)
 	{
-		EnemyWyrm clone = (EnemyWyrm)Instantiate(PreWyrmCircle, new Vector3(0,0), Quaternion.identity);
+		EnemyWyrm clone = Instantiate(PreWyrmCircle, new Vector3(0,0), Quaternion.identity);
 		clone.SetCircleRotation(rotation);
 		clone.InitWyrmCircle(manager, playSFX);
 	}
 
 	protected void CreateWyrmShield(int clusterID)
 	{
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		cluster.Init("ClusterWyrmShield", manager, clusterID);
 
 		// Three wyrms are placed 120 degrees apart, and only the first plays the spawn sound so it
@@ -1192,7 +1192,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 		EnemyWyrm[] wyrms = new EnemyWyrm[3];
 		for (int i = 0; i < 3; i++)
 		{
-			EnemyWyrm clone = (EnemyWyrm)Instantiate(PreWyrmCircle, new Vector3(0, 0), Quaternion.identity);
+			EnemyWyrm clone = Instantiate(PreWyrmCircle, new Vector3(0, 0), Quaternion.identity);
 			clone.SetCircleRotation(i * 120);
 			clone.InitWyrmCircle(manager, i == 0);
 
@@ -1205,12 +1205,12 @@ public class LevelManager_Elevator : LevelManagerBase {
 	protected EnemyClusterShield CreateEnemyShield(EnemyBase PreEnemy, int number = 16, float radiusStart = 16, float radiusTarget = 5, bool reverse = false, int attackDelay = 10, bool isFodderShield = false, int clusterID = -1)
     {
 		
-		EnemyClusterShield cluster = (EnemyClusterShield) Instantiate (PreClusterShield, Vector3.zero, Quaternion.identity);
+		EnemyClusterShield cluster = Instantiate (PreClusterShield, Vector3.zero, Quaternion.identity);
 		cluster.Init ("ClusterShield", manager, clusterID);
 
 		// Shield enemies start far below the screen and are placed by InitShield.
 		for (int i = 0; i < number; i++) {
-			EnemyBase clone = (EnemyBase)Instantiate(PreEnemy, new Vector3(0, -100), Quaternion.identity);
+			EnemyBase clone = Instantiate(PreEnemy, new Vector3(0, -100), Quaternion.identity);
 			clone.InitEnemy (manager, cluster);
 		}
 		cluster.InitShield (radiusStart, radiusTarget, reverse, attackDelay, isFodderShield);
@@ -1368,7 +1368,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 		bool dirMod = true;
 
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		fodderClusterId += 1;
 		cluster.Init("FodderCluster" + fodderClusterId.ToString(), manager, clusterID);
 
@@ -1384,7 +1384,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 			float angle = fodderSpawnAngle + angleSpacing * i;
 
 			Vector2 pos = center + Geom.ToVectorDeg(spawnLength, angle);
-			EnemyFodder Clone = (EnemyFodder) Instantiate (manager.Pre_Fodder, pos, Quaternion.identity);
+			EnemyFodder Clone = Instantiate (manager.Pre_Fodder, pos, Quaternion.identity);
 			Clone.InitSpawn (manager, spawnLength, angle, dirMod);
 			Clone.InitEnemy (manager, cluster);
 		}
@@ -1395,7 +1395,7 @@ public class LevelManager_Elevator : LevelManagerBase {
     {
 		Vector2 center = new Vector2(0, 0);
 
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		cluster.Init("FodderGang", manager, clusterID);
 
 		PlaySpawnSFX();
@@ -1405,7 +1405,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 			float angle = spawnDir + angleSpacing * i;
 
 			Vector2 pos = center + Geom.ToVectorDeg(spawnLength, angle);
-			EnemyFodder Clone = (EnemyFodder)Instantiate(manager.Pre_Fodder, pos, Quaternion.identity);
+			EnemyFodder Clone = Instantiate(manager.Pre_Fodder, pos, Quaternion.identity);
 			Clone.InitSpawn(manager, spawnLength, angle, i % 2 == 0);
 			Clone.InitEnemy(manager, cluster);
 		}
@@ -1416,7 +1416,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 	{
 		Vector2 center = new Vector2(0, 0);
 		bool dirMod = true;
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		fodderClusterId += 1;
 		cluster.Init("FodderCluster" + fodderClusterId.ToString(), manager, clusterID);
 
@@ -1430,7 +1430,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 			float angle = spawnDirection + spacingAngle * i;
 
 			Vector2 pos = center + Geom.ToVectorDeg(spawnLength, angle);
-			EnemyFodder Clone = (EnemyFodder)Instantiate(manager.Pre_Fodder, pos, Quaternion.identity);
+			EnemyFodder Clone = Instantiate(manager.Pre_Fodder, pos, Quaternion.identity);
 			Clone.InitSpawn(manager, spawnLength, angle, dirMod);
 			Clone.InitEnemy(manager, cluster);
 		}
@@ -1444,7 +1444,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 		fodderSpawnAngle = fodderSpawnAngle + 90;
 
 		bool dirMod = true;
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		fodderClusterId += 1;
 		cluster.Init("FodderCluster" + fodderClusterId.ToString(), manager, clusterID);
 
@@ -1455,7 +1455,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 			float angle = fodderSpawnAngle + 12.5f * i;
 
 			Vector2 pos = center + Geom.ToVectorDeg(spawnLength, angle);
-			EnemyFodder Clone = (EnemyFodder) Instantiate (manager.PreFodderLV2, pos, Quaternion.identity);
+			EnemyFodder Clone = Instantiate (manager.PreFodderLV2, pos, Quaternion.identity);
 			Clone.InitSpawn (manager, spawnLength, angle, dirMod);
 			Clone.InitEnemy (manager, cluster);
 		}
@@ -1647,7 +1647,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 		int NUMOFSWOOPERS = num;
 
-		EnemyCluster cluster = (EnemyCluster) Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		swooperClusterId += 1;
 		cluster.Init("SwooperCluster" + swooperClusterId.ToString(), manager, clusterID);
 
@@ -1677,7 +1677,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 		int NUMOFSWOOPERS = num;
 
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		swooperClusterId += 1;
 		cluster.Init("SwooperCluster" + swooperClusterId.ToString(), manager, clusterID);
 
@@ -1702,7 +1702,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 		// reversed.
 		Vector2 pos = dodgespot.transform.position.XY() + new Vector2(0, 2.75f) + Geom.ToVectorDeg(3f, reverse ? 180f :0f);
 
-		ClusterBubble cluster = (ClusterBubble)Instantiate(PreClusterBubble, pos, Quaternion.identity);
+		ClusterBubble cluster = Instantiate(PreClusterBubble, pos, Quaternion.identity);
 		cluster.Init ("BubbleSwooperPendulum", manager, clusterID);
 
 		float spaceAngle = 360f / NUMOFSWOOPERS;
@@ -1731,7 +1731,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 		int NUMOFSWOOPERS = num;
 
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		swooperClusterId += 1;
 		cluster.Init("SwooperClusterLine" + swooperClusterId.ToString(), manager, clusterID);
 		for (int i = 0; i < NUMOFSWOOPERS; i++)
@@ -1755,7 +1755,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 		int NUMOFSWOOPERS = num;
 
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		cluster.Init("SwooperClusterRing", manager, clusterID);
 		for (int i = 0; i < NUMOFSWOOPERS; i++)
 		{
@@ -1785,7 +1785,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 			PreCluster = PreClusterBubble;
 		}
 
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PreCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PreCluster, Vector3.zero, Quaternion.identity);
 		cluster.Init("SwooperClusterRing", manager, clusterID);
 		for (int i = 0; i < NUMOFSWOOPERS; i++)
 		{
@@ -1819,7 +1819,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 		int NUMOFSWOOPERS = num;
 
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		cluster.Init("SwooperClusterScan", manager, clusterID);
 		for (int i = 0; i < NUMOFSWOOPERS; i++)
 		{
@@ -1843,7 +1843,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 		int NUMOFSWOOPERS = num;
 
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		cluster.Init("SwooperClusterScan", manager, clusterID);
 		for (int i = 0; i < NUMOFSWOOPERS; i++)
 		{
@@ -1863,14 +1863,14 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 	public void SpawnWyrm(int clusterID)
 	{
-		EnemyCluster cluster = (EnemyCluster)Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		wyrmClusterId += 1;
 		cluster.Init("WyrmCluster" + wyrmClusterId.ToString(), manager, clusterID);
 
 		float length = 10;
 		float direction = NumExtensions.Random(360f);
 		Vector2 pos = Geom.ToVectorDeg(length, direction);
-		EnemyWyrm Clone = (EnemyWyrm)Instantiate(manager.Pre_Wyrm, Vector3.zero, Quaternion.identity);
+		EnemyWyrm Clone = Instantiate(manager.Pre_Wyrm, Vector3.zero, Quaternion.identity);
 		Clone.SetCluster(cluster);
 		Clone.Init(manager, pos, false, false, -10000);
 		// The player warning and the camera focus on the spawn point give notice, because the wyrm
@@ -1965,15 +1965,15 @@ public class LevelManager_Elevator : LevelManagerBase {
 			// Choppers are offset 2, 1, 0 and so on along x; Flip mirrors the offset for spawns on
 			// the left side.
 			float offsetX = 2 - 1 * (i);
-			Vector2 Cpos = pos + new Vector2(NumExtensions.Flip(ref offsetX, pos.x < 0), 0.5f + NumExtensions.Slingr(2));
-			EnemyMedusa Clone = (EnemyMedusa)Instantiate (manager.Pre_Medusa, Cpos, Quaternion.identity).GetComponent<EnemyMedusa>();
+			Vector2 chopperPos = pos + new Vector2(NumExtensions.Flip(ref offsetX, pos.x < 0), 0.5f + NumExtensions.Slingr(2));
+			EnemyMedusa Clone = Instantiate (manager.Pre_Medusa, chopperPos, Quaternion.identity).GetComponent<EnemyMedusa>();
 			// Each chopper fires 1.25 after the one before, or 0.5 while filming.
 			float offsetTime = i * 1.25f;
 			if(manager.DEBUGIsFilming)
             {
 				offsetTime = i * 0.5f;
             }
-			float posx = Cpos.x;
+			float posx = chopperPos.x;
 			float posy = 0.5f + NumExtensions.Random(1);
 			Clone.Init(manager, this, new Vector2(posx, posy), i * 0.15f, shootDelay + offsetTime, shootInterval, EnemyMedusa.MedusaType.SideChopper);
 			Clone.InitEnemy (manager, cluster);
@@ -2246,7 +2246,7 @@ public class LevelManager_Elevator : LevelManagerBase {
 
 		bool dirMod = true;
 
-		EnemyCluster cluster = (EnemyCluster) Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
+		EnemyCluster cluster = Instantiate(PrefabCluster, Vector3.zero, Quaternion.identity);
 		cluster.Init("FodderDanceCluster", manager, clusterID);
 
 		// A fodder, a goat dancer and a medusa dancer are placed every 22.5 degrees, 16 sets in
@@ -2256,21 +2256,21 @@ public class LevelManager_Elevator : LevelManagerBase {
 			dirMod = !dirMod;
 
 			Vector2 pos = center + Geom.ToVectorDeg(spawnLength, i);
-			EnemyFodder Clone = (EnemyFodder)Instantiate(manager.Pre_Fodder, pos, Quaternion.identity);
+			EnemyFodder Clone = Instantiate(manager.Pre_Fodder, pos, Quaternion.identity);
 			Clone.InitSpawn(manager, spawnLength, i, dirMod);
 			Clone.SetCluster(cluster);
 			// The huge attack delay keeps the dance fodders from attacking.
 			Clone.SetAttackDelay(100000);
 
-			EnemyDancer Cloned = (EnemyDancer)Instantiate(PreDanceGoat, pos, Quaternion.identity);
-			Cloned.InitSpawn(manager, spawnLength + 1.5f, i, !dirMod);
-			Cloned.SetCluster(cluster);
-			Cloned.SetMoveAngleStep(-1);
+			EnemyDancer goatDancer = Instantiate(PreDanceGoat, pos, Quaternion.identity);
+			goatDancer.InitSpawn(manager, spawnLength + 1.5f, i, !dirMod);
+			goatDancer.SetCluster(cluster);
+			goatDancer.SetMoveAngleStep(-1);
 
-			EnemyDancer Clonedd = (EnemyDancer)Instantiate(PreDanceMedusa, pos, Quaternion.identity);
-			Clonedd.InitSpawn(manager, spawnLength + 3, i, dirMod);
-			Clonedd.SetCluster(cluster);
-			Clonedd.SetMoveAngleStep(1);
+			EnemyDancer medusaDancer = Instantiate(PreDanceMedusa, pos, Quaternion.identity);
+			medusaDancer.InitSpawn(manager, spawnLength + 3, i, dirMod);
+			medusaDancer.SetCluster(cluster);
+			medusaDancer.SetMoveAngleStep(1);
 		}
 	}
 
@@ -2301,9 +2301,9 @@ public class LevelManager_Elevator : LevelManagerBase {
 		{
 			// Lob choppers sit evenly on a circle of radius 1.25; 5 choppers are 72 degrees apart
 			// and fire in turn, each repeating every interval times the count.
-			float angle = ((float)i / (float)num) * 360f;
+			float angle = ((float)i / num) * 360f;
 			Vector2 pos = centerPos + Geom.ToVectorDeg(1.25f, angle);
-			EnemyMedusa Clone = (EnemyMedusa)Instantiate(manager.Pre_Medusa, pos, Quaternion.identity).GetComponent<EnemyMedusa>();
+			EnemyMedusa Clone = Instantiate(manager.Pre_Medusa, pos, Quaternion.identity).GetComponent<EnemyMedusa>();
 			Clone.Init(manager, this, pos, 0, startShootDelay + shootInterval * i, shootInterval * num, EnemyMedusa.MedusaType.Hex);
 			Clone.SetHexPos(centerPos, angle);
 			Clone.SetLobShot(true);

@@ -7,7 +7,7 @@ using UnityEngine;
 public partial class LevelManager_Survival : LevelManager_Elevator {
     #region STANDARD
     void CreateBubbleTotemLV1() {
-        ClusterBubble clusterBubble = (ClusterBubble)Instantiate(PreClusterBubble, Vector2.zero, Quaternion.identity);
+        ClusterBubble clusterBubble = Instantiate(PreClusterBubble, Vector2.zero, Quaternion.identity);
         clusterBubble.Init("TotemBubbleCluster", manager, currentClusterID);
 
         // The totem starts on dodge spot 1 unless flipSide is set, in which case it uses spot 0.
@@ -17,7 +17,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
             startingSpot = dodgespots[1];
         };
 
-        EnemyTotem spawnedTotem = (EnemyTotem)Instantiate(PreTotem, startingSpot.transform.position + new Vector3(0, 4.5f), Quaternion.identity);
+        EnemyTotem spawnedTotem = Instantiate(PreTotem, startingSpot.transform.position + new Vector3(0, 4.5f), Quaternion.identity);
         spawnedTotem.Init(this, startingSpot);
         spawnedTotem.InitEnemy(manager, clusterBubble);
 
@@ -28,7 +28,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
     }
 
     void CreateBubbleTotemLV3() {
-        ClusterBubble clusterBubble = (ClusterBubble)Instantiate(PreClusterBubble, Vector2.zero, Quaternion.identity);
+        ClusterBubble clusterBubble = Instantiate(PreClusterBubble, Vector2.zero, Quaternion.identity);
         clusterBubble.Init("TotemBubbleCluster", manager, currentClusterID);
 
         DodgeSpot startingSpot = dodgespots[0];
@@ -36,7 +36,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
             startingSpot = dodgespots[1];
         };
 
-        EnemyTotem spawnedTotem = (EnemyTotem)Instantiate(PreTotem, startingSpot.transform.position + new Vector3(0, 4.5f), Quaternion.identity);
+        EnemyTotem spawnedTotem = Instantiate(PreTotem, startingSpot.transform.position + new Vector3(0, 4.5f), Quaternion.identity);
         spawnedTotem.Init(this, startingSpot);
         spawnedTotem.InitEnemy(manager, clusterBubble);
 
@@ -66,17 +66,17 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
         for (int i = 0; i < numMedusae; i++) {
             // Spreads the medusae evenly round the hex centre: with 5 of them the angles are 0,
             // 72, 144, 216 and 288 degrees, each 1.25 units out.
-            float toCenterAngle = ((float)i / (float)numMedusae) * 360;
+            float toCenterAngle = ((float)i / numMedusae) * 360;
             Vector2 spawnPos = hexPosition + Geom.ToVectorDeg(1.25f, toCenterAngle);
-            EnemyMedusa m = (Instantiate(manager.Pre_Medusa, spawnPos, Quaternion.identity)).GetComponent<EnemyMedusa>();
+            EnemyMedusa medusa = (Instantiate(manager.Pre_Medusa, spawnPos, Quaternion.identity)).GetComponent<EnemyMedusa>();
 
             // Shots are staggered one interval apart after a 1 second lead (1, 2, 3, 4, 5 s), and
             // each medusa repeats every interval * count = 5 s, so the ring fires one at a time in
             // turn.
-            m.Init(manager, this, spawnPos, 0, 1f + (shootInterval * i), shootInterval * numMedusae, EnemyMedusa.MedusaType.Hex);
-            m.SetHexPos(hexPosition, toCenterAngle);
-            m.SetLobShot(true);
-            m.SetCluster(medusaCluster);
+            medusa.Init(manager, this, spawnPos, 0, 1f + (shootInterval * i), shootInterval * numMedusae, EnemyMedusa.MedusaType.Hex);
+            medusa.SetHexPos(hexPosition, toCenterAngle);
+            medusa.SetLobShot(true);
+            medusa.SetCluster(medusaCluster);
         }
 
         medusaCluster.FinalizeCluster();
@@ -95,16 +95,16 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
         Vector2 hexPosition = chopperPos;
 
         for (int i = 0; i < num; i++) {
-            float toCenterAngle = ((float)i / (float)num) * 360;
+            float toCenterAngle = ((float)i / num) * 360;
             Vector2 spawnPos = hexPosition + Geom.ToVectorDeg(1.25f, toCenterAngle);
-            EnemyMedusa m = (Instantiate(manager.Pre_Medusa, spawnPos, Quaternion.identity)).GetComponent<EnemyMedusa>();
+            EnemyMedusa medusa = (Instantiate(manager.Pre_Medusa, spawnPos, Quaternion.identity)).GetComponent<EnemyMedusa>();
 
             // The repeat period is shootInterval * num so that the staggered shots never overlap;
             // with 5 medusae at 2.5 s, each fires every 12.5 s.
-            m.Init(manager, this, spawnPos, 0, startShootDelay + (shootInterval * i), shootInterval * num, EnemyMedusa.MedusaType.Hex);
-            m.SetHexPos(hexPosition, toCenterAngle);
-            m.SetLobShot(true);
-            m.SetCluster(medusaCluster);
+            medusa.Init(manager, this, spawnPos, 0, startShootDelay + (shootInterval * i), shootInterval * num, EnemyMedusa.MedusaType.Hex);
+            medusa.SetHexPos(hexPosition, toCenterAngle);
+            medusa.SetLobShot(true);
+            medusa.SetCluster(medusaCluster);
         }
 
         medusaCluster.FinalizeCluster();
@@ -128,16 +128,16 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
         float shootInterval = 1.75f;
 
         for (int i = 0; i < numMedusae; i++) {
-            float toCenterAngle = ((float)i / (float)numMedusae) * 360;
+            float toCenterAngle = ((float)i / numMedusae) * 360;
             Vector2 spawnPos = hexPosition + Geom.ToVectorDeg(1.25f, toCenterAngle);
-            EnemyMedusa m = (Instantiate(manager.Pre_Medusa, spawnPos, Quaternion.identity)).GetComponent<EnemyMedusa>();
+            EnemyMedusa medusa = (Instantiate(manager.Pre_Medusa, spawnPos, Quaternion.identity)).GetComponent<EnemyMedusa>();
 
             // Same stagger as the lob version but slower: shots at 1, 2.75, 4.5, 6.25, 8 s and a
             // period of 8.75 s.
-            m.Init(manager, this, spawnPos, 0, 1f + (shootInterval * i), numMedusae * shootInterval, EnemyMedusa.MedusaType.Hex);
-            m.SetHexPos(hexPosition, toCenterAngle);
-            m.SetLobShot(false);
-            m.SetCluster(medusaCluster);
+            medusa.Init(manager, this, spawnPos, 0, 1f + (shootInterval * i), numMedusae * shootInterval, EnemyMedusa.MedusaType.Hex);
+            medusa.SetHexPos(hexPosition, toCenterAngle);
+            medusa.SetLobShot(false);
+            medusa.SetCluster(medusaCluster);
         }
 
         medusaCluster.FinalizeCluster();
@@ -273,9 +273,9 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
         invaderCluster.InitCluster(InvaderMovePattern.Cyclone, reverse);
 
         for (int i = 0; i < num; i++) {
-            EnemyInvader ei = Instantiate(preinvader, new Vector3(0, -100), Quaternion.identity);
-            ei.Init(this, (float)i / (float)num);
-            ei.InitEnemy(manager, invaderCluster);
+            EnemyInvader invader = Instantiate(preinvader, new Vector3(0, -100), Quaternion.identity);
+            invader.Init(this, (float)i / num);
+            invader.InitEnemy(manager, invaderCluster);
         }
         // Must run after every invader has been registered, since the cyclone parameters apply to
         // the full set.
@@ -373,7 +373,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
 
     #region BOSSES
     void ChallengeVario() {
-        BossVarioEndless vario = (BossVarioEndless)Instantiate(PreVario, new Vector3(0, 0), Quaternion.identity);
+        BossVarioEndless vario = Instantiate(PreVario, new Vector3(0, 0), Quaternion.identity);
         vario.InitBoss(manager, this, bosshud);
         vario.InitVarioBros(dodgespots);
         // Challenge bosses run the warning effect and pull the camera focus up to the boss area;
@@ -382,35 +382,35 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
         manager.FocusPoint.SetFocusTarget(new Vector2(0, 6), 0.1f);
     }
     void ChallengeVarioXMAS() {
-        BossVarioEndless vario = (BossVarioEndless)Instantiate(PreVarioSanta, new Vector3(0, 0), Quaternion.identity);
+        BossVarioEndless vario = Instantiate(PreVarioSanta, new Vector3(0, 0), Quaternion.identity);
         vario.InitBoss(manager, this, bosshud);
         vario.InitVarioBros(dodgespots);
         StartChallengeFX(2.25f);
         manager.FocusPoint.SetFocusTarget(new Vector2(0, 6), 0.1f);
     }
     void ChallengeVarioTwins() {
-        BossVarioBros vario = (BossVarioBros)Instantiate(PreVarioBros, new Vector3(0, 0), Quaternion.identity);
+        BossVarioBros vario = Instantiate(PreVarioBros, new Vector3(0, 0), Quaternion.identity);
         vario.InitBoss(manager, this, bosshud);
         vario.InitVarioBros(dodgespots);
         StartChallengeFX(2.25f);
         manager.FocusPoint.SetFocusTarget(new Vector2(0, 6), 0.1f);
     }
     void ChallengeVarioTwinsXMAS() {
-        BossVarioBros vario = (BossVarioBros)Instantiate(PreVarioBrosSanta, new Vector3(0, 0), Quaternion.identity);
+        BossVarioBros vario = Instantiate(PreVarioBrosSanta, new Vector3(0, 0), Quaternion.identity);
         vario.InitBoss(manager, this, bosshud);
         vario.InitVarioBros(dodgespots);
         StartChallengeFX(2.25f);
         manager.FocusPoint.SetFocusTarget(new Vector2(0, 6), 0.1f);
     }
     void ChallengeVarioTriplets() {
-        BossVarioTriplets vario = (BossVarioTriplets)Instantiate(PreVarioTriplets, new Vector3(0, 0), Quaternion.identity);
+        BossVarioTriplets vario = Instantiate(PreVarioTriplets, new Vector3(0, 0), Quaternion.identity);
         vario.InitBoss(manager, this, bosshud);
         vario.InitVarioBros(dodgespots);
         StartChallengeFX(2.25f);
         manager.FocusPoint.SetFocusTarget(new Vector2(0, 6), 0.1f);
     }
     void ChallengeVarioTripletsXMAS() {
-        BossVarioTriplets vario = (BossVarioTriplets)Instantiate(PreVarioTripletsSanta, new Vector3(0, 0), Quaternion.identity);
+        BossVarioTriplets vario = Instantiate(PreVarioTripletsSanta, new Vector3(0, 0), Quaternion.identity);
         vario.InitBoss(manager, this, bosshud);
         vario.InitVarioBros(dodgespots);
         StartChallengeFX(2.25f);
@@ -430,18 +430,18 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
     /// value leaves the boss's default type.
     /// </summary>
     void FinalValchemist(int specialParameter) {
-        BossAntiAlchemistSuvival aa = (BossAntiAlchemistSuvival)Instantiate(PreAntiAlchemist, new Vector3(0, 6), Quaternion.identity);
-        aa.InitBoss(manager, this, bosshud, true);
+        BossAntiAlchemistSuvival antiAlchemist = Instantiate(PreAntiAlchemist, new Vector3(0, 6), Quaternion.identity);
+        antiAlchemist.InitBoss(manager, this, bosshud, true);
         if (specialParameter == 0) {
-            aa.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.HideAndSeek);
+            antiAlchemist.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.HideAndSeek);
         }
         if (specialParameter == 1) {
-            aa.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.Surround);
+            antiAlchemist.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.Surround);
         }
         if (specialParameter == 2) {
-            aa.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.Tennis);
+            antiAlchemist.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.Tennis);
         }
-        aa.SetFinal();
+        antiAlchemist.SetFinal();
     }
 
     void FinalLaserShark(int specialParameter) {
@@ -455,7 +455,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
         // The ship is created once and then reused, so repeated challenges and the final fight
         // re-init the same instance instead of stacking new ones.
         if (SharkShip == null) {
-            SharkShip = (BossShipSurvival)Instantiate(PreSharkShip, new Vector3(0, 0), Quaternion.identity);
+            SharkShip = Instantiate(PreSharkShip, new Vector3(0, 0), Quaternion.identity);
         };
 
         SharkShip.InitBoss(manager, this, bosshud, false);
@@ -465,7 +465,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
 
     public void FinalSharkShip() {
         if (SharkShip == null) {
-            SharkShip = (BossShipSurvival)Instantiate(PreSharkShip, new Vector3(0, 0), Quaternion.identity);
+            SharkShip = Instantiate(PreSharkShip, new Vector3(0, 0), Quaternion.identity);
         };
 
         SharkShip.InitBoss(manager, this, bosshud, true);
@@ -478,21 +478,21 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
         // Pairs of values choose the shark variant: 0-1 variant 0, 2-3 variant 1, 4-5 variant 2,
         // and the odd value of each pair also applies InitLV2. Values outside 0-5 leave the shark
         // without InitShark.
-        int spe = currentChallenge.specialParameter;
+        int specialParameter = currentChallenge.specialParameter;
 
-        if (spe == 0 || spe == 1) {
+        if (specialParameter == 0 || specialParameter == 1) {
             shark.InitShark(0);
-            if (spe == 1)
+            if (specialParameter == 1)
                 shark.InitLV2();
         }
-        if (spe == 2 || spe == 3) {
+        if (specialParameter == 2 || specialParameter == 3) {
             shark.InitShark(1);
-            if (spe == 3)
+            if (specialParameter == 3)
                 shark.InitLV2();
         }
-        if (spe == 4 || spe == 5) {
+        if (specialParameter == 4 || specialParameter == 5) {
             shark.InitShark(2);
-            if (spe == 5)
+            if (specialParameter == 5)
                 shark.InitLV2();
         }
 
@@ -501,25 +501,25 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
     }
 
     void ChallengeAntiAlchemist() {
-        BossAntiAlchemistSuvival memory = (BossAntiAlchemistSuvival)Instantiate(PreAntiAlchemist, new Vector3(0, 6), Quaternion.identity);
-        memory.InitBoss(manager, this, bosshud);
+        BossAntiAlchemistSuvival antiAlchemist = Instantiate(PreAntiAlchemist, new Vector3(0, 6), Quaternion.identity);
+        antiAlchemist.InitBoss(manager, this, bosshud);
 
         StartChallengeFX(2f);
         manager.FocusPoint.SetFocusTarget(new Vector2(0, 6), 0.1f);
 
         if (currentChallenge.specialParameter == 0) {
-            memory.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.HideAndSeek);
+            antiAlchemist.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.HideAndSeek);
         }
         if (currentChallenge.specialParameter == 1) {
-            memory.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.Surround);
+            antiAlchemist.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.Surround);
         }
         if (currentChallenge.specialParameter == 2) {
-            memory.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.Tennis);
+            antiAlchemist.SetSurvivalType(BossAntiAlchemistSuvival.SurvivalType.Tennis);
         }
     }
 
     void ChallengeSamurai() {
-        BossSamuraiSurvival samurai = (BossSamuraiSurvival)Instantiate(PreSamurai, new Vector3(0, 6), Quaternion.identity);
+        BossSamuraiSurvival samurai = Instantiate(PreSamurai, new Vector3(0, 6), Quaternion.identity);
         samurai.InitBoss(manager, this, bosshud);
         samurai.InitSamurai(dodgespots);
         // The samurai hides its HP bar and uses the player's warning with a 2.5 s delay in place

@@ -490,44 +490,44 @@ public partial class LevelManager_Survival : LevelManager_Elevator
         GameObject[] allEnemies = GameObject.FindGameObjectsWithTag("Enemy");
         foreach (var baddy in allEnemies)
         {
-            EnemyBase en;
-            if (baddy.TryGetComponent<EnemyBase>(out en))
+            EnemyBase enemy;
+            if (baddy.TryGetComponent<EnemyBase>(out enemy))
             {
-                if (!en.isGrabbed)
+                if (!enemy.isGrabbed)
                 {
-                    en.NoPoints = true;
-                    en.NoPower = true;
-                    en.DestroyEnemy();
+                    enemy.NoPoints = true;
+                    enemy.NoPower = true;
+                    enemy.DestroyEnemy();
                 }
             }
             else
             {
-                SamuraiBomb sB;
-                if (baddy.TryGetComponent<SamuraiBomb>(out sB))
+                SamuraiBomb bomb;
+                if (baddy.TryGetComponent<SamuraiBomb>(out bomb))
                 {
-                    if (!sB.isGrabbed)
+                    if (!bomb.isGrabbed)
                     {
-                        sB.NoPoints = true;
-                        sB.Defeat(true);
+                        bomb.NoPoints = true;
+                        bomb.Defeat(true);
                     }
                 }
                 else
                 {
-                    EnemyVarioBlock eVB;
-                    if (baddy.TryGetComponent<EnemyVarioBlock>(out eVB))
+                    EnemyVarioBlock varioBlock;
+                    if (baddy.TryGetComponent<EnemyVarioBlock>(out varioBlock))
                     {
-                        if (!eVB.isGrabbed)
+                        if (!varioBlock.isGrabbed)
                         {
-                            eVB.NoPoints = true;
-                            eVB.Defeat(true);
+                            varioBlock.NoPoints = true;
+                            varioBlock.Defeat(true);
                         }
                     }
                     else
                     {
-                        SamuraiOmniBody sO;
-                        if (baddy.TryGetComponent<SamuraiOmniBody>(out sO))
+                        SamuraiOmniBody omni;
+                        if (baddy.TryGetComponent<SamuraiOmniBody>(out omni))
                         {
-                            sO.Vanish();
+                            omni.Vanish();
                         }
                     }
                 }
@@ -539,12 +539,12 @@ public partial class LevelManager_Survival : LevelManager_Elevator
         GameObject[] allBullets = GameObject.FindGameObjectsWithTag(Tags.DangerBullet);
         foreach (var bullet in allBullets)
         {
-            DangerBullet db = bullet.GetComponent<DangerBullet>();
-            if (db != null)
+            DangerBullet dangerBullet = bullet.GetComponent<DangerBullet>();
+            if (dangerBullet != null)
             {
-                if (!db.isGrabbed)
+                if (!dangerBullet.isGrabbed)
                 {
-                    db.StopSound();
+                    dangerBullet.StopSound();
                     bullet.SetActive(false);
                 }
             }
@@ -663,10 +663,10 @@ public partial class LevelManager_Survival : LevelManager_Elevator
         EnemyCluster cluster = Instantiate<EnemyCluster>(PrefabCluster, Vector2.zero, Quaternion.identity);
         cluster.Init("ChainarangCluster", manager,clusterID);
         // Enemies spawn off screen at y = -100 until their cluster positions them.
-        ChainARang c = Instantiate<ChainARang>(PreChainaRang, new Vector3(0f, -100f), Quaternion.identity);
-        c.Init(this, spot, aimHigh, shootdelay,stationary);
-        c.InitEnemy(manager, cluster);
-        c.SetPosOffset(posOffset);
+        ChainARang chainARang = Instantiate<ChainARang>(PreChainaRang, new Vector3(0f, -100f), Quaternion.identity);
+        chainARang.Init(this, spot, aimHigh, shootdelay,stationary);
+        chainARang.InitEnemy(manager, cluster);
+        chainARang.SetPosOffset(posOffset);
         cluster.FinalizeCluster();
     }
 

@@ -18,7 +18,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 			// Each invader gets its fraction along the line, i/num. With num = 10 that is 0, 0.1 …
 			// 0.9, so spacing follows num. When num is 0 the loop never runs, so nothing is
 			// divided by zero.
-			enemyInvader.Init(this, (float)i / (float)num);
+			enemyInvader.Init(this, (float)i / num);
 			enemyInvader.InitEnemy(manager, enemyClusterInvader);
 		}
 		enemyClusterInvader.FinalizeCluster();
@@ -34,14 +34,14 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		enemyClusterBat.Init("BatCluster", manager, clusterID);
 		for (int i = 0; i < 5; i++)
 		{
-			Vector2 vector = spawnPos;
+			Vector2 batPos = spawnPos;
 			// Bat 0 sits on spawnPos. Bats 1–4 sit 0.85 away at 45°, 90°, 135° and 180°, an arc
 			// over the upper half around the first bat.
 			if (i >= 1)
 			{
-				vector = spawnPos + Geom.ToVectorDeg(0.85f, 45 * i);
+				batPos = spawnPos + Geom.ToVectorDeg(0.85f, 45 * i);
 			}
-			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, vector, Quaternion.identity);
+			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, batPos, Quaternion.identity);
 			crystalBat.InitEnemy(manager, enemyClusterBat);
 			crystalBat.Init(this, isDarkBat: true, 0.1f);
 			crystalBat.NoPoints = noPoints;
@@ -62,25 +62,25 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 	/// </summary>
 	private void CreateGoatSerpents()
 	{
-		int num = 4;
-		int num2 = 5;
-		float num3 = 360f / (float)num;
-		for (int i = 0; i < num; i++)
+		int numSerpents = 4;
+		int goatsPerSerpent = 5;
+		float angleStep = 360f / numSerpents;
+		for (int i = 0; i < numSerpents; i++)
 		{
-			float num4 = num3 * (float)i;
-			Vector3 vector = Geom.ToVector3Deg(12f, num4);
-			EnemyClusterSerpent enemyClusterSerpent = UnityEngine.Object.Instantiate(PreClusterSerpent, vector, Quaternion.identity);
+			float angle = angleStep * i;
+			Vector3 spawnPos = Geom.ToVector3Deg(12f, angle);
+			EnemyClusterSerpent enemyClusterSerpent = UnityEngine.Object.Instantiate(PreClusterSerpent, spawnPos, Quaternion.identity);
 			enemyClusterSerpent.Init("ClusterSerpent", manager, currentClusterID);
-			for (int j = 0; j < num2; j++)
+			for (int j = 0; j < goatsPerSerpent; j++)
 			{
 				EnemyBase enemyBase = poolGoat.Get();
 				// Pooled goats keep their last position, so both the transform and SetPos are set
 				// to the serpent's start.
-				enemyBase.transform.position = vector;
-				enemyBase.SetPos(vector);
+				enemyBase.transform.position = spawnPos;
+				enemyBase.SetPos(spawnPos);
 				enemyBase.HP = 2;
 				enemyBase.InitEnemy(manager, enemyClusterSerpent);
-				manager.SparkFX(vector);
+				manager.SparkFX(spawnPos);
 			}
 			// Runs after all goats have joined, so the serpent's list holds all five.
 			enemyClusterSerpent.InitEnemyList();
@@ -204,16 +204,16 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 
 	private void CreateScarecrow()
 	{
-		float num = 7f;
+		float sideX = 7f;
 		// Sides alternate with congaIndex: even calls spawn at x = -7, odd calls at x = 7.
-		Vector2 vector = new Vector2
+		Vector2 spawnPos = new Vector2
 		{
-			x = ((congaIndex % 2 == 0) ? (0f - num) : num),
+			x = ((congaIndex % 2 == 0) ? (0f - sideX) : sideX),
 			y = 0f
 		};
-		EnemyCluster enemyCluster = UnityEngine.Object.Instantiate(PrefabCluster, vector, Quaternion.identity);
+		EnemyCluster enemyCluster = UnityEngine.Object.Instantiate(PrefabCluster, spawnPos, Quaternion.identity);
 		enemyCluster.Init("ClusterScarecrow", manager, currentClusterID);
-		EnemyScarecrow enemyScarecrow = UnityEngine.Object.Instantiate(PreScarecrow, vector, Quaternion.identity);
+		EnemyScarecrow enemyScarecrow = UnityEngine.Object.Instantiate(PreScarecrow, spawnPos, Quaternion.identity);
 		enemyScarecrow.InitEnemy(manager, enemyCluster);
 		enemyScarecrow.Init(this, 0.0001f);
 		enemyCluster.FinalizeCluster();
@@ -225,13 +225,13 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		// The angle steps 90° per call from -45°: conga 0 gives -45°, 1 gives 45°, 2 gives 135°, 3
 		// gives 225°. Every spawn is 10 units from the origin, and the angle is converted to
 		// radians for Geom.ToVector.
-		float num = 90 * congaIndex - 45;
-		Vector2 vector = Geom.ToVector(10f, num * ((float)Math.PI / 180f));
-		EnemyClusterBat enemyClusterBat = UnityEngine.Object.Instantiate(PreClusterBat, vector, Quaternion.identity);
+		float angle = 90 * congaIndex - 45;
+		Vector2 spawnPos = Geom.ToVector(10f, angle * Mathf.Deg2Rad);
+		EnemyClusterBat enemyClusterBat = UnityEngine.Object.Instantiate(PreClusterBat, spawnPos, Quaternion.identity);
 		enemyClusterBat.Init("BatCluster", manager, currentClusterID);
 		for (int i = 0; i < 5; i++)
 		{
-			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, vector, Quaternion.identity);
+			CrystalBat crystalBat = UnityEngine.Object.Instantiate(PreBat, spawnPos, Quaternion.identity);
 			crystalBat.InitEnemy(manager, enemyClusterBat);
 			crystalBat.Init(this, isDarkBat: true, 0f);
 			enemyClusterBat.AddBat(crystalBat);
@@ -244,14 +244,14 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 	private void CreateFlailer()
 	{
 		// Even calls spawn at x = -15, odd calls at x = 15. Slingr on 3 varies the height.
-		Vector2 vector = new Vector2
+		Vector2 spawnPos = new Vector2
 		{
 			x = ((congaIndex % 2 == 0) ? (-15f) : 15f),
 			y = 3f.Slingr()
 		};
-		EnemyCluster enemyCluster = UnityEngine.Object.Instantiate(PrefabCluster, vector, Quaternion.identity);
+		EnemyCluster enemyCluster = UnityEngine.Object.Instantiate(PrefabCluster, spawnPos, Quaternion.identity);
 		enemyCluster.Init("FlailCluster", manager, currentClusterID);
-		EnemyFlailer enemyFlailer = UnityEngine.Object.Instantiate(PreFlailer, vector, Quaternion.identity);
+		EnemyFlailer enemyFlailer = UnityEngine.Object.Instantiate(PreFlailer, spawnPos, Quaternion.identity);
 		enemyFlailer.InitEnemy(manager, enemyCluster);
 		enemyFlailer.Init(this, isFirst: false, isStationary: false);
 		enemyCluster.FinalizeCluster();
@@ -270,8 +270,8 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 	{
 		ClusterGoatBox clusterGoatBox = UnityEngine.Object.Instantiate(PreClusterGoatBox, pos, Quaternion.identity);
 		clusterGoatBox.Init("ClusterBox", manager, clusterID);
-		EnemyGoat[,] array = new EnemyGoat[rows, columns];
-		int num = 0;
+		EnemyGoat[,] goats = new EnemyGoat[rows, columns];
+		int goatCount = 0;
 		for (int i = 0; i < rows; i++)
 		{
 			for (int j = 0; j < columns; j++)
@@ -285,13 +285,13 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 				enemyBase.Flip(direction < 180f);
 				enemyBase.HP = 2;
 				clusterGoatBox.PrepAttack(attackType, attackDir, attackDelay, attackInterval);
-				array[i, j] = enemyBase as EnemyGoat;
-				num++;
+				goats[i, j] = enemyBase as EnemyGoat;
+				goatCount++;
 			}
 		}
 		// The filled rows × columns grid is handed over in one call, so every slot must hold a
 		// goat before InitCluster runs.
-		clusterGoatBox.InitCluster(array, spacing, length, direction);
+		clusterGoatBox.InitCluster(goats, spacing, length, direction);
 		clusterGoatBox.FinalizeCluster();
 	}
 
@@ -364,42 +364,41 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		enemyClusterNinja.Init("NinjaPlatformCluster", manager, clusterID);
 		enemyClusterNinja.InitCluster(drillSFX, drillSource);
 		enemyClusterNinja.PlayNinjaAttack();
-		Vector2 vector = Geom.ToVectorDeg(15f, rot);
-		Vector2 vectorDeg = Geom.ToVectorDeg(length, rot);
-		Vector2 vector2 = pos + vectorDeg;
+		Vector2 ringCenter = Geom.ToVectorDeg(15f, rot);
+		Vector2 teleportCenter = pos + Geom.ToVectorDeg(length, rot);
 		if (addGolden)
 		{
 			// The golden variant places four ninjas at 45°, 135°, 225° and 315°. Their delays are
 			// 0, 0.15, 0.3 and 0.45.
-			for (float num = 0f; num < 4f; num += 1f)
+			for (float i = 0f; i < 4f; i += 1f)
 			{
-				float num2 = num / 4f;
-				float num3 = 45f + num2 * 360f;
-				EnemyNinja enemyNinja = UnityEngine.Object.Instantiate(PreNinja, vector + Geom.ToVectorDeg(2.5f, num3), Quaternion.identity);
-				enemyNinja.SetTeleportCenterPos(vector2);
-				enemyNinja.Init(this, PreClusterNinja, null, num2, null, num * 0.15f, 0.85f, 45f);
+				float fraction = i / 4f;
+				float angle = 45f + fraction * 360f;
+				EnemyNinja enemyNinja = UnityEngine.Object.Instantiate(PreNinja, ringCenter + Geom.ToVectorDeg(2.5f, angle), Quaternion.identity);
+				enemyNinja.SetTeleportCenterPos(teleportCenter);
+				enemyNinja.Init(this, PreClusterNinja, null, fraction, null, i * 0.15f, 0.85f, 45f);
 				enemyNinja.InitEnemy(manager, enemyClusterNinja);
 			}
 			// The gold ninja sits in the ring's middle with a 0.6 delay, so it acts after the four
 			// around it.
-			EnemyNinja enemyNinja2 = UnityEngine.Object.Instantiate(PreNinja, vector, Quaternion.identity);
-			enemyNinja2.SetTeleportCenterPos(vector2);
-			enemyNinja2.SetGold();
-			enemyNinja2.Init(this, PreClusterNinja, null, 0f, null, 0.6f, 0.75f, 0f);
-			enemyNinja2.InitEnemy(manager, enemyClusterNinja);
+			EnemyNinja goldNinja = UnityEngine.Object.Instantiate(PreNinja, ringCenter, Quaternion.identity);
+			goldNinja.SetTeleportCenterPos(teleportCenter);
+			goldNinja.SetGold();
+			goldNinja.Init(this, PreClusterNinja, null, 0f, null, 0.6f, 0.75f, 0f);
+			goldNinja.InitEnemy(manager, enemyClusterNinja);
 		}
 		else
 		{
 			// The normal variant spreads number ninjas evenly. With 5 they sit at 0°, 72°, 144°,
 			// 216° and 288°, with delays stepping by 0.15.
-			for (float num4 = 0f; num4 < (float)number; num4 += 1f)
+			for (float i = 0f; i < number; i += 1f)
 			{
-				float num5 = num4 / (float)number;
-				float num6 = num5 * 360f;
-				EnemyNinja enemyNinja3 = UnityEngine.Object.Instantiate(PreNinja, vector + Geom.ToVectorDeg(2.5f, num6), Quaternion.identity);
-				enemyNinja3.SetTeleportCenterPos(vector2);
-				enemyNinja3.Init(this, PreClusterNinja, null, num5, null, num4 * 0.15f, 0.75f, 0f);
-				enemyNinja3.InitEnemy(manager, enemyClusterNinja);
+				float fraction = i / number;
+				float angle = fraction * 360f;
+				EnemyNinja enemyNinja = UnityEngine.Object.Instantiate(PreNinja, ringCenter + Geom.ToVectorDeg(2.5f, angle), Quaternion.identity);
+				enemyNinja.SetTeleportCenterPos(teleportCenter);
+				enemyNinja.Init(this, PreClusterNinja, null, fraction, null, i * 0.15f, 0.75f, 0f);
+				enemyNinja.InitEnemy(manager, enemyClusterNinja);
 			}
 		}
 		enemyClusterNinja.FinalizeCluster();
@@ -411,18 +410,16 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		// The counter goes up before use, so each wyrm cluster name carries a new number.
 		wyrmClusterId++;
 		enemyCluster.Init("WyrmCluster" + wyrmClusterId.ToString(), manager, clusterID);
-		float num = length;
-		float num2 = dir;
-		Vector2 vector = Geom.ToVectorDeg(num, num2);
+		Vector2 spawnPos = Geom.ToVectorDeg(length, dir);
 		EnemyWyrm enemyWyrm = UnityEngine.Object.Instantiate(PreWyrmXmas, Vector3.zero, Quaternion.identity);
 		enemyWyrm.SetCluster(enemyCluster);
-		enemyWyrm.Init(manager, vector, gatherInCenter: false, stoneSpawn: false, forceDirection);
+		enemyWyrm.Init(manager, spawnPos, gatherInCenter: false, stoneSpawn: false, forceDirection);
 		if (warnPlayer)
 		{
 			P1.StartWarning();
 			SetWarningDelay(1.5f);
 			// The camera aims halfway between the origin and the wyrm's start vector.
-			manager.FocusPoint.SetFocusTarget(new Vector2(vector.x / 2f, vector.y / 2f), 0.05f);
+			manager.FocusPoint.SetFocusTarget(new Vector2(spawnPos.x / 2f, spawnPos.y / 2f), 0.05f);
 		}
 		return enemyWyrm;
 	}
@@ -484,12 +481,12 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		clusterBubble.Init("ClusterBubble", manager, clusterID);
 		for (int i = 0; i < num; i++)
 		{
-			EnemyGrinder component = UnityEngine.Object.Instantiate(PreEnemy, pos, Quaternion.identity).GetComponent<EnemyGrinder>();
+			EnemyGrinder grinder = UnityEngine.Object.Instantiate(PreEnemy, pos, Quaternion.identity).GetComponent<EnemyGrinder>();
 			// Grinders are staggered 0.75 in attack Y and 0.05 s in delay. For num = 3, attackY =
 			// 2 and delay = 1 this gives Y 2, 2.75, 3.5 and delays 1, 1.05, 1.1.
-			component.Init(this, attackY + 0.75f * (float)i, elevatorID, pushPower, attackDelay + (float)i * 0.05f);
-			component.InitEnemy(manager, clusterBubble);
-			component.PrepFreeGrinder();
+			grinder.Init(this, attackY + 0.75f * i, elevatorID, pushPower, attackDelay + i * 0.05f);
+			grinder.InitEnemy(manager, clusterBubble);
+			grinder.PrepFreeGrinder();
 		}
 		// The bubble's own delay is attackDelay + 1, one second after the first grinder's.
 		clusterBubble.SetAttackDelay(attackDelay + 1f, invokeEnemyAttack: false);
@@ -579,28 +576,28 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 	protected void CreateInvader(EnemyInvader preInvader, InvaderMovePattern movepattern, Vector2 pos, int num = 10, bool reverse = false, bool flipInvaders = false, bool isVertical = false, int clusterID = -1)
 	{
 		sfx.PlayEnemyAttackA(sfxInvaderAppear.RandomItem());
-		EnemyClusterInvaderV2 enemyClusterInvaderV = UnityEngine.Object.Instantiate(PreClusterInvaderV2, new Vector3(0f, -100f), Quaternion.identity);
-		enemyClusterInvaderV.Init("ClusterInvader", manager, clusterID);
-		enemyClusterInvaderV.InitCluster(movepattern, pos, reverse, isVertical, flipInvaders);
+		EnemyClusterInvaderV2 invaderCluster = UnityEngine.Object.Instantiate(PreClusterInvaderV2, new Vector3(0f, -100f), Quaternion.identity);
+		invaderCluster.Init("ClusterInvader", manager, clusterID);
+		invaderCluster.InitCluster(movepattern, pos, reverse, isVertical, flipInvaders);
 		for (int i = 0; i < num; i++)
 		{
 			EnemyInvader enemyInvader = UnityEngine.Object.Instantiate(preInvader, pos, Quaternion.identity);
-			enemyInvader.Init(this, (float)i / (float)num);
-			enemyInvader.InitEnemy(manager, enemyClusterInvaderV);
+			enemyInvader.Init(this, (float)i / num);
+			enemyInvader.InitEnemy(manager, invaderCluster);
 		}
-		enemyClusterInvaderV.FinalizeCluster();
+		invaderCluster.FinalizeCluster();
 	}
 
 	private void CreateFodderWheel(float length, float direction, int num, float radius = 0.75f, int clusterID = -1)
 	{
-		Vector3 vector = Geom.ToVector3Deg(length, direction);
-		EnemyClusterWheel enemyClusterWheel = UnityEngine.Object.Instantiate(PreClusterWheel, vector, Quaternion.identity);
+		Vector3 spawnPos = Geom.ToVector3Deg(length, direction);
+		EnemyClusterWheel enemyClusterWheel = UnityEngine.Object.Instantiate(PreClusterWheel, spawnPos, Quaternion.identity);
 		enemyClusterWheel.Init("WheelCluster", manager, clusterID);
 		enemyClusterWheel.SetInitSpeed(0.35f, 0.01f);
 		enemyClusterWheel.SetMoveSpeed(0.005f);
 		for (int i = 0; i < num; i++)
 		{
-			UnityEngine.Object.Instantiate(PreFodderFreeLV1, vector, Quaternion.identity).InitEnemy(manager, enemyClusterWheel);
+			UnityEngine.Object.Instantiate(PreFodderFreeLV1, spawnPos, Quaternion.identity).InitEnemy(manager, enemyClusterWheel);
 		}
 		enemyClusterWheel.SetRadius(radius);
 		enemyClusterWheel.SetPulse();
@@ -660,24 +657,24 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		// Each call moves the spawn bearing 90° on, plus a Slingr of 15. The asteroid heads toward
 		// the opposite side, again offset by a Slingr of 15.
 		asteroidDirection += 90f + 15f.Slingr();
-		Vector2 vectorDeg = Geom.ToVectorDeg(spawnLength, asteroidDirection);
+		Vector2 spawnPos = Geom.ToVectorDeg(spawnLength, asteroidDirection);
 		float moveDirection = asteroidDirection + 180f + 15f.Slingr();
-		CreateAsteroidAtPos(vectorDeg, moveSpeed, moveDirection, addNinja, isOnFlames, forceScale, clusterID);
+		CreateAsteroidAtPos(spawnPos, moveSpeed, moveDirection, addNinja, isOnFlames, forceScale, clusterID);
 	}
 
 	protected void CreateAsteroidAtPos(Vector2 pos, float moveSpeed, float moveDirection, bool addNinja = false, bool isOnFlames = false, float forceScale = -1f, int clusterID = -1)
 	{
 		// The asteroid starts 10 units behind pos, against its heading, and travels to pos as its
 		// target.
-		Vector2 pos2 = pos + Geom.ToVectorDeg(10f, moveDirection + 180f);
-		Asteroid asteroid = UnityEngine.Object.Instantiate(PreAsteroidLarge, pos2, Quaternion.identity);
+		Vector2 startPos = pos + Geom.ToVectorDeg(10f, moveDirection + 180f);
+		Asteroid asteroid = UnityEngine.Object.Instantiate(PreAsteroidLarge, startPos, Quaternion.identity);
 		// Scale is 0.7 plus a random amount up to 0.3. Any forceScale above 0 replaces it.
-		float num = 0.7f + (0.3f).Random();
+		float scale = 0.7f + (0.3f).Random();
 		if (forceScale > 0f)
 		{
-			num = forceScale;
+			scale = forceScale;
 		}
-		asteroid.Init(this, asteroidDepth, moveSpeed, moveDirection, num, spawnNinjas, clusterID);
+		asteroid.Init(this, asteroidDepth, moveSpeed, moveDirection, scale, spawnNinjas, clusterID);
 		asteroid.SetTargetPos(pos);
 		asteroids.Add(asteroid);
 		// Each asteroid gets a depth 100 past the one before it.
@@ -698,9 +695,9 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		for (int i = 0; i < 5; i++)
 		{
 			// The five ninjas hold fractions 0, 0.2, 0.4, 0.6 and 0.8 around their asteroid.
-			float num2 = (float)i / 5f;
+			float fraction = i / 5f;
 			EnemyNinja enemyNinja = UnityEngine.Object.Instantiate(PreNinja, new Vector3(0f, -100f), Quaternion.identity);
-			enemyNinja.Init(this, enemyClusterNinja, asteroid, num2, null, 0f, 0.75f, 0f);
+			enemyNinja.Init(this, enemyClusterNinja, asteroid, fraction, null, 0f, 0.75f, 0f);
 			enemyNinja.InitEnemy(manager, enemyClusterNinja);
 		}
 		asteroid.SetSpeed(moveSpeed);
@@ -717,7 +714,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		for (int i = 0; i < num; i++)
 		{
 			EnemyInvader enemyInvader = UnityEngine.Object.Instantiate(preInvader, new Vector3(0f, -100f), Quaternion.identity);
-			enemyInvader.Init(this, (float)i / (float)num);
+			enemyInvader.Init(this, (float)i / num);
 			enemyInvader.InitEnemy(manager, enemyClusterInvader);
 		}
 		enemyClusterInvader.InitLine(moveDelay);
@@ -738,31 +735,30 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 	protected void CreateAsteroidOffcenter(float moveSpeed, int clusterID = -1)
 	{
 		asteroidDirection += 90f + 15f.Slingr();
-		Vector2 vectorDeg = Geom.ToVectorDeg(6f, asteroidDirection);
+		Vector2 spawnPos = Geom.ToVectorDeg(6f, asteroidDirection);
 		// The aim point is 6–9 units out, 90° round from the spawn bearing. Heading from spawn to
 		// that point makes the asteroid miss the center.
 		Vector2 toPos = Geom.ToVectorDeg(6f + 3f.Random(), asteroidDirection + 180f - 90f);
-		float num = Geom.DegAngle(vectorDeg, toPos);
-		CreateAsteroidAtPos(vectorDeg, moveSpeed, num, addNinja: true, isOnFlames: true, 0.5f, clusterID);
+		float moveDirection = Geom.DegAngle(spawnPos, toPos);
+		CreateAsteroidAtPos(spawnPos, moveSpeed, moveDirection, addNinja: true, isOnFlames: true, 0.5f, clusterID);
 	}
 
 	protected void CreateAsteroidAtLength(Vector2 center, float spawnLength, float spawnDirection, float moveSpeed, float moveDirection, bool addNinja = false, bool isOnFlames = false, float forceScale = -1f, int clusterID = -1)
 	{
-		Vector2 vectorDeg = Geom.ToVectorDeg(spawnLength, spawnDirection);
-		Vector2 pos = center + vectorDeg;
+		Vector2 pos = center + Geom.ToVectorDeg(spawnLength, spawnDirection);
 		CreateAsteroidAtPos(pos, moveSpeed, moveDirection, addNinja, isOnFlames, forceScale, clusterID);
 	}
 
 	private List<EnemyCluster> CreateGoatWheelCircle(int num, float length, float direction, float radius = 0.75f, float attackDelay = 3f, bool reverse = false, float moveSpeed = 0.005f, int clusterID = -1)
 	{
-		List<EnemyCluster> list = new List<EnemyCluster>();
+		List<EnemyCluster> wheels = new List<EnemyCluster>();
 		// Always eight wheels, 45° apart from direction. Each starts 5 units beyond its target on
 		// the same bearing and moves in.
 		for (int i = 0; i < 8; i++)
 		{
-			float num2 = direction + (float)i * 45f;
-			Vector3 vector = Geom.ToVector3Deg(length, num2);
-			Vector3 spawnPos = Geom.ToVector3Deg(length + 5f, num2);
+			float angle = direction + i * 45f;
+			Vector3 targetPos = Geom.ToVector3Deg(length, angle);
+			Vector3 spawnPos = Geom.ToVector3Deg(length + 5f, angle);
 			EnemyClusterWheel enemyClusterWheel = UnityEngine.Object.Instantiate(PreClusterWheel, spawnPos, Quaternion.identity);
 			enemyClusterWheel.Init("WheelCluster", manager, clusterID);
 			enemyClusterWheel.SetMoveSpeed(moveSpeed);
@@ -770,16 +766,16 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 			{
 				poolGoat.Get().InitEnemy(manager, enemyClusterWheel);
 			}
-			enemyClusterWheel.InitTarget(vector);
+			enemyClusterWheel.InitTarget(targetPos);
 			enemyClusterWheel.SetRadius(radius);
 			enemyClusterWheel.SetPulse();
 			enemyClusterWheel.SetAttackDelay(attackDelay);
 			enemyClusterWheel.SetReverse(reverse);
 			enemyClusterWheel.FinalizeCluster();
 			PlaySpawnSFX();
-			list.Add(enemyClusterWheel);
+			wheels.Add(enemyClusterWheel);
 		}
-		return list;
+		return wheels;
 	}
 
 	protected EnemyCluster CreateGoatSquare(int number = 16, float squareRadius = 5f, float squareDelay = 0f, int clusterID = -1, bool instant = false)

@@ -24,10 +24,10 @@ public class LightFlicker : MonoBehaviour
     {
         // The phase grows by a fixed amount per frame, so the flicker rate follows the frame rate.
         flickerFactor += flickSpeed;
-        float a = minFlick + (maxFlick - minFlick) * Tween.EaseInOut(flickerFactor);        
+        float alpha = minFlick + (maxFlick - minFlick) * Tween.EaseInOut(flickerFactor);        
         // showFactor scales the whole flicker range, so zero hides the sprite whatever the flicker
         // phase.
-        render.color = new Color(1f, 1f, 1f, a * showFactor); 
+        render.color = new Color(1f, 1f, 1f, alpha * showFactor); 
     }
 
     public void SetShowFactor(float f)

@@ -65,10 +65,10 @@ public class ParaMove : MonoBehaviour
 
 	private void Start()
 	{
-		GameObject[] array = GameObject.FindGameObjectsWithTag("GameManager");
-		if (array.Length != 0 && array[0].TryGetComponent<GameManager>(out var component))
+		GameObject[] managerObjects = GameObject.FindGameObjectsWithTag("GameManager");
+		if (managerObjects.Length != 0 && managerObjects[0].TryGetComponent<GameManager>(out var foundManager))
 		{
-			gamemanager = component;
+			gamemanager = foundManager;
 			// Once registered, the manager is expected to call UpdatePosition; LateUpdate then
 			// skips it to avoid moving twice.
 			gamemanager.RegisterParallax(this);
@@ -86,11 +86,11 @@ public class ParaMove : MonoBehaviour
 
 	public void UpdatePosition()
 	{
-		float num = cam.transform.position.x - origCamX;
-		float num2 = cam.transform.position.y - origCamY;
+		float camTravelX = cam.transform.position.x - origCamX;
+		float camTravelY = cam.transform.position.y - origCamY;
 		// Example: camera moved 10 with scrollX 0.25 gives origX + 7.5.
-		float x = origX + num - num * scrollX;
-		float y = origY + num2 - num2 * scrollY;
+		float x = origX + camTravelX - camTravelX * scrollX;
+		float y = origY + camTravelY - camTravelY * scrollY;
 		base.transform.position = new Vector3(x + offsetX, y + offsetY, 0f);
 	}
 

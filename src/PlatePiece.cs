@@ -129,7 +129,7 @@ public class PlatePiece : MonoBehaviour
     void Update()
     {
         float tg = manager.tg;
-        float a = manager.tStep;
+        float tStep = manager.tStep;
 
         if (vanishDelay > 0f)
         {
@@ -163,9 +163,9 @@ public class PlatePiece : MonoBehaviour
 
 
         // Scaled by the manager's time step so floating and spinning follow game speed.
-        floatfactor += 0.01f * a;
+        floatfactor += 0.01f * tStep;
         // Vertical bob ranges from +0.01 down to -0.01 as the ease goes from 0 to 1.
-        float floatfactor2 = 0.01f - 0.02f * Tween.EaseInOut(floatfactor);
+        float floatOffset = 0.01f - 0.02f * Tween.EaseInOut(floatfactor);
         anim.speed = manager.GetTimeFactor();
 
         shake.Update();
@@ -186,8 +186,8 @@ public class PlatePiece : MonoBehaviour
                 push.y = push.y * 0.75f;
                 origPos = origPos.EaseTowards(0.05f, push);
             }
-            transform.position = origPos.XY() + shake.offset + new Vector2(0f, floatfactor2);
-            angle += 2f * a;
+            transform.position = origPos.XY() + shake.offset + new Vector2(0f, floatOffset);
+            angle += 2f * tStep;
             render.transform.localEulerAngles = new Vector3(0, 0, angle);
 
 

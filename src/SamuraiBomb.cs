@@ -197,10 +197,10 @@ public class SamuraiBomb : Aimable
         {
             if (Vector2.Distance(p, enemy.transform.position) < range)
             {
-                EnemyBase ee = enemy.GetComponent<EnemyBase>();
-                if (ee != null)
+                EnemyBase enemyBase = enemy.GetComponent<EnemyBase>();
+                if (enemyBase != null)
                 {
-                    ee.HitBySplode(p, true);
+                    enemyBase.HitBySplode(p, true);
                 }
                 else
                 {
@@ -354,8 +354,7 @@ public class SamuraiBomb : Aimable
             }
             else
             {
-                AudioClip a = sfxHits.StepIndex(ref hitIndex);
-                manager.sfx.PlayImpactA(a);
+                manager.sfx.PlayImpactA(sfxHits.StepIndex(ref hitIndex));
             }
         }
         else if (collision.TryGetComponent<BoltSuper>(out BoltSuper bs))

@@ -91,15 +91,15 @@ public class StagePortrait : MonoBehaviour
 
 	public void CheckUnlocked()
 	{
-		string text = this.stageFlag;
+		string flag = this.stageFlag;
 		// Classic mode uses its own unlock flags, with the suffix "Classic".
 		if (GameInfo.isClassic)
 		{
-			text += "Classic";
+			flag += "Classic";
 		}
 		// Sets the title before the lock check so the locked label can replace it.
 		InitTranslation();
-		if (GameInfo.StageFlags.Contains(text))
+		if (GameInfo.StageFlags.Contains(flag))
 		{
 			this.render.enabled = true;
 			this.renderLocked.enabled = false;
@@ -165,17 +165,16 @@ public class StagePortrait : MonoBehaviour
 			if (this.stageIndex > -1)
 			{
 				this.time.gameObject.SetActive(true);
-				float num = GameInfo.stageTimes[this.stageIndex];
+				float bestTime = GameInfo.stageTimes[this.stageIndex];
 				if (GameInfo.isClassic)
 				{
-					num = GameInfo.stageTimesClassic[this.stageIndex];
+					bestTime = GameInfo.stageTimesClassic[this.stageIndex];
 				}
-				if (num > 0f)
+				if (bestTime > 0f)
 				{
-					TimeSpan timeSpan = TimeSpan.FromSeconds((double)num);
+					TimeSpan timeSpan = TimeSpan.FromSeconds((double)bestTime);
 					// Shows minutes, seconds and hundredths, for example 83.25 s as 01:23:25.
-					string text2 = timeSpan.ToString("mm\\:ss\\:ff");
-					this.time.SetText(text2);
+					this.time.SetText(timeSpan.ToString("mm\\:ss\\:ff"));
 					return;
 				}
 				// Zero or lower means no recorded time.
@@ -192,11 +191,11 @@ public class StagePortrait : MonoBehaviour
 	private void Update()
 	{
 		// Scales frame steps to a 60 fps baseline.
-		float num = Time.deltaTime * 60f;
+		float frameStep = Time.deltaTime * 60f;
 		if (this.entering)
 		{
 			// While entering, the portrait grows toward 2 and fades out between scale 0.7 and 1.4.
-			this.scale.Ease(0.1f * num, 2f);
+			this.scale.Ease(0.1f * frameStep, 2f);
 			this.render.color = new Color(1f, 1f, 1f, 1f - this.scale.FindMidFactor(0.7f, 1.4f));
 			base.transform.localScale = new Vector3(this.scale, this.scale, 1f);
 			return;
@@ -206,56 +205,56 @@ public class StagePortrait : MonoBehaviour
 			foreach (StagePortrait.Haze haze in this.hazeList)
 			{
 				haze.Update();
-				Vector2 vector = Geom.ToVectorDeg(3f + 2f * haze.hazeFactor, haze.angleBase);
+				Vector2 hazePos = Geom.ToVectorDeg(3f + 2f * haze.hazeFactor, haze.angleBase);
 				// Flattens the haze orbit into a thin ellipse.
-				vector.y *= 0.15f;
-				haze.render.transform.localPosition = vector;
+				hazePos.y *= 0.15f;
+				haze.render.transform.localPosition = hazePos;
 			}
 		}
-		float num2 = this.scale;
-		float num3 = 0.6f;
-		float num4 = this.titleAlpha;
-		Color color = this.txtColor;
-		float num5 = this.renderColor;
+		float prevScale = this.scale;
+		float targetScale = 0.6f;
+		float prevTitleAlpha = this.titleAlpha;
+		Color prevTxtColor = this.txtColor;
+		float prevRenderColor = this.renderColor;
 		if (this.selected)
 		{
-			num3 += 0.05f;
-			this.titleAlpha.Step(0.1f * num, 0.1f);
-			this.renderColor.Step(0.1f * num, 1f);
+			targetScale += 0.05f;
+			this.titleAlpha.Step(0.1f * frameStep, 0.1f);
+			this.renderColor.Step(0.1f * frameStep, 1f);
 			this.txtColor = Color.white;
 		}
 		if (this.hover)
 		{
-			num3 += 0.05f;
-			this.titleAlpha.Step(0.1f * num, 1f);
-			this.renderColor.Step(0.1f * num, 1f);
+			targetScale += 0.05f;
+			this.titleAlpha.Step(0.1f * frameStep, 1f);
+			this.renderColor.Step(0.1f * frameStep, 1f);
 			this.txtColor = Color.white;
 		}
 		// Hover and selection together switch the title to the menu's highlight color.
 		if (this.hover && this.selected)
 		{
 			this.txtColor = this.menu.colorSelect;
-			this.titleAlpha.Step(0.1f * num, 1f);
+			this.titleAlpha.Step(0.1f * frameStep, 1f);
 		}
 		if (!this.hover && !this.selected)
 		{
-			this.titleAlpha.Step(0.1f * num, 0.1f);
-			this.renderColor.Step(0.1f * num, 0.35f);
+			this.titleAlpha.Step(0.1f * frameStep, 0.1f);
+			this.renderColor.Step(0.1f * frameStep, 0.35f);
 			this.txtColor = Color.white;
 		}
 		// Assigns colors only when a value has changed.
-		if (this.titleAlpha != num4 || color != this.txtColor)
+		if (this.titleAlpha != prevTitleAlpha || prevTxtColor != this.txtColor)
 		{
 			this.title.color = new Color(this.txtColor.r, this.txtColor.g, this.txtColor.b, this.titleAlpha);
 			this.time.color = new Color(this.time.color.r, this.time.color.g, this.time.color.b, this.titleAlpha);
 		}
-		if (this.renderColor != num5)
+		if (this.renderColor != prevRenderColor)
 		{
 			this.render.color = new Color(this.renderColor, this.renderColor, this.renderColor, 1f);
 			this.renderLocked.color = this.render.color;
 		}
-		this.scale.Ease(0.1f * num, num3);
-		if (num2 != this.scale)
+		this.scale.Ease(0.1f * frameStep, targetScale);
+		if (prevScale != this.scale)
 		{
 			base.transform.localScale = new Vector3(this.scale, this.scale, 1f);
 		}

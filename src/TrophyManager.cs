@@ -104,8 +104,8 @@ public class TrophyManager : MonoBehaviour
             if (!fadeSparkle)
             {
                 float randX = NumExtensions.Slingr(0.5f);
-                float randy = NumExtensions.Slingr(0.2f);
-                HiscoreSparkle.transform.position = txtHiscore.transform.position + new Vector3(randX, randy);
+                float randY = NumExtensions.Slingr(0.2f);
+                HiscoreSparkle.transform.position = txtHiscore.transform.position + new Vector3(randX, randY);
             }
         }
         else
