@@ -28,14 +28,14 @@ public class AsteroidBackground : MonoBehaviour
     {        
         // Drifts roughly downward: 270° plus up to 15° of random variation. Tower debris falls
         // straight down.
-        float a = 270f +15f.Random();
+        float angle = 270f +15f.Random();
         if (isTowerDebris)
         {
-            a = 270f;
+            angle = 270f;
         }
 
         speedBase = 0.005f;
-        velocity = Geom.ToVectorDeg(speedBase * scroll.x, a);
+        velocity = Geom.ToVectorDeg(speedBase * scroll.x, angle);
 
         pos = transform.position;
         origPos = pos;

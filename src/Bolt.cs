@@ -125,10 +125,10 @@ public class Bolt : MonoBehaviour
         // lockstep.
         angleFactorPerStep = Random.Range(0.035f, 0.05f);
 
-        float a = angle * Mathf.Deg2Rad;
+        float radians = angle * Mathf.Deg2Rad;
 
-        float x = Mathf.Cos(a) * speed;
-        float y = Mathf.Sin(a) * speed;
+        float x = Mathf.Cos(radians) * speed;
+        float y = Mathf.Sin(radians) * speed;
 
         velocity = new Vector3(x, y);
 
@@ -143,7 +143,7 @@ public class Bolt : MonoBehaviour
         this.manager = manager;
         this.lvl = lvl;
         render.enabled = true;
-        float s;
+        float scale;
         // Levels 0 to 7 index their own sprite set and colour; level 8 and above picks a random
         // set from the first six.
         if (lvl < 8)
@@ -160,8 +160,8 @@ public class Bolt : MonoBehaviour
         tailColor = maincolor;
         tail.SetColor(maincolor);
         // Scale grows with level, e.g. lvl 5 gives 2.5 and lvl 8 gives 2.8.
-        s = 2 + (lvl / 10f);
-        transform.localScale = new Vector3(s, s, 1.0f);
+        scale = 2 + (lvl / 10f);
+        transform.localScale = new Vector3(scale, scale, 1.0f);
         // Seeds the 15 tail points along the line from boltTailPos to the bolt, so the first frame
         // draws a full tail instead of a point.
         TailPos = new Vector3[15];
@@ -169,8 +169,7 @@ public class Bolt : MonoBehaviour
         {
             Vector2 A = boltTailPos;
             Vector2 B = transform.position.XY();
-            Vector2 L = Vector2.Lerp(A, B, i / 15f);
-            TailPos[i] = L;
+            TailPos[i] = Vector2.Lerp(A, B, i / 15f);
         }
         tail.UpdatePositions();
 
@@ -361,39 +360,39 @@ public class Bolt : MonoBehaviour
     /// </summary>
     public Aimable GetAutoAimTargetNarrow(float angleDelta = 15)
     {
-        Aimable a = null;
-        float nb = 1000f;
-        int p = 0;
+        Aimable nearest = null;
+        float nearestDiff = 1000f;
+        int topPriority = 0;
 
-        Aimable pa = null;
+        Aimable priorityTarget = null;
         Vector2 boltPos = transform.position.XY();
-        foreach (var x in manager.aimables)
+        foreach (var aimable in manager.aimables)
         {
-            int priority = x.GetAimPriority();
+            int priority = aimable.GetAimPriority();
             if (priority > -100000)
             {
-                float ang = Geom.DegAngle(boltPos, x.GetAimPos());
+                float ang = Geom.DegAngle(boltPos, aimable.GetAimPos());
                 float diff = Mathf.DeltaAngle(angle, ang).Abs();
                 if (diff < angleDelta)
                 {
-                    if (diff < nb)
+                    if (diff < nearestDiff)
                     {
-                        nb = diff;
-                        a = x;
+                        nearestDiff = diff;
+                        nearest = aimable;
                     }
-                    if (priority > p)
+                    if (priority > topPriority)
                     {
-                        p = priority;
-                        pa = x;
+                        topPriority = priority;
+                        priorityTarget = aimable;
                     }
                 }
             }
         }
 
-        if (pa != null)
-            a = pa;
+        if (priorityTarget != null)
+            nearest = priorityTarget;
 
-        return a;
+        return nearest;
     }
 
     void SplodeEnemies()
@@ -418,10 +417,10 @@ public class Bolt : MonoBehaviour
                     varioBlock.Defeat(true);
                     continue;
                 }
-                SamuraiOmniBody samuraiBomb = enemy.GetComponent<SamuraiOmniBody>();
-                if (samuraiBomb != null)
+                SamuraiOmniBody omniBody = enemy.GetComponent<SamuraiOmniBody>();
+                if (omniBody != null)
                 {
-                    samuraiBomb.Vanish();
+                    omniBody.Vanish();
                     continue;
                 }
                 SamuraiBomb sBomb = enemy.GetComponent<SamuraiBomb>();

@@ -23,14 +23,14 @@ public class CDTrophy : MonoBehaviour
 	{
 		// IsUnlocked is always set true here, so the 0.25 dimmed alpha is never applied.
 		this.IsUnlocked = true;
-		float a = 0.25f;
+		float alpha = 0.25f;
 		if (this.IsUnlocked)
 		{
-			a = 1f;
+			alpha = 1f;
 		}
-		this.renderOverlay.color = new Color(1f, 1f, 1f, a);
-		this.renderShine.color = new Color(1f, 1f, 1f, a);
-		this.renderWhole.color = new Color(1f, 1f, 1f, a);
+		this.renderOverlay.color = new Color(1f, 1f, 1f, alpha);
+		this.renderShine.color = new Color(1f, 1f, 1f, alpha);
+		this.renderWhole.color = new Color(1f, 1f, 1f, alpha);
 		this.cdTitle = this.manager.translation.GetText("cd" + this.cdIndex.ToString(), "title");
 		this.cdAbility = this.manager.translation.GetText("cd" + this.cdIndex.ToString(), "ability");
 		this.cdDescription = this.manager.translation.GetText("cd" + this.cdIndex.ToString(), "descPC");
@@ -64,8 +64,8 @@ public class CDTrophy : MonoBehaviour
 			this.cdRotationSpeed.Step(0.5f, 0f);
 			this.playFactor.Step(0.05f, 0f);
 		}
-		float d = 0.12f * Tween.EaseOut(this.playFactor);
-		base.transform.localPosition = this.pos + new Vector2(0f, d);
+		float lift = 0.12f * Tween.EaseOut(this.playFactor);
+		base.transform.localPosition = this.pos + new Vector2(0f, lift);
 		this.cdRotation += this.cdRotationSpeed;
 		this.renderWhole.transform.localEulerAngles = new Vector3(0f, 0f, this.cdRotation);
 		this.renderOverlay.transform.localEulerAngles = new Vector3(0f, 0f, this.cdRotation);

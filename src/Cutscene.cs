@@ -108,10 +108,10 @@ public class Cutscene : MonoBehaviour
 			cutsceneFactor = 1f;
 			// The factor is set to 1 first so the bars start fully shown on the first frame
 			// instead of sliding in.
-			float num = barMax + (barMin - barMax) * Tween.EaseOut(cutsceneFactor);
+			float barOffset = barMax + (barMin - barMax) * Tween.EaseOut(cutsceneFactor);
 			cutsceneFactor = cutsceneFactor.StepTowards(0.05f, 1f);
-			cutsceneBarTop.transform.localPosition = new Vector3(0f, num, 0f);
-			cutsceneBarBot.transform.localPosition = new Vector3(0f, -num, 0f);
+			cutsceneBarTop.transform.localPosition = new Vector3(0f, barOffset, 0f);
+			cutsceneBarBot.transform.localPosition = new Vector3(0f, -barOffset, 0f);
 		}
 		if (GameInfo.IsFilming)
 		{
@@ -201,8 +201,7 @@ public class Cutscene : MonoBehaviour
 			Time.timeScale = timescale;
 
 			// Adjust the speed of savant's cutscene animation if the time scale is changed
-			float num = 25f + -24f * Tween.EaseOut(Tween.EaseOut(timescale));
-			animSavantIntro.speed = num;
+			animSavantIntro.speed = 25f + -24f * Tween.EaseOut(Tween.EaseOut(timescale));
 
 			if ((timescale - timescaleTarget).Abs() <= timescaleStep)
 			{
@@ -226,28 +225,28 @@ public class Cutscene : MonoBehaviour
 
 		// Frame-rate correction. At 60 fps this is 1, so the 0.05 step moves the bars fully in or
 		// out in 20 frames.
-		float num2 = Time.deltaTime * 60f;
+		float frameScale = Time.deltaTime * 60f;
 		// Bars also stay shown while the HUD delay counts down. When filming, the bars are never
 		// pushed in.
 		if ((IsCutscene || showBarDelay > 0f) && !GameInfo.IsFilming)
 		{
 			// The offset moves from barMax toward barMin as cutsceneFactor eases from 0 to 1. With
 			// the defaults that is 6 down to 4.4.
-			float num3 = barMax + (barMin - barMax) * Tween.EaseOut(cutsceneFactor);
+			float barOffset = barMax + (barMin - barMax) * Tween.EaseOut(cutsceneFactor);
 			// Scales the bars with the camera size so they stay at the screen edge. CamSize 5.4
 			// gives 1, and 10.8 places them twice as far out.
-			float num4 = this.manager.CamSize / 5.4f;
-			cutsceneFactor = cutsceneFactor.StepTowards(0.05f * num2, 1f);
-			cutsceneBarTop.transform.localPosition = new Vector3(0f, num3 * num4, 0f);
-			cutsceneBarBot.transform.localPosition = new Vector3(0f, -num3 * num4, 0f);
+			float camScale = this.manager.CamSize / 5.4f;
+			cutsceneFactor = cutsceneFactor.StepTowards(0.05f * frameScale, 1f);
+			cutsceneBarTop.transform.localPosition = new Vector3(0f, barOffset * camScale, 0f);
+			cutsceneBarBot.transform.localPosition = new Vector3(0f, -barOffset * camScale, 0f);
 		}
 		else if (cutsceneFactor > 0f)
 		{
-			float num5 = barMax + (barMin - barMax) * Tween.EaseOut(cutsceneFactor);
-			float num6 = this.manager.CamSize / 5.4f;
-			cutsceneFactor = cutsceneFactor.StepTowards(0.05f * num2, 0f);
-			cutsceneBarTop.transform.localPosition = new Vector3(0f, num5 * num6, 0f);
-			cutsceneBarBot.transform.localPosition = new Vector3(0f, -num5 * num6, 0f);
+			float barOffset = barMax + (barMin - barMax) * Tween.EaseOut(cutsceneFactor);
+			float camScale = this.manager.CamSize / 5.4f;
+			cutsceneFactor = cutsceneFactor.StepTowards(0.05f * frameScale, 0f);
+			cutsceneBarTop.transform.localPosition = new Vector3(0f, barOffset * camScale, 0f);
+			cutsceneBarBot.transform.localPosition = new Vector3(0f, -barOffset * camScale, 0f);
 		}
 		if (FocusOnCutsceneCam)
 		{
@@ -279,8 +278,7 @@ public class Cutscene : MonoBehaviour
 		Time.timeScale = t;
 		// Linear form of the speed rule used in Update. For example, t = 0.025 gives 25 - 0.6 =
 		// 24.4.
-		float num = 25f + -24f * timescale;
-		animSavantIntro.speed = num;
+		animSavantIntro.speed = 25f + -24f * timescale;
 	}
 
 	public void SetTimeScaleTarget(float t)
@@ -407,8 +405,8 @@ public class Cutscene : MonoBehaviour
         for (int i = 0; i < 50; i++)
         {
             float xPos = -4.2f + NumExtensions.Random(1.5f);
-            float num = 1.75f + NumExtensions.Slingr(1.28f);
-            Instantiate(preGlass, new Vector3(xPos, num, 0f), Quaternion.identity);
+            float yPos = 1.75f + NumExtensions.Slingr(1.28f);
+            Instantiate(preGlass, new Vector3(xPos, yPos, 0f), Quaternion.identity);
         }
     }
 
@@ -497,13 +495,11 @@ public class Cutscene : MonoBehaviour
 		holeFrontB.gameObject.SetActive(true);
 		elevatorOverlayA.gameObject.SetActive(true);
 		elevatorOverlayB.gameObject.SetActive(true);
-		SpriteRenderer[] array = clockRenders;
-		foreach (SpriteRenderer spriteRenderer in array)
+		foreach (SpriteRenderer spriteRenderer in clockRenders)
 		{
-			int sortingOrder = spriteRenderer.sortingOrder;
 			// Pushes the clock sprites 5000 orders forward so they draw above the opened hole and
 			// overlays. Each call adds another 5000.
-			spriteRenderer.sortingOrder = sortingOrder + 5000;
+			spriteRenderer.sortingOrder = spriteRenderer.sortingOrder + 5000;
 		}
 
 		focus.SetEnable(false);
@@ -517,13 +513,13 @@ public class Cutscene : MonoBehaviour
 		renderTimeFreeze.sortingLayerName = "FrontLayer";
 		for (int j = 0; j < 75; j++)
 		{
-			float num = NumExtensions.Slingr(2.6f);
-			float num2 = -0.5f + NumExtensions.Random(0.96f);
-			GlassPiece glassPiece = Instantiate(preFloorDebris, new Vector3(num, num2, 0f), Quaternion.identity);
+			float xPos = NumExtensions.Slingr(2.6f);
+			float yPos = -0.5f + NumExtensions.Random(0.96f);
+			GlassPiece glassPiece = Instantiate(preFloorDebris, new Vector3(xPos, yPos, 0f), Quaternion.identity);
 			glassPiece.transform.localScale = Vector3.one;
 			// Debris flies outward in the direction of its spawn side, faster the farther it
 			// spawns from the center.
-			glassPiece.velocity.x = num / 25f;
+			glassPiece.velocity.x = xPos / 25f;
 			glassPiece.velocity.y = 0.04f + NumExtensions.Random(0.08f);
 		}
 	}

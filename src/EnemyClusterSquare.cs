@@ -36,11 +36,10 @@ public class EnemyClusterSquare : EnemyCluster{
 			enemyFactors[i] = 1;
 			float distance = 12-12*Tween.EaseOut(enemyFactors[i]);
 			
-			// Despite its name, this holds the point's radius from the center.
-			float angle = Geom.Distance(Vector2.zero, points[i*indexStep]);
+			float radius = Geom.Distance(Vector2.zero, points[i*indexStep]);
 			float angdir = Geom.Direction(Vector2.zero, points[i*indexStep]);
 			
-			Vector2 newPos = NumExtensions.XY(transform.position) + Geom.ToVector(angle+distance,angdir+rotation);
+			Vector2 newPos = NumExtensions.XY(transform.position) + Geom.ToVector(radius+distance,angdir+rotation);
 			
 			enemyList[i].SetPos(newPos);
 			enemyList[i].Flip(newPos.x>0);
@@ -54,7 +53,7 @@ public class EnemyClusterSquare : EnemyCluster{
 		float tickAmount = manager.tStep;
 		time += manager.deltatime;
 		// Adds 0.1 degrees per step, converted to radians.
-		rotation += 0.1f*tickAmount*0.01745329251f;
+		rotation += 0.1f*tickAmount*Mathf.Deg2Rad;
 		
 		// Adds one enemy per frame once SquareDelay has passed, so they come in one at a time.
 		if(time >= SquareDelay){delayCheck++;}
@@ -76,10 +75,10 @@ public class EnemyClusterSquare : EnemyCluster{
 				
 				float distance = 12-12*Tween.EaseOut(enemyFactors[i]);
 				
-				float angle = Geom.Distance(Vector2.zero, points[i*indexStep]);
+				float radius = Geom.Distance(Vector2.zero, points[i*indexStep]);
 				float angdir = Geom.Direction(Vector2.zero, points[i*indexStep]);
 				
-				Vector2 newPos = NumExtensions.XY(transform.position) + Geom.ToVector(angle+distance,angdir+rotation);
+				Vector2 newPos = NumExtensions.XY(transform.position) + Geom.ToVector(radius+distance,angdir+rotation);
 				
 				enemyList[i].SetPos(newPos);
 				enemyList[i].Flip(newPos.x>0);

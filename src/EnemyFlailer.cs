@@ -130,8 +130,8 @@ public class EnemyFlailer : EnemyBase
         UpdateShake();
         // The bob eases with bobFactor, which keeps growing past 1; the offset runs from +0.1 at 0
         // to -0.1 at 1 and then depends on how Tween.EaseInOut treats inputs above 1.
-        float h = 0.1f - 0.2f * Tween.EaseInOut(bobFactor);
-        transform.position = pos + shakeOffset + new Vector2(0, h);
+        float bobOffset = 0.1f - 0.2f * Tween.EaseInOut(bobFactor);
+        transform.position = pos + shakeOffset + new Vector2(0, bobOffset);
 
         canHurtDelay -= Manager.deltatime;
         bounce.Update(); render.transform.localScale = bounce.scale;
@@ -261,25 +261,25 @@ public class EnemyFlailer : EnemyBase
             {
                 // The sideways offset uses moveFactor * 2, so it swells over the first half of the
                 // move and is held at full length for the second half.
-                float l = offsetLength * Tween.EaseInOut(moveFactor * 2);
+                float arcLength = offsetLength * Tween.EaseInOut(moveFactor * 2);
                 pos = posOrig + (posTarget - posOrig) * Tween.EaseInOut(moveFactor);
-                Vector2 rOff = Geom.ToVectorDeg(l, offsetAngle);
+                Vector2 arcOffset = Geom.ToVectorDeg(arcLength, offsetAngle);
                 // The offset is squashed to 65% vertically so the arc bends more sideways than up
                 // or down.
-                pos += new Vector2(rOff.x, rOff.y * 0.65f);
+                pos += new Vector2(arcOffset.x, arcOffset.y * 0.65f);
             }
 
             if (moveFactor >= 1)
             {
                 isFirstMove = false;
-                bool b = false;
+                bool playerBehind = false;
 
-                // After each move, b is set when the player is behind the facing side; then the
-                // enemy turns first, otherwise it fires after half a second.
-                if (render.flipX == true && transform.position.x < level.P1.transform.position.x) b = true;
-                else if (render.flipX == false && transform.position.x > level.P1.transform.position.x) b = true;
+                // After each move, playerBehind is set when the player is behind the facing side; then
+                // the enemy turns first, otherwise it fires after half a second.
+                if (render.flipX == true && transform.position.x < level.P1.transform.position.x) playerBehind = true;
+                else if (render.flipX == false && transform.position.x > level.P1.transform.position.x) playerBehind = true;
 
-                if (b == true)
+                if (playerBehind == true)
                 {
                     turnDelay = 0.1f;
                     // Once hit, it turns almost at once to face the player.
@@ -383,16 +383,16 @@ public class EnemyFlailer : EnemyBase
                         d.SetLayer("FrontLayer", 10);
                         if(isPrince)
                         {
-                            float g = 2.0f;
+                            float bounceHeight = 2.0f;
                             float vel = 0.015f;
                             if (LVL > 0)
                             {
-                                g = 3.5f;
+                                bounceHeight = 3.5f;
                                 vel = 0.0035f;
                             }
                             // Alternates the prince's shot pattern by parity, so in a burst of 3
                             // the shots go 0, 1, 0 after each decrement.
-                            d.SetFlailerPrince(numShots % 2 == 0 ? 0 : 1, vel, g);
+                            d.SetFlailerPrince(numShots % 2 == 0 ? 0 : 1, vel, bounceHeight);
                         }
                     }
                     Manager.sfx.PlayEnemyAttackC(sfxAttacks.RandomItem(), 1, 1, src.panStereo);
@@ -436,9 +436,8 @@ public class EnemyFlailer : EnemyBase
             {
                 Manager.bossHUD.Hide();
 
-                // Casts through object so the check compiles against a LevelManager_Elevator
-                // field; the bonus applies only when the level is also a LevelManager_Survival.
-                if ((object)level as LevelManager_Survival != null)
+                // The bonus applies only when the level is a LevelManager_Survival.
+                if (level as LevelManager_Survival != null)
                 {
                     level.manager.P1.StartWarning();
 
@@ -474,10 +473,10 @@ public class EnemyFlailer : EnemyBase
     {
         Manager.WildShake(0.06f, 0.06f, 3);
         Vector2 pos2 = transform.position.XY();
-        float num = 10;
-        for (int i = 0; i < num; i++)
+        float pieceCount = 10;
+        for (int i = 0; i < pieceCount; i++)
         {
-            float rot = (360 / num) * i;
+            float rot = (360 / pieceCount) * i;
             float rot2 = rot + NumExtensions.Slingr(15);
             float magnitude = 1;
             Debris d = Manager.CreateDebris(pos2 + Geom.ToVectorDeg(magnitude, rot2), DebrisSprites.RandomItem(), true, true, 30);
@@ -583,9 +582,9 @@ public class EnemyFlailer : EnemyBase
             if (collision.GetComponent<Lommelykt>())
             {
                 ostPlayed = true;
-                if ((object)level is LevelManager_Endless)
+                if (level is LevelManager_Endless)
                 {
-                    ((object)level as LevelManager_Endless).StartCatacombeTheme();
+                    (level as LevelManager_Endless).StartCatacombeTheme();
                 }
             }
         }

@@ -28,7 +28,7 @@ public class FlameBurstAlphonse : MonoBehaviour {
         gameObject.SetActive(true);
         // The hit point is 1.35 units behind the burst angle, matching the centre child's local
         // offset of -1.35.
-        manager.HitSplodeFX((Vector2)((burstPos + Geom.ToVectorDeg(1.35f, 180 + burstAngle))), "hitsplodeMedium");
+        manager.HitSplodeFX(burstPos + Geom.ToVectorDeg(1.35f, 180 + burstAngle), "hitsplodeMedium");
         SplodeEnemies();
     }
 

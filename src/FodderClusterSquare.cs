@@ -71,17 +71,17 @@ public class FodderClusterSquare : EnemyCluster
                     // members run past the array.
                     float dist = Geom.Distance(Vector2.zero, points[i * indexStep]);
                     float direction = Geom.Direction(Vector2.zero,points[i * indexStep]);
-                    float bergeser = 0;
+                    float bobOffset = 0;
                     // Alternate members bob in opposite phase so the square breathes in and out at
                     // once.
                     if(enemyInfos[i].reverse)
                     {
-                        bergeser = 0.35f * beatFactor;
+                        bobOffset = 0.35f * beatFactor;
                     }else
                     {
-                        bergeser = 0.35f - 0.35f * beatFactor;
+                        bobOffset = 0.35f - 0.35f * beatFactor;
                     }
-                    Vector2 newPos = transform.position.XY() + Geom.ToVector(dist + factor+ bergeser, direction + rot);
+                    Vector2 newPos = transform.position.XY() + Geom.ToVector(dist + factor+ bobOffset, direction + rot);
                     enemyList[i].SetPos(newPos);
                     enemyList[i].Flip(newPos.x > 0);
                 }

@@ -735,8 +735,8 @@ public class GameManager : MonoBehaviour
             var mouse = Mouse.current;
             var keyboard = Keyboard.current;
             var scroll = mouse.scroll.ReadValue();
-            bool scrolled = scroll.y >= 0.01f;
-            bool scrolled2 = scroll.y <= -0.01f;
+            bool scrolledUp = scroll.y >= 0.01f;
+            bool scrolledDown = scroll.y <= -0.01f;
             bool pause = keyboard.spaceKey.wasPressedThisFrame || keyboard.pKey.wasPressedThisFrame;
             bool ctrl = keyboard.leftCtrlKey.isPressed;
             bool enableFilm = keyboard.deleteKey.wasPressedThisFrame;
@@ -748,16 +748,16 @@ public class GameManager : MonoBehaviour
             scrollDelay -= Time.unscaledDeltaTime;
             if (scrollDelay <= 0)
             {
-                if (scrolled || scrolled2)
+                if (scrolledUp || scrolledDown)
                 {
                     if (ctrl)
                     {
                         scrollDelay = 0.035f;
-                        if (scrolled)
+                        if (scrolledUp)
                         {
                             NumExtensions.Step(ref CamSize, 0.1f, 1.8f);
                         }
-                        if (scrolled2)
+                        if (scrolledDown)
                         {
                             NumExtensions.Step(ref CamSize, 0.1f, 5.4f);
                         }
@@ -765,13 +765,13 @@ public class GameManager : MonoBehaviour
                     else
                     {
                         scrollDelay = 0.1f;
-                        if (scrolled)
+                        if (scrolledUp)
                         {
                             // Scroll steps the zoom index between 0 and 4. Index 4 has no case, so
                             // the size is left as it was.
                             NumExtensions.Step(ref camZoomIndex, 1, 4);
                         }
-                        if (scrolled2)
+                        if (scrolledDown)
                         {
                             NumExtensions.Step(ref camZoomIndex, 1, 0);
                         }
@@ -1180,15 +1180,14 @@ public class GameManager : MonoBehaviour
                         }
                         if (time > 0)
                         {
-                            System.TimeSpan r = System.TimeSpan.FromSeconds(time);
-                            string r_ans = r.ToString(@"mm\:ss\:ff");
+                            System.TimeSpan bestSpan = System.TimeSpan.FromSeconds(time);
+                            string bestAnswer = bestSpan.ToString(@"mm\:ss\:ff");
                             stringBuilder.Clear();
                             stringBuilder.Append("BEST TIME ");
                             stringBuilder.Append("<color=#FFCC00>");
-                            stringBuilder.Append(r_ans);
+                            stringBuilder.Append(bestAnswer);
                             stringBuilder.Append("</color>");
-                            var _text = stringBuilder.ToString();
-                            txtBestTime.SetText(_text);
+                            txtBestTime.SetText(stringBuilder.ToString());
                         }
                     }
                     else
@@ -1380,8 +1379,7 @@ public class GameManager : MonoBehaviour
     public void DecreaseMultiplyer()
     {
         // Integer halving: 7 becomes 3 and 1 becomes 0, at which point the readout is blanked.
-        int x = (int)(master.multiplyer / 2);
-        master.multiplyer = x;
+        master.multiplyer = master.multiplyer / 2;
         if (master.multiplyer <= 0)
         {
             txtMultiplyer.SetText("");
@@ -1494,7 +1492,7 @@ public class GameManager : MonoBehaviour
     }
     public bool ObtainPlatePiece(int cdindex, int pieceindex)
     {
-        bool before = false;
+        bool cdUnlocked = false;
         cdPopup.UnlockNext();
         // In Survival, classic runs still record pieces in the normal list.
         if (isClassic && GameInfo.gameplaymode != GamePlayMode.Survival)
@@ -1523,7 +1521,7 @@ public class GameManager : MonoBehaviour
                 InitPlaylist();
                 GameInfo.cdsUnlockedClassic++;
                 GameInfo.nextUnlockPieceClassic += 4;
-                before = true;
+                cdUnlocked = true;
             }
         }
         else
@@ -1547,7 +1545,7 @@ public class GameManager : MonoBehaviour
                 InitPlaylist();
                 GameInfo.cdsUnlocked++;
                 GameInfo.nextUnlockPiece += 4;
-                before = true;
+                cdUnlocked = true;
                 if (GameInfo.CDUnlockList[(int)CDUnlockEnum.Ultimate])
                 {
                     UnlockAchievement("ultimate");
@@ -1556,7 +1554,7 @@ public class GameManager : MonoBehaviour
         }
         // Progress is saved on every piece, whether or not a disc was unlocked.
         GameInfo.SaveProgress();
-        return before;
+        return cdUnlocked;
     }
     public bool ObtainPlatePieceSecret(int cdindex, int pieceindex)
     {
@@ -1690,8 +1688,7 @@ public class GameManager : MonoBehaviour
         {
             // try to find an anchor right away
             ScoreFX scorefx = GameObject.Instantiate(PreScoreFX, p, Quaternion.identity);
-            var _text = scoreAmount.ToString("N0", GameInfo.cultInfo);
-            scorefx.SetText(_text);
+            scorefx.SetText(scoreAmount.ToString("N0", GameInfo.cultInfo));
             return scorefx;
         }
         return null;
@@ -2217,15 +2214,15 @@ public class GameManager : MonoBehaviour
             }
             // This must be computed before SaveStageTime overwrites the stored record. A stored
             // value of 0 or less means there is no record yet.
-            bool before = previousRecord > master.stageTime || previousRecord <= 0;
+            bool isPersonalBest = previousRecord > master.stageTime || previousRecord <= 0;
             GameInfo.SaveStageTime(AutosplitData.levelIndex, master.stageTime);
             float thisTime = GameInfo.stageTimes[AutosplitData.levelIndex];
             if (GameInfo.isClassic)
             {
                 thisTime = GameInfo.stageTimesClassic[AutosplitData.levelIndex];
             }
-            System.TimeSpan r = System.TimeSpan.FromSeconds(thisTime);
-            string r_ans = r.ToString(@"mm\:ss\:ff");
+            System.TimeSpan bestSpan = System.TimeSpan.FromSeconds(thisTime);
+            string bestAnswer = bestSpan.ToString(@"mm\:ss\:ff");
             // A world record is judged against the time last fetched from Steam, separately from
             // the personal best.
             bool record = master.stageTime < master.steamScript.currentWorldTime;
@@ -2244,14 +2241,14 @@ public class GameManager : MonoBehaviour
             stringBuilder.Append("<color=#FFCC00>");
             stringBuilder.Append(answer);
             stringBuilder.Append("</color>");
-            var _text = stringBuilder.ToString();
+            var timeText = stringBuilder.ToString();
             stringBuilder.Clear();
             stringBuilder.Append("BEST TIME ");
             stringBuilder.Append("<color=#FFCC00>");
-            stringBuilder.Append(r_ans);
+            stringBuilder.Append(bestAnswer);
             stringBuilder.Append("</color>");
-            var _text2 = stringBuilder.ToString();
-            clearscreen.SetTimeText(_text, _text2, record, before);
+            var bestText = stringBuilder.ToString();
+            clearscreen.SetTimeText(timeText, bestText, record, isPersonalBest);
             master.steamScript.UploadTime(master.stageTime);
         }
         else
@@ -2288,15 +2285,15 @@ public class GameManager : MonoBehaviour
         {
             previousRecord = GameInfo.stageTimesClassic[9];
         }
-        bool before = previousRecord > master.sessionTime || previousRecord <= 0;
+        bool isPersonalBest = previousRecord > master.sessionTime || previousRecord <= 0;
         GameInfo.SaveStageTime(9, master.sessionTime);
         float thisTime = GameInfo.stageTimes[9];
         if (GameInfo.isClassic)
         {
             thisTime = GameInfo.stageTimesClassic[9];
         }
-        System.TimeSpan r = System.TimeSpan.FromSeconds(thisTime);
-        string r_ans = r.ToString(@"mm\:ss\:ff");
+        System.TimeSpan bestSpan = System.TimeSpan.FromSeconds(thisTime);
+        string bestAnswer = bestSpan.ToString(@"mm\:ss\:ff");
         bool record = master.sessionTime < master.steamScript.currentWorldTime;
         if (record)
         {
@@ -2314,14 +2311,14 @@ public class GameManager : MonoBehaviour
         stringBuilder.Append("<color=#FFCC00>");
         stringBuilder.Append(answer);
         stringBuilder.Append("</color>");
-        var _text = stringBuilder.ToString();
+        var timeText = stringBuilder.ToString();
         stringBuilder.Clear();
         stringBuilder.Append("BEST TIME ");
         stringBuilder.Append("<color=#FFCC00>");
-        stringBuilder.Append(r_ans);
+        stringBuilder.Append(bestAnswer);
         stringBuilder.Append("</color>");
-        var _text2 = stringBuilder.ToString();
-        clearscreen.SetTimeText(_text, _text2, record, before);
+        var bestText = stringBuilder.ToString();
+        clearscreen.SetTimeText(timeText, bestText, record, isPersonalBest);
         master.steamScript.UploadTime(master.sessionTime);
         AutosplitData.canMove = false;
         SetFlash(Color.white, 0.1f, 0.01f, 0);
@@ -2588,7 +2585,7 @@ public class GameManager : MonoBehaviour
         {
             if (Vector2.Distance(centerPos, bubbleCluster.transform.position) < radius)
             {
-                bubbleCluster.HitByExplosion(null, (int)NumExtensions.Random((int)System.Int32.MaxValue));
+                bubbleCluster.HitByExplosion(null, NumExtensions.Random(System.Int32.MaxValue));
             }
         }
     }

@@ -31,10 +31,10 @@ public class HitsFX : MonoBehaviour
         
     }
 
-    public void Init(GameManager manager, int volleyID, int hits, Vector2 pos, bool forcePosition, bool instant = false)
+    public void Init(GameManager manager, int id, int hits, Vector2 pos, bool forcePosition, bool instant = false)
     {
         this.manager = manager;
-        clusterID = volleyID;
+        clusterID = id;
         this.hits = hits;
         this.instant = instant;
 

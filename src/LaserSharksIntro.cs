@@ -113,7 +113,7 @@ public class LaserSharksIntro : MonoBehaviour
     private void SuperFX()
     {
         // The effect is created at this object's position and plays one medium hit explosion.
-        EffectAnim effect = (EffectAnim)Instantiate(PreSplode, transform.position,
+        EffectAnim effect = Instantiate(PreSplode, transform.position,
             Quaternion.identity);
         effect.Init(level.manager);
         effect.Play("hitsplodeMedium", 0f);

@@ -386,12 +386,12 @@ public class LevelManager_Endless : LevelManager_Elevator {
         GameInfo.AddStageFlag("level3");
         AutosplitData.SetStageInfo(3, "Assembly");
 
-        bool clear = false;
+        bool showTitle = false;
         // Arriving from stage select always shows the title, and the flag is consumed here so
         // later stage preps don't see it again.
         if (GameInfo.comingFromStageSelect)
         {
-            clear = true;
+            showTitle = true;
             GameInfo.comingFromStageSelect = false;
         }
 
@@ -399,11 +399,11 @@ public class LevelManager_Endless : LevelManager_Elevator {
         // own checkpoints.
         if (GameInfo.checkpointID != CheckPointID.Assembly && GameInfo.checkpointID != CheckPointID.AssemblySectionB)
         {
-            clear = true;
+            showTitle = true;
             manager.IsBossFight = false;
         }
 
-        if (clear)
+        if (showTitle)
         {
             manager.ShowStageTitle("stage03", 0.5f);
         }
@@ -430,11 +430,11 @@ public class LevelManager_Endless : LevelManager_Elevator {
         // In Remix the opening block is shifted by three seconds. For example, the first grinder
         // starts at 4 and fast-forwards to 7.
         float introPadding = 3f;
-        int fodderIncrementFactor = 2;
+        int chesterCDIndex = 2;
         // Hardcore uses a larger value for the Chester `cdIndex` argument.
         if (GameInfo.gameplaymode == GamePlayMode.Hardcore)
         {
-            fodderIncrementFactor = 7;
+            chesterCDIndex = 7;
         }
         WaveStartTimer(1 + introPadding);
         WaveGrinder(1 + introPadding, 4 + introPadding, new Vector2(5, 2.25f), 4);
@@ -459,7 +459,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveGrinder(111.5f, 149.5f, new Vector2(5, -1), 3.5f);
         // From here the fast-forward targets act as section markers (500, 1000, 2000, ...). When
         // the screen is cleared, the clock jumps straight to the next block.
-        WaveChesterLoopDuLoop(150, 499.5f, new Vector2(0, -100), fodderIncrementFactor, 0, false, 5);
+        WaveChesterLoopDuLoop(150, 499.5f, new Vector2(0, -100), chesterCDIndex, 0, false, 5);
         WaveGoatBox(500, 515, new Vector2(2.75f, -1), 4, 4, new Vector2(1, 0.85f), 3, 0, GoatAttackType.Column, 180, 0.5f, 1.5f);
         WaveGoatBox(515, 1000, new Vector2(-2.75f, -1), 4, 4, new Vector2(1, 0.85f), 3, 180, GoatAttackType.Column, 0, 0.5f, 1.5f);
         WaveTotem(1000, 1999, 1);
@@ -473,11 +473,11 @@ public class LevelManager_Endless : LevelManager_Elevator {
         // Chester wave fast-forwards to the same value so the two still line up.
         if (GameInfo.gameplaymode == GamePlayMode.TimeAttack)
         {
-            WaveChesterLoopDuLoop(4005, 19998, new Vector2(0, -100), fodderIncrementFactor, 1, true, 6.5f);
+            WaveChesterLoopDuLoop(4005, 19998, new Vector2(0, -100), chesterCDIndex, 1, true, 6.5f);
         }
         else
         {
-            WaveChesterLoopDuLoop(4005, 19997, new Vector2(0, -100), fodderIncrementFactor, 1, true, 6.5f);
+            WaveChesterLoopDuLoop(4005, 19997, new Vector2(0, -100), chesterCDIndex, 1, true, 6.5f);
         }
 
         if (GameInfo.gameplaymode == GamePlayMode.TimeAttack)
@@ -503,7 +503,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveChainaRangDouble(21001, 22000);
         WaveChainaRangWheels(22000, 30000);
         WaveChainaRang(30000, -1, 0, true);
-        WaveChesterVertical(30001, 31000, new Vector2(-5, -0), fodderIncrementFactor, 2, false);
+        WaveChesterVertical(30001, 31000, new Vector2(-5, -0), chesterCDIndex, 2, false);
         WaveGoatPhallanx(31001, 32000, new Vector2(0.85f, 0.85f));
         WaveGoatBox(32000, -1, new Vector2(3, -0.5f), 5, 5, new Vector2(0.85f, 0.85f), 3, 0, GoatAttackType.Randomize, 180, 3, 1);
         WaveChainaRang(32000.5f, 33000, 0, false, 0.1f);
@@ -522,7 +522,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveGoatSerpentPos(34007, -1, new Vector2(-12, 0), 5);
         WaveGoatSerpentPos(34009, -1, new Vector2(0, -10), 5);
         WaveGoatSerpentPos(34011, -1, new Vector2(0, 10), 5);
-        WaveChesterLoopDuLoop(34013, 50000, new Vector2(0, -100), fodderIncrementFactor, 3, true, 6.5f);
+        WaveChesterLoopDuLoop(34013, 50000, new Vector2(0, -100), chesterCDIndex, 3, true, 6.5f);
         // The three goat squares end at 99997.5, where the clear-screen wave runs, 1.5 seconds
         // before the Laser Shark boss wave at 99999.
         CreateGoatSquare(50000f, 99997.5f);
@@ -707,10 +707,10 @@ public class LevelManager_Endless : LevelManager_Elevator {
     {
         GameInfo.AddStageFlag("level4");
         AutosplitData.SetStageInfo(5, "Catacombs");
-        bool clear = false;
+        bool showTitle = false;
         if (GameInfo.comingFromStageSelect)
         {
-            clear = true;
+            showTitle = true;
             GameInfo.comingFromStageSelect = false;
         }
 
@@ -718,11 +718,11 @@ public class LevelManager_Endless : LevelManager_Elevator {
         // Catacombs checkpoint.
         if (GameInfo.checkpointID != CheckPointID.Catacombs && GameInfo.checkpointID != CheckPointID.CatacombsSectionB)
         {
-            clear = true;
+            showTitle = true;
             manager.IsBossFight = false;
         }
 
-        if (clear)
+        if (showTitle)
         {
             manager.ShowStageTitle("stage04", 1);
         }
@@ -902,11 +902,11 @@ public class LevelManager_Endless : LevelManager_Elevator {
     }
     void PrepCatacombsREMIX()
     {
-        int fodderIncrementFactor = 3;
+        int chesterCDIndex = 3;
 
         if (GameInfo.gameplaymode == GamePlayMode.Hardcore)
         {
-            fodderIncrementFactor = 8;
+            chesterCDIndex = 8;
         }
         WaveStartTimer(0.5f);
         // Passing `true` selects the random-position overload, and `-1` means the wave carries no
@@ -916,7 +916,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveBatsDouble(400, 499, 45);
         WaveBatsTripple(500, 599);
         WaveBatsQuadruple(600, 700);
-        WaveChesterCircle(700, 800, fodderIncrementFactor, 0);
+        WaveChesterCircle(700, 800, chesterCDIndex, 0);
         WaveFlailer(800, -1, 15);
         WaveBatsDir(802.5f, -1, 0, 45);
         WaveBatsDir(805, 900, 0, 225);
@@ -926,7 +926,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveBatsDir(905, -1, 0, 225);
         WaveBatsDir(907.5f, -1, 0, 45);
         WaveBatsDir(910, 1000, 0, 315);
-        WaveChesterCircle(1000, 1100, fodderIncrementFactor, 1); 
+        WaveChesterCircle(1000, 1100, chesterCDIndex, 1); 
         WaveFlailerDouble(1100, -1);
         WaveBatsDir(1102.5f, -1, 0, 90);
         WaveBatsDir(1105, -1, 0, 270);
@@ -962,7 +962,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveDarkBatsDir(2110f, 2117.5f, 1, 45);
         WaveDarkBatsDir(2117.5f, -1, 1, 90);
         WaveDarkBatsDir(2117.5f, 2200, 1, 270);
-        WaveChesterCircle(2200, 2327f, fodderIncrementFactor, 2);
+        WaveChesterCircle(2200, 2327f, chesterCDIndex, 2);
         WaveScarecrow(2327.5f, -1, new Vector2(7, 0));
         WaveDarkBatsDir(2330f, -1, 2, 45);
         WaveDarkBatsDir(2332.5f, -1, 2, 225);
@@ -978,7 +978,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveDarkBatsDir(3011, -1, 2, 225);
         WaveDarkBatsDir(3012, -1, 2, 135);
         WaveDarkBatsDir(3013, 3020, 2, 315);
-        WaveChesterLoopDuLoop(3020, 49998.5f, new Vector2(0, -100), fodderIncrementFactor, 3, true, 5.5f);
+        WaveChesterLoopDuLoop(3020, 49998.5f, new Vector2(0, -100), chesterCDIndex, 3, true, 5.5f);
         WaveClearScreen(49998.5f, -1);
         WaveAntiAlchemist(50000, -1);
 
@@ -1002,11 +1002,11 @@ public class LevelManager_Endless : LevelManager_Elevator {
         manager.WipeClassicHits();
         GameInfo.AddStageFlag("level5");
         AutosplitData.SetStageInfo(7, "Ascension");
-        bool clear = false;
+        bool showTitle = false;
         bool skipIntro = false;
         if (GameInfo.comingFromStageSelect)
         {
-            clear = true;
+            showTitle = true;
             GameInfo.comingFromStageSelect = false;
         }
 
@@ -1014,7 +1014,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         // flag.
         if (GameInfo.checkpointID != CheckPointID.Space)
         {
-            clear = true;
+            showTitle = true;
             manager.IsBossFight = false;
         }
         else
@@ -1022,7 +1022,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
             skipIntro = true;
         }
 
-        if (clear)
+        if (showTitle)
         {
             manager.ShowStageTitle("stage05", 1);
         }
@@ -1031,16 +1031,16 @@ public class LevelManager_Endless : LevelManager_Elevator {
 
         waveTime = 0;
 
-        int fodderIncrementFactor = 4;
+        int chesterCDIndex = 4;
 
         if (GameInfo.gameplaymode == GamePlayMode.Hardcore)
         {
-            fodderIncrementFactor = 9;
+            chesterCDIndex = 9;
         }
 
         // Classic overrides the Hardcore value, so Classic always uses 8.
         if (GameInfo.isClassic)
-            fodderIncrementFactor = 8;
+            chesterCDIndex = 8;
 
         if (skipIntro)
         {
@@ -1073,7 +1073,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         // With 107 invaders the spawn loop switches to the LV1 prefab from index 65 onward, giving
         // 42 LV1 invaders. The Square pattern forces LV0 for the first 65.
         WaveInvader(250, 299.75f, new Vector2(0, 0), InvaderMovePattern.Square, 107, false, false, true, 10005);
-        WaveChesterSquare(300, 319.5f, new Vector2(0, 0), fodderIncrementFactor, 0, false, 10006);
+        WaveChesterSquare(300, 319.5f, new Vector2(0, 0), chesterCDIndex, 0, false, 10006);
         WaveAsteroidRandom(320, -1, 6, 0.01f, false, false, -1f, 10007);
         WaveInvaderSpiral(320, 340, 75, false, 0.75f, 10007);
         WaveAsteroidRandom(340, -1, 6, 0.01f, false, false, -1f, 10008);
@@ -1119,10 +1119,9 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveNinjaDrill(560, -1, Vector2.zero, 5, 5, 30, 0, 19000, false);
         WaveNinjaDrill(560, -1, Vector2.zero, 5, 5, 150, 0, 19000, false);
         WaveNinjaDrill(560, 600, Vector2.zero, 5, 5, 210, 0, 19000, false);
-        WaveChesterSquare(600, 699.25f, new Vector2(0, 0), fodderIncrementFactor, 1, true, 20000);
-        // This local shadows the `ninjaInterval` field. Below it is used only as a y offset for
-        // the invader boxes.
-        float ninjaInterval = 0.5f;
+        WaveChesterSquare(600, 699.25f, new Vector2(0, 0), chesterCDIndex, 1, true, 20000);
+        // The y of the centre of the ring that the invader boxes further below sit on.
+        float ringCenterY = 0.5f;
         WaveNinjaDrill(700, -1, Vector2.zero, 3, 6, 0, 0, 21000, true);
         WaveInvaderBoxLV1(700, 703, new Vector2(-6, 0), 0, 3, 3, 1, 3.5f, false, false, 21000);
         WaveNinjaDrill(703.5f, -1, Vector2.zero, 3, 6, 180, 1, 21001, false);
@@ -1190,7 +1189,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveInvaderBoxLV1(934, -1, new Vector2(9.5f, -4.5f), 135, 3, 3, 0.35f, 1, false, false, 30004);
         WaveInvaderBoxLV1(934, 938, new Vector2(3.5f, -10.5f), 135, 3, 3, 0.35f, 1, false, false, 30004);
 
-        WaveChesterSquare(938, 950, new Vector2(0, 0), fodderIncrementFactor, 2, false, 30005);
+        WaveChesterSquare(938, 950, new Vector2(0, 0), chesterCDIndex, 2, false, 30005);
         SetClusterHits(32000, 45);
         WaveAsteroidOffcenter(950, 953, 0.07f, 32000);
         WaveAsteroidOffcenter(953, 956, 0.07f, 32000);
@@ -1209,7 +1208,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
         WaveAsteroidOffcenter(2000, -1, 0.07f, 34000);
         WaveAsteroidOffcenter(2000, -1, 0.07f, 34000);
         WaveAsteroidOffcenter(2000, 2999.5f, 0.07f, 34000);
-        WaveChesterSquare(3000, 3999.5f, new Vector2(0, 0), fodderIncrementFactor, 3, true, 35000);
+        WaveChesterSquare(3000, 3999.5f, new Vector2(0, 0), chesterCDIndex, 3, true, 35000);
 
         WaveInvaderBox(4000, -1, PreInvaderLV0, new Vector2(-14, 4.5f), 0, 7, 3, 0.35f, 0.1f, false, true, 1f, 36000);
         WaveInvaderBox(4000, -1, PreInvaderLV0, new Vector2(-7.5f, -12), 90, 3, 7, 0.35f, 0.1f, false, true, 1f, 36000);
@@ -1218,15 +1217,15 @@ public class LevelManager_Endless : LevelManager_Elevator {
 
         // These eight boxes sit on a ring of radius 14 around (0, 0.5) at 45° steps. 9.9 is about
         // 14 × cos 45° (14 × 0.707 ≈ 9.9).
-        WaveInvaderBox(4004.5f, -1, PreInvaderLV0, new Vector2(14, ninjaInterval), 180, 3, 3, 0.35f, 0.1f, false, false, 1, 37000);
-        WaveInvaderBox(4005.5f, -1, PreInvaderLV0, new Vector2(9.9f, ninjaInterval + 9.9f), 225, 3, 3, 0.35f, 0.1f, false, false, 1, 37001);
-        WaveInvaderBox(4006.5f, -1, PreInvaderLV0, new Vector2(0, ninjaInterval + 14), 270, 3, 3, 0.35f, 0.1f, false, false, 1, 37002);
-        WaveInvaderBox(4007.5f, -1, PreInvaderLV0, new Vector2(-9.9f, ninjaInterval + 9.9f), 315, 3, 3, 0.35f, 0.1f, false, false, 1, 37003);
+        WaveInvaderBox(4004.5f, -1, PreInvaderLV0, new Vector2(14, ringCenterY), 180, 3, 3, 0.35f, 0.1f, false, false, 1, 37000);
+        WaveInvaderBox(4005.5f, -1, PreInvaderLV0, new Vector2(9.9f, ringCenterY + 9.9f), 225, 3, 3, 0.35f, 0.1f, false, false, 1, 37001);
+        WaveInvaderBox(4006.5f, -1, PreInvaderLV0, new Vector2(0, ringCenterY + 14), 270, 3, 3, 0.35f, 0.1f, false, false, 1, 37002);
+        WaveInvaderBox(4007.5f, -1, PreInvaderLV0, new Vector2(-9.9f, ringCenterY + 9.9f), 315, 3, 3, 0.35f, 0.1f, false, false, 1, 37003);
 
-        WaveInvaderBox(4008f, -1, PreInvaderLV0, new Vector2(-14,ninjaInterval), 0, 3, 3, 0.35f, 0.1f, false, false, 1, 37004);
-        WaveInvaderBox(4008.5f, -1, PreInvaderLV0, new Vector2(-9.9f, ninjaInterval - 9.9f), 45, 3, 3, 0.35f, 0.1f, false, false, 1, 37005);
-        WaveInvaderBox(4009f, -1, PreInvaderLV0, new Vector2(0, ninjaInterval - 14), 90, 3, 3, 0.35f, 0.1f, false, false, 1, 37006);
-        WaveInvaderBox(4009.5f, 4999.9f, PreInvaderLV0, new Vector2(9.9f, ninjaInterval - 9.9f), 135, 3, 3, 0.35f, 0.1f, false, false, 1, 37007);
+        WaveInvaderBox(4008f, -1, PreInvaderLV0, new Vector2(-14,ringCenterY), 0, 3, 3, 0.35f, 0.1f, false, false, 1, 37004);
+        WaveInvaderBox(4008.5f, -1, PreInvaderLV0, new Vector2(-9.9f, ringCenterY - 9.9f), 45, 3, 3, 0.35f, 0.1f, false, false, 1, 37005);
+        WaveInvaderBox(4009f, -1, PreInvaderLV0, new Vector2(0, ringCenterY - 14), 90, 3, 3, 0.35f, 0.1f, false, false, 1, 37006);
+        WaveInvaderBox(4009.5f, 4999.9f, PreInvaderLV0, new Vector2(9.9f, ringCenterY - 9.9f), 135, 3, 3, 0.35f, 0.1f, false, false, 1, 37007);
 
         // Time Attack on a single stage ends Space with the clear screen. Otherwise the cutscene,
         // the ring of invaders and the Samurai follow.
@@ -1327,8 +1326,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
     void WaveFlailerLV2(float startTime, float fastforwardTime, Vector2 pos, int clusterID = -1)
     {
         EnemyWave wave = new EnemyWave(startTime);
-        System.Action a = () => CreateFlailer(PreFlailerLV2, pos, false, false, clusterID);
-        wave.AddAction(0f, a);
+        wave.AddAction(0f, () => CreateFlailer(PreFlailerLV2, pos, false, false, clusterID));
         AddWave(wave, fastforwardTime);
     }
     void WaveScarecrow(float startTime, float fastforwardTime, Vector2 pos, float shootDelay = 0.0001f, int clusterID = -1)
@@ -1750,8 +1748,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
     void WaveChesterBubbleSerpent(float startTime, float fastforwardTime, int cdIndex, int pieceIndex, Vector2 pos)
     {
         EnemyWave wave = new EnemyWave(startTime);
-        System.Action a = () => CreateChesterBubbleSerpent(cdIndex, pieceIndex, pos);
-        wave.AddAction(0f, a);
+        wave.AddAction(0f, () => CreateChesterBubbleSerpent(cdIndex, pieceIndex, pos));
         AddWave(wave, fastforwardTime);
     }
     void CreateChesterBubbleSerpent(int cdIndex, int pieceIndex, Vector2 pos)
@@ -3019,8 +3016,7 @@ public class LevelManager_Endless : LevelManager_Elevator {
     void WaveBubbleGoatSerpent(float startTime, float fastforwardTime, Vector2 pos, int numGoats = 5, int clusterID = -1)
     {
         EnemyWave wave = new EnemyWave(startTime);
-        System.Action a = () => CreateBubbleGoatSerpent(pos, numGoats, clusterID);
-        wave.AddAction(0f, a);
+        wave.AddAction(0f, () => CreateBubbleGoatSerpent(pos, numGoats, clusterID));
         AddWave(wave, fastforwardTime);
     }
     void WaveChainaRangWheels(float startTime, float fastforwardTime, int clusterID = -1)

@@ -319,34 +319,34 @@ public partial class LevelManager_Survival : LevelManager_Elevator
         // The roll range grows with waveLevel. Level 0 only ever gets the fodder wheel, levels 1
         // and 2 get narrow ranges, and from level 3 the range follows waveLevel until it is capped
         // at 7.
-        int ran = NumExtensions.Random(3);
+        int roll = NumExtensions.Random(3);
         if (waveLevel >= 7)
         {
-            ran = NumExtensions.Random(7);
+            roll = NumExtensions.Random(7);
         }
         else if (waveLevel > 2)
         {
-            ran = NumExtensions.Random(waveLevel);
+            roll = NumExtensions.Random(waveLevel);
         }
         else if (waveLevel == 2)
         {
-            ran = NumExtensions.Random(3);
+            roll = NumExtensions.Random(3);
         }
         else if (waveLevel == 1)
         {
-            ran = NumExtensions.Random(2);
+            roll = NumExtensions.Random(2);
         }
         else
         {
-            ran = 0;
+            roll = 0;
         }
 
 
         // Clamps the roll to the highest regular case, so only the forced branch below can reach
         // case 7.
-        if (ran > 6)
+        if (roll > 6)
         {
-            ran = 6;
+            roll = 6;
         }
 
         // Every third chaos cluster is forced to the wyrmoid case (7), whatever was rolled, and
@@ -354,11 +354,11 @@ public partial class LevelManager_Survival : LevelManager_Elevator
         forceChaosWyrmDelay -= 1;
         if (forceChaosWyrmDelay <= 0)
         {
-            ran = 7;
+            roll = 7;
             forceChaosWyrmDelay = 3;
         }
 
-        switch (ran)
+        switch (roll)
         {
             case 0:
                 return CreateChaosFodderWheel(chaosPositions[chaosPosIndex]);                
@@ -557,19 +557,19 @@ public partial class LevelManager_Survival : LevelManager_Elevator
         {
             for (int x = 0; x < 3; x++)
             {
-                EnemyFodderFreeAttack f = Instantiate(PreFodderFreeLV1, new Vector3(0f, -100f), Quaternion.identity);
-                f.InitEnemy(manager, cluster);
-                boxedFodders[y, x] = f;
-                f.SetAnimator(animFodderGhost);
-                f.InitGhost();
+                EnemyFodderFreeAttack fodder = Instantiate(PreFodderFreeLV1, new Vector3(0f, -100f), Quaternion.identity);
+                fodder.InitEnemy(manager, cluster);
+                boxedFodders[y, x] = fodder;
+                fodder.SetAnimator(animFodderGhost);
+                fodder.InitGhost();
             }
         }
 
         float dist = Geom.Distance(spawnPos, Vector2.zero);
         // Angle from the spawn point toward the arena centre.
-        float andle = Geom.DegAngle(spawnPos, Vector2.zero);
+        float angle = Geom.DegAngle(spawnPos, Vector2.zero);
 
-        cluster.InitCluster(boxedFodders, Vector2.one, dist, andle);
+        cluster.InitCluster(boxedFodders, Vector2.one, dist, angle);
         cluster.FinalizeCluster();
         cluster.AttackDelay = 2f;
 
@@ -811,11 +811,11 @@ public partial class LevelManager_Survival : LevelManager_Elevator
         void SwooperLV1()
         {
             // Dodge spot 0 is used when flipSide is set, spot 1 otherwise.
-            int i = this.level.flipSide ? 0 : 1;
+            int spotIndex = this.level.flipSide ? 0 : 1;
             _ = this.level.flipSide;
             if (this.level.squadIndex == 0)
             {
-                this.level.SpawnSwooperPendulum(7, this.level.DodgeSpots[i], this.level.flipSide, 90f, 0.75f, this.level.currentClusterID);
+                this.level.SpawnSwooperPendulum(7, this.level.DodgeSpots[spotIndex], this.level.flipSide, 90f, 0.75f, this.level.currentClusterID);
             }
         }
 

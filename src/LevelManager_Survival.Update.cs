@@ -216,10 +216,10 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		{
 			challengeTitleFactor.Step (0.05f,0f);
 		}
-		float yy = 7.5f+-4.5f* Tween.EaseOut(challengeTitleFactor);
-		txtTitle.transform.localPosition = new Vector3(0,yy,0);
-		float sc = 0.75f+-0.4f*Tween.EaseOut(challengeTitleFactor);
-		txtTitle.transform.localScale =new Vector3(sc,sc,1);
+		float titleY = 7.5f+-4.5f* Tween.EaseOut(challengeTitleFactor);
+		txtTitle.transform.localPosition = new Vector3(0,titleY,0);
+		float titleScale = 0.75f+-0.4f*Tween.EaseOut(challengeTitleFactor);
+		txtTitle.transform.localScale =new Vector3(titleScale,titleScale,1);
 		challengeTitleDelay -=Time.deltaTime;
 		poolGoat.Update();
 		
@@ -237,11 +237,11 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		// an item while iterating with foreach would invalidate the enumerator.
 		if(asteroids!=null)
 		{
-			foreach(Asteroid temp in asteroids)
+			foreach(Asteroid asteroid in asteroids)
 			{
-				if(temp==null)
+				if(asteroid==null)
 				{
-					asteroids.Remove(temp);
+					asteroids.Remove(asteroid);
 					break;
 				}
 			}
@@ -494,7 +494,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 	{
 		// The cluster ID of -1 is passed directly to Init. Later creep levels reuse this instance
 		// through NextCreepClusterA or NextCreepClusterB.
-		creepClusterA = Instantiate(PreClusterCreep,Vector2.zero,Quaternion.identity) as EnemyClusterCreeper;
+		creepClusterA = Instantiate(PreClusterCreep,Vector2.zero,Quaternion.identity);
 		creepClusterA.Init("CreepCluster",manager,-1);
 		NextCreepClusterA();
 	}
@@ -508,7 +508,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		actions.Add(new Action(creepClusterA.PrepCreeperRing));
 		actions.Add(new Action(creepClusterA.PrepCreeperWheel));
 		actions.Add(new Action(creepClusterA.PrepCreeperRotator));
-		creepClusterA.InitCreeps(this,poolGoat,creepLvA,(Action)actions.RandomItem());
+		creepClusterA.InitCreeps(this,poolGoat,creepLvA,actions.RandomItem());
 		creepClusterA.FinalizeCluster();
 	}
 	void NextCreepClusterB()
@@ -519,7 +519,7 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		actions.Add(new Action(creepClusterA.PrepCreepWheelRing));
 		actions.Add(new Action(creepClusterA.PrepCreeperArrows));
 		actions.Add(new Action(creepClusterA.PrepCreeperRotatorLV2));
-		creepClusterA.InitCreeps(this,poolGoat,creepLvA,(Action)actions.RandomItem());
+		creepClusterA.InitCreeps(this,poolGoat,creepLvA,actions.RandomItem());
 		creepClusterA.FinalizeCluster();
 	}
 	#endregion
@@ -634,8 +634,8 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 	}
 	void CreateFodderBubbleLV3()
 	{
-		// temp mirrors the X positions; it is -1 when flipSide is set.
-		float temp = flipSide?-1:1;
+		// sideSign mirrors the X positions; it is -1 when flipSide is set.
+		float sideSign = flipSide?-1:1;
 		if(squadIndex==0)
 		{
 			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(4.5f,0),5,0f,1.5f,currentClusterID);
@@ -647,49 +647,49 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		}
 		if(squadIndex==1)
 		{
-			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(temp*4.5f,0),5,0,1.5f,currentClusterID);
-			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(temp*7.5f,1.5f),5,0,1.75f,currentClusterID);
-			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(temp*7.5f,-1.5f),5,0,2f,currentClusterID);
+			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(sideSign*4.5f,0),5,0,1.5f,currentClusterID);
+			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(sideSign*7.5f,1.5f),5,0,1.75f,currentClusterID);
+			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(sideSign*7.5f,-1.5f),5,0,2f,currentClusterID);
 			
-			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(temp*4.5f,3f),5,0,1.5f,currentClusterID);
-			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(temp*4.5f,-3f),5,0,1.75f,currentClusterID);
+			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(sideSign*4.5f,3f),5,0,1.5f,currentClusterID);
+			CreateBubbleFodders(PreFodderFreeLV1,new Vector2(sideSign*4.5f,-3f),5,0,1.75f,currentClusterID);
 		}
 	}
 	void CreateBuzzSawLV2()
 	{
-		float temp = flipSide?-1:1;
+		float sideSign = flipSide?-1:1;
 		if(squadIndex==0)
 		{
 			// grinder blocks
-			CreateGrinderCluster(new Vector2(temp*5.5f,3f),3,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*5.5f,4f),4,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*5.5f,5f),5,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,3f),3,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,4f),4,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,5f),5,currentClusterID,-1,3.75f,false);
 			// grid blocks
-			CreateGrinderCluster(new Vector2(temp*5.5f,-2f),3,currentClusterID+1,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*5.5f,-3f),4,currentClusterID+1,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*5.5f,-4f),5,currentClusterID+1,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,-2f),3,currentClusterID+1,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,-3f),4,currentClusterID+1,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,-4f),5,currentClusterID+1,-1,3.75f,false);
 
-			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(temp*-5.5f,0),5,4f,0f,currentClusterID+2);
-			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(temp*-8.0f,1.5f),5,4f,0f,currentClusterID+2);
-			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(temp*-8.0f,-1.5f),5,4f,0f,currentClusterID+2);
+			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(sideSign*-5.5f,0),5,4f,0f,currentClusterID+2);
+			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(sideSign*-8.0f,1.5f),5,4f,0f,currentClusterID+2);
+			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(sideSign*-8.0f,-1.5f),5,4f,0f,currentClusterID+2);
 		}
 		if(squadIndex==1)
 		{
-			CreateGrinderCluster(new Vector2(temp*5.5f,2f),0.5f,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*6.5f,2.5f),1.25f,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*5.5f,3f),2f,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*6.5f,3.5f),2.75f,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*5.5f,4f),3.5f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,2f),0.5f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*6.5f,2.5f),1.25f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,3f),2f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*6.5f,3.5f),2.75f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*5.5f,4f),3.5f,currentClusterID,-1,3.75f,false);
 			
-			CreateGrinderCluster(new Vector2(temp*-5.5f,-2f),3,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*-6.5f,-2.5f),3.75f,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*-5.5f,-3f),4.5f,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*-6.5f,-3.5f),5.25f,currentClusterID,-1,3.75f,false);
-			CreateGrinderCluster(new Vector2(temp*-5.5f,-4f),6f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*-5.5f,-2f),3,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*-6.5f,-2.5f),3.75f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*-5.5f,-3f),4.5f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*-6.5f,-3.5f),5.25f,currentClusterID,-1,3.75f,false);
+			CreateGrinderCluster(new Vector2(sideSign*-5.5f,-4f),6f,currentClusterID,-1,3.75f,false);
 			
-			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(temp*-5.5f,0),5,4f,0f,currentClusterID+2);
-			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(temp*-8.0f,1.5f),5,4f,0f,currentClusterID+2);
-			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(temp*-8.0f,-1.5f),5,4f,0f,currentClusterID+2);
+			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(sideSign*-5.5f,0),5,4f,0f,currentClusterID+2);
+			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(sideSign*-8.0f,1.5f),5,4f,0f,currentClusterID+2);
+			CreateBubbleSwoopers(manager.Pre_Swooper,new Vector2(sideSign*-8.0f,-1.5f),5,4f,0f,currentClusterID+2);
 		}
 	}
 	void CreateBuzzSawLV3()
@@ -725,9 +725,9 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 			// nothing.
 			float angle = (360f/pairCount)*i;
 			EnemyCluster cluster = CreateEnemyLine(PreFodderFreeLV1,pos,1,0.0f,radius,angle,3.5f,false,0,currentClusterID);
-			foreach(EnemyBase temp in cluster.Enemies)
+			foreach(EnemyBase enemy in cluster.Enemies)
 			{
-				temp.HP = 1+fodderLevel;
+				enemy.HP = 1+fodderLevel;
 			}
 		}
 		fodderLevel.Step(1,5);
@@ -743,16 +743,16 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		{
 			float angle = (360f/pairCount)*i;
 			EnemyCluster cluster = CreateEnemyLine(PreFodderFreeLV1,pos,1,0.0f,radius,angle,3.5f,false,0,currentClusterID);
-			foreach(EnemyBase temp in cluster.Enemies)
+			foreach(EnemyBase enemy in cluster.Enemies)
 			{
-				temp.HP = 1+lvl;
+				enemy.HP = 1+lvl;
 			}
 		}
 	}
 	#region Extra Stuff
 	void CreateTotem()
 	{
-		EnemyCluster cluster = Instantiate(PrefabCluster,Vector2.zero,Quaternion.identity) as EnemyCluster;
+		EnemyCluster cluster = Instantiate(PrefabCluster,Vector2.zero,Quaternion.identity);
 		cluster.Init("TotemCluster",manager,currentClusterID);
 		// The totem spawns 4.5 units above one of the two dodge spots, chosen by flipSide.
 		DodgeSpot dodgeSpot = dodgespots[0];
@@ -760,9 +760,9 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		{
 			dodgeSpot = dodgespots[1];
 		}
-		EnemyTotem temptotem = Instantiate(PreTotem,dodgeSpot.transform.position+new Vector3(0, 4.5f),Quaternion.identity) as EnemyTotem;
-		temptotem.Init(this,dodgeSpot);
-		temptotem.InitEnemy(manager,cluster);
+		EnemyTotem totem = Instantiate(PreTotem,dodgeSpot.transform.position+new Vector3(0, 4.5f),Quaternion.identity);
+		totem.Init(this,dodgeSpot);
+		totem.InitEnemy(manager,cluster);
 		cluster.FinalizeCluster();
 	}
 	#endregion

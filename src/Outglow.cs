@@ -72,7 +72,7 @@ public class Outglow : MonoBehaviour
 		{
 			// Staggers the petals by an eighth of a cycle each so they do not all respawn in the
 			// same frame.
-			glowInfo[i].growFactor = 0.125f * (float)i;
+			glowInfo[i].growFactor = 0.125f * i;
 			glows[i].color = new Color(1f, NumExtensions.Random(1f), 1f);
 		}
 	}
@@ -118,17 +118,17 @@ public class Outglow : MonoBehaviour
 		// as fast at 1.5 scale. Rotation is per frame, not scaled by tStep.
 		if (intensityFactor < 1f)
 		{
-			float num = 2.5f;
-			float num2 = 0.5f;
-			renderRainbow.transform.localEulerAngles += new Vector3(0f, 0f, num);
-			renderRainbow.transform.localScale = new Vector3(num2, num2, 1f);
+			float spinStep = 2.5f;
+			float rainbowScale = 0.5f;
+			renderRainbow.transform.localEulerAngles += new Vector3(0f, 0f, spinStep);
+			renderRainbow.transform.localScale = new Vector3(rainbowScale, rainbowScale, 1f);
 		}
 		else
 		{
-			float num3 = 5f;
-			float num4 = 1.5f;
-			renderRainbow.transform.localEulerAngles += new Vector3(0f, 0f, num3);
-			renderRainbow.transform.localScale = new Vector3(num4, num4, 1f);
+			float spinStep = 5f;
+			float rainbowScale = 1.5f;
+			renderRainbow.transform.localEulerAngles += new Vector3(0f, 0f, spinStep);
+			renderRainbow.transform.localScale = new Vector3(rainbowScale, rainbowScale, 1f);
 		}
 		if (fxFactor < 1f)
 		{
@@ -136,7 +136,7 @@ public class Outglow : MonoBehaviour
 		}
 		for (int i = 0; i < glowInfo.Length; i++)
 		{
-			SpriteRenderer obj = glows[i];
+			SpriteRenderer glow = glows[i];
 			// Charged glows cycle faster: 0.01 per step idle, 0.04 at full intensity.
 			glowInfo[i].growFactor += (0.01f + 0.03f * intensityFactor) * manager.tStep;
 			if (glowInfo[i].growFactor >= 1f)
@@ -146,30 +146,30 @@ public class Outglow : MonoBehaviour
 				glowInfo[i].growFactor -= 1f;
 				Color color = Color.HSVToRGB(NumExtensions.Random(1f), 1f, 1f);
 				// New hue starts fully transparent; alpha is rebuilt from growFactor below.
-				obj.color = new Color(color.r, color.g, color.b, 0f);
+				glow.color = new Color(color.r, color.g, color.b, 0f);
 			}
 			float growFactor = glowInfo[i].growFactor;
-			float num5 = 1f + 5f * Tween.EaseIn(intensityFactor);
+			float turnSpeed = 1f + 5f * Tween.EaseIn(intensityFactor);
 			// Even and odd petals turn in opposite directions.
 			if (i % 2 == 0)
 			{
-				obj.transform.eulerAngles += new Vector3(0f, 0f, num5 * manager.tStep);
+				glow.transform.eulerAngles += new Vector3(0f, 0f, turnSpeed * manager.tStep);
 			}
 			else
 			{
-				obj.transform.eulerAngles -= new Vector3(0f, 0f, num5 * manager.tStep);
+				glow.transform.eulerAngles -= new Vector3(0f, 0f, turnSpeed * manager.tStep);
 			}
-			Color color2 = obj.color;
-			color2.a = Tween.EaseInOut(growFactor * 2f);
-			obj.color = color2;
-			float num6 = 0.35f * intensityFactor;
-			float num7 = (0.25f + num6) * Tween.EaseOut(growFactor * 2f);
-			float num8 = num7 * 3f;
+			Color glowColor = glow.color;
+			glowColor.a = Tween.EaseInOut(growFactor * 2f);
+			glow.color = glowColor;
+			float intensityGrow = 0.35f * intensityFactor;
+			float petalWidth = (0.25f + intensityGrow) * Tween.EaseOut(growFactor * 2f);
+			float petalHeight = petalWidth * 3f;
 			// ChargeFX adds fxScale to the petal size, then eases it back to 0 as fxFactor reaches
 			// 1.
-			float num9 = fxScale - fxScale * Tween.EaseOut(fxFactor);
-			obj.transform.localScale = new Vector3(num7 + num9, num8 + num9);
-			obj.transform.localPosition = (0.3f * Tween.EaseOut(growFactor)).ToVectorDeg(obj.transform.eulerAngles.z);
+			float fxGrow = fxScale - fxScale * Tween.EaseOut(fxFactor);
+			glow.transform.localScale = new Vector3(petalWidth + fxGrow, petalHeight + fxGrow);
+			glow.transform.localPosition = (0.3f * Tween.EaseOut(growFactor)).ToVectorDeg(glow.transform.eulerAngles.z);
 		}
 		// orbFactor wraps at 2; after the first wrap strobe stays on, widening the pulse from 0.1
 		// to 0.25.
@@ -179,14 +179,14 @@ public class Outglow : MonoBehaviour
 			orbFactor -= 2f;
 			strobe = true;
 		}
-		float num10 = 0.75f + 0.1f * Tween.EaseInOut(orbFactor);
+		float orbPulse = 0.75f + 0.1f * Tween.EaseInOut(orbFactor);
 		if (strobe)
 		{
-			num10 = 0.75f + 0.25f * Tween.EaseInOut(orbFactor);
+			orbPulse = 0.75f + 0.25f * Tween.EaseInOut(orbFactor);
 		}
 		// Orb shrinks to 35% of its pulse size at zero intensity and is fully transparent there.
-		float num11 = num10 * (0.35f + 0.65f * intensityFactor);
-		orb.transform.localScale = new Vector3(num11, num11, 1f);
+		float orbScale = orbPulse * (0.35f + 0.65f * intensityFactor);
+		orb.transform.localScale = new Vector3(orbScale, orbScale, 1f);
 		orb.color = new Color(1f, 1f, 1f, intensityFactor);
 		base.transform.position = followObject.transform.position;
 		bounce.Update();
@@ -214,18 +214,17 @@ public class Outglow : MonoBehaviour
 		for (int i = 0; i < glows.Length; i++)
 		{
 			SpriteRenderer spriteRenderer = glows[i];
-			Color color2 = color;
-			spriteRenderer.color = new Color(color2.r, color2.g, color2.b, spriteRenderer.color.a);
+			spriteRenderer.color = new Color(color.r, color.g, color.b, spriteRenderer.color.a);
 		}
 	}
 
 	public void SetRainbow()
 	{
-		float num = 1f / (float)glows.Length;
+		float hueStep = 1f / glows.Length;
 		for (int i = 0; i < glows.Length; i++)
 		{
 			SpriteRenderer spriteRenderer = glows[i];
-			Color color = Color.HSVToRGB(num * (float)i, 1f, 1f);
+			Color color = Color.HSVToRGB(hueStep * i, 1f, 1f);
 			spriteRenderer.color = new Color(color.r, color.g, color.b, spriteRenderer.color.a);
 		}
 	}
@@ -238,7 +237,7 @@ public class Outglow : MonoBehaviour
 		intensityFactor = 0f;
 		for (int i = 0; i < glowInfo.Length; i++)
 		{
-			float h = (float)i / (float)glowInfo.Length;
+			float h = (float)i / glowInfo.Length;
 			glows[i].color = Color.HSVToRGB(h, 1f, 1f);
 		}
 		SetBurstFactor(burstFactor);
@@ -250,25 +249,25 @@ public class Outglow : MonoBehaviour
 		// Curve is sampled with the field, not the argument; callers pass burstFactor so both
 		// agree.
 		float time = curveBurst.Evaluate(burstFactor);
-		float num = 2f + 3f * time;
-		renderRainbow.transform.localScale = new Vector3(num, num, 1f);
+		float rainbowScale = 2f + 3f * time;
+		renderRainbow.transform.localScale = new Vector3(rainbowScale, rainbowScale, 1f);
 		// Fully opaque for the first half of the burst, then fades out linearly over the second
 		// half.
-		float num2 = ((fac > 0.5f) ? (1f - burstFactor.FindMidFactor(0.5f, 1f)) : 1f);
-		renderRainbow.color = new Color(1f, 1f, 1f, num2);
-		float num3 = 0.05f + 1.5f * time;
+		float alpha = ((fac > 0.5f) ? (1f - burstFactor.FindMidFactor(0.5f, 1f)) : 1f);
+		renderRainbow.color = new Color(1f, 1f, 1f, alpha);
+		float petalScale = 0.05f + 1.5f * time;
 		// Petals fan over a 150 degree arc centered on burstDirection: -75 plus 18.75 per index,
 		// so eight petals end at +56.25.
-		float num4 = burstDirection - 75f;
+		float startAngle = burstDirection - 75f;
 		for (int i = 0; i < glowInfo.Length; i++)
 		{
-			float z = num4 + 18.75f * (float)i;
-			float num5 = 1f + Tween.EaseOut((float)i / 4f);
-			glows[i].transform.localPosition = (0.25f + 1.5f * num5 * time).ToVectorDeg(z);
-			glows[i].transform.localScale = new Vector3(num3 * num5, num3 * 2f, 1f);
+			float z = startAngle + 18.75f * i;
+			float spread = 1f + Tween.EaseOut(i / 4f);
+			glows[i].transform.localPosition = (0.25f + 1.5f * spread * time).ToVectorDeg(z);
+			glows[i].transform.localScale = new Vector3(petalScale * spread, petalScale * 2f, 1f);
 			glows[i].transform.eulerAngles = new Vector3(0f, 0f, z);
 			Color color = glows[i].color;
-			color.a = num2;
+			color.a = alpha;
 			glows[i].color = color;
 		}
 		// Only reached when the factor lands on or past 1; restores the rainbow and recenters

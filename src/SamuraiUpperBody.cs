@@ -18,7 +18,7 @@ public class SamuraiUpperBody : Aimable
 
     private int numPhase;
 
-    private bool phase;
+    private bool isSplit;
 
     public float movespeed;
 
@@ -62,7 +62,7 @@ public class SamuraiUpperBody : Aimable
 
     private void OnTriggerStay2D(Collider2D collision) {
         // Immune while split apart and moving.
-        if(phase)return;
+        if(isSplit)return;
 
         Bolt bolt = collision.GetComponent<Bolt>();
         if(bolt != null){
@@ -141,13 +141,13 @@ public class SamuraiUpperBody : Aimable
         render.enabled = false;
         aimPriority = -100000;
         samurai.SignalUpperSplit(playsfx);
-        // phase blocks trigger hits until ArrivedAtDestination clears it.
-        phase = true;
+        // isSplit blocks trigger hits until ArrivedAtDestination clears it.
+        isSplit = true;
     }
 
     public void ArrivedAtDestination()
     {
-        phase = false;
+        isSplit = false;
         aimPriority = 10000;
         fadePart1.enabled = false;
         fadePart2.enabled = false;
@@ -156,8 +156,8 @@ public class SamuraiUpperBody : Aimable
         Flash(3);
     }
 
-    void Flash(int d){
-        flashDelay = d;
+    void Flash(int frames){
+        flashDelay = frames;
         render.material.SetFloat("_FlashAmount", 1f);
     }
 

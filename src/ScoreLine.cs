@@ -157,9 +157,9 @@ public class ScoreLine : MonoBehaviour
             flashFactor.Step(6f * dt, 1f);
 
             // Vertical scale eases from 1.5 back to 1.0 as flashFactor goes from 0 to 1.
-            float offset = 1.5f - 0.5f * flashFactor;
+            float scaleY = 1.5f - 0.5f * flashFactor;
 
-            this.transform.localScale = new Vector3(1f, offset, 1f);
+            this.transform.localScale = new Vector3(1f, scaleY, 1f);
         }
     }
 

@@ -68,12 +68,12 @@ public class TouchControlManager : MonoBehaviour
         // from 1.75 down to 1.
         float res = NumExtensions.FindMidFactor(Screen.height, 640, 2048);
 
-        float setBase = 1.75f;
-        float setF = 1f;
+        float scaleLowRes = 1.75f;
+        float scaleHighRes = 1f;
 
         // At res 0 the scale is 1.75, at res 1 it is 1, e.g. res 0.5 gives 1.375.
-        buttonAnchor.ScaleFactor = setBase + (setF - setBase) * res;
-        virualPadAnchor.ScaleFactor = setBase + (setF - setBase) * res;
+        buttonAnchor.ScaleFactor = scaleLowRes + (scaleHighRes - scaleLowRes) * res;
+        virualPadAnchor.ScaleFactor = scaleLowRes + (scaleHighRes - scaleLowRes) * res;
 
     }
 

@@ -142,9 +142,9 @@ public class Twig : PlayerRalradex
 			if (controls.btnShootPress || controls.btnSpecialPressed)
 			{
 				var mousepos = Camera.main.ScreenToWorldPoint(controls.inputMousePos);
-				var p=Instantiate(PreBomb,transform.position+new Vector3(0,0.95f),Quaternion.identity);
-				p.Init(manager,0.65f);
-				p.Throw(mousepos);
+				var bomb=Instantiate(PreBomb,transform.position+new Vector3(0,0.95f),Quaternion.identity);
+				bomb.Init(manager,0.65f);
+				bomb.Throw(mousepos);
 
 				// Keeps a still-held fire button from also shooting a bullet after the throw;
 				// shootDelay is cleared only once fire is released.
@@ -177,12 +177,12 @@ public class Twig : PlayerRalradex
 					// Nothing in this class counts shootDelay down; it is cleared only on release,
 					// so a held button fires once.
 					shootDelay=0.5f;
-					var b=Instantiate(PreBullet,bulletPoint.transform.position,Quaternion.identity);
-					b.Init(manager);
+					var bullet=Instantiate(PreBullet,bulletPoint.transform.position,Quaternion.identity);
+					bullet.Init(manager);
 					// UpdateAim points the arm's up axis at the aim, hence the +90 to turn its z
 					// angle into the shot direction.
 					var armAngle=arm.transform.localEulerAngles.z+90;
-					b.Launch(Geom.ToVectorDeg(0.65f,armAngle));
+					bullet.Launch(Geom.ToVectorDeg(0.65f,armAngle));
 	
 					if ( pstate == PlayerState.Jump )
 					{
@@ -263,8 +263,7 @@ public class Twig : PlayerRalradex
 						var initPos=jumpPos;
 						var endPos=DodgeSpotCurrent.transform.position.XY();
 						var newPos=initPos+(endPos-initPos)*dodgeFactor;
-						var jH=jumpHeight;
-						newPos.y+=jH*Tween.EaseOut(dodgeFactor*2);
+						newPos.y+=jumpHeight*Tween.EaseOut(dodgeFactor*2);
 
 						pos=newPos;
 
@@ -492,14 +491,14 @@ public class Twig : PlayerRalradex
 					var ppos = transform.position.XY();
 					var angle = Geom.DegAngle(ppos,ppos+aimPos);
 					var npos = ppos+Geom.ToVectorDeg(0.5f,angle+180f);
-					var a2 = Geom.DegAngle(npos,ppos+aimPos);
+					var grabAimAngle = Geom.DegAngle(npos,ppos+aimPos);
 					foreach (var aimable in manager.aimables)
 					{
-						var b = Geom.DegAngle(npos,aimable.GetAimPos());
+						var aimableAngle = Geom.DegAngle(npos,aimable.GetAimPos());
 						
 						// Every aimable within 25 degrees of the aim direction is grabbed, each
 						// with its own chain.
-						if ((Mathf.DeltaAngle(a2,b)).Abs()<25) candidates.Add(aimable);
+						if ((Mathf.DeltaAngle(grabAimAngle,aimableAngle)).Abs()<25) candidates.Add(aimable);
 					}
 
 					foreach (var aimable in candidates)

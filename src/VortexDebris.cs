@@ -41,19 +41,19 @@ public class VortexDebris : MonoBehaviour
 
         direction += vortex.RotateStrength * tm;
 
-        // psf grows from 1 at spawn distance to 2 at the centre, so the pull and spin get faster
-        // near the middle.
-        float psf = 1f + length.FindMidFactor(lengthMax, 0f);
+        // pullFactor grows from 1 at spawn distance to 2 at the centre, so the pull and spin get
+        // faster near the middle.
+        float pullFactor = 1f + length.FindMidFactor(lengthMax, 0f);
 
         //pull inwards like a magnet
-        length.Step(vortex.PullStrength * psf * tm, 0f);
+        length.Step(vortex.PullStrength * pullFactor * tm, 0f);
 
         //spin
-        transform.localEulerAngles += new Vector3(0f, 0f, psf * 3f * tm);
+        transform.localEulerAngles += new Vector3(0f, 0f, pullFactor * 3f * tm);
 
         // The piece keeps full size beyond 1.25 units and shrinks toward 10% as it nears 0.1.
-        var sz = 1f - length.FindMidFactor(0.1f, 1.25f);
-        var scale = 1f - 0.9f * sz;
+        var shrink = 1f - length.FindMidFactor(0.1f, 1.25f);
+        var scale = 1f - 0.9f * shrink;
         transform.localScale = new Vector3(scale, scale, 1f);
 
 
