@@ -228,7 +228,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		for (int i = 0; i < 8; i++)
 		{
 			this.shadeInfos[i] = default(BossAntiAlchemistSuvival.ShadeInfo);
-			this.shadeInfos[i].showTime = 0.1f + 0.1f * (float)i;
+			this.shadeInfos[i].showTime = 0.1f + 0.1f * i;
 			this.shadeInfos[i].alphaFactor = 2f;
 		}
 	}
@@ -254,8 +254,8 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			}
 			// EaseInOut of the growing bobFactor drives the bob; dying slows the bob from 0.025 to
 			// 0.01 per step.
-			float num = 0.05f - 0.1f * Tween.EaseInOut(this.bobFactor);
-			this.transform.position = this.pos + new Vector2(0f, num) + this.shake.offset;
+			float bobY = 0.05f - 0.1f * Tween.EaseInOut(this.bobFactor);
+			this.transform.position = this.pos + new Vector2(0f, bobY) + this.shake.offset;
 		}
 		this.transform.localScale = this.bounce.scale;
 		// The volume fades toward 0 every frame. Once the shot is gone and the fade is non-zero,
@@ -265,8 +265,8 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			// Pan is world x divided by 10: x = 5 gives a pan of 0.5, and anything beyond ±10 is
 			// clamped to hard left or right.
-			float x = this.blackholeMiniShot.transform.position.x / 10f;
-			this.srcBlackholeLoop.panStereo = x.Clamp(-1f, 1f);
+			float pan = this.blackholeMiniShot.transform.position.x / 10f;
+			this.srcBlackholeLoop.panStereo = pan.Clamp(-1f, 1f);
 			this.srcBlackholeLoop.volume = this.blackholeVol.Clamp(0f, 1f);
 		}
 		else if (this.blackholeVol > 0f)
@@ -387,10 +387,10 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 	private void UpdateIntro()
 	{
 		float pauseTime = this.manager.GetPauseTime();
-		// num is pause time scaled by unscaled delta, so the fades keep moving even when the
+		// pauseStep is pause time scaled by unscaled delta, so the fades keep moving even when the
 		// game's time scale is zero.
-		float num = this.manager.GetPauseTime() * this.manager.deltastepUnscaled;
-		this.auraScaleFactor += 0.05f * num;
+		float pauseStep = this.manager.GetPauseTime() * this.manager.deltastepUnscaled;
+		this.auraScaleFactor += 0.05f * pauseStep;
 		this.renderAura.transform.localScale = Vector3.one * this.auraScale * (1f + 0.1f * Tween.EaseInOut(this.auraScaleFactor));
 		// Action 0 waits one tick, then spawns the intro black hole at the boss.
 		if (this.action == 0 && this.delay.Countdown(this.tg))
@@ -423,7 +423,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			// factor goes 0 to 1 at 0.01 per scaled step, roughly 100 steps, and every fade below
 			// is a slice of it.
-			this.factor.Step(0.01f * num, 1f);
+			this.factor.Step(0.01f * pauseStep, 1f);
 			this.darkness.Color = new Color(0f, 0f, 0f, this.factor);
 			DarkAuraFX[] array = this.auraFX;
 			for (int i = 0; i < array.Length; i++)
@@ -432,15 +432,15 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			}
 			// The body is invisible until factor 0.15 and fully opaque at 0.5; the aura reaches
 			// 35% opacity by factor 0.25.
-			float num2 = this.factor.FindMidFactor(0.15f, 0.5f);
-			this.renderBody.color = new Color(1f, 1f, 1f, num2);
-			float num3 = 0.35f * this.factor.FindMidFactor(0f, 0.25f);
-			this.renderAura.color = new Color(1f, 1f, 1f, num3);
+			float bodyAlpha = this.factor.FindMidFactor(0.15f, 0.5f);
+			this.renderBody.color = new Color(1f, 1f, 1f, bodyAlpha);
+			float auraAlpha = 0.35f * this.factor.FindMidFactor(0f, 0.25f);
+			this.renderAura.color = new Color(1f, 1f, 1f, auraAlpha);
 			// Aura scale grows from 0.5 to 2 over the first 65% of factor; body scale goes from
 			// 0.5 to 1 over the first 80%.
 			this.auraScale = 0.5f + 1.5f * Tween.EaseInOut(this.factor.FindMidFactor(0f, 0.65f));
-			float num4 = 0.5f + 0.5f * Tween.EaseOut(this.factor.FindMidFactor(0f, 0.8f));
-			this.renderBody.transform.localScale = new Vector3(num4, num4, 1f);
+			float bodyScale = 0.5f + 0.5f * Tween.EaseOut(this.factor.FindMidFactor(0f, 0.8f));
+			this.renderBody.transform.localScale = new Vector3(bodyScale, bodyScale, 1f);
 			// The purple flash fades out over the last 35% of the fade-in.
 			if (this.factor >= 0.65f)
 			{
@@ -459,18 +459,18 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			// The previous delay is kept so the phase sound fires once, on the frame the countdown
 			// crosses 0.35.
-			float num5 = this.delay;
+			float prevDelay = this.delay;
 			if (this.delay.Countdown(pauseTime))
 			{
-				bool flag = true;
+				bool burstFlip = true;
 				DarkAuraFX[] array = this.auraFX;
 				for (int i = 0; i < array.Length; i++)
 				{
 					DarkAuraFX darkAuraFX = array[i];
-					darkAuraFX.Burst(flag);
+					darkAuraFX.Burst(burstFlip);
 					darkAuraFX.transform.localScale = new Vector3(2.5f, 2.5f, 1f);
 					// Bursts alternate direction between neighbouring aura effects.
-					flag = !flag;
+					burstFlip = !burstFlip;
 				}
 				this.factor = 0f;
 				this.delay = 0.5f;
@@ -486,7 +486,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 					this.renderShades[i].color = new Color(1f, 1f, 1f, 1f);
 				}
 			}
-			if (this.delay < 0.35f && num5 >= 0.35f)
+			if (this.delay < 0.35f && prevDelay >= 0.35f)
 			{
 				this.manager.sfx.PlayOneShot(this.sfxIntroPhase, 1f);
 			}
@@ -495,15 +495,15 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			if (this.factor < 1f)
 			{
-				this.factor.Step(0.05f * num, 1f);
-				int num6 = 0;
+				this.factor.Step(0.05f * pauseStep, 1f);
+				int shadeIndex = 0;
 				for (int i = 0; i < this.renderShades.Length; i++)
 				{
 					// Shade k moves outward along 90·k degrees to a radius of 2 while fading to
 					// zero. This assumes four shades; a fifth would overlap the first.
-					this.renderShades[i].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num6));
+					this.renderShades[i].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex);
 					this.renderShades[i].color = new Color(1f, 1f, 1f, 1f - this.factor);
-					num6++;
+					shadeIndex++;
 				}
 			}
 			if (this.delay.Countdown(pauseTime))
@@ -543,14 +543,14 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		// The thresholds are checked in order, one level per frame at most. With hpMAX 100 the
 		// boss reaches level 1 at hp 75 and level 2 at hp 32.5. A single big hit that drops hp
 		// from 80 to 30 moves to level 1 on this frame and to level 2 on the next.
-		if (this.bossLVL == 0 && this.hp <= (float)this.hpMAX * 0.75f)
+		if (this.bossLVL == 0 && this.hp <= this.hpMAX * 0.75f)
 		{
 			this.bossLVL = 1;
 			// isPhaseShift is set here and never cleared in this class, so once it is raised every
 			// hurt in hide-and-seek resets numberOfHides to 0.
 			this.isPhaseShift = true;
 		}
-		if (this.bossLVL == 1 && this.hp <= (float)this.hpMAX * 0.325f)
+		if (this.bossLVL == 1 && this.hp <= this.hpMAX * 0.325f)
 		{
 			this.bossLVL = 2;
 			this.isPhaseShift = true;
@@ -635,12 +635,12 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 					this.manager.SetFlash(Color.red, 0.15f, 0.02f, 0f, "FlashLayer", 0);
 					this.manager.WildShake(0.24f, 0.0075f, 3);
 				}
-				Vector2 a = this.renderBody.transform.position;
-				int num = 25 + this.deadSplodeIndex * 10;
-				for (int i = 0; i < num; i++)
+				Vector2 center = this.renderBody.transform.position;
+				int splodeCount = 25 + this.deadSplodeIndex * 10;
+				for (int i = 0; i < splodeCount; i++)
 				{
-					float degree = 360f / (float)num * (float)i;
-					this.manager.SplodeFXBig(a + Geom.ToVectorDeg(1.5f + 2f * (float)this.deadSplodeIndex, degree), 0.75f, 1f);
+					float degree = 360f / splodeCount * i;
+					this.manager.SplodeFXBig(center + Geom.ToVectorDeg(1.5f + 2f * this.deadSplodeIndex, degree), 0.75f, 1f);
 				}
 			}
 		}
@@ -649,12 +649,12 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			if (this.factor < 1f)
 			{
 				this.factor.Step(0.05f * this.t, 1f);
-				int num = 0;
+				int shadeIndex = 0;
 				for (int i = 0; i < this.renderShades.Length; i++)
 				{
-					this.renderShades[i].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num));
+					this.renderShades[i].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex);
 					this.renderShades[i].color = new Color(1f, 1f, 1f, 1f - this.factor);
-					num++;
+					shadeIndex++;
 				}
 			}
 			// The object destroys itself 2 s into the death fade; nothing after this runs on it.
@@ -666,11 +666,11 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		if (this.action == 1)
 		{
 			this.factor.Step(0.02f * this.t, 1f);
-			float num2 = 45f;
+			float baseAngle = 45f;
 			for (int i = 0; i < 4; i++)
 			{
-				Vector2 vector = Geom.ToVectorDeg(0.75f - 0.75f * Tween.EaseIn(this.factor), num2 + (float)i * 90f);
-				this.renderShades[i].transform.localPosition = vector + Geom.ToVectorDeg(0.02f.Random(), 360f.Random());
+				Vector2 shadeOffset = Geom.ToVectorDeg(0.75f - 0.75f * Tween.EaseIn(this.factor), baseAngle + i * 90f);
+				this.renderShades[i].transform.localPosition = shadeOffset + Geom.ToVectorDeg(0.02f.Random(), 360f.Random());
 				this.renderShades[i].color = new Color(1f, 1f, 1f, this.factor);
 			}
 			if (this.factor >= 1f)
@@ -699,35 +699,35 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				this.SplodeFX(1);
 				this.FlashDead(2);
 			}
-			float num3 = this.delay;
+			float prevDelay = this.delay;
 			if (this.delay.Countdown(this.tg))
 			{
 				this.deadSplodeDelay = 0.2f;
 				this.srcLoop.Stop();
 				this.srcOneshot.PlayOneShot(this.sfxExplodeFinal);
-				Vector2 vector2 = this.renderBody.transform.position;
+				Vector2 center = this.renderBody.transform.position;
 				for (int j = 0; j < 15; j++)
 				{
-					float degree = 24f * (float)j;
-					this.manager.SplodeFXBig(vector2 + Geom.ToVectorDeg(1.5f, degree), 0.75f, 1f);
+					float degree = 24f * j;
+					this.manager.SplodeFXBig(center + Geom.ToVectorDeg(1.5f, degree), 0.75f, 1f);
 				}
-				UnityEngine.Object.Instantiate<RippleEffect>(this.PreRipple, vector2, Quaternion.identity).manager = this.manager;
-				float degree2 = 360f.Random();
-				this.manager.SplodeFXBig(vector2 + Geom.ToVectorDeg(0.32f, degree2), 1.25f, 1.25f).Play("explodeMedium", 0.2f, 1.25f);
-				this.manager.SplodeFXBig(vector2 + Geom.ToVectorDeg(0.32f, degree2 + 120f), 1.35f, 1.35f).Play("explodeMedium", 0.25f, 1.5f);
-				this.manager.SplodeFXBig(vector2 + Geom.ToVectorDeg(0.32f, degree2 + 240f), 1.45f, 1.45f).Play("explodeMedium", 0.1f, 1.75f);
+				UnityEngine.Object.Instantiate<RippleEffect>(this.PreRipple, center, Quaternion.identity).manager = this.manager;
+				float burstAngle = 360f.Random();
+				this.manager.SplodeFXBig(center + Geom.ToVectorDeg(0.32f, burstAngle), 1.25f, 1.25f).Play("explodeMedium", 0.2f, 1.25f);
+				this.manager.SplodeFXBig(center + Geom.ToVectorDeg(0.32f, burstAngle + 120f), 1.35f, 1.35f).Play("explodeMedium", 0.25f, 1.5f);
+				this.manager.SplodeFXBig(center + Geom.ToVectorDeg(0.32f, burstAngle + 240f), 1.45f, 1.45f).Play("explodeMedium", 0.1f, 1.75f);
 				this.renderBody.enabled = false;
 				this.manager.SetFlash(Color.white, 0.5f, 0.02f, 0f, "FlashLayer", 0);
 				this.manager.WildShake(0.25f, 0.05f, 3);
-				bool flag = true;
+				bool burstFlip = true;
 				DarkAuraFX[] array = this.auraFX;
 				for (int j = 0; j < array.Length; j++)
 				{
 					DarkAuraFX darkAuraFX = array[j];
 					darkAuraFX.gameObject.SetActive(true);
-					darkAuraFX.Burst(flag);
+					darkAuraFX.Burst(burstFlip);
 					darkAuraFX.transform.localScale = new Vector3(2.5f, 2.5f, 1f);
-					flag = !flag;
+					burstFlip = !burstFlip;
 				}
 				this.manager.SetFlash(Color.white, 0.2f, 0.01f, 0f, "FlashLayer", 0);
 				this.renderDeathCharge.gameObject.SetActive(false);
@@ -738,17 +738,17 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				this.delay = 4f;
 			}
 			// For the last 2 s of the charge the death ring grows to 6× and fades over its final
-			// second. num3 enables it once, on the crossing frame.
+			// second. prevDelay enables it once, on the crossing frame.
 			if (this.delay <= 2f && this.action == 2)
 			{
-				if (num3 > 2f)
+				if (prevDelay > 2f)
 				{
 					this.renderDeathCharge.gameObject.SetActive(true);
 				}
 				float t = this.delay.FindMidFactor(0f, 2f);
 				float t2 = this.delay.FindMidFactor(1f, 2f);
-				float num4 = 6f * Tween.EaseOut(t);
-				this.renderDeathCharge.transform.localScale = new Vector3(num4, num4, 1f);
+				float ringScale = 6f * Tween.EaseOut(t);
+				this.renderDeathCharge.transform.localScale = new Vector3(ringScale, ringScale, 1f);
 				this.renderDeathCharge.color = new Color(1f, 1f, 1f, 1f - t2);
 			}
 		}
@@ -807,40 +807,40 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 	{
 		if (this.action == 0)
 		{
-			float factor = this.factor;
+			float prevFactor = this.factor;
 			this.factor.Step(this.hidestep * this.t, 1f);
 			// The side offset peaks mid-glide and is zero at both ends, because
 			// EaseInOut(2·factor) clamps after the halfway point. The path bows sideways by up to
 			// 5 to 7 units.
-			float num = this.offsetLength * Tween.EaseInOut(this.factor * 2f);
+			float sideOffset = this.offsetLength * Tween.EaseInOut(this.factor * 2f);
 			this.pos = this.posOrig + (this.posTarget - this.posOrig) * Tween.EaseInOut(this.factor);
-			this.pos += Geom.ToVectorDeg(num, this.offsetAngle);
+			this.pos += Geom.ToVectorDeg(sideOffset, this.offsetAngle);
 			this.SetAlpha(0f);
-			float num2 = 1.5f;
+			float shadeRadius = 1.5f;
 			// Shades spread to radius 1.5 in the first 10% of the glide and collapse back in the
 			// last 25%; their alpha dips to 0.5 in between.
 			if (this.factor < 0.1f)
 			{
 				float t = this.factor.FindMidFactor(0f, 0.1f);
 				this.SetShadeAlpha(1f - 0.5f * t);
-				num2 = 1.5f * Tween.EaseOut(t);
+				shadeRadius = 1.5f * Tween.EaseOut(t);
 			}
-			else if ((double)this.factor >= 0.75)
+			else if (this.factor >= 0.75f)
 			{
 				float t = this.factor.FindMidFactor(0.75f, 1f);
 				this.SetShadeAlpha(0.5f + 0.5f * t);
-				num2 = 1.5f - 1.5f * Tween.EaseOut(t);
+				shadeRadius = 1.5f - 1.5f * Tween.EaseOut(t);
 			}
-			float num3 = 3f * Tween.EaseOut(this.factor * 2f);
-			this.shadeAngle += num3 * this.manager.tStep;
-			int num4 = 0;
+			float spinSpeed = 3f * Tween.EaseOut(this.factor * 2f);
+			this.shadeAngle += spinSpeed * this.manager.tStep;
+			int shadeIndex = 0;
 			foreach (SpriteRenderer spriteRenderer in this.renderShades)
 			{
-				spriteRenderer.transform.localPosition = Geom.ToVectorDeg(num2, this.shadeAngle + (float)(num4 * 90));
-				num4++;
+				spriteRenderer.transform.localPosition = Geom.ToVectorDeg(shadeRadius, this.shadeAngle + shadeIndex * 90);
+				shadeIndex++;
 			}
 			// Phase-in sound plays once, as factor crosses 0.75.
-			if (factor < 0.75f && this.factor >= 0.75f)
+			if (prevFactor < 0.75f && this.factor >= 0.75f)
 			{
 				this.manager.sfx.PlayEnemyA(this.sfxPhaseIn, 1f, 1f, this.panning);
 			}
@@ -852,8 +852,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				this.flipflopSolid = !this.flipflopSolid;
 				this.manager.sfx.PlayEnemyB(this.flipflopSolid ? this.sfxSolidA : this.sfxSolidB, 1f, 1f, this.panning);
 				// The body faces away from the side it arrived on.
-				Vector3 localScale = new Vector3((this.posTarget.x < 0f) ? -1f : 1f, 1f, 1f);
-				this.renderBody.transform.localScale = localScale;
+				this.renderBody.transform.localScale = new Vector3((this.posTarget.x < 0f) ? -1f : 1f, 1f, 1f);
 				this.Flash(7, Color.white);
 				this.bounce.BounceMini();
 				this.isPhase = false;
@@ -886,7 +885,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		}
 		if (this.action == 1)
 		{
-			float num5 = this.delay;
+			float prevDelay = this.delay;
 			if (this.delay > 0f)
 			{
 				if (this.delay.Countdown(this.tg))
@@ -901,7 +900,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				this.action = 2;
 			}
 			// Hover sound plays as the last 0.1 s of the wait begins.
-			if (num5 > 0.1f && this.delay <= 0.1f)
+			if (prevDelay > 0.1f && this.delay <= 0.1f)
 			{
 				this.manager.sfx.PlayEnemyAttackC(this.sfxHoverStart, 1f, 1f, this.panning);
 			}
@@ -935,12 +934,12 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			if (this.factor < 1f)
 			{
 				this.factor.Step(0.05f * this.t, 1f);
-				int num7 = 0;
+				int shadeIndex = 0;
 				for (int k = 0; k < this.renderShades.Length; k++)
 				{
-					this.renderShades[k].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num7));
+					this.renderShades[k].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex);
 					this.renderShades[k].color = new Color(1f, 1f, 1f, 1f - this.factor);
-					num7++;
+					shadeIndex++;
 				}
 				if (this.factor >= 1f)
 				{
@@ -1056,10 +1055,10 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			this.factor.Step(0.05f * this.t, 1f);
 			this.renderAura.enabled = true;
 			// The aura shrinks from 4× to 1× while boss and aura fade in.
-			float num = 4f - 3f * Tween.EaseOut(this.factor);
-			this.renderAura.transform.localScale = new Vector3(num, num, 1f);
-			float a = 1f * this.factor;
-			this.renderAura.color = new Color(1f, 1f, 1f, a);
+			float ringScale = 4f - 3f * Tween.EaseOut(this.factor);
+			this.renderAura.transform.localScale = new Vector3(ringScale, ringScale, 1f);
+			float auraAlpha = 1f * this.factor;
+			this.renderAura.color = new Color(1f, 1f, 1f, auraAlpha);
 			this.renderBody.color = new Color(1f, 1f, 1f, this.factor);
 			this.renderBody.enabled = true;
 			if (this.factor >= 1f)
@@ -1086,7 +1085,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		}
 		if (this.action == 1)
 		{
-			float num2 = this.delay;
+			float prevDelay = this.delay;
 			if (this.delay.Countdown(this.tg))
 			{
 				this.action = 2;
@@ -1114,7 +1113,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				this.isPhase = false;
 				this.shootFactor = 0f;
 			}
-			if (this.delay <= 0.15f && num2 > 0.15f)
+			if (this.delay <= 0.15f && prevDelay > 0.15f)
 			{
 				this.flipflopAttackSFX = !this.flipflopAttackSFX;
 				this.manager.sfx.PlayEnemyAttackB(this.flipflopAttackSFX ? this.sfxShootA : this.sfxShootB, 1f, 1f, this.panning);
@@ -1124,10 +1123,10 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			this.shootFactor.Step(0.05f * this.manager.tStep, 1f);
 			// The aura punches out from 1× to 8× and fades from 0.75 to 0 as the shot leaves.
-			float num3 = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
-			float a2 = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
-			this.renderAura.transform.localScale = new Vector3(num3, num3, 1f);
-			this.renderAura.color = new Color(1f, 1f, 1f, a2);
+			float ringScale = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
+			float auraAlpha = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
+			this.renderAura.transform.localScale = new Vector3(ringScale, ringScale, 1f);
+			this.renderAura.color = new Color(1f, 1f, 1f, auraAlpha);
 			if (this.delay.Countdown(this.tg))
 			{
 				this.numTennis++;
@@ -1260,12 +1259,12 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			if (this.factor < 1f)
 			{
 				this.factor.Step(0.05f * this.t, 1f);
-				int num4 = 0;
+				int shadeIndex = 0;
 				foreach (SpriteRenderer spriteRenderer3 in this.renderShades)
 				{
-					spriteRenderer3.transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num4));
+					spriteRenderer3.transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex);
 					spriteRenderer3.color = new Color(1f, 1f, 1f, 1f - this.factor);
-					num4++;
+					shadeIndex++;
 				}
 				if (this.factor >= 1f)
 				{
@@ -1321,8 +1320,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		this.ShowGlows();
 		this.renderAura.transform.localScale = Vector3.one;
 		this.taunted = false;
-		Vector3 localScale = new Vector3((this.currentSpot.transform.position.x < 0f) ? -1f : 1f, 1f, 1f);
-		this.renderBody.transform.localScale = localScale;
+		this.renderBody.transform.localScale = new Vector3((this.currentSpot.transform.position.x < 0f) ? -1f : 1f, 1f, 1f);
 		foreach (SpriteRenderer spriteRenderer in this.renderShades)
 		{
 			spriteRenderer.transform.parent = this.renderBody.transform;
@@ -1337,8 +1335,8 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		// This glow pulse is overwritten two lines down by hitAlpha, so only the hit fade is
 		// visible.
 		this.sublteGlowFactor += 0.035f;
-		float a = 1f - 0.25f * Tween.EaseInOut(this.sublteGlowFactor);
-		this.renderBody.color = new Color(1f, 1f, 1f, a);
+		float glowAlpha = 1f - 0.25f * Tween.EaseInOut(this.sublteGlowFactor);
+		this.renderBody.color = new Color(1f, 1f, 1f, glowAlpha);
 		PlayerBase p = this.manager.P1;
 		if (this.hitAlpha < 1f)
 		{
@@ -1385,14 +1383,14 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		if (this.action == 1)
 		{
 			this.factor += 0.05f * this.t;
-			Vector2 vector = this.dodgePos;
-			Vector2 b = this.currentSpot.transform.position;
-			Vector2 a2 = vector + (b - vector) * this.factor;
+			Vector2 hopStart = this.dodgePos;
+			Vector2 hopEnd = this.currentSpot.transform.position;
+			Vector2 hopPos = hopStart + (hopEnd - hopStart) * this.factor;
 			// The arc peaks at jumpHeight 2.5 halfway through the hop and stays there, because
 			// EaseOut(2·factor) clamps at 1. The boss lands through the target's y plus that
 			// height, then snaps to the spot.
-			a2.y += this.jumpHeight * Tween.EaseOut(this.factor * 2f);
-			this.pos = a2;
+			hopPos.y += this.jumpHeight * Tween.EaseOut(this.factor * 2f);
+			this.pos = hopPos;
 			if (this.factor >= 1f)
 			{
 				this.manager.sfx.PlaySFXPlayer(this.manager.sfx.sfxLandJump.RandomItem<AudioClip>(), 1f, 1f, 0f);
@@ -1417,9 +1415,9 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		if (this.action == 2)
 		{
 			this.factor += 0.065f * this.t;
-			Vector2 vector2 = this.dodgePos;
-			Vector2 a3 = this.currentSpot.transform.position;
-			this.pos = vector2 + (a3 - vector2) * this.factor;
+			Vector2 dashStart = this.dodgePos;
+			Vector2 dashEnd = this.currentSpot.transform.position;
+			this.pos = dashStart + (dashEnd - dashStart) * this.factor;
 			if (this.factor >= 1f)
 			{
 				this.manager.sfx.PlaySFXPlayer(this.manager.sfx.sfxLandJump.RandomItem<AudioClip>(), 1f, 1f, 0f);
@@ -1472,12 +1470,12 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			if (this.factor < 1f)
 			{
 				this.factor.Step(0.05f * this.t, 1f);
-				int num = 0;
+				int shadeIndex = 0;
 				foreach (SpriteRenderer spriteRenderer2 in this.renderShades)
 				{
-					spriteRenderer2.transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num));
+					spriteRenderer2.transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex);
 					spriteRenderer2.color = new Color(1f, 1f, 1f, 1f - this.factor);
-					num++;
+					shadeIndex++;
 				}
 			}
 			// After the platform phase the boss switches to tennis, with the shot and hurt
@@ -1561,19 +1559,19 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			this.batDelay -= this.manager.deltatime;
 			if (this.batDelay <= 0f)
 			{
-				this.batCluster = this.level.CreateDarkBats(Geom.ToVectorDeg(10f, 45f + 90f * (float)4.Random()), 1, true, 3.696f, -1);
+				this.batCluster = this.level.CreateDarkBats(Geom.ToVectorDeg(10f, 45f + 90f * 4.Random()), 1, true, 3.696f, -1);
 				this.batDelay = 1f;
 			}
 		}
 		if (this.action == 0)
 		{
 			this.factor.Step(0.05f * this.t, 1f);
-			int num = 0;
+			int shadeIndex = 0;
 			foreach (SpriteRenderer spriteRenderer in this.renderShades)
 			{
-				spriteRenderer.transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num));
+				spriteRenderer.transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex);
 				spriteRenderer.color = new Color(1f, 1f, 1f, 1f - this.factor);
-				num++;
+				shadeIndex++;
 			}
 			if (this.factor >= 1f)
 			{
@@ -1601,14 +1599,14 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			this.srcLoop.volume = this.scatterFactor * 0.65f;
 			// Ring radius goes from 15 to 6 as scatterFactor rises; retracting reverses it. y is
 			// squashed to 75%.
-			float num2 = 15f - 9f * Tween.EaseOut(this.scatterFactor);
-			this.pos = Geom.ToVectorDeg(num2 + 0.25f * Tween.EaseInOut(this.scatterOffsetFactor), this.scatterDir);
+			float ringRadius = 15f - 9f * Tween.EaseOut(this.scatterFactor);
+			this.pos = Geom.ToVectorDeg(ringRadius + 0.25f * Tween.EaseInOut(this.scatterOffsetFactor), this.scatterDir);
 			this.pos.y = this.pos.y * 0.75f;
 			if (this.action != 10)
 			{
 				// While circling the boss is at most half visible; while charging it is fully
 				// visible.
-				if ((double)this.action <= 1.0)
+				if (this.action <= 1)
 				{
 					Color color = this.renderBody.color;
 					color.a.Step(0.05f, this.scatterFactor * 0.5f);
@@ -1616,24 +1614,24 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				}
 				else
 				{
-					Color color2 = this.renderBody.color;
-					color2.a.Step(0.05f, this.scatterFactor);
-					this.renderBody.color = color2;
+					Color color = this.renderBody.color;
+					color.a.Step(0.05f, this.scatterFactor);
+					this.renderBody.color = color;
 				}
 			}
 			this.renderBody.transform.localScale = new Vector3((this.pos.x > 0f) ? 1f : -1f, 1f, 1f);
-			float num3 = this.pos.x / 10f;
-			this.srcLoop.panStereo = num3.Clamp(-1f, 1f);
+			float pan = this.pos.x / 10f;
+			this.srcLoop.panStereo = pan.Clamp(-1f, 1f);
 			for (int i = 0; i < 4; i++)
 			{
 				SpriteRenderer spriteRenderer2 = this.renderShades[i];
 				// The four shades sit 72 degrees apart from the boss, so the five figures form
 				// evenly spaced points with offset wobble.
-				Vector2 vector = Geom.ToVectorDeg(num2 + 0.25f * Tween.EaseInOut(this.scatterOffsetFactor + 0.2f * (float)(i + 1)), this.scatterDir + 72f * (float)(i + 1));
-				spriteRenderer2.transform.position = new Vector3(vector.x, vector.y * 0.75f);
+				Vector2 shadePos = Geom.ToVectorDeg(ringRadius + 0.25f * Tween.EaseInOut(this.scatterOffsetFactor + 0.2f * (i + 1)), this.scatterDir + 72f * (i + 1));
+				spriteRenderer2.transform.position = new Vector3(shadePos.x, shadePos.y * 0.75f);
 				spriteRenderer2.color = new Color(1f, 1f, 1f, this.scatterFactor * 0.5f);
-				float num4 = (spriteRenderer2.transform.position.x > 0f) ? 1f : -1f;
-				spriteRenderer2.transform.localScale = new Vector3(num4, 1f, 1f);
+				float facing = (spriteRenderer2.transform.position.x > 0f) ? 1f : -1f;
+				spriteRenderer2.transform.localScale = new Vector3(facing, 1f, 1f);
 			}
 			// Scatter ends once fully retracted: final mode ends the fight, otherwise the boss
 			// waits 1.5 s and scatters again.
@@ -1682,10 +1680,10 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		}
 		if (this.action == 2)
 		{
-			float num5 = this.delay;
-			float num6 = this.renderAura.color.a;
-			num6.Step(0.05f * this.t, 1f);
-			this.renderAura.color = new Color(1f, 1f, 1f, num6);
+			float prevDelay = this.delay;
+			float auraAlpha = this.renderAura.color.a;
+			auraAlpha.Step(0.05f * this.t, 1f);
+			this.renderAura.color = new Color(1f, 1f, 1f, auraAlpha);
 			// The orbit slows to a stop while charging and speeds back up otherwise, at 0.01 per
 			// frame.
 			this.scatterSlowdownFactor.Step(0.01f, 0f);
@@ -1700,11 +1698,11 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				this.shootFactor = 0f;
 				this.scatterSpeedBonus = 0.25f + 0.5f.Random();
 			}
-			if (this.delay <= 1.75f && num5 > 1.75f)
+			if (this.delay <= 1.75f && prevDelay > 1.75f)
 			{
 				this.manager.sfx.PlayEnemyAttackB(this.sfxChargeShoot, 1f, 1f, this.panning);
 			}
-			if (this.delay <= 0.15f && num5 > 0.15f)
+			if (this.delay <= 0.15f && prevDelay > 0.15f)
 			{
 				this.flipflopAttackSFX = !this.flipflopAttackSFX;
 				this.manager.sfx.PlayEnemyAttackB(this.flipflopAttackSFX ? this.sfxShootA : this.sfxShootB, 1f, 1f, this.panning);
@@ -1717,10 +1715,10 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		if (this.action == 3)
 		{
 			this.shootFactor.Step(0.05f * this.manager.tStep, 1f);
-			float num7 = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
-			float a = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
-			this.renderAura.transform.localScale = new Vector3(num7, num7, 1f);
-			this.renderAura.color = new Color(1f, 1f, 1f, a);
+			float ringScale = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
+			float auraAlpha = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
+			this.renderAura.transform.localScale = new Vector3(ringScale, ringScale, 1f);
+			this.renderAura.color = new Color(1f, 1f, 1f, auraAlpha);
 			if (this.delay.Countdown(this.tg))
 			{
 				this.HideArm();
@@ -1755,9 +1753,9 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			this.scatterOffsetFactor += 0.035f * this.t;
 			this.scatterPaceFactor += 0.01f * this.t;
-			float num8 = this.scatterMaxSpeed + this.scatterSpeedBonus;
-			float a2 = num8 + (0.25f - num8) * Tween.EaseInOut(this.scatterPaceFactor);
-			this.scatterDir += a2 * this.t * this.scatterSlowdownFactor;
+			float startSpeed = this.scatterMaxSpeed + this.scatterSpeedBonus;
+			float orbitSpeed = startSpeed + (0.25f - startSpeed) * Tween.EaseInOut(this.scatterPaceFactor);
+			this.scatterDir += orbitSpeed * this.t * this.scatterSlowdownFactor;
 		}
 	}
 	/// <summary>
@@ -1821,7 +1819,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		}
 		if (this.action == 0)
 		{
-			float num = this.delay;
+			float prevDelay = this.delay;
 			if (this.delay.Countdown(this.tg))
 			{
 				this.action = 1;
@@ -1837,11 +1835,11 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				this.shootFactor = 0f;
 				this.HideGlows();
 			}
-			if (this.delay <= 1.75f && num > 1.75f)
+			if (this.delay <= 1.75f && prevDelay > 1.75f)
 			{
 				this.manager.sfx.PlayEnemyAttackB(this.sfxChargeShoot, 1f, 1f, this.panning);
 			}
-			if (this.delay <= 0.15f && num > 0.15f)
+			if (this.delay <= 0.15f && prevDelay > 0.15f)
 			{
 				this.flipflopAttackSFX = !this.flipflopAttackSFX;
 				this.manager.sfx.PlayEnemyAttackB(this.flipflopAttackSFX ? this.sfxShootA : this.sfxShootB, 1f, 1f, this.panning);
@@ -1850,10 +1848,10 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		if (this.action == 1)
 		{
 			this.shootFactor.Step(0.05f * this.manager.tStep, 1f);
-			float num2 = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
-			float a = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
-			this.renderAura.transform.localScale = new Vector3(num2, num2, 1f);
-			this.renderAura.color = new Color(1f, 1f, 1f, a);
+			float ringScale = 1f + 7f * Tween.EaseOut(Tween.EaseOut(this.shootFactor));
+			float auraAlpha = 0.75f - 0.75f * Tween.EaseOut(this.shootFactor);
+			this.renderAura.transform.localScale = new Vector3(ringScale, ringScale, 1f);
+			this.renderAura.color = new Color(1f, 1f, 1f, auraAlpha);
 			if (this.delay.Countdown(this.tg))
 			{
 				this.CanBeHurt = false;
@@ -1888,12 +1886,12 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			if (this.factor < 1f)
 			{
 				this.factor.Step(0.05f * this.t, 1f);
-				int num3 = 0;
+				int shadeIndex = 0;
 				for (int i = 0; i < this.renderShades.Length; i++)
 				{
-					this.renderShades[i].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num3));
+					this.renderShades[i].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex);
 					this.renderShades[i].color = new Color(1f, 1f, 1f, 1f - this.factor);
-					num3++;
+					shadeIndex++;
 				}
 			}
 			if (this.delay.Countdown(this.tg))
@@ -1932,12 +1930,12 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			if (this.factor < 1f)
 			{
 				this.factor.Step(0.05f * this.t, 1f);
-				int num4 = 0;
+				int shadeIndex = 0;
 				for (int i = 0; i < this.renderShades.Length; i++)
 				{
-					this.renderShades[i].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), (float)(90 * num4));
+					this.renderShades[i].transform.localPosition = Geom.ToVectorDeg(2f * Tween.EaseIn(this.factor), 90 * shadeIndex);
 					this.renderShades[i].color = new Color(1f, 1f, 1f, 1f - this.factor);
-					num4++;
+					shadeIndex++;
 				}
 				if (this.factor >= 1f)
 				{
@@ -1974,17 +1972,17 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 	/// </summary>
 	private void ShootBlackHole(float forceAngle = -1f)
 	{
-		Vector3 vector = Vector3.zero;
-		bool flag = false;
-		Vector3 vector2 = vector;
+		Vector3 target = Vector3.zero;
+		bool aimRight = false;
+		Vector3 aimDir = target;
 		// A forced angle aims from the shoulder toward a point 1 unit away in that direction, so
 		// the arm choice below matches the shot direction.
 		if (forceAngle > -1f)
 		{
-			Vector2 vector3 = Geom.ToVectorDeg(1f, forceAngle);
-			vector = this.shoulderPoint.transform.position.XY() + vector3;
-			flag = (vector.x > this.shoulderPoint.transform.position.x);
-			if (flag)
+			Vector2 forcedDir = Geom.ToVectorDeg(1f, forceAngle);
+			target = this.shoulderPoint.transform.position.XY() + forcedDir;
+			aimRight = (target.x > this.shoulderPoint.transform.position.x);
+			if (aimRight)
 			{
 				this.renderBody.transform.localScale = new Vector3(-1f, 1f, 1f);
 			}
@@ -1992,13 +1990,13 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			{
 				this.renderBody.transform.localScale = new Vector3(1f, 1f, 1f);
 			}
-			vector2 = vector3;
+			aimDir = forcedDir;
 		}
 		else
 		{
-			vector = this.level.P1.transform.position;
-			flag = (vector.x > this.shoulderPoint.transform.position.x);
-			if (flag)
+			target = this.level.P1.transform.position;
+			aimRight = (target.x > this.shoulderPoint.transform.position.x);
+			if (aimRight)
 			{
 				this.renderBody.transform.localScale = new Vector3(-1f, 1f, 1f);
 			}
@@ -2006,16 +2004,16 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			{
 				this.renderBody.transform.localScale = new Vector3(1f, 1f, 1f);
 			}
-			vector2 = vector - this.shoulderPoint.transform.position;
+			aimDir = target - this.shoulderPoint.transform.position;
 		}
 		// A shot that is more horizontal than vertical uses the side arm. Otherwise the sign of
 		// the vertical offset picks the up or down arm; at exactly 45 degrees the vertical arm
 		// wins.
-		if (Mathf.Abs(vector2.x) > Mathf.Abs(vector2.y))
+		if (Mathf.Abs(aimDir.x) > Mathf.Abs(aimDir.y))
 		{
 			this.ShowArmSide();
 		}
-		else if (vector.y > this.shoulderPoint.transform.position.y)
+		else if (target.y > this.shoulderPoint.transform.position.y)
 		{
 			this.ShowArmUp();
 		}
@@ -2023,8 +2021,8 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			this.ShowArmDown();
 		}
-		float angle = Geom.DegAngle(this.shoulderPoint.transform.position, vector);
-		if (flag)
+		float angle = Geom.DegAngle(this.shoulderPoint.transform.position, target);
+		if (aimRight)
 		{
 			// Body scale was flipped above, so the arm angle needs a 180 degree offset when facing
 			// the other way to still point at the target.
@@ -2038,10 +2036,10 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		// blackholeMini must have been created by the caller's charge step before this runs; it is
 		// moved to the tip of whichever arm was just shown.
 		this.blackholeMini.SetPos(this.pointCurrent.transform.position);
-		float num = Geom.DegAngle(this.blackholeMini.transform.position, this.level.P1.transform.position);
+		float launchAngle = Geom.DegAngle(this.blackholeMini.transform.position, this.level.P1.transform.position);
 		if (forceAngle > -1f)
 		{
-			num = forceAngle;
+			launchAngle = forceAngle;
 		}
 		this.shake.SetShake(0.06f, 0.06f, true, 0.02f, 0.02f);
 		this.bounce.SetBounce(BounceType.MiniSoft);
@@ -2049,8 +2047,8 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		// ClearBlackHoles can remove it. Nulling blackholeMini afterwards stops the next charge
 		// from reusing it.
 		this.blackholeMiniShot = this.blackholeMini;
-		float num2 = this.blackholeMini.transform.position.x / 10f;
-		this.srcBlackholeLoop.panStereo = num2.Clamp(-1f, 1f);
+		float pan = this.blackholeMini.transform.position.x / 10f;
+		this.srcBlackholeLoop.panStereo = pan.Clamp(-1f, 1f);
 		// The volume starts above 1 and is clamped, so the loop stays at full volume for a moment
 		// before the 0.005-per-step fade in Update becomes audible. 0.2 of headroom at 0.005 per
 		// step is about 40 steps.
@@ -2058,7 +2056,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		this.srcBlackholeLoop.volume = this.blackholeVol.Clamp(0f, 1f);
 		this.srcBlackholeLoop.clip = this.sfxBlackholeLoop;
 		this.srcBlackholeLoop.Play();
-		this.blackholeMini.Launch(0.01f, num);
+		this.blackholeMini.Launch(0.01f, launchAngle);
 		this.blackholeMini = null;
 	}
 	#endregion
@@ -2215,20 +2213,20 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			float x = 0.35f.Slingr();
 			float y = 0.5f.Slingr();
-			Vector3 a = this.renderBody.transform.position + new Vector3(x, y);
-			this.manager.SplodeFXBig(a, 0.6f, 0.8f);
+			Vector3 splodePos = this.renderBody.transform.position + new Vector3(x, y);
+			this.manager.SplodeFXBig(splodePos, 0.6f, 0.8f);
 		}
 	}
 	private void SplashAuraFX()
 	{
-		bool flag = true;
+		bool burstFlip = true;
 		DarkAuraFX[] array = this.auraFX;
 		foreach (DarkAuraFX darkAuraFX in array)
 		{
 			darkAuraFX.gameObject.SetActive(true);
-			darkAuraFX.Burst(flag);
+			darkAuraFX.Burst(burstFlip);
 			darkAuraFX.transform.localScale = new Vector3(2.5f, 2.5f, 1f);
-			flag = !flag;
+			burstFlip = !burstFlip;
 		}
 	}
 	private void ClearBlackHoles()
@@ -2263,12 +2261,12 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		{
 			return;
 		}
-		BoltSuper component = hit.GetComponent<BoltSuper>();
+		BoltSuper superBolt = hit.GetComponent<BoltSuper>();
 		// volleyID only increases, so each super-bolt volley is counted once even though
 		// OnTriggerStay2D keeps calling Hit every frame while the bolt overlaps.
-		if (component != null && !component.isDrained && component.volleyID > this.volleyID)
+		if (superBolt != null && !superBolt.isDrained && superBolt.volleyID > this.volleyID)
 		{
-			this.volleyID = component.volleyID;
+			this.volleyID = superBolt.volleyID;
 			this.manager.P1.AddSuperBar(this.transform.position, 0.1f);
 			if (this.isFinal)
 			{
@@ -2276,15 +2274,15 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 				{
 					this.FlashHurt(3);
 					this.manager.P1.AddSuperBar(this.transform.position, 0.1f);
-					this.Hurt(component.GetDamage(20));
+					this.Hurt(superBolt.GetDamage(20));
 					this.shake.SetShake(0.03f, 0.03f, true, 0.01f, 0.01f);
-					component.Destroy(false);
+					superBolt.Destroy(false);
 					return;
 				}
 				if (this.blackholeMini != null)
 				{
-					this.blackholeMini.DrainSuperBolt(component);
-					component.Destroy(false);
+					this.blackholeMini.DrainSuperBolt(superBolt);
+					superBolt.Destroy(false);
 				}
 				return;
 			}
@@ -2299,7 +2297,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 					this.scatterRetract = true;
 					this.anim.Play("antiDead", 0, 0f);
 					this.HideArm();
-					this.Hurt(component.GetDamage(20));
+					this.Hurt(superBolt.GetDamage(20));
 				}
 				if (this.attackstate == AntiAttack.MiniAttack)
 				{
@@ -2328,7 +2326,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 						spriteRenderer.enabled = true;
 						spriteRenderer.color = new Color(1f, 1f, 1f, 1f);
 					}
-					this.Hurt(component.GetDamage(20));
+					this.Hurt(superBolt.GetDamage(20));
 					if (this.hp > 0f)
 					{
 						this.level.CreateDarkBats(this.transform.position, 0, true, 0.5f, -1);
@@ -2359,7 +2357,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 						spriteRenderer.enabled = true;
 						spriteRenderer.color = new Color(1f, 1f, 1f, 1f);
 					}
-					this.Hurt(component.GetDamage(20));
+					this.Hurt(superBolt.GetDamage(20));
 					if (this.hp > 0f)
 					{
 						this.level.CreateDarkBats(this.transform.position, 0, true, 0.5f, -1);
@@ -2381,7 +2379,7 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 					{
 						this.delay = 0.15f;
 					}
-					this.Hurt(component.GetDamage(20));
+					this.Hurt(superBolt.GetDamage(20));
 				}
 				if (this.attackstate == AntiAttack.Tennis)
 				{
@@ -2420,19 +2418,19 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 						spriteRenderer2.color = new Color(1f, 1f, 1f, 1f);
 						spriteRenderer2.transform.parent = this.renderBody.transform;
 					}
-					this.Hurt(component.GetDamage(20));
+					this.Hurt(superBolt.GetDamage(20));
 				}
-				component.Destroy(false);
+				superBolt.Destroy(false);
 			}
 			else if (this.blackholeMini != null && this.blackholeMini != null)
 			{
-				this.blackholeMini.DrainSuperBolt(component);
-				component.Destroy(false);
+				this.blackholeMini.DrainSuperBolt(superBolt);
+				superBolt.Destroy(false);
 			}
 		}
-		Bolt component2 = hit.GetComponent<Bolt>();
+		Bolt bolt = hit.GetComponent<Bolt>();
 		// Bolts that have entered a black hole are ignored.
-		if (component2 != null && !component2.enterBlackHole)
+		if (bolt != null && !bolt.enterBlackHole)
 		{
 			if (this.isFinal)
 			{
@@ -2442,8 +2440,8 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 					this.FlashHurt(3);
 					this.shake.SetShake(0.03f, 0.03f, true, 0.01f, 0.01f);
 					this.Hurt(1);
-					this.manager.HitFX(component2.transform.position);
-					component2.Destroy(true);
+					this.manager.HitFX(bolt.transform.position);
+					bolt.Destroy(true);
 				}
 			}
 			else if (this.CanBeHurt)
@@ -2584,8 +2582,8 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 						}
 					}
 				}
-				this.manager.HitFX(component2.transform.position);
-				component2.Destroy(true);
+				this.manager.HitFX(bolt.transform.position);
+				bolt.Destroy(true);
 			}
 		}
 	}
@@ -2663,14 +2661,14 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 		// Overwritten to 2 below, which sets how long the death fade lasts before the object is
 		// destroyed.
 		this.delay = 3f;
-		bool flag = true;
+		bool burstFlip = true;
 		DarkAuraFX[] array = this.auraFX;
 		for (int i = 0; i < array.Length; i++)
 		{
 			DarkAuraFX darkAuraFX = array[i];
-			darkAuraFX.Burst(flag);
+			darkAuraFX.Burst(burstFlip);
 			darkAuraFX.transform.localScale = new Vector3(2.5f, 2.5f, 1f);
-			flag = !flag;
+			burstFlip = !burstFlip;
 		}
 		this.factor = 0f;
 		this.delay = 2f;
@@ -3050,9 +3048,9 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			this.alphaFactor += 0.075f * timefactor;
 			// Speed falls to a quarter as alphaFactor passes 1, so each ghost decelerates while
 			// fading.
-			float a = 1f - 0.75f * Tween.EaseOut(this.alphaFactor);
-			this.pos.x = this.pos.x + this.velocity.x * a * timefactor;
-			this.pos.y = this.pos.y + this.velocity.y * a * timefactor;
+			float speedFactor = 1f - 0.75f * Tween.EaseOut(this.alphaFactor);
+			this.pos.x = this.pos.x + this.velocity.x * speedFactor * timefactor;
+			this.pos.y = this.pos.y + this.velocity.y * speedFactor * timefactor;
 			if (this.alphaFactor >= 2f)
 			{
 				// A near-zero showTime makes the ghost respawn on the very next countdown instead
@@ -3066,14 +3064,14 @@ public class BossAntiAlchemistSuvival : BossBaseSurvival
 			if (this.showTime <= 0f)
 			{
 				this.alphaFactor = 0f;
-				float num = 4f + 3f.Random();
-				float b = 2.5f + 2f.Random();
+				float spawnX = 4f + 3f.Random();
+				float spawnY = 2.5f + 2f.Random();
 				// Spawn x is 4 to 7 and y is 2.5 to 4.5 from the centre, with each sign chosen at
 				// random, so ghosts never start near the middle.
-				this.pos.x = ((100f.Random() < 50f) ? num : (-num));
-				this.pos.y = ((100f.Random() < 50f) ? b : (-b));
+				this.pos.x = ((100f.Random() < 50f) ? spawnX : (-spawnX));
+				this.pos.y = ((100f.Random() < 50f) ? spawnY : (-spawnY));
 				// Velocity is 0.12 per step in one of the four axis directions.
-				this.velocity = Geom.ToVectorDeg(0.12f, 90f * (float)4.Random());
+				this.velocity = Geom.ToVectorDeg(0.12f, 90f * 4.Random());
 			}
 		}
 	}

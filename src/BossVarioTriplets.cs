@@ -127,10 +127,10 @@ public class BossVarioTriplets : BossBaseSurvival
                     }
                     // Each figure travels 9.5 units along the attack direction from its slot
                     // around the current weak spot, launched 0.1 seconds apart.
-                    Vector2 x = WeakSpot.transform.position.XY();
+                    Vector2 weakSpotPos = WeakSpot.transform.position.XY();
                     if(vIndex == 0)
                     {
-                        Vector2 start = x + Geom.ToVectorDeg(1.25f, finalAttackDirection);
+                        Vector2 start = weakSpotPos + Geom.ToVectorDeg(1.25f, finalAttackDirection);
                         varioA.StartVertical(start, start + Geom.ToVectorDeg(9.50f, finalAttackDirection));
                         actionDelay = 0.1f;
                         vIndex = 1;
@@ -138,7 +138,7 @@ public class BossVarioTriplets : BossBaseSurvival
                     }
                     if(vIndex == 1)
                     {
-                        Vector2 start = x + Geom.ToVectorDeg(1.25f, finalAttackDirection + 120f);
+                        Vector2 start = weakSpotPos + Geom.ToVectorDeg(1.25f, finalAttackDirection + 120f);
                         varioB.StartVertical(start, start + Geom.ToVectorDeg(9.50f, finalAttackDirection));
                         actionDelay = 0.1f;
                         vIndex = 2;
@@ -146,7 +146,7 @@ public class BossVarioTriplets : BossBaseSurvival
                     }
                     if (vIndex == 2)
                     {
-                        Vector2 start = x + Geom.ToVectorDeg(1.25f, finalAttackDirection - 120f);
+                        Vector2 start = weakSpotPos + Geom.ToVectorDeg(1.25f, finalAttackDirection - 120f);
                         varioC.StartVertical(start, start + Geom.ToVectorDeg(9.50f, finalAttackDirection));
                         vIndex = 0;
                         actionDelay = 4f;

@@ -44,7 +44,7 @@ public class ChainARang : EnemyBase
 		// Eight sparks at 45 degree steps form a ring of radius 0.65 around the spawn point.
 		for (int i = 0; i < 8; i++)
 		{
-			Vector2 offset = Geom.ToVectorDeg(0.65f, (float)i * 45f);
+			Vector2 offset = Geom.ToVectorDeg(0.65f, i * 45f);
 			this.Manager.SparkFX(this.pos + offset);
 		}
 		this.bounce.SetBounce(BounceType.HardSoft);
@@ -464,7 +464,7 @@ public class ChainARang : EnemyBase
 		// the unjittered ring of radius 1.
 		for (int i = 0; i < (int)count; i++)
 		{
-			float angle = 360f / count * (float)i;
+			float angle = 360f / count * i;
 			float debrisAngle = angle + 15f.Slingr();
 			float radius = 1f;
 			Debris debris = this.Manager.CreateDebris(center + Geom.ToVectorDeg(radius, debrisAngle), ListExtensions.RandomItem<Sprite>(this.DebrisSprites), true, true, 20);

@@ -89,17 +89,17 @@ public class ClearScreen : MonoBehaviour
 		if (this.WaitForTimeScores && GameInfo.gamemaster.steamScript.timeFilled && this.showTimeScores)
 		{
 			this.WaitForTimeScores = false;
-			SteamScript steamScript2 = GameInfo.gamemaster.steamScript;
+			SteamScript steamScript = GameInfo.gamemaster.steamScript;
 			this.showTimesFactor = 0f;
 			this.leaderboardParent.SetActive(true);
 			// Assumes entriesTime has at least as many entries as there are name slots.
 			for (int i = 0; i < this.tLeaderNames.Length; i++)
 			{
-				this.tLeaderNames[i].SetText(steamScript2.entriesTime[i].name, true);
+				this.tLeaderNames[i].SetText(steamScript.entriesTime[i].name, true);
 				this.stringBuilder.Clear();
 				// The monospace tag keeps the score digits lined up across rows.
 				this.stringBuilder.Append("<mspace=0.4em>");
-				this.stringBuilder.Append(steamScript2.entriesTime[i].score);
+				this.stringBuilder.Append(steamScript.entriesTime[i].score);
 				this.stringBuilder.Append("</mspace>");
 				this.tLeaderScores[i].SetText(this.stringBuilder.ToString(), true);
 			}

@@ -295,7 +295,7 @@ public class DemoGameover : MonoBehaviour
                 bool inputUp = input.navUpPress;
                 bool inputDown = input.navDownPress;
                 bool inputSelect = input.btnConfirm.press || input.btnStart.press || input.btnPower.press;
-                int selectCheck = selectIndex;
+                int prevSelectIndex = selectIndex;
 
                 if (inputUp)
                 {
@@ -319,13 +319,13 @@ public class DemoGameover : MonoBehaviour
                 // When there is no mouse, an offscreen default position keeps the hover test from
                 // matching any button.
                 Vector3 mousePos = new Vector3(0, -1000);
-                bool canSelect = false;
+                bool mouseClicked = false;
 
                 Mouse mouse = Mouse.current;
                 if (mouse != null)
                 {
                     mousePos = Camera.main.ScreenToWorldPoint(mouse.position.ReadValue());
-                    canSelect = mouse.leftButton.wasPressedThisFrame;
+                    mouseClicked = mouse.leftButton.wasPressedThisFrame;
                 }
 
 
@@ -351,17 +351,17 @@ public class DemoGameover : MonoBehaviour
 
                 // Compares against the index at the start of this frame, so the sound plays only
                 // once even if both keys and the mouse changed it.
-                if(selectCheck != selectIndex)
+                if(prevSelectIndex != selectIndex)
                 {
                     src.PlayOneShot(sfxSwitch);
 
-                    btn[selectCheck].color = new Color(1, 1, 1, 0.2f);
+                    btn[prevSelectIndex].color = new Color(1, 1, 1, 0.2f);
                     btn[selectIndex].color = new Color(1, 1, 1, 1);
 
                     renderSelector.transform.position = btn[selectIndex].transform.position + new Vector3(0, -0.04f, 0);
                 }
 
-                if (inputSelect || canSelect)
+                if (inputSelect || mouseClicked)
                 {
                     src.PlayOneShot(sfxSelect);
                     

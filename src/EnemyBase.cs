@@ -86,9 +86,9 @@ public class EnemyBase : Aimable
         return CanBeGrabbed;
     }
 
-    public void SetCanBeGrabbed(bool g)
+    public void SetCanBeGrabbed(bool canBeGrabbed)
     {
-        CanBeGrabbed = g;
+        CanBeGrabbed = canBeGrabbed;
     }
 
     public override Vector2 GetAimPos()
@@ -579,8 +579,8 @@ public class EnemyBase : Aimable
                 {
                     AddClassicHit();
                 }
-                int p = Manager.CalculatePoints(score);
-                Manager.master.AddPoints(p);
+                int points = Manager.CalculatePoints(score);
+                Manager.master.AddPoints(points);
             }
             else
             {
@@ -734,9 +734,9 @@ public class EnemyBase : Aimable
         Manager.SplodeFXBig(transform.position, 0.6f, 0.8f);
     }
 
-    public void SetHitAngle(float a)
+    public void SetHitAngle(float angle)
     {
-        hitAngle = a;
+        hitAngle = angle;
     }
 
     /// <summary>

@@ -63,10 +63,8 @@ public class EnemyClusterCircle : EnemyCluster
             if (enemyList[i] != null && !enemyList[i].isGrabbed)
             {
                 // progresses through all angles for the circle.
-                float ecks = rotation + i * angleIncrement;
-                // distance to move from center forms the circle.
-                float len = enemyLength;
-                Vector2 pos = this.pos + Geom.ToVectorDeg(len, ecks);
+                float angle = rotation + i * angleIncrement;
+                Vector2 pos = this.pos + Geom.ToVectorDeg(enemyLength, angle);
 
                 enemyList[i].SetPos(pos);
                 // Each enemy faces according to which side of x = 0 it is on.
@@ -82,6 +80,6 @@ public class EnemyClusterCircle : EnemyCluster
         enemyList = Enemies.ToArray();
         // Enemies are spread evenly around the ring, for example 4 enemies sit 90 degrees apart.
         // With no enemies this divides by zero.
-        angleIncrement = 360f / (float)enemyList.Length;
+        angleIncrement = 360f / enemyList.Length;
     }
 }

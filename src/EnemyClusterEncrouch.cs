@@ -55,9 +55,8 @@ public class EnemyClusterEncrouch : EnemyCluster
                 // Each enemy sits 10 degrees further round than the previous one, and the whole
                 // group turns at 0.1 degrees per tStep.
                 float r = rotation + i * 10f;
-                float l = enemyLengths[i];
 
-                Vector2 p = pos + Geom.ToVectorDeg(l, r);
+                Vector2 p = pos + Geom.ToVectorDeg(enemyLengths[i], r);
 
                 enemyList[i].SetPos(p);
                 enemyList[i].Flip(p.x > 0f);
@@ -94,9 +93,8 @@ public class EnemyClusterEncrouch : EnemyCluster
             if (enemyLengths[i] < 10f)
             {
                 float r = rotation + i * 10f;
-                float l = enemyLengths[i];
 
-                Vector2 p = pos + Geom.ToVectorDeg(l, r);
+                Vector2 p = pos + Geom.ToVectorDeg(enemyLengths[i], r);
                 manager.SparkFX(p);
             }
         }

@@ -145,14 +145,14 @@ public class EnemyScarecrow : EnemyBase
 				// the first 35%, reaches 1.05 at 75%, and fades out from 35% onward.
 				NumExtensions.Step(ref shootFXFactor, 0.035f * t, 1f);
 				float t2 = NumExtensions.FindMidFactor(shootFXFactor, 0f, 0.35f);
-				float num = 0.25f + 0.65f * Tween.EaseOut(t2);
+				float ringScale = 0.25f + 0.65f * Tween.EaseOut(t2);
 				if (shootFXFactor > 0.35f)
 				{
-					num = 0.9f + 0.15f * Tween.EaseOut(NumExtensions.FindMidFactor(shootFXFactor, 0.35f, 0.75f));
+					ringScale = 0.9f + 0.15f * Tween.EaseOut(NumExtensions.FindMidFactor(shootFXFactor, 0.35f, 0.75f));
 				}
-				float a = 1f - 1f * Tween.EaseOut(NumExtensions.FindMidFactor(shootFXFactor, 0.35f, 1f));
-				renderShootCircle.transform.localScale = new Vector3(num, num, 1f);
-				renderShootCircle.color = new Color(1f, 1f, 1f, a);
+				float ringAlpha = 1f - 1f * Tween.EaseOut(NumExtensions.FindMidFactor(shootFXFactor, 0.35f, 1f));
+				renderShootCircle.transform.localScale = new Vector3(ringScale, ringScale, 1f);
+				renderShootCircle.color = new Color(1f, 1f, 1f, ringAlpha);
 				if (shootFXFactor >= 1f)
 				{
 					renderShootCircle.enabled = false;
@@ -170,11 +170,11 @@ public class EnemyScarecrow : EnemyBase
 		}
 		// bobFactor only grows; the y offset therefore runs from 0.1 to -0.1, the range EaseInOut
 		// gives for 0..1.
-		float num2 = 0.1f - 0.2f * Tween.EaseInOut(bobFactor);
+		float bobY = 0.1f - 0.2f * Tween.EaseInOut(bobFactor);
 		UpdateShake();
 		// The transform is rebuilt from pos every frame, so movement code must write pos and not
 		// transform.position.
-		transform.position = pos + shakeOffset + new Vector2(0f, num2);
+		transform.position = pos + shakeOffset + new Vector2(0f, bobY);
 		canHurtDelay -= Manager.deltatime;
 		bounce.Update();
 		render.transform.localScale = bounce.scale;
@@ -342,7 +342,7 @@ public class EnemyScarecrow : EnemyBase
 
 		if (action == 4)
 		{
-			float d = moveDelay;
+			float prevDelay = moveDelay;
 			// t2 rises from 0 to 1 as moveDelay counts down from 1, sweeping the hidden return arc
 			// through 90 degrees.
 			float t2 = 1f - NumExtensions.FindMidFactor(moveDelay, 0f, 1f);
@@ -368,7 +368,7 @@ public class EnemyScarecrow : EnemyBase
             }
 
 			// The sprite flips exactly once, on the frame moveDelay drops below 0.5.
-			if (moveDelay < 0.5f && d >= 0.5)
+			if (moveDelay < 0.5f && prevDelay >= 0.5)
 			{
 				render.flipX = !render.flipX;
 			}
@@ -434,29 +434,29 @@ public class EnemyScarecrow : EnemyBase
 		GameObject[] array = GameObject.FindGameObjectsWithTag("DangerBullet");
 		foreach (GameObject gameObject in array)
 		{
-			DangerBullet component;
-			if (gameObject.TryGetComponent<DangerBullet>(out component))
+			DangerBullet bullet;
+			if (gameObject.TryGetComponent<DangerBullet>(out bullet))
 			{
-				component.StopSound();
+				bullet.StopSound();
 				gameObject.SetActive(false);
 			}
 		}
 		Manager.WildShake(0.06f, 0.06f, 3);
-		Vector2 vector = transform.position.XY();
+		Vector2 center = transform.position.XY();
 
-		float num = 10f;
-		for (int i = 0; i < num; i++)
+		float burstCount = 10f;
+		for (int i = 0; i < burstCount; i++)
 		{
 			// Ten bursts evenly 36 degrees apart; debris drifts up to 15 degrees off each one.
-			float num2 = 360f / num * i;
-			float num3 = num2 + NumExtensions.Slingr(15f);
-			float num4 = 1f;
-			Debris debris = Manager.CreateDebris(vector + Geom.ToVectorDeg(num4, num3), DebrisSprites.RandomItem(), showstone: true, smoketrail: true, 100);
+			float burstAngle = 360f / burstCount * i;
+			float debrisAngle = burstAngle + NumExtensions.Slingr(15f);
+			float burstRadius = 1f;
+			Debris debris = Manager.CreateDebris(center + Geom.ToVectorDeg(burstRadius, debrisAngle), DebrisSprites.RandomItem(), showstone: true, smoketrail: true, 100);
 			if (debris != null)
 			{
-				debris.SetVelocity(Geom.ToVectorDeg(0.1f + NumExtensions.Random(0.05f), num3));
+				debris.SetVelocity(Geom.ToVectorDeg(0.1f + NumExtensions.Random(0.05f), debrisAngle));
 			}
-			Manager.SplodeFXBig(vector + Geom.ToVectorDeg(num4, num2), 0.75f, 1f);
+			Manager.SplodeFXBig(center + Geom.ToVectorDeg(burstRadius, burstAngle), 0.75f, 1f);
 		}
 	}
 
@@ -487,14 +487,14 @@ public class EnemyScarecrow : EnemyBase
 	protected void OnTriggerEnter2D(Collider2D collision)
 	{
 		Collide(collision);
-		DangerBullet component;
-		if (collision.TryGetComponent<DangerBullet>(out component))
+		DangerBullet bullet;
+		if (collision.TryGetComponent<DangerBullet>(out bullet))
 		{
 			if (!isdead)
 			{
-				if (component.HurtEnemies)
+				if (bullet.HurtEnemies)
 				{
-					if (component.deflect)
+					if (bullet.deflect)
 					{
 						powerdeath = true;
 						Defeat();
@@ -517,33 +517,33 @@ public class EnemyScarecrow : EnemyBase
 	    if (HP <= 0) return;//hp error prevention gate
         if (!Hurtable) return;
 		
-		Bolt component = collision.GetComponent<Bolt>();
-		if (!(component != null))
+		Bolt bolt = collision.GetComponent<Bolt>();
+		if (!(bolt != null))
 		{
-			BoltSuper component2 = collision.GetComponent<BoltSuper>();
-			if (!(component2 != null))
+			BoltSuper superBolt = collision.GetComponent<BoltSuper>();
+			if (!(superBolt != null))
 			{
 				return;
 			}
-			if (!component2.CheckEnemyHit(this))
+			if (!superBolt.CheckEnemyHit(this))
 			{
 				int damage = 10;
 				// A king hit again by the same super-bolt volley takes 5 instead of 10, so one
 				// volley hitting several times does less damage.
-				if (isKing && volleyID == component2.volleyID)
+				if (isKing && volleyID == superBolt.volleyID)
 				{
 					damage = 5;
 				}
-				DecreaseHP(component2.GetDamage(damage));
+				DecreaseHP(superBolt.GetDamage(damage));
 				// The volley is recorded after the damage, so the first hit from a new volley
 				// always deals full damage.
-				volleyID = component2.volleyID;
+				volleyID = superBolt.volleyID;
 				if (HP <= 0)
 				{
-					component2.OnHit(hitBonus);
+					superBolt.OnHit(hitBonus);
 					powerdeath = true;
-					hitBoltSuper = component2;
-					HitBySuperBolt(component2);
+					hitBoltSuper = superBolt;
+					HitBySuperBolt(superBolt);
 				}
 				else
 				{
@@ -556,15 +556,15 @@ public class EnemyScarecrow : EnemyBase
                         Manager.P1.AddSuperBar(transform.position, 0.1f);
                     }
                     FXHit();
-					component2.Destroy(false);
+					superBolt.Destroy(false);
 				}
 				return;
 			}
 			return;
 		}
 		FXHit();
-		DecreaseHP(component.GetDamage());
-		hitBolt = component;
+		DecreaseHP(bolt.GetDamage());
+		hitBolt = bolt;
     
         if (Manager.isClassic)
         {
@@ -578,9 +578,9 @@ public class EnemyScarecrow : EnemyBase
 		}
 		else
 		{
-			Manager.HitFX(component.transform.position);
+			Manager.HitFX(bolt.transform.position);
 			HitByBolt();
-			component.Destroy();
+			bolt.Destroy();
 		}
 	}
 	
@@ -714,10 +714,10 @@ public class EnemyScarecrow : EnemyBase
 			NumExtensions.Step(ref moveFactor, 0.05f * Manager.deltastepUnscaled, 1f);
 			// EaseIn moves the player slowly at first and then snaps them to the enemy; the chain
 			// length shrinks to match.
-			Vector2 vector = playerGrabPos + (pos - playerGrabPos) * Tween.EaseIn(moveFactor);
-			Manager.P1.SetPosExternal(vector);
-			chain.SetPosExternal(vector);
-			chain.SetLengthExternal(Geom.Distance(vector, pos));
+			Vector2 pullPos = playerGrabPos + (pos - playerGrabPos) * Tween.EaseIn(moveFactor);
+			Manager.P1.SetPosExternal(pullPos);
+			chain.SetPosExternal(pullPos);
+			chain.SetLengthExternal(Geom.Distance(pullPos, pos));
 
 			// Triggers at 0.95 rather than 1, so the stab starts just before contact.
 			if (moveFactor >= 0.95f)

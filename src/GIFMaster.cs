@@ -35,13 +35,13 @@ public class GIFMaster : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        float temp = anim.GetCurrentAnimatorStateInfo(0).normalizedTime;
+        float normalizedTime = anim.GetCurrentAnimatorStateInfo(0).normalizedTime;
 
         // Offset runs from +bob to -bob as the eased value goes 0 to 1. Example: bob.x 0.1 gives
         // 0.1 at 0 and -0.1 at 1.
-        float tempX = bob.x - (bob.x * 2f) * Tween.EaseInOut((temp * bobFactor.x) + bobOffset.x);
-        float tempY = bob.y - (bob.y * 2f) * Tween.EaseInOut((temp * bobFactor.y) + bobOffset.y);
+        float offsetX = bob.x - (bob.x * 2f) * Tween.EaseInOut((normalizedTime * bobFactor.x) + bobOffset.x);
+        float offsetY = bob.y - (bob.y * 2f) * Tween.EaseInOut((normalizedTime * bobFactor.y) + bobOffset.y);
 
-        transform.position = pos + new Vector3(tempX, tempY, 0);
+        transform.position = pos + new Vector3(offsetX, offsetY, 0);
     }
 }

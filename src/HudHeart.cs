@@ -29,8 +29,7 @@ public class HudHeart : MonoBehaviour
 			NumExtensions.Step(ref this.gainFactor, 0.075f, 1f);
 			float gainScale = baseScale + 4f * (1f - this.gainFactor);
 			base.transform.localScale = new Vector3(gainScale, gainScale, 1f);
-			Color color = new Color(1f, 1f, 1f, this.gainFactor);
-			this.render.color = color;
+			this.render.color = new Color(1f, 1f, 1f, this.gainFactor);
 			this.render.material.SetColor("_FlashColor", Color.white);
 			this.render.material.SetFloat("_FlashAmount", 1f - this.gainFactor);
 		}

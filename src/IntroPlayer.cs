@@ -90,14 +90,13 @@ public class IntroPlayer : MonoBehaviour
             if (!skipped)
             {
                 InputController input = GameInfo.gamemaster.input;
-                bool keyHit = false;
-                bool volumeIsUp = false;
+                bool touchBegan = false;
+                bool skipKeyPressed = false;
                 bool menuButtonIsPressed = false;
                 if (Keyboard.current != null)
                 {
-                    // Despite its name, this flag is set by Space, Enter or Escape, not by any
-                    // volume control.
-                    volumeIsUp = (Keyboard.current.spaceKey.wasPressedThisFrame ||
+                    // Space, Enter or Escape skip the intro.
+                    skipKeyPressed = (Keyboard.current.spaceKey.wasPressedThisFrame ||
                         Keyboard.current.enterKey.wasPressedThisFrame ||
                         Keyboard.current.escapeKey.wasPressedThisFrame);
                 }
@@ -106,14 +105,14 @@ public class IntroPlayer : MonoBehaviour
                 if (Touchscreen.current != null)
                 {
                     if (Touchscreen.current.touches.Count > 0)
-                        keyHit = Touchscreen.current.touches[0].phase.ReadValue() ==
+                        touchBegan = Touchscreen.current.touches[0].phase.ReadValue() ==
                         UnityEngine.InputSystem.TouchPhase.Began;
                 }
 
 
                 // A touch only counts on the frame it begins, so a finger held on the screen does
                 // not skip repeatedly.
-                if (skippable && (keyHit || volumeIsUp || menuButtonIsPressed))
+                if (skippable && (touchBegan || skipKeyPressed || menuButtonIsPressed))
                 {
                     skipped = true;
                     GameInfo.gamemaster.music.StopCutscene();

@@ -7,50 +7,50 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 	internal partial class WavesLV1 : LevelManager_Survival.Waves
 	{
 		/// <summary>
-		/// Builds one of four grinder squads, chosen by squadIndex. flag mirrors the x sign, so
+		/// Builds one of four grinder squads, chosen by squadIndex. mirrored flips the x sign, so
 		/// each layout can appear on either side. Any squadIndex above 3 spawns nothing.
 		/// </summary>
 		private void CreateBuzzSawLV1()
 		{
 			// Picks the side once per call so every cluster in the chosen squad mirrors together.
 			// It compares a 0-100 roll against 50, so each side comes up about half the time.
-			bool flag = 100f.Random() < 50f;
+			bool mirrored = 100f.Random() < 50f;
 			if (this.level.squadIndex == 0)
 			{
 				// The three clusters share a cluster ID and rise one unit apart in y (2, 3, 4).
 				// Their second arguments step by one (0.5, 1.5, 2.5), so each grinder in the
 				// column differs by the same amount.
-				this.level.CreateGrinderCluster(new Vector2(flag ? -5.5f : 5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 3.75f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? -5.5f : 5.5f, 3f), 1.5f, this.level.currentClusterID, -1, 3.75f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? -5.5f : 5.5f, 4f), 2.5f, this.level.currentClusterID, -1, 3.75f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? -5.5f : 5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 3.75f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? -5.5f : 5.5f, 3f), 1.5f, this.level.currentClusterID, -1, 3.75f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? -5.5f : 5.5f, 4f), 2.5f, this.level.currentClusterID, -1, 3.75f, false);
 				// The fodder box takes the next cluster ID, so its hits are counted apart from the
-				// grinders. Its two angles flip together with flag (0 or 180), which keeps the box
+				// grinders. Its two angles flip together with mirrored (0 or 180), which keeps the box
 				// turned toward the same side as the grinders.
-				this.level.CreateEnemyBox(this.level.PreFodderFreeLV1, new Vector2(0f, 0.5f), 3, 3, new Vector2(1f, 1f), 5.5f, flag ? 0f : 180f, flag ? 0f : 180f, 3.5f, this.level.currentClusterID + 1);
+				this.level.CreateEnemyBox(this.level.PreFodderFreeLV1, new Vector2(0f, 0.5f), 3, 3, new Vector2(1f, 1f), 5.5f, mirrored ? 0f : 180f, mirrored ? 0f : 180f, 3.5f, this.level.currentClusterID + 1);
 			}
 			if (this.level.squadIndex == 1)
 			{
-				// These two clusters sit on opposite sides: one at y -2 on the side flag picks,
+				// These two clusters sit on opposite sides: one at y -2 on the side mirrored picks,
 				// one at y 2 on the other side.
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, -2f), 3f, this.level.currentClusterID, -1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? -5.5f : 5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, -2f), 3f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? -5.5f : 5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 1.25f, false);
 			}
 			if (this.level.squadIndex == 2)
 			{
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 3f), 1.5f, this.level.currentClusterID, -1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 4f), 2.5f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 3f), 1.5f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 4f), 2.5f, this.level.currentClusterID, -1, 1.25f, false);
 			}
 			if (this.level.squadIndex == 3)
 			{
 				// Two columns, at x 5.5 and x 6.5, on the same side. They get opposite values (0/1
-				// and 1/0) that also swap with flag, so the pair keeps its relation when mirrored.
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 0.5f), 0.5f, this.level.currentClusterID, flag ? 0 : 1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 1.5f), 1.5f, this.level.currentClusterID, flag ? 0 : 1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 2.5f), 2.5f, this.level.currentClusterID, flag ? 0 : 1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 6.5f : -6.5f, 0.5f), 0.5f, this.level.currentClusterID, flag ? 1 : 0, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 6.5f : -6.5f, 1.5f), 1.5f, this.level.currentClusterID, flag ? 1 : 0, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 6.5f : -6.5f, 2.5f), 2.5f, this.level.currentClusterID, flag ? 1 : 0, 1.25f, false);
+				// and 1/0) that also swap with mirrored, so the pair keeps its relation when mirrored.
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 0.5f), 0.5f, this.level.currentClusterID, mirrored ? 0 : 1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 1.5f), 1.5f, this.level.currentClusterID, mirrored ? 0 : 1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 2.5f), 2.5f, this.level.currentClusterID, mirrored ? 0 : 1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 6.5f : -6.5f, 0.5f), 0.5f, this.level.currentClusterID, mirrored ? 1 : 0, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 6.5f : -6.5f, 1.5f), 1.5f, this.level.currentClusterID, mirrored ? 1 : 0, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 6.5f : -6.5f, 2.5f), 2.5f, this.level.currentClusterID, mirrored ? 1 : 0, 1.25f, false);
 			}
 		}
 
@@ -60,33 +60,33 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 		/// </summary>
 		private void CreateBuzzSawLV1Golden()
 		{
-			bool flag = 100f.Random() < 50f;
+			bool mirrored = 100f.Random() < 50f;
 			if (this.level.squadIndex == 0)
 			{
-				this.level.CreateGrinderCluster(new Vector2(flag ? -5.5f : 5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 3.75f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? -5.5f : 5.5f, 3f), 1.5f, this.level.currentClusterID, -1, 3.75f, true);
-				this.level.CreateGrinderCluster(new Vector2(flag ? -5.5f : 5.5f, 4f), 2.5f, this.level.currentClusterID, -1, 3.75f, false);
-				this.level.CreateEnemyBox(this.level.PreFodderFreeLV1, new Vector2(0f, 0.5f), 3, 3, new Vector2(1f, 1f), 5.5f, flag ? 0f : 180f, flag ? 0f : 180f, 3.5f, this.level.currentClusterID + 1);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? -5.5f : 5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 3.75f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? -5.5f : 5.5f, 3f), 1.5f, this.level.currentClusterID, -1, 3.75f, true);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? -5.5f : 5.5f, 4f), 2.5f, this.level.currentClusterID, -1, 3.75f, false);
+				this.level.CreateEnemyBox(this.level.PreFodderFreeLV1, new Vector2(0f, 0.5f), 3, 3, new Vector2(1f, 1f), 5.5f, mirrored ? 0f : 180f, mirrored ? 0f : 180f, 3.5f, this.level.currentClusterID + 1);
 			}
 			if (this.level.squadIndex == 1)
 			{
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, -2f), 3f, this.level.currentClusterID, -1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? -5.5f : 5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, -2f), 3f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? -5.5f : 5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 1.25f, false);
 			}
 			if (this.level.squadIndex == 2)
 			{
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 3f), 1.5f, this.level.currentClusterID, -1, 1.25f, true);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 4f), 2.5f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 2f), 0.5f, this.level.currentClusterID, -1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 3f), 1.5f, this.level.currentClusterID, -1, 1.25f, true);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 4f), 2.5f, this.level.currentClusterID, -1, 1.25f, false);
 			}
 			if (this.level.squadIndex == 3)
 			{
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 0.5f), 0.5f, this.level.currentClusterID, flag ? 0 : 1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 1.5f), 1.5f, this.level.currentClusterID, flag ? 0 : 1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 5.5f : -5.5f, 2.5f), 2.5f, this.level.currentClusterID, flag ? 0 : 1, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 6.5f : -6.5f, 0.5f), 0.5f, this.level.currentClusterID, flag ? 1 : 0, 1.25f, false);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 6.5f : -6.5f, 1.5f), 1.5f, this.level.currentClusterID, flag ? 1 : 0, 1.25f, true);
-				this.level.CreateGrinderCluster(new Vector2(flag ? 6.5f : -6.5f, 2.5f), 2.5f, this.level.currentClusterID, flag ? 1 : 0, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 0.5f), 0.5f, this.level.currentClusterID, mirrored ? 0 : 1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 1.5f), 1.5f, this.level.currentClusterID, mirrored ? 0 : 1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 5.5f : -5.5f, 2.5f), 2.5f, this.level.currentClusterID, mirrored ? 0 : 1, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 6.5f : -6.5f, 0.5f), 0.5f, this.level.currentClusterID, mirrored ? 1 : 0, 1.25f, false);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 6.5f : -6.5f, 1.5f), 1.5f, this.level.currentClusterID, mirrored ? 1 : 0, 1.25f, true);
+				this.level.CreateGrinderCluster(new Vector2(mirrored ? 6.5f : -6.5f, 2.5f), 2.5f, this.level.currentClusterID, mirrored ? 1 : 0, 1.25f, false);
 			}
 		}
 
@@ -242,12 +242,12 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 			{
 				// The sign of this small value swaps with flipSide and is shared by all three
 				// circle spawns, so they all move the same way.
-				float num = this.level.flipSide ? 0.1f : -0.1f;
+				float rotateSpeed = this.level.flipSide ? 0.1f : -0.1f;
 				// The three circles start 120 degrees apart (0, 120, 240) with the same 12 radius.
 				// Only the seventh argument differs: 60, 120, 180.
-				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 0f, num, true, 60f, true, this.level.currentClusterID, 0.75f, -1);
-				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 120f, num, true, 120f, true, this.level.currentClusterID, 0.75f, -1);
-				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 240f, num, true, 180f, true, this.level.currentClusterID, 0.75f, -1);
+				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 0f, rotateSpeed, true, 60f, true, this.level.currentClusterID, 0.75f, -1);
+				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 120f, rotateSpeed, true, 120f, true, this.level.currentClusterID, 0.75f, -1);
+				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 240f, rotateSpeed, true, 180f, true, this.level.currentClusterID, 0.75f, -1);
 			}
 			if (this.level.squadIndex == 2)
 			{
@@ -342,11 +342,11 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 
 		private void CreateFodderBubble()
 		{
-			// x is a sign, -1 or 1, so the bubble group spawns at x 6 or -6 depending on flipSide.
-			float x = this.level.flipSide ? -1f : 1f;
+			// sign is -1 or 1, so the bubble group spawns at x 6 or -6 depending on flipSide.
+			float sign = this.level.flipSide ? -1f : 1f;
 			if (this.level.squadIndex == 0)
 			{
-				this.level.CreateBubbleFodders(this.level.PreFodderFreeLV1, new Vector2(6f * x, 0.5f), 5, 0f, 3f, this.level.currentClusterID, 0);
+				this.level.CreateBubbleFodders(this.level.PreFodderFreeLV1, new Vector2(6f * sign, 0.5f), 5, 0f, 3f, this.level.currentClusterID, 0);
 			}
 		}
 
@@ -486,12 +486,12 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 			}
 			if (this.level.squadIndex == 2)
 			{
-				float num = this.level.flipSide ? 0.1f : -0.1f;
-				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 0f, num, true, 60f, true, this.level.currentClusterID, 0.75f, 0);
+				float rotateSpeed = this.level.flipSide ? 0.1f : -0.1f;
+				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 0f, rotateSpeed, true, 60f, true, this.level.currentClusterID, 0.75f, 0);
 				// These circles start at 0, 120 and 240 degrees, but their seventh arguments step
 				// by 90 (60, 150, 240), not by 60 as in SwooperLV2.
-				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 120f, num, true, 150f, true, this.level.currentClusterID, 0.75f, 0);
-				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 240f, num, true, 240f, true, this.level.currentClusterID, 0.75f, 0);
+				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 120f, rotateSpeed, true, 150f, true, this.level.currentClusterID, 0.75f, 0);
+				this.level.SpawnSwooperCircle(7, Vector2.zero, 12f, 240f, rotateSpeed, true, 240f, true, this.level.currentClusterID, 0.75f, 0);
 			}
 		}
 
@@ -587,12 +587,12 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 
 		public void CreateChainARangSquadLV3()
 		{
-			int num = 100f.Chance() ? 0 : 1;
-			this.level.CreateChainaRang(this.level.dodgespots[num], false, 1f, new Vector2(0f, 0f), true, this.level.currentClusterID);
+			int spotIndex = 100f.Chance() ? 0 : 1;
+			this.level.CreateChainaRang(this.level.dodgespots[spotIndex], false, 1f, new Vector2(0f, 0f), true, this.level.currentClusterID);
 			// The three chain-a-rangs share the same dodge spot but rise two units apart (y 0, 2,
 			// 4). Each gets the next cluster ID and a longer value (1, 1.75, 2.5).
-			this.level.CreateChainaRang(this.level.dodgespots[num], false, 1.75f, new Vector2(0f, 2f), true, this.level.currentClusterID + 1);
-			this.level.CreateChainaRang(this.level.dodgespots[num], false, 2.5f, new Vector2(0f, 4f), true, this.level.currentClusterID + 2);
+			this.level.CreateChainaRang(this.level.dodgespots[spotIndex], false, 1.75f, new Vector2(0f, 2f), true, this.level.currentClusterID + 1);
+			this.level.CreateChainaRang(this.level.dodgespots[spotIndex], false, 2.5f, new Vector2(0f, 4f), true, this.level.currentClusterID + 2);
 		}
 
 		private void GrinderCongaLV3()
@@ -626,24 +626,24 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 
 		private void GrinderCongaBubbleLV3()
 		{
-			// num is a sign, so each case can swap sides with flipSide. Consecutive cases
+			// sign is -1 or 1, so each case can swap sides with flipSide. Consecutive cases
 			// alternate sides, with the order set by the sign.
-			float num = this.level.flipSide ? -1f : 1f;
+			float sign = this.level.flipSide ? -1f : 1f;
 			if (this.level.squadIndex == 0)
 			{
 				switch (this.level.congaIndex)
 				{
 				case 0:
-					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(5.5f * num, -1f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
+					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(5.5f * sign, -1f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
 					break;
 				case 1:
-					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(-5.5f * num, 2f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
+					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(-5.5f * sign, 2f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
 					break;
 				case 2:
-					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(-5.5f * num, -1f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
+					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(-5.5f * sign, -1f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
 					break;
 				case 3:
-					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(5.5f * num, 2f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
+					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(5.5f * sign, 2f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
 					break;
 				}
 			}
@@ -652,18 +652,18 @@ public partial class LevelManager_Survival : LevelManager_Elevator
 				switch (this.level.congaIndex)
 				{
 				case 0:
-					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(5.5f * num, 0.5f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
+					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(5.5f * sign, 0.5f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
 					break;
 				case 1:
-					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(-5.5f * num, 0.5f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
+					this.level.CreateBubbleGrinders(this.level.PreGrinder, new Vector2(-5.5f * sign, 0.5f), 5, 2f, 0.5f, -1, 1.25f, 0f, this.level.currentClusterID);
 					break;
 				case 2:
 					// Squad 1 switches from grinder bubbles to medusa copter bubbles for its last
 					// two cases.
-					this.level.CreateBubbleCopters(this.level.manager.Pre_Medusa, new Vector2(5.5f * num, 0f), 5, 1.5f, 3f, this.level.currentClusterID, false);
+					this.level.CreateBubbleCopters(this.level.manager.Pre_Medusa, new Vector2(5.5f * sign, 0f), 5, 1.5f, 3f, this.level.currentClusterID, false);
 					break;
 				case 3:
-					this.level.CreateBubbleCopters(this.level.manager.Pre_Medusa, new Vector2(-5.5f * num, 0f), 5, 1.5f, 3f, this.level.currentClusterID, false);
+					this.level.CreateBubbleCopters(this.level.manager.Pre_Medusa, new Vector2(-5.5f * sign, 0f), 5, 1.5f, 3f, this.level.currentClusterID, false);
 					break;
 				}
 			}

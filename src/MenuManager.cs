@@ -1764,8 +1764,8 @@ public class MenuManager : MonoBehaviour
                 touchp = touches[0].phase.ReadValue() == UnityEngine.InputSystem.TouchPhase.Began;
             }
         }
-        bool pressR = false;
-        bool pressI = false;
+        bool pressEscape = false;
+        bool pressInsert = false;
         bool pressDelete = false;
         // While the menu is animating or a connection is pending, navigation and confirm are
         // ignored. Escape, Insert and Delete are read below regardless, so the back key and the
@@ -1783,8 +1783,8 @@ public class MenuManager : MonoBehaviour
         var keyboard = UnityEngine.InputSystem.Keyboard.current;
         if (keyboard != null)
         {
-            pressR = keyboard.escapeKey.wasPressedThisFrame;
-            pressI = keyboard.insertKey.wasPressedThisFrame;
+            pressEscape = keyboard.escapeKey.wasPressedThisFrame;
+            pressInsert = keyboard.insertKey.wasPressedThisFrame;
             bool pressM = keyboard.mKey.wasPressedThisFrame;
             pressDelete = keyboard.deleteKey.wasPressedThisFrame;
             bool pressTab = keyboard.tabKey.wasPressedThisFrame;
@@ -1950,7 +1950,7 @@ public class MenuManager : MonoBehaviour
         }
         // Ten presses of Insert unlock the shortcut keys for the rest of this scene. The sound
         // plays only on the tenth press, not on every press after it.
-        if (pressI)
+        if (pressInsert)
         {
             inserts++;
             if (inserts == 10)
@@ -2095,7 +2095,7 @@ public class MenuManager : MonoBehaviour
         }
         // Escape acts as a back button. It triggers the first button marked IsBackButton in the
         // current list, if there is one.
-        if (pressR && ButtonsCurrent != null)
+        if (pressEscape && ButtonsCurrent != null)
         {
             if (menustate != MenuState.Starting)
             {
@@ -2142,8 +2142,8 @@ public class MenuManager : MonoBehaviour
             // 2 s stay visible; ClickStage sets 1 s, so stage starts fade at once.
             if (startDelay <= 1f)
             {
-                float time = 1f - startDelay.FindMidFactor(0f, 1f);
-                renderFade.color = new Color(0, 0, 0, time);
+                float fadeAlpha = 1f - startDelay.FindMidFactor(0f, 1f);
+                renderFade.color = new Color(0, 0, 0, fadeAlpha);
             }
             if (startDelay <= 0f)
             {
@@ -2404,16 +2404,16 @@ public class MenuManager : MonoBehaviour
                 }
             }
             UpdateMenu();
-            Vector3 temp = logoDemo.transform.position;
+            Vector3 logoPos = logoDemo.transform.position;
             // The demo logo follows the menu once it slides past -20, so it moves off screen with
             // deeper submenus. Otherwise it stays centred.
             if (ParentMaster.transform.position.x < -20f)
             {
-                logoDemo.transform.position = new Vector3(ParentMaster.transform.position.x + 20f, temp.y, temp.z);
+                logoDemo.transform.position = new Vector3(ParentMaster.transform.position.x + 20f, logoPos.y, logoPos.z);
             }
             else
             {
-                logoDemo.transform.position = new Vector3(0f, temp.y, temp.z);
+                logoDemo.transform.position = new Vector3(0f, logoPos.y, logoPos.z);
             }
             if (menustate == MenuState.StageSelect)
             {

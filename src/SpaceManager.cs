@@ -58,14 +58,14 @@ public class SpaceManager : MonoBehaviour
 		if (this.speed.Abs() > 0f)
 		{
 			// Scenery drifts at 1/25 of the star cloud speed computed on the next line.
-			Vector2 vector = Geom.ToVectorDeg(this.speed * this.level.manager.tStep / 25f, this.direction);
-			Vector2 vector2 = Geom.ToVectorDeg(this.speed * this.level.manager.tStep, this.direction);
+			Vector2 sceneryStep = Geom.ToVectorDeg(this.speed * this.level.manager.tStep / 25f, this.direction);
+			Vector2 cloudStep = Geom.ToVectorDeg(this.speed * this.level.manager.tStep, this.direction);
 			// The planet drifts five times faster for 5 seconds and is then deactivated for good.
 			if (this.planetHideDelay > 0f)
 			{
 				this.planetHideDelay -= this.level.manager.deltatime;
-				float x = vector.x * 5f * (1f + this.planetMove.scrollX);
-				float y = vector.y * 5f * (1f + this.planetMove.scrollY);
+				float x = sceneryStep.x * 5f * (1f + this.planetMove.scrollX);
+				float y = sceneryStep.y * 5f * (1f + this.planetMove.scrollY);
 				this.planetMove.AddOffset(new Vector2(x, y));
 				if (this.planetHideDelay <= 0f)
 				{
@@ -76,64 +76,64 @@ public class SpaceManager : MonoBehaviour
 			{
 				while (enumerator.MoveNext())
 				{
-					ParaMove item = enumerator.Current;
-					float x2 = vector.x * (1f + item.scrollX);
-					float y2 = vector.y * (1f + item.scrollY);
-					item.AddOffset(new Vector2(x2, y2));
-					Vector3 position = item.transform.position;
+					ParaMove paraMove = enumerator.Current;
+					float x = sceneryStep.x * (1f + paraMove.scrollX);
+					float y = sceneryStep.y * (1f + paraMove.scrollY);
+					paraMove.AddOffset(new Vector2(x, y));
+					Vector3 position = paraMove.transform.position;
 					// Wraps layers that leave a 50 by 40 field to the opposite side and scatters
 					// the cross axis randomly.
 					if (position.x > 25f)
 					{
-						item.offsetX -= 50f;
-						item.offsetY = 15f.Slingr();
+						paraMove.offsetX -= 50f;
+						paraMove.offsetY = 15f.Slingr();
 					}
 					else if (position.x < -25f)
 					{
-						item.offsetX += 50f;
-						item.offsetY = 15f.Slingr();
+						paraMove.offsetX += 50f;
+						paraMove.offsetY = 15f.Slingr();
 					}
 					if (position.y > 20f)
 					{
-						item.offsetX = 15f.Slingr();
-						item.offsetY -= 40f;
+						paraMove.offsetX = 15f.Slingr();
+						paraMove.offsetY -= 40f;
 					}
 					else if (position.y < -20f)
 					{
-						item.offsetX = 15f.Slingr();
-						item.offsetY += 40f;
+						paraMove.offsetX = 15f.Slingr();
+						paraMove.offsetY += 40f;
 					}
 				}
 			}
-			using (List<StarCloud>.Enumerator enumerator2 = this.starclouds.GetEnumerator())
+			using (List<StarCloud>.Enumerator enumerator = this.starclouds.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					StarCloud item2 = enumerator2.Current;
-					float x3 = vector2.x * (1f + item2.scroll.x);
-					float y3 = vector2.y * (1f + item2.scroll.y);
-					item2.spaceOffset += new Vector2(x3, y3);
-					Vector3 position2 = item2.transform.position;
+					StarCloud starCloud = enumerator.Current;
+					float x = cloudStep.x * (1f + starCloud.scroll.x);
+					float y = cloudStep.y * (1f + starCloud.scroll.y);
+					starCloud.spaceOffset += new Vector2(x, y);
+					Vector3 position = starCloud.transform.position;
 					// Star clouds wrap within a 50 by 50 field.
-					if (position2.x > 25f)
+					if (position.x > 25f)
 					{
-						item2.spaceOffset.x -= 50f;
-						item2.spaceOffset.y = 6f.Slingr();
+						starCloud.spaceOffset.x -= 50f;
+						starCloud.spaceOffset.y = 6f.Slingr();
 					}
-					else if (position2.x < -25f)
+					else if (position.x < -25f)
 					{
-						item2.spaceOffset.x += 50f;
-						item2.spaceOffset.y = 6f.Slingr();
+						starCloud.spaceOffset.x += 50f;
+						starCloud.spaceOffset.y = 6f.Slingr();
 					}
-					if (position2.y > 25f)
+					if (position.y > 25f)
 					{
-						item2.spaceOffset.y -= 50f;
-						item2.spaceOffset.x = 10f.Slingr();
+						starCloud.spaceOffset.y -= 50f;
+						starCloud.spaceOffset.x = 10f.Slingr();
 					}
-					else if (position2.y < -25f)
+					else if (position.y < -25f)
 					{
-						item2.spaceOffset.y += 50f;
-						item2.spaceOffset.x = 10f.Slingr();
+						starCloud.spaceOffset.y += 50f;
+						starCloud.spaceOffset.x = 10f.Slingr();
 					}
 				}
 			}

@@ -406,7 +406,7 @@ public class TutorialV2 : MonoBehaviour
             videoFactor.Step(0.0425f * manager.deltastepUnscaled, 1f);
 
             // Leaves from the shown x of -3.6 and drops from y 2.2 to -3.
-            VideoParent.transform.localPosition = new Vector3(-3.6f, 2.2f + (-3f - 2.2f) * Tween.EaseIn(videoFactor), -1f);
+            VideoParent.transform.localPosition = new Vector3(showPosX, 2.2f + (-3f - 2.2f) * Tween.EaseIn(videoFactor), -1f);
 
             // Shrinks to 65% while dropping: width goes from 0.65 to 0.4225.
             float newW = 0.65f - .65f * .35f * Tween.EaseIn(videoFactor);

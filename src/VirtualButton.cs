@@ -92,14 +92,14 @@ public class VirtualButton : MonoBehaviour
         // Hover enlarges the button by up to 25%, on top of the bounce scale.
         transform.localScale = new Vector3(scale, scale, 1f) * (Vector2)bounce.scale;
 
-        var sf = showFactor;
+        var prevShowFactor = showFactor;
         if (show)
             showFactor.Step(0.1f, 1f);
         else
             showFactor.Step(0.1f, 0f);
 
         // Colour is only written while the show fade is still moving.
-        if(sf != showFactor)
+        if(prevShowFactor != showFactor)
         {
             float alpha = 0.2f + 0.8f * Tween.EaseOut(showFactor);
             render.color = new Color(1f, 1f, 1f, alpha);
@@ -150,10 +150,10 @@ public class VirtualButton : MonoBehaviour
 
     public void SetShow(bool show)
     {
-        bool lastTime = this.show;
+        bool wasShown = this.show;
         this.show = show;
         // Bounces only when the button goes from hidden to shown, not when it was already shown.
-        if (!lastTime)
+        if (!wasShown)
         {
             if (show)
             {
