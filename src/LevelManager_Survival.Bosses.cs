@@ -178,9 +178,8 @@ public partial class LevelManager_Survival : LevelManager_Elevator {
         if (squadIndex == 1) {
             var origin = new Vector2(1, 1);
 
-            // Chance(100f) is taken as certain here, so only the first branch is expected to run;
-            // the else branch mirrors it to the other dodge spot with the box facing 0 instead of
-            // 180.
+            // Chance(100f) is a coin flip; the else branch mirrors the first to the other dodge
+            // spot with the box facing 0 instead of 180.
             if (NumExtensions.Chance(100f)) {
                 CreateEnemyBox(PreFodderFreeLV1, new Vector2(0, 0), 3, 3, origin, 6f, 180, 180, 1f, currentClusterID);
                 CreateChainaRang(dodgespots[1], false, 1f, Vector2.zero, false, currentClusterID + 1);
