@@ -3065,10 +3065,10 @@ public class Savant : PlayerBase
 		{
 			if (GhostList[0] != null)
 			{
-				GhostList[0].Kill();
 				ghostID = GhostList[0].ghostID;
+				GhostList[0].Kill();
 			}
-			GhostList.RemoveAt(0);
+			else GhostList.RemoveAt(0);
 		}
 
 		bool ghostHurtsEnemies = false;
