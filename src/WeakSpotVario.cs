@@ -151,9 +151,8 @@ public class WeakSpotVario : WeakSpot {
 	}
 
 	override protected void OnTriggerEnter2D(Collider2D collision) {
-		// Damage handling runs before the base trigger logic.
+		// Collide already passes the hit to the boss, so the base handler would hit it twice.
 		Collide(collision);
-		base.OnTriggerEnter2D(collision);
 	}
 
 	private void SplodeFX(int amount, float radius) {

@@ -186,7 +186,13 @@ public class StageTests
         typeof(LevelManager_Survival).GetField("challengeDelay", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(level, 0.01f);
         Find<GameManager>().DEBUGGodMode = true;
         FramesUntil(300, () => Find<BossVarioEndless>() != null);
-        Assert.NotNull(Find<BossVarioEndless>());
+        var vario = Find<BossVarioEndless>();
+        // A bolt that enters the weak spot takes one hp.
+        float hp = (float)Field(vario, "hp");
+        var spot = Find<WeakSpotVario>();
+        var bolt = (Bolt)typeof(Savant).GetMethod("GetBolt", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Find<Savant>(), new object[] { (Vector2)spot.transform.position });
+        typeof(WeakSpotVario).GetMethod("OnTriggerEnter2D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(spot, new object[] { bolt.GetComponent<Collider2D>() });
+        Assert.Equal(hp - 1, (float)Field(vario, "hp"));
         Play(150, () => !(bool)Field(level, "isChallenge"));
         Assert.Null(Find<BossVarioEndless>());
         Assert.Contains("WAVES REMAIN: 8", Shown);
