@@ -187,6 +187,7 @@ public class StageTests
         Find<GameManager>().DEBUGGodMode = true;
         FramesUntil(300, () => Find<BossVarioEndless>() != null);
         var vario = Find<BossVarioEndless>();
+        Assert.NotNull(vario);
         // A bolt that enters the weak spot takes one hp.
         float hp = (float)Field(vario, "hp");
         var spot = Find<WeakSpotVario>();
